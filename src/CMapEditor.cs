@@ -1,0 +1,637 @@
+using UnityEngine;
+
+internal partial class CMapEditor : MonoBehaviour {
+	const int VisibleAssetCount=8, UndoSize=1250, CopySize=1000, AssetScrollMargin=3;
+	const float AssetRowHeight=25f;
+	const string DefaultMobHP="MobHP * 0.25";
+	const float DefaultMobHPRatio=0.25f;
+	public Camera EditorCamera;
+	public GUITexture PanelTexture;
+	internal static CMap Map;
+	internal static CGame Game;
+	internal int CurLevel, SeeLevel, TargetLevel;
+	internal static c.b[] ViewTextIds={c.b.J, c.b.j, c.b.K, c.b.k}, LevelTextIds={c.b.L}, CellTextIds={
+		c.b.l, c.b.M, c.b.m, c.b.N, c.b.n, c.b.O, c.b.o, c.b.P,
+		c.b.p, c.b.Q, c.b.q, c.b.R, c.b.r, c.b.S, c.b.s, c.b.T, c.b.t, c.b.U
+	}, PathTextIds={c.b.Y, c.b.y, c.b.Z}, BrushTextIds={
+		c.b.Bt, c.b.BU, c.b.Bu, c.b.BV, c.b.Bv, 
+		c.b.BX, c.b.BW, c.b.Bw, c.b.Bx, c.b.BY
+	}, LightTextIds={c.b.V, c.b.v, c.b.W, c.b.w, c.b.X, c.b.x};
+	internal static c.b[] MobTextIds={c.b.bR, c.b.br, c.b.bS, c.b.bs, c.b.bT, c.b.bt, c.b.bU}, ItemTextIds={
+		c.b.CA, c.b.Ca, c.b.CB, c.b.Cb, c.b.CC, c.b.Cc, c.b.CD
+	}, BrushAltTextIds={c.b.Bw, c.b.BW}, TriggerTextIds={c.b.Bz, c.b.bA, c.b.ba}, DoorTextIds={c.b.bB, c.b.bb};
+	internal static b.W[] WallDirs={b.W.d, b.W.A, b.W.a, b.W.D, b.W.E, b.W.B, b.W.c, b.W.C, b.W.b};
+	internal static string[] BrushPopupTexts=null, ItemPopupTexts=null;
+	static int[] GoldValues={3000, 150, 1800, 100, 600, 50, 300, 10, 50, 5, 0, 1};
+	internal static string[] BrushTexts, CellTexts, ItemTexts, ItemNames;
+	internal static string[] SlotNames, GearTexts, MobTexts, SoundTexts, MusicTexts, LightTexts, WeaponNames;
+	internal static b.c[] Slots;
+	internal static int[] SlotIndex;
+	CEnv.p BrushType, LastBrushType, PrevBrushType;
+	internal v[] BrushSubTypes;
+	v LastBrushSubType;
+	internal V[] BrushValues;
+	internal int[] BrushModes;
+	internal int[][] SelectedAssets;
+	int AssetCount;
+	float[] CamHeights;
+	bool[] LayerVisible;
+	w EditState;
+	int EditStep;
+	int HoverRow, HoverCol, HoverLevel;
+	CLevel.m CopiedCell;
+	string[] PopupTexts;
+	int[] PopupValues;
+	Vector2[] AssetScroll;
+	Vector2 PanelScroll, PopupScroll;
+	internal CEnv CurEnv, OtherEnv;
+	float LastClickTime, LastKeyTime;
+	internal int SelStartRow, SelStartCol, SelEndRow, SelEndCol, DragRow, DragCol, ViewRows, ViewCols, CopyRow;
+	internal int UndoLast, UndoFirst, UndoTop;
+	internal int PasteRow, PasteCol, CopyRows, CopyCols, MobRow, MobCol;
+	internal CMobGroup.e MobGroup;
+	Vector3 DragStart, DragEnd;
+	internal bool NeedRefresh, PopupOpen, ShowGrid, ShowPaths, ShowLights;
+	internal CCamera EditorCCamera;
+	X ViewState;
+	internal bool ShowMobs, ShowItems, ShowTriggers, ShowSounds, ShowDoors, ShowDecals, ShowWater, ShowFog, ShowMinimap, ShowStats, ShowHelp;
+	int MenuRow, MenuCol, PickRow, PickCol;
+	CPath.Z PathNode;
+	Rect PanelRect;
+	CMob SelMob;
+	internal double LastBackupTime, LastLongBackupTime;
+	KeyCode PendingKey;
+	CEnv.p NextBrushType;
+	V NextBrushValue;
+	v NextBrushSubType;
+	int NextSlotIndex;
+	CGearDesc.d NextGear;
+	int NextBrushMode;
+	int NextBrushParam;
+	CMobGroup.e NextMobGroup;
+	internal CLevel.J.j TriggerData;
+	internal int LastAssignedRow, LastAssignedCol, LastAssignedLevel;
+	internal bool ItemIdentified, ItemCursed, ItemUnique;
+	internal short ItemSubId;
+	int ItemSlotIndex, ItemToon;
+	b.c CurSlot;
+	CGearDesc.d CurGear, LastGear;
+	CItem EdItem;
+	CWeaponDesc.cf WeaponType;
+	CWeaponDesc.ce WeaponClass;
+	x[] UndoBuffer, CopyBuffer;
+	int PopupX, PopupY, PopupW, PopupH, PopupSel, PopupHover, PopupId;
+	bool ShiftDown, CtrlDown, AltDown, MouseDown;
+	y ToolState;
+	Z Border;
+	float PanX, PanY;
+	internal int BrushParam, BrushParam2, BrushParam3;
+	internal b.x LightType;
+	internal float CamHeightOffset, LastCamHeightOffset;
+	internal bool ShowCeilingLights;
+	internal float TrapTimer;
+	internal bool TrapActive;
+	internal CStringBuilder TextBuilder, TooltipBuilder;
+	Object LoadedAsset;
+	GameObject PreviewObject;
+	float LastFarDecrease, LastFarIncrease;
+	bool MiddleDown, MiddleUp, MiddleHeld;
+	int StatMobs, StatItems, StatGold, StatXP, StatTraps;
+	string[] StatTexts;
+	bool[] StatFlags;
+	int StatLevel, StatRow, StatCol;
+	internal int CamRow=-1, CamCol=-1;
+	public float CamHeight=50, ZoomSpeed=50;
+	internal int CopyLevel=-2, PasteLevel=-2;
+	float PanelWidth=204.8f;
+	internal bool ShowCeiling=true, ShowWalls=true, ShowFloor=true, ShowObjects=true, ShowOther=true;
+	internal float MobRadius=5;
+	internal string MobHPFormula=DefaultMobHP;
+	internal int MobChance=100;
+	internal int ItemCount=1;
+	internal CItemDesc.cb ItemDescType=CItemDesc.cb.a;
+	CWeaponDesc.cf NextWeaponType=CWeaponDesc.cf.f;
+	CWeaponDesc.ce NextWeaponClass=CWeaponDesc.ce.c;
+	int ItemQuantity=1, ItemStack=1;
+	int GoldMin=30, GoldMax=30;
+	internal b.w DoorType=b.w.b;
+	internal int DoorKey=1, DoorLink=-1;
+	internal b.v AmbientSound=b.v.C, StepSound=b.v.C, EventSound=b.v.C;
+	internal float CamHeightStep=3;
+	internal bool DrawFloors=true, DrawWalls=true, DrawCeilings=true, DrawObjects=true, DrawLights=true, DrawMobs=true, DrawItems=true, DrawTriggers=true, DrawPaths=true;
+	internal string DungeonName="D01";
+	internal string TrapEffect="PoisonField";
+	internal string TrapEffect2="PoisonField";
+	internal string LevelFlag="NoLevelSave";
+	internal int LinkedLevel=-1;
+	internal int TrapDamage=2;
+	internal float TrapDelay=3;
+	internal float TrapRadius=1.5f;
+	internal string[] ScriptParams=new string[24];
+	internal bool EdLight=true;
+	internal bool AmbientOn=true;
+	internal bool AutoFarClip=true;
+	int StatSel=-1;
+	internal int m_NbMob {
+		get {
+			return (int)BrushValues[6];
+		}
+		set {
+			BrushValues[6]=(V)value;
+		}
+	}
+	internal int m_MobLevel {
+		get {
+			return BrushModes[6];
+		}
+		set {
+			BrushModes[6]=value;
+		}
+	}
+	internal CItemDesc.Z m_ItemType {
+		get {
+			return (CItemDesc.Z)BrushModes[7];
+		}
+		set {
+			BrushModes[7]=(int)value;
+		}
+	}
+	internal int m_ItemLevel {
+		get {
+			return (int)BrushValues[7];
+		}
+		set {
+			BrushValues[7]=(V)value;
+		}
+	}
+	/// <summary>
+	/// SelectedAssets stores the number plus one, so a stored 0 reads as -1.
+	/// </summary>
+	internal int m_ItemNum {
+		get {
+			return SelectedAssets[7][(int)m_ItemType]-1;
+		}
+		set {
+			SelectedAssets[7][(int)m_ItemType]=value+1;
+		}
+	}
+	internal b.c m_ItemSlot {
+		get {
+			return Slots[ItemSlotIndex];
+		}
+		set {
+			ItemSlotIndex=SlotIndex[(int)value];
+		}
+	}
+	/// <summary>
+	/// For item type Z.d the sub id is packed as toon in bits 0-1 and slot in bits 2 and up. For
+	/// example, toon 2 and slot 5 give 2 + 5*4 = 22.
+	/// </summary>
+	internal short GetItemSubId() {
+		if(m_ItemType!=CItemDesc.Z.d) return ItemSubId;
+		return (short) (ItemToon+(((int)m_ItemSlot)<<2));
+	}
+	/// <summary>
+	/// This is the reverse of GetItemSubId. Slot is masked to 5 bits, so only slots 0-31 come back,
+	/// and toon is masked to 0-3.
+	/// </summary>
+	internal static void UnpackRandomSubId(short SubId, out int Toon, out b.c Slot) {
+		Toon=SubId & 3;
+		Slot=(b.c) ((SubId >> 2) & 31);
+	}
+	internal void CopyRandomSubId(short SubId) {
+		if(m_ItemType==CItemDesc.Z.d) {
+			b.c TempSlot;
+			UnpackRandomSubId(SubId, out ItemToon, out TempSlot);
+			m_ItemSlot=TempSlot;
+		}
+		else ItemSubId=(sbyte) SubId;
+	}
+	z m_CellEditMode {
+		get {
+			return (z)BrushModes[(int)BrushType];
+		}
+	}
+	void Start() {
+		Map=GetComponent<CMap>();
+		EditorCCamera=EditorCamera.GetComponent<CCamera>();
+		Game=GetComponent<CGame>();
+		NeedRefresh=true;
+		BrushValues=new V[10];
+		BrushSubTypes=new v[10];
+		SelectedAssets=new int[10][];
+		AssetScroll=new Vector2[10];
+		
+		BrushTexts=new string[BrushTextIds.Length];
+		ItemTexts=new string[ItemTextIds.Length];
+		GearTexts=new string[7];
+		ItemNames=new string[6];
+		WeaponNames=new string[12];
+		MobTexts=new string[7];
+		CellTexts=new string[CellTextIds.Length];
+		LightTexts=new string[LightTextIds.Length];
+		CamHeights=new float[10];
+		
+		// Every entry in both buffers is initialised up front, so later edits only call Set on
+		// existing entries.
+		UndoBuffer=CToo.NewArray<x>(UndoSize);
+		for(int i=0; i<UndoSize; i++) UndoBuffer[i].Init();
+		ClearUndo();
+		CopyBuffer=CToo.NewArray<x>(CopySize);
+		for(int i=0; i<CopySize; i++) CopyBuffer[i].Init();
+		for(int i=0; i<10; i++) {
+			// Brush type 7 keeps one selection per item type, which is 18 entries. Every other
+			// brush type keeps 3.
+			if(i==7) SelectedAssets[i]=new int[18];
+			else SelectedAssets[i]=new int[3];
+			CamHeights[i]=EditorCCamera.B;
+		}
+
+		for(int i=0; i<BrushTexts.Length; i++) BrushTexts[i]=CMenuSys.GetText(BrushTextIds[i], 0);
+		for(int i=0; i<ItemTextIds.Length; i++) ItemTexts[i]=CMenuSys.GetText(ItemTextIds[i], 0);
+		for(int i=0; i<GearTexts.Length; i++) GearTexts[i]=CMenuSys.GetText("Gear"+CGearDesc.asf[i], true, 0);
+		for(int i=0; i<ItemNames.Length; i++) ItemNames[i]=CItemDesc.GetName((CItemDesc.cb) i);
+		for(int i=0; i<WeaponNames.Length; i++) WeaponNames[i]=CWeaponDesc.GetName((CWeaponDesc.cf) i);
+		for(int i=0; i<MobTexts.Length; i++) MobTexts[i]=CMenuSys.GetText(MobTextIds[i], 0);
+		for(int i=0; i<CellTextIds.Length; i++) CellTexts[i]=CMenuSys.GetText(CellTextIds[i], 0);
+		for(int i=0; i<LightTextIds.Length; i++) LightTexts[i]=CMenuSys.GetText(LightTextIds[i], 0);
+		
+		for(int i=0; i<ScriptParams.Length; i++) ScriptParams[i]="0";
+		int MainSlots=0;
+		for(int i=0; i<18; i++) if(CGearDesc.ash[i]==b.c.J) MainSlots++;
+		SlotNames=new string[MainSlots];
+		Slots=new b.c[MainSlots];
+		SlotIndex=new int[18];
+		// The first pass gives each slot that maps to b.c.J its own index in Slots. The second
+		// pass then gives every other slot the index of the slot it maps to. That lookup needs the
+		// first pass to be complete.
+		for(int i=0, j=0; i<18; i++) {
+			b.c Cell=CGearDesc.ash[i];
+			if(Cell==b.c.J) {
+				SlotIndex[i]=j;
+				SlotNames[j]=CGearDesc.GetName((b.c) i);
+				Slots[j++]=(b.c) i;
+			}
+		}
+		for(int i=0; i<18; i++) {
+			b.c CellUnpacked=CGearDesc.ash[i];
+			if(CellUnpacked!=b.c.J) SlotIndex[i]=SlotIndex[(int)CellUnpacked];
+		}
+		
+		BrushModes=new int[10];
+		LayerVisible=new bool[7];
+		SelectedAssets[3][0]=2;
+		SelectedAssets[0][0]=1;
+
+		CurEnv=CMap.bfh[0];
+		PopupTexts=null;
+		PopupOpen=false;
+		EditState=w.A;
+		ViewState=X.A;
+		
+		TextBuilder=new CStringBuilder();
+		TooltipBuilder=new CStringBuilder();
+		m_ItemSlot=b.c.J;
+		CurGear=CGearDesc.d.D;
+		EdItem=new CItem();
+		m_NbMob=1;
+		m_MobLevel=1;
+		SelectedAssets[7][6]=1;
+		ClearLastAssigned();
+		ResetNextValues();
+	}
+	internal void StartFromGame() {
+		Input.ResetInputAxes();
+		Game.aks=true;
+		Map.Uninit();
+		Game.Uninit();
+		CGui.ComputeContext();
+		PanelTexture.enabled=true;
+		SetEdLight(false);
+		Game.aqb=6;
+		Game.alc.Start();
+		ForceReSetCam();
+	}
+	/// <summary>
+	/// The panel is anchored to the right edge of a 1024x768 layout, inset by CGui.aun.
+	/// </summary>
+	void SetPanel() {
+		CGui.Set(PanelTexture, PanelRect=new Rect(1024-PanelWidth-CGui.aun, 0, PanelWidth, 768));
+	}
+	internal void SetCam() {
+		CLevel Level=Map.bex[CurLevel];
+		// The view's top-left corner is moved onto cell (CamRow, CamCol). Cells are 3 units wide,
+		// and the 0.01 offset keeps the edge just inside the cell.
+		Vector3 CornerPos=CGui.ScreenToWorldPoint(new Vector3(CGui.aun, 768, CamHeight)),
+			NewPos=new Vector3((CamCol+Level.d)*3f+0.01f, Level.ayx+CamHeightOffset, (CamRow+Level.ayz)*3f+0.01f);
+		CGui.atg.atd.transform.position+=NewPos-CornerPos;
+		SetPanel();
+		NeedRefresh=true;
+	}
+	/// <summary>
+	/// Adds an entry and then swaps it with the one that was last, so the new entry sits before the
+	/// previous last one and is undone after it. When the buffer was empty there is nothing to
+	/// swap.
+	/// </summary>
+	internal void AddPreviousUndo(CLevel Level, int Row, int Col, CLevel.m Cell) {
+		int OldLast=UndoLast;
+		AddUndo(Level, Row, Col, Cell);
+		if(OldLast>=0) CToo.Swap(ref UndoBuffer[OldLast], ref UndoBuffer[UndoLast]);
+	}
+	/// <summary>
+	/// Undo history is a ring of UndoSize entries. UndoFirst is the oldest entry, UndoLast the
+	/// newest applied one and UndoTop the newest that can be redone. -1 in all three means empty.
+	/// </summary>
+	internal void AddUndo(CLevel Level, int Row, int Col, CLevel.m Cell) {
+		// If everything has been undone, the ring restarts, so the new entry becomes the oldest.
+		if(UndoLast<0) UndoFirst=-1;
+		if(++UndoLast>=UndoSize) UndoLast-=UndoSize;
+		UndoBuffer[UndoLast].Set(Level.aza, Row+Level.ayz, Col+Level.d, Cell);
+		// A new edit drops any redo entries past this point.
+		UndoTop=UndoLast;
+		if(UndoFirst<0) UndoFirst=UndoLast;
+		else if(UndoLast==UndoFirst && ++UndoFirst>=UndoSize) UndoFirst-=UndoSize;
+	}
+	internal void ClearUndo() {
+		UndoLast=UndoFirst=UndoTop=-1;
+	}
+	/// <summary>
+	/// Steps backwards through the ring. It keeps going while the entry just undone has kind x.Y.B,
+	/// so a group of such entries is undone in one call. Reaching UndoFirst empties the history,
+	/// but UndoFirst and UndoTop stay set so Redo can replay from the start.
+	/// </summary>
+	internal void Undo() {
+		if(UndoLast>=0) {
+			while(true) {
+				UndoBuffer[UndoLast].Undo();
+				if(UndoLast==UndoFirst) {
+					UndoLast=-1;
+					break;
+				}
+				bool IsGroup=(UndoBuffer[UndoLast].a==x.Y.B);
+				if(--UndoLast<0) UndoLast+=UndoSize;
+				if(!IsGroup) break;
+			}
+			if(BrushType==CEnv.p.E) FindAllTargetedRandom(true);
+		}
+	}
+	internal void Redo() {
+		// The first step is always replayed. Later steps are taken only while the next entry has
+		// kind x.Y.B, which matches the grouping Undo uses. With UndoLast at -1, replay starts at
+		// UndoFirst.
+		for(bool First=true; UndoLast!=UndoTop; First=false) {
+			int Next=UndoLast;
+			if(Next>=0) {
+				if(++Next>=UndoSize) Next-=UndoSize;
+			}
+			else Next=UndoFirst;
+			if(!First && UndoBuffer[Next].a!=x.Y.B) break;
+			UndoLast=Next;
+			UndoBuffer[UndoLast].Undo();
+		}
+		if(BrushType==CEnv.p.E) FindAllTargetedRandom(true);
+	}
+	void ResetNextValues() {
+		NextBrushType=BrushType;
+		NextBrushMode=BrushModes[(int)BrushType];
+		NextBrushValue=BrushValues[(int)BrushType];
+		NextSlotIndex=ItemSlotIndex;
+		if(NextBrushType==CEnv.p.E) {
+			if(m_ItemType==CItemDesc.Z.d) NextBrushSubType=(v)GetItemSubId();
+		}
+		else NextBrushSubType=BrushSubTypes[(int)BrushType];
+		NextGear=CurGear;
+		NextMobGroup=MobGroup;
+		NextBrushParam=BrushParam;
+	}
+	/// <summary>
+	/// The flag is returned once and cleared, so only one caller sees each press. Update sets it
+	/// again every frame.
+	/// </summary>
+	internal bool UseMiddleButtonDown() {
+		bool BtnDown=MiddleDown;
+		MiddleDown=false;
+		return BtnDown;
+	}
+	internal bool UseMiddleButtonUp() {
+		bool BtnUp=MiddleUp;
+		MiddleUp=false;
+		return BtnUp;
+	}
+	void Update() {
+		// The pending key and the middle-button flags are read before the early return, so a key
+		// press is consumed even on frames that do no editing.
+		KeyCode PressedKey=PendingKey;
+		PendingKey=KeyCode.None;
+		MiddleDown=CInput.GetKeyDown(b.t.aU);
+		MiddleUp=CInput.GetKeyUp(b.t.aU);
+		MiddleHeld=CInput.GetKey(b.t.aU);
+		
+		if(!Game.aks || CGame.akf.Active() || Map.bex==null) return;
+		
+		Game.alg+=Time.deltaTime;
+		// This runs a backup every 300 seconds of Game.ali. When at least 1800 seconds have passed
+		// since the last long backup, that tick writes the "30min" backup in place of the "5min"
+		// one, so the two never happen on the same tick.
+		if(Game.ali>LastBackupTime+300) {
+			LastBackupTime=Game.ali;
+			if(Game.ali>LastLongBackupTime+1800) {
+				LastLongBackupTime=Game.ali;
+				Map.BackupDungeon("30min", false);
+			}
+			else Map.BackupDungeon("5min", true);
+		}
+		
+		if(CInput.GetKeyReapeat(b.t.ak)) SetCurrentLevel(CurLevel-1, false);
+		else if(CInput.GetKeyReapeat(b.t.aK)) SetCurrentLevel(CurLevel+1, false);
+		else if(CInput.GetKeyReapeat(b.t.al)) SetSeeOtherLevel(SeeLevel-1);
+		else if(CInput.GetKeyReapeat(b.t.aL)) SetSeeOtherLevel(SeeLevel+1);
+		
+		// While the camera orbits, the only input handled here is the stop-orbiting input. The two
+		// input flags are then cleared so nothing else reacts to them this frame.
+		if(EditorCCamera.acd) {
+			if(CInput.a) EditorCCamera.StopOrbiting();
+			CInput.awi=CInput.B=false;
+			return;
+		}
+		if(CGui.atf.acd) {
+			if(CGui.atf.acl!=CCamera.q.B) {
+				if(CInput.b) SetAmbient(!AmbientOn);
+				if(CInput.awi) { EdLight=!EdLight; SetEdLight(true); }
+			}
+			CGame.ake.Update(Time.deltaTime);
+			// The far clip plane shrinks by 1.5% while the frame rate is below FarLow and grows by
+			// 0.35% once it reaches FarHigh. The gap between the two values keeps it from going
+			// back and forth. Each change waits until a second has passed since the last change
+			// the other way. The range is limited to Game.ana..200. The thresholds are lower when
+			// another level is shown as well.
+			if(AutoFarClip) {
+				float Fps=CGame.ake.Get();
+				float FarLow, FarHigh;
+				if(SeeLevel!=CurLevel) {
+					FarLow=35; FarHigh=47.5f;
+				}
+				else {
+					FarLow=50; FarHigh=59.5f;
+				}
+				
+				if(Fps<FarLow) {
+					if(Time.time>LastFarIncrease+1) {
+						Game.ald.farClipPlane=Mathf.Max(Game.ana, Game.ald.farClipPlane*0.985f);
+						LastFarDecrease=Time.time;
+					}
+				}
+				else if(Fps>=FarHigh) {
+					if(Time.time>LastFarDecrease+1) {
+						Game.ald.farClipPlane=Mathf.Min(200, Game.ald.farClipPlane*1.0035f);
+						LastFarIncrease=Time.time;
+					}
+				}
+				
+			}
+			return;
+		}
+		
+		CLevel Level=Map.bex[CurLevel];
+		bool MovedHorizontally=true, MovedVertically=true;
+		if(CInput.GetKeyReapeat(b.t.aN)) CamCol=Mathf.Max(-10, CamCol-1);
+		else if(CInput.GetKeyReapeat(b.t.an)) CamCol=Mathf.Min(Level.ayw-2, CamCol+1);
+		else MovedHorizontally=false;
+		if(CInput.GetKeyReapeat(b.t.am)) CamRow=Mathf.Max(-10, CamRow-1);
+		else if(CInput.GetKeyReapeat(b.t.aM)) CamRow=Mathf.Min(Level.ayv-2, CamRow+1);
+		else MovedVertically=false;
+		Vector3 OldHoveredCell=Vector3.zero;
+		float OldCamHeight=CamHeight;
+		// Zoom is scaled by the current height, so each wheel step changes height by the same
+		// fraction. Height is clamped to 3..150, and wheel input over the side panel is ignored.
+		if(!PanelRect.Contains(CGui.aur)) CamHeight=Mathf.Clamp(CamHeight-Input.GetAxis("Mouse ScrollWheel")*Time.deltaTime*ZoomSpeed*CamHeight, 3, 150);
+		bool CamHeightOffsetChanged=(Mathf.Abs(CamHeight+(Level.ayx+CamHeightOffset)-CGui.atg.atd.transform.position.y)>0.001f);
+		if(CamHeightOffsetChanged) {
+			OldHoveredCell=GetCellUnderMouse(OldCamHeight);
+			Vector3 LocalCamPos=CGui.atg.atd.transform.position;
+			LocalCamPos.y=CamHeight;
+			CGui.atg.atd.transform.position=LocalCamPos;
+		}
+		if(CamHeightOffsetChanged || MovedHorizontally || MovedVertically || LastCamHeightOffset!=CamHeightOffset) {
+			SetCam();
+			LastCamHeightOffset=CamHeightOffset;
+			// After a zoom, the camera is shifted by whole cells so that the cell under the mouse
+			// before the zoom is under it again. This is skipped when that cell lay past the
+			// level's far edges.
+			if(Mathf.Abs(CamHeight-OldCamHeight)>0.001f
+				&& OldHoveredCell.x<=Level.d+Level.ayw-1 && OldHoveredCell.z<=Level.ayz+Level.ayv-1)
+			{
+				Vector3 ResetOffset=GetCellUnderMouse()-OldHoveredCell;
+				CamCol=Mathf.Clamp(CamCol-(int) ResetOffset.x, -ViewCols+1, Level.ayw-2);
+				CamRow=Mathf.Clamp(CamRow-(int) ResetOffset.z, -ViewRows+1, Level.ayv-2);
+				SetCam();
+			}
+		}
+		if(PressedKey!=KeyCode.None) {
+			if(CInput.IsKey(PressedKey, b.t.aJ)) {
+				Map.SaveDungeon();
+				Game.StartFromEditor(Map.bez);
+				Input.ResetInputAxes();
+			}
+			else if(CInput.IsKey(PressedKey, b.t.aI)) Level.Save(null, null, true);
+			else if(CInput.IsKey(PressedKey, b.t.ai)) Map.SaveDungeon();
+			else {
+				// Ten consecutive brush keys map in order to brush types 0..9. The choice only
+				// takes effect through NextBrushType.
+				for(b.t Key=b.t.aO; Key<=b.t.aO+9; Key++) {
+					if(CInput.IsKey(PressedKey, Key)) {
+						NextBrushType=(CEnv.p)(Key-b.t.aO);
+						break;
+					}
+				}
+			}
+		}
+	}
+	internal void SetAmbient(bool On) {
+		AmbientOn=On;
+		RenderSettings.ambientLight=CCamera.GetAmbientColor(On? 6 : CGame.ajn.GetFloat("Video", "Ambient", 1));
+	}
+	internal void SetEdLight(bool On) {
+		// Which light is set depends on the current EdLight field. The On parameter only switches
+		// Game.ako.bws.
+		if(EdLight) Game.ako.SetCustomLight(1.2f, 15, Color.white, new Vector3(0.5f, -0.25f, 0));
+		else Game.ako.SetAmbientLight();
+		if(Game.ako.bws!=null) Game.ako.bws.enabled=On;
+	}
+	Vector3 GetCellUnderMouse() {
+		return GetCellUnderMouse(CamHeight);
+	}
+	/// <summary>
+	/// Converts the mouse position at the given height to world space, then to cell indices by
+	/// flooring over the 3-unit cell size.
+	/// </summary>
+	Vector3 GetCellUnderMouse(float CamHeight) {
+		Vector3 Out=CGui.ScreenToWorldPoint(new Vector3(CGui.aur.x, CGui.aur.y, CamHeight));
+		Out.x=Mathf.Floor(Out.x/3f);
+		Out.z=Mathf.Floor(Out.z/3f);
+		return Out;
+	}
+	/// <summary>
+	/// These brush types put auto and none entries at the head of their asset list. That shifts
+	/// stored selections by one.
+	/// </summary>
+	bool NeedAutoAndNone(CEnv.p BrushType, v BrushSubType) {
+		return (BrushType==CEnv.p.B && BrushSubType==0) || BrushType==CEnv.p.b || BrushType==CEnv.p.C;
+	}
+	bool NeedNone(CEnv.p BrushType, v BrushSubType) {
+		return (BrushType==CEnv.p.B && BrushSubType==0)
+			|| BrushType==CEnv.p.b || BrushType==CEnv.p.C || BrushType==CEnv.p.A || BrushType==CEnv.p.E || BrushType==CEnv.p.c;
+	}
+	int GetStartIndex(CEnv.p BrushType, v BrushSubType) {
+		return NeedAutoAndNone(BrushType, BrushSubType)? -1 : 0;
+	}
+	internal int GetSelectedAsset(CEnv.p Type) {
+		int SelectedAsset=SelectedAssets[(int)Type][(int)BrushSubTypes[(int)Type]];
+		if(NeedAutoAndNone(Type, BrushSubTypes[(int)Type])) SelectedAsset--;
+		return SelectedAsset;
+	}
+	int GetSelectedAssetNum(bool Clearing=false) {
+		if(Clearing) return 0;
+		int SelectedAsset;
+		if(BrushType==CEnv.p.E) SelectedAsset=SelectedAssets[(int)BrushType][(int)m_ItemType];
+		else SelectedAsset=SelectedAssets[(int)BrushType][(int)BrushSubTypes[(int)BrushType]];
+		if(NeedAutoAndNone(BrushType, BrushSubTypes[(int)BrushType])) SelectedAsset--;
+		return SelectedAsset;
+	}
+	internal string GetSelectedAssetName(CEnv.p Type) {
+		return GetAssetName(Type, GetSelectedAsset(Type)-1);
+	}
+	/// <summary>
+	/// A negative number stands for the placeholder entry and returns its menu text, not an asset
+	/// name.
+	/// </summary>
+	internal string GetAssetName(CEnv.p Type, int Num) {
+		if(Num<0) return CMenuSys.GetText("<"+c.b.A+">", true, 0);
+		return Map.GetLevel(CurLevel).GetEnv(CurEnv.age).GetObj(Type, Num).name;
+	}
+	/// <summary>
+	/// The stored selection is one-based, and it gets one more step when the brush list begins with
+	/// the extra entries of NeedAutoAndNone. The scroll is clamped so the selected row stays within
+	/// the visible window. For example, with Asset=10 the range is rows (10-8+3)*25=125 to
+	/// 10*25=250, scaled by CGui.GetH.
+	/// </summary>
+	void SetAssetSelectionNum(int EnvNum, int Asset, CEnv.p BrushType=CEnv.p.f) {
+		if(BrushType==CEnv.p.f) BrushType=this.BrushType;
+		if(EnvNum!=CurEnv.age && EnvNum>=0) CurEnv=Map.GetEnv(EnvNum);
+		if(NeedAutoAndNone(BrushType, BrushSubTypes[(int)BrushType])) Asset++;
+		SelectedAssets[(int)BrushType][(int)BrushSubTypes[(int)BrushType]]=Asset=Asset+1;
+		AssetScroll[(int)BrushType].y=Mathf.Clamp(AssetScroll[(int)BrushType].y, CGui.GetH((Asset-VisibleAssetCount+AssetScrollMargin)*AssetRowHeight), CGui.GetH(Asset*AssetRowHeight));
+	}
+	void StartOrbiting(int Row, int Col) {
+		if(EditorCCamera.acd) return;
+		
+		CGui.atf.StartOrbiting(Map.bex[CurLevel].GetExactCellPos(Row, Col), 1.5f);
+		PanelTexture.enabled=false;
+		EditorCamera.enabled=false;
+		SetEdLight(true);
+	}
+	void ForceReSetCam() {
+		LastCamHeightOffset=3;
+		SetCam();
+	}
+}
