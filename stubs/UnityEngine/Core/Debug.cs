@@ -7,11 +7,11 @@ namespace UnityEngine
 	{
 		Debug() { }
 
-		public static void Log(object message) { Console.Out.WriteLine(message); }
+		public static void Log(object message) { Console.Out.WriteLine(message ?? "Null"); }
 
-		public static void LogWarning(object message) { Console.Out.WriteLine("Warning: " + message); }
+		public static void LogWarning(object message) { Console.Out.WriteLine("Warning: " + (message ?? "Null")); }
 
-		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
+		public static void LogError(object message) { Console.Error.WriteLine("Error: " + (message ?? "Null")); }
 
 		// An exception thrown by a script message or coroutine: logged, and the loop goes on.
 		internal static void LogExceptionInternal(Exception e) { Console.Error.WriteLine(e); }

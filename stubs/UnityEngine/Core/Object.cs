@@ -212,14 +212,21 @@ namespace UnityEngine
 			if (g != null) g.transform.root.gameObject.keepOnLoad = true;
 		}
 
-		// Components on live scene objects that are active in the hierarchy.
+		// Components on live scene objects that are active in the hierarchy (objects made while
+		// this runs are included; removals only happen in the loop's destroy steps).
 		internal static IEnumerable<T> FindAllLive<T>() where T : Component
 		{
-			foreach (GameObject g in Loop.objects.ToArray())
+			List<GameObject> objects = Loop.objects;
+			for (int i = 0; i < objects.Count; i++)
 			{
+				GameObject g = objects[i];
 				if (g.destroyed || !g.activeInHierarchy) continue;
-				foreach (Component c in g.components.ToArray())
+				List<Component> list = g.components;
+				for (int k = 0; k < list.Count; k++)
+				{
+					Component c = list[k];
 					if (!c.destroyed && c is T) yield return (T)c;
+				}
 			}
 		}
 	}

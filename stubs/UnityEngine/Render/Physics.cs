@@ -16,9 +16,9 @@ namespace UnityEngine
 			hitPoint = point; hitNormal = normal; hitDistance = distance; hitCollider = collider;
 		}
 
-		public Vector3 point { get { return hitPoint; } set { hitPoint = value; } }
-		public Vector3 normal { get { return hitNormal; } set { hitNormal = value; } }
-		public float distance { get { return hitDistance; } set { hitDistance = value; } }
+		public Vector3 point { get { return hitPoint; } }
+		public Vector3 normal { get { return hitNormal; } }
+		public float distance { get { return hitDistance; } }
 		public Collider collider { get { return hitCollider; } }
 		public Transform transform { get { return hitCollider != null ? hitCollider.transform : null; } }
 		public Rigidbody rigidbody { get { return hitCollider != null ? hitCollider.attachedRigidbody : null; } }
@@ -56,7 +56,6 @@ namespace UnityEngine
 	{
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
 
 		// ---- Queries ----------------------------------------------------------------------------
 		// Triggers are hit too (queriesHitTriggers is on by default); nearest hit first.
