@@ -16,12 +16,12 @@ namespace UnityEngine
 
 		public Transform transform { get { return owner != null ? owner.transform : null; } }
 
-		internal override string GetName() { return owner != null ? owner.name : base.GetName(); }
+		internal override string ReadName() { return owner != null ? owner.name : base.ReadName(); }
 
-		internal override void SetName(string value)
+		internal override void WriteName(string value)
 		{
 			if (owner != null) owner.name = value;
-			else base.SetName(value);
+			else base.WriteName(value);
 		}
 
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }

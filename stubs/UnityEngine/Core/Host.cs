@@ -29,6 +29,11 @@ namespace UnityEngine.StandIn
 			for (int i = 0; i < n && !Quitting; i++) Loop.Frame();
 		}
 
+		// What Resources.Load(path) gives for a GameObject: a prefab (kept out of the scene) that
+		// build fills with children and components; Resources.LoadAll of its folder lists it.
+		// Unregistered paths give an empty placeholder.
+		public static void RegisterPrefab(string path, Action<GameObject> build) { Resources.RegisterPrefab(path, build); }
+
 		public static void SetScreenSize(int width, int height)
 		{
 			Screen.s_Width = width;
@@ -36,7 +41,8 @@ namespace UnityEngine.StandIn
 		}
 
 		// For tests: destroys every object (scripts get OnDisable/OnDestroy), forgets loaded
-		// placeholders, resets Time and FrameTime and the quit flag. Registered scenes stay.
+		// placeholders, resets Time and FrameTime and the quit flag. Registered scenes and
+		// prefabs stay.
 		public static void Reset()
 		{
 			Loop.Reset();

@@ -15,6 +15,8 @@ namespace UnityEngine
 		internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 
 		static bool s_InFrame;
+		// Counts frames as they begin (coroutines resume at most once in each).
+		internal static int s_FrameSerial;
 		static string s_PendingLevel;
 		static bool s_QuitRequested;
 
@@ -25,6 +27,7 @@ namespace UnityEngine
 		{
 			if (s_InFrame) return;
 			s_InFrame = true;
+			s_FrameSerial++;
 			if (Time.s_FrameCount == 0)
 			{
 				Time.s_UnscaledDeltaTime = Host.FrameTime;
@@ -118,7 +121,7 @@ namespace UnityEngine
 			{
 				stepped = false;
 				foreach (Coroutine co in coroutines.ToArray())
-					if (!co.done && co.lastStep != Time.s_FrameCount && co.Ready)
+					if (!co.done && co.lastStep != s_FrameSerial && co.Ready)
 					{
 						co.Step();
 						stepped = true;

@@ -44,7 +44,7 @@ namespace UnityEngine
 			if (routine == null) throw new NullReferenceException("routine is null");
 			if (owner == null || destroyed || !owner.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
 			var co = new Coroutine(this, routine);
@@ -133,7 +133,7 @@ namespace UnityEngine
 
 		internal void Step()
 		{
-			lastStep = Time.s_FrameCount;
+			lastStep = Loop.s_FrameSerial;
 			bool more;
 			try { more = routine.MoveNext(); }
 			catch (Exception e)
@@ -199,20 +199,22 @@ namespace UnityEngine
 			return null;
 		}
 
-		// A method taking no parameter, or one parameter that accepts the value.
+		// A method with one parameter that accepts the value, else one with none.
 		internal static MethodInfo FindWithArg(Type type, string name, object value)
 		{
 			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 			{
+				MethodInfo none = null;
 				foreach (MethodInfo m in t.GetMethods(Flags))
 				{
 					if (m.Name != name || m.IsGenericMethodDefinition) continue;
 					ParameterInfo[] ps = m.GetParameters();
-					if (ps.Length == 0) return m;
+					if (ps.Length == 0) none = m;
 					if (ps.Length != 1) continue;
 					Type pt = ps[0].ParameterType;
 					if (value == null ? (!pt.IsValueType || Nullable.GetUnderlyingType(pt) != null) : pt.IsInstanceOfType(value)) return m;
 				}
+				if (none != null) return none;
 			}
 			return null;
 		}

@@ -18,12 +18,12 @@ namespace UnityEngine
 
 		public string name
 		{
-			get { return GetName(); }
-			set { SetName(value); }
+			get { return ReadName(); }
+			set { WriteName(value); }
 		}
 
-		internal virtual string GetName() { return objName; }
-		internal virtual void SetName(string value) { objName = value ?? ""; }
+		internal virtual string ReadName() { return objName; }
+		internal virtual void WriteName(string value) { objName = value ?? ""; }
 
 		// Called on a fresh clone after its fields were copied (and remapped), before Awake.
 		internal virtual void OnCloned() { }
