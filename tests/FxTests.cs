@@ -101,6 +101,26 @@ public class FxTests
 	}
 
 	[Fact]
+	public void ShaderAlphaFadeKeepsColourAndDestroysItsMaterialWithTheObject()
+	{
+		var go = new GameObject("Glow");
+		var renderer = go.AddComponent<MeshRenderer>();
+		renderer.material.SetColor("_Color", new Color(0.2f, 0.4f, 0.6f, 1f));
+		var fade = go.AddComponent<CFxFadeShaderColorAlpha>();
+		fade.FadeOutTime = 0.5f;
+
+		Host.RunFrames(16);
+		Material faded = renderer.material;
+		Assert.Equal(0.5f, faded.GetColor("_Color").a, 3);
+		Assert.Equal(0.4f, faded.GetColor("_Color").g, 3);
+
+		Object.Destroy(go);
+		Host.Frame();
+		Assert.True(go == null);
+		Assert.True(faded == null);
+	}
+
+	[Fact]
 	public void StereoUpmixFillsCentreAndSurroundsPerLayout()
 	{
 		var upmix = new GameObject("Audio").AddComponent<CDspStereoUpmix>();
