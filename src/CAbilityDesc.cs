@@ -272,7 +272,7 @@ class CAbilityDesc
       {
         Sb += "\n";
         TempStr = CMenuSys.GetText("AbNoCombat");
-        if (CGame.Get().ako.bwh)
+        if (CGame.Get().ako.Fighting)
           TempStr = CGui.ColorTag(TempStr, false);
         Sb += TempStr;
       }
@@ -986,13 +986,13 @@ class CAbilityDesc
   static CMobGroup GetTargetMobGroup(CEntity Attacker, CAncestor Target)
   {
     if (Target.afr == CEntity.T.C)
-      return (Target as CMob).brf;
+      return (Target as CMob).MobGroup;
     CToon Toon = Attacker as CToon;
     if (Toon != null && Toon.cif != null)
-      return Toon.cif.brf;
+      return Toon.cif.MobGroup;
     CParty Party = CGame.Get().ako;
     foreach (CToon Member in Party.bvt) if (Member.cif != null)
-        return Member.cif.brf;
+        return Member.cif.MobGroup;
     return null;
   }
   /// <summary>
@@ -1026,7 +1026,7 @@ class CAbilityDesc
           {
             Member = InitialTarget;
             if (Member.afr == CEntity.T.C)
-              Member = (Member as CMob).brf.bun.A as CAncestor;//Any mob in the group
+              Member = (Member as CMob).MobGroup.bun.A as CAncestor;//Any mob in the group
             else if (Member.afr == CEntity.T.c)
               Member = CGame.Get().ako.bvt[0];//First toon in party
           }
@@ -1117,9 +1117,9 @@ class CAbilityDesc
         else if ((Attacker.afr == CEntity.T.C) ^ (Type == B.Q.C))
         {
           CParty Party = CGame.Get().ako;
-          if (Party.bwk > 1)
+          if (Party.NbAlive > 1)
           {
-            int RandTarget = CGame.GetRand(Party.bwk - 1);
+            int RandTarget = CGame.GetRand(Party.NbAlive - 1);
             foreach (CToon Toon in Party.bvt)
               if (Toon != InitialTarget && !Toon.IsDead())
                 if (RandTarget-- == 0)
@@ -1143,7 +1143,7 @@ class CAbilityDesc
         {
           CParty Party = CGame.Get().ako;
           CToon ToonTarget = InitialTarget as CToon;
-          if (Party.bwk > 1)
+          if (Party.NbAlive > 1)
           {
             for (int i = 0; i < Party.bvt.Length - 1; i++)
             {
@@ -1170,10 +1170,10 @@ class CAbilityDesc
         {
           if (InitialTarget.afr == CEntity.T.C)
           {
-            CMob MobTarget = (InitialTarget as CMob).brf.bun.A as CMob;
+            CMob MobTarget = (InitialTarget as CMob).MobGroup.bun.A as CMob;
             while (MobTarget != null)
             {
-              if (MobTarget.brd != Attacker)
+              if (MobTarget.Aggressor != Attacker)
                 return MobTarget;
               MobTarget = ((CChainElement)MobTarget).a as CMob;
             }
@@ -1384,14 +1384,14 @@ class CAbilityDesc
             Mob.SetTarget(Toon);
 
             int HighestIndex = -1;
-            for (int j = 0; j < Mob.brg.Length; j++)
+            for (int j = 0; j < Mob.Threats.Length; j++)
               if (j != Toon.cik)
-                if (HighestIndex < 0 || Mob.brg[j] > Mob.brg[HighestIndex])
+                if (HighestIndex < 0 || Mob.Threats[j] > Mob.Threats[HighestIndex])
                   HighestIndex = j;
             // The taunter's threat is raised to at least the highest other threat plus the larger
             // of attributes G/H, or that threat times (1 + param%). The larger of the two is used,
             // and it never goes lower.
-            Mob.brg[Toon.cik] = Mathf.Max(Mob.brg[Toon.cik], Mathf.Max(Mob.brg[HighestIndex] + Mathf.Max(Attacker.GetAttribute(B.i.G), Attacker.GetAttribute(B.i.H)), Mob.brg[HighestIndex] * (1 + m_Effects[i].m_Params[0].m_Value * 0.01f)));
+            Mob.Threats[Toon.cik] = Mathf.Max(Mob.Threats[Toon.cik], Mathf.Max(Mob.Threats[HighestIndex] + Mathf.Max(Attacker.GetAttribute(B.i.G), Attacker.GetAttribute(B.i.H)), Mob.Threats[HighestIndex] * (1 + m_Effects[i].m_Params[0].m_Value * 0.01f)));
           }
           break;
         case EffectType.ManaUse:
@@ -1476,7 +1476,7 @@ class CAbilityDesc
           {
             CMob Mob = Attacker as CMob;
             CToon NewTarget = Mob.GetAggroingToon(m_Effects[i].m_Params[0].m_Value, m_Effects[i].m_Params[0].m_Members[0]);
-            if (NewTarget != null && NewTarget != Mob.brd)
+            if (NewTarget != null && NewTarget != Mob.Aggressor)
               Mob.SetTarget(NewTarget);
           }
           break;
@@ -1562,8 +1562,8 @@ class CAbilityDesc
                     float chv = m_Effects[i].ApplyModifier(Val, Val, Mob.GetVariables());
                     // Reset mode sets the ready time to now before the shift is added.
                     if (m_Effects[i].m_Params[j].m_Members[0] == 1)//Reset mode
-                      Mob.brc[k] = CGame.Get().ale;
-                    Mob.brc[k] += chv - Val;
+                      Mob.CoolDowns[k] = CGame.Get().ale;
+                    Mob.CoolDowns[k] += chv - Val;
                     Applied = true;
                   }
                 }
@@ -1629,12 +1629,12 @@ class CAbilityDesc
                 // A relative aggro of 0 sets threat to just below zero, so it cannot be multiplied
                 // back up.
                 if (CMath.IsZero(v))
-                  mob.brg[Toon2.cik] = -0.01f;
+                  mob.Threats[Toon2.cik] = -0.01f;
                 else
-                  mob.brg[Toon2.cik] *= v;
+                  mob.Threats[Toon2.cik] *= v;
               }
               else
-                mob.brg[Toon2.cik] += v;
+                mob.Threats[Toon2.cik] += v;
           }
           break;
         case EffectType.Redirect:

@@ -36,7 +36,7 @@ public class CDontGoThroughStuff : MonoBehaviour
 
     internal void UpdateCurrentHeights()
     {
-        m_Map.UpdateCurrentHeights(m_Owner.m_Cell, m_Owner.m_Pos, out currentHeight, out deltaHeight);
+        m_Map.UpdateCurrentHeights(m_Owner.Cell, m_Owner.m_Pos, out currentHeight, out deltaHeight);
     }
 
     void Awake()
@@ -100,15 +100,15 @@ public class CDontGoThroughStuff : MonoBehaviour
             m_LastPosition = m_Rigidbody.position;
 
             // If client, there is no need to trigger traps ;)
-            if (m_Owner.m_Cell == null || CGame.Get().m_IsClient)
+            if (m_Owner.Cell == null || CGame.Get().m_IsClient)
                 return;
 
             // Check cells.
-            CLevel.CCell newCell = m_Map.GetNewCell(m_Owner.m_Cell, m_Owner.m_Pos, m_Rigidbody.position, currentHeight, deltaHeight);
+            CLevel.CCell newCell = m_Map.GetNewCell(m_Owner.Cell, m_Owner.m_Pos, m_Rigidbody.position, currentHeight, deltaHeight);
             // A null cell leaves the current cell and position as they are.
             if (newCell != null)
             {
-                if (newCell != m_Owner.m_Cell)
+                if (newCell != m_Owner.Cell)
                 {
                     m_Owner.SetCell(newCell, m_Owner.m_Pos);                    
                 }
@@ -151,11 +151,11 @@ public class CDontGoThroughStuff : MonoBehaviour
 
             // The timer and peak gain are static, shared by all items: within 0.2 s only a louder
             // impact plays, which stops many items piling up sounds.
-            if (CGame.Get().m_Time > (last + kSoundWait) || NewGain > maxDelta)
+            if (CGame.Get().ale > (last + kSoundWait) || NewGain > maxDelta)
             {
                 CSoundEngine.Play(m_Owner.m_Desc.m_ImpactSoundBank, "Collide", ContactPoint, null, "Item", NewGain);
 
-                last = CGame.Get().m_Time;
+                last = CGame.Get().ale;
                 maxDelta = NewGain;
             }
         }

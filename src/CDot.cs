@@ -47,13 +47,13 @@ class CDot : CChainElement
 
         // A saved index that is out of range or names another ability means the table changed, so
         // the ability is looked up by name.
-        if (Index >= CGame.m_GameDesc.m_Abilities.Length || Name != CGame.m_GameDesc.m_Abilities[Index].m_Name)
+        if (Index >= CGame.ajd.m_Abilities.Length || Name != CGame.ajd.m_Abilities[Index].m_Name)
         {
-            m_Ability = CGame.m_GameDesc.GetAbility(Name, "Loading Dot", false);
+            m_Ability = CGame.ajd.GetAbility(Name, "Loading Dot", false);
         }
         else
         {
-            m_Ability = CGame.m_GameDesc.m_Abilities[Index];
+            m_Ability = CGame.ajd.m_Abilities[Index];
         }
 
         m_Ceiling = Fp.ReadDouble();
@@ -73,8 +73,8 @@ class CDot : CChainElement
         m_Variables = CGame.LoadDic(Fp);
 
         // Hack, set light when the game is opened
-        if (m_Ability.IsEffect(CAbilityDesc.E.m_Darkness) && (m_Target.m_Kind == CEntity.T.P))
-            m_Game.m_DungeonManager.SetLight(true);
+        if (m_Ability.IsEffect(CAbilityDesc.E.m_Darkness) && (m_Target.afr == CEntity.T.P))
+            m_Game.ako.SetLight(true);
 
         // Fx position and rotation are only present when the flag is set.
         if (Fp.ReadBool())
@@ -107,7 +107,7 @@ class CDot : CChainElement
     // From Spell
     internal CDot(CEntity Owner, CAncestor Target, CAbilityDesc Ab, double CurrentTime, int NbStack, Dictionary<string, double> Variables = null, float CritChance = 0)
     {
-        if (Owner != null && Owner.m_Kind >= CEntity.T.P)
+        if (Owner != null && Owner.afr >= CEntity.T.P)
         {
             var Ancestor = Owner as CAncestor;
             Ab.GetDotDamage(Ancestor, m_NbStack);
@@ -142,8 +142,8 @@ class CDot : CChainElement
     /// </summary>
     internal void Save(CTooFile Fp)
     {
-        Fp.WriteInt(m_Owner != null ? m_Owner.m_Id : -1);
-        Fp.WriteInt(m_Target.m_Id);
+        Fp.WriteInt(m_Owner != null ? m_Owner.Num : -1);
+        Fp.WriteInt(m_Target.Num);
         Fp.WriteInt(m_Ability.m_Index);
         Fp.WriteString(m_Ability.m_Name);
         Fp.WriteDouble(m_Ceiling);
@@ -193,7 +193,7 @@ class CDot : CChainElement
         m_Haste = 1.0f;
         m_CritChance = CritChance;
 
-        if ((m_Owner != null) && (m_Owner.m_Kind >= CEntity.T.P))
+        if ((m_Owner != null) && (m_Owner.afr >= CEntity.T.P))
         {
             CAncestor Ancestor = m_Owner as CAncestor;
             m_Attribute = Ancestor.GetAttribute(CToo.COdds.m_MaxDamage);
@@ -209,7 +209,7 @@ class CDot : CChainElement
             m_Attribute = 1.5f; //normal
         }
 
-        if ((m_Owner != null) && (m_Owner.m_Kind >= CEntity.T.R))
+        if ((m_Owner != null) && (m_Owner.afr >= CEntity.T.R))
         {
             m_NbTick = (int)CAbilityDesc.GetInt(CAbilityDesc.P.m_DotTick);
             // Haste is scaled so the per-tick period becomes the fixed value Ab.m_Ceiling*m_Haste
@@ -223,8 +223,8 @@ class CDot : CChainElement
 
         m_Ceiling = CurrentTime + (Ab.m_Ceiling * m_Haste);
 
-        if (Ab.IsEffect(CAbilityDesc.E.m_Darkness) && (Target.m_Kind == CEntity.T.P))
-            m_Game.m_DungeonManager.SetLight(true);
+        if (Ab.IsEffect(CAbilityDesc.E.m_Darkness) && (Target.afr == CEntity.T.P))
+            m_Game.ako.SetLight(true);
 
         // Takes the fx spawned just before the dot and clears the shared slot.
         m_Fx = CAbilityDesc.k_LastFx;
@@ -264,7 +264,7 @@ class CDot : CChainElement
         float TimeMax = m_Ability.m_Ceiling * m_Haste;
 
         // Fraction of one tick period elapsed since the dot started.
-        return (float)(m_Game.m_Time - m_Time) / TimeMax;
+        return (float)(m_Game.ale - m_Time) / TimeMax;
     }
 
     internal bool Finished()
@@ -275,7 +275,7 @@ class CDot : CChainElement
     internal CDotList Remove()
     {
         CDotList List;
-        if (m_Target.m_Kind == CEntity.T.P)
+        if (m_Target.afr == CEntity.T.P)
         {
             CToon Toon = m_Target as CToon;
             List = Toon.m_Effects;
@@ -285,7 +285,7 @@ class CDot : CChainElement
         }
         else
         {
-            List = m_Game.m_Effects;
+            List = m_Game.amf;
             List.Remove(this);
         }
 
@@ -353,11 +353,11 @@ class CDot : CChainElement
         }
 
         // Ambient light comes back only when no toon still carries a darkness effect.
-        if (m_Ability.IsEffect(CAbilityDesc.E.m_Darkness) && (m_Target.m_Kind == CEntity.T.P))
+        if (m_Ability.IsEffect(CAbilityDesc.E.m_Darkness) && (m_Target.afr == CEntity.T.P))
         {
             bool Found = false;
 
-            foreach (CToon Toon in m_Game.m_DungeonManager.m_Toons)
+            foreach (CToon Toon in m_Game.ako.bvt)
             {
                 CDot Ab = Toon.m_Effects.m_First as CDot;
                 while( Ab != null)
@@ -374,7 +374,7 @@ class CDot : CChainElement
             }
 
             if (!Found)
-                m_Game.m_DungeonManager.SetAmbientLight();
+                m_Game.ako.SetAmbientLight();
         }
 
         // Fx handling

@@ -43,7 +43,7 @@ class CDotList : CChainList
         // Old values are taken before adding so the max change is measured against them.
         AddEnd(Dot);
 
-        if (Dot.m_Target.m_Kind == CEntity.T.P)
+        if (Dot.m_Target.afr == CEntity.T.P)
         {
             (Dot.m_Target as CToon).CalculateAllAttribute();
         }
@@ -65,13 +65,13 @@ class CDotList : CChainList
             {
                 Dot.Finish(false, false);
             }
-            else if (Dot.m_Ability.Is(CAbilityDesc.A.m_DotEffect) && (m_Game.m_Time - Dot.m_Time) >= Dot.m_Ability.m_Ceiling * Dot.m_Haste * Dot.m_NbTick)
+            else if (Dot.m_Ability.Is(CAbilityDesc.A.m_DotEffect) && (m_Game.ale - Dot.m_Time) >= Dot.m_Ability.m_Ceiling * Dot.m_Haste * Dot.m_NbTick)
             {
 
                 if (Dot.Finish())
                     Dot.m_Target.PlaySound(CAbilityDesc.N.m_DotActionEnd, Dot.m_Ability, Dot.m_Target);
             }
-            else if (Dot.m_Ceiling > m_Game.m_Time)
+            else if (Dot.m_Ceiling > m_Game.ale)
             {
                 // Do nothing
             }
@@ -103,8 +103,8 @@ class CDotList : CChainList
                     // The last tick adds no threat.
                     if (
                         (Dot.m_Tick < Dot.m_NbTick - 1)
-                        && (Dot.m_Owner != null) && (Dot.m_Owner.m_Kind == CEntity.T.P)
-                        && (Dot.m_Target.m_Kind == CEntity.T.M)
+                        && (Dot.m_Owner != null) && (Dot.m_Owner.afr == CEntity.T.P)
+                        && (Dot.m_Target.afr == CEntity.T.M)
                     )
                     {
                         CToon Toon = Dot.m_Owner as CToon;

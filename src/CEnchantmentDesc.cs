@@ -224,9 +224,9 @@ class CEnchantmentDesc : CDictionary
             // Count enchant descriptors first
             int RandNumber = i == 1 ? Mathf.FloorToInt(CGame.GetRand(PerfectCount > 0 ? PerfectCount : Count)) : 0;
             // Entries below index 5 are never chosen.
-            for (int ieb = 5; ieb < CGame.m_GameDesc.m_Enchantments.Length; ++ieb)
+            for (int ieb = 5; ieb < CGame.ajd.m_Enchantments.Length; ++ieb)
             {
-                CEnchantmentDesc Ench = CGame.m_GameDesc.m_Enchantments[ieb];
+                CEnchantmentDesc Ench = CGame.ajd.m_Enchantments[ieb];
 
                 if (Ench.m_Attributes == null || Ench.m_Attributes.Length < MinLevelSharp || Ench.m_Attributes.Length > MaxLevelSharp)
                     continue;

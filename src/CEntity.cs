@@ -13,16 +13,15 @@ internal class CEntity : CChainElement
 		Level = 0,
 
 		/// <summary>
-		/// Mob shares the value 6 with CEnv.p.Character but not with CEnv.p.Mob's neighbours; T
-		/// values are saved as a byte, so they must stay below 256 and never be renumbered.
+		/// Mob. T values are saved as a byte, so they must stay below 256 and never be renumbered.
 		/// </summary>
-		Mob = 1,
+		C = 4,
 
 		// Obstacle
 		Prop = 2,
 
 		// Interactible
-		Item = 3,
+		a = 1,
 
 		// Interactible Projectile
 		Grenade = 4,
@@ -37,35 +36,35 @@ internal class CEntity : CChainElement
 		Fragile = 2,
 	}
 
-	internal static CMap mMap;
-	internal static int mEntityNum;
+	internal static CMap afn;
+	internal static int afo;
 
 	// Members
 	internal int Num;
-	internal Transform m3dObj;
+	internal Transform afp;
 	internal CLevel.m Cell;
-	internal T mType;
-	internal b.W mAnimator;
-	internal b.v mExitMode;
-	internal Vector3 mPosInCell;
-	internal CGuiEntity mGuiEntity;
-	internal int DicNum;
+	internal T afr;
+	internal b.W afs;
+	internal b.v aft;
+	internal Vector3 afu;
+	internal CGuiEntity afv;
+	internal int B;
 	internal CLevel.J mGenerator;
 
 	private static bool mAssert = false;
 
 	internal CEntity()
 	{
-		mType = T.Level;
-		// Num is unique per process run; loading overwrites it with the saved value, so mEntityNum
+		afr = T.Level;
+		// Num is unique per process run; loading overwrites it with the saved value, so afo
 		// is not raised by loads.
-		Num = ++mEntityNum;
+		Num = ++afo;
 	}
 	
 	////////////////////////////////////
 	/// Save / Load
 	/// 
-	internal static CGame Game = null;
+	internal static CGame A = null;
 
 	/// <summary>
 	/// Field order here is the file format: Load must read exactly the same sequence, including the
@@ -76,14 +75,14 @@ internal class CEntity : CChainElement
 		Fp.WriteInt(Num);
 
 		// Save 3d Obj
-		Fp.WriteBool(m3dObj != null);
-		if (m3dObj != null)
+		Fp.WriteBool(afp != null);
+		if (afp != null)
 		{
-			Fp.Write(m3dObj.localPosition);
-			Fp.Write(m3dObj.localRotation);
-			Fp.Write(m3dObj.localScale);
+			Fp.Write(afp.localPosition);
+			Fp.Write(afp.localRotation);
+			Fp.Write(afp.localScale);
 
-			Rigidbody RB = m3dObj.GetComponent<Rigidbody>();
+			Rigidbody RB = afp.GetComponent<Rigidbody>();
 			// Kinematic bodies skip velocities, so Load only finds a Rigidbody block when the
 			// saved body was dynamic.
 			bool SaveRB = RB != null && !RB.isKinematic;
@@ -92,7 +91,7 @@ internal class CEntity : CChainElement
 			{
 				Fp.Write(RB.velocity);
 				Fp.Write(RB.angularVelocity);
-				CDontGoThroughStuff Dont = m3dObj.GetComponent<CDontGoThroughStuff>();
+				CDontGoThroughStuff Dont = afp.GetComponent<CDontGoThroughStuff>();
 				Fp.WriteBool(Dont != null);
 				if (Dont != null)
 				{
@@ -100,12 +99,12 @@ internal class CEntity : CChainElement
 				}
 			}
 		}
-		Fp.WriteByte((byte)mType);
-		Fp.WriteShort((short)DicNum);
+		Fp.WriteByte((byte)afr);
+		Fp.WriteShort((short)B);
 
-		Fp.WriteByte((byte)mAnimator);
-		Fp.WriteByte((byte)mExitMode);
-		Fp.Write(mPosInCell);
+		Fp.WriteByte((byte)afs);
+		Fp.WriteByte((byte)aft);
+		Fp.Write(afu);
 		// -1 marks "no generator"; Load passes it to FindGenerator unchanged.
 		Fp.WriteInt(mGenerator != null ? mGenerator.Num : -1);
 	}
@@ -117,32 +116,32 @@ internal class CEntity : CChainElement
 		Num = Fp.ReadInt();
 		// Thumbnail loads give the entity a fresh Num and keep it out of the item list, so saved
 		// Nums never collide with live ones.
-		if (Game.mThumbnail)
+		if (A.mThumbnail)
 		{
-			Num = ++mEntityNum;
+			Num = ++afo;
 		}
 		else
-			Game.mItemList.AddFirst(this);
+			A.mItemList.AddFirst(this);
 
 		// Obj 3d
 		if (Fp.ReadBool())
 		{
 			// We should already have a 3d Obj in mCell
-			CAssert.Check(m3dObj != null, "Loaded Item should have a 3D Object");
+			CAssert.Check(afp != null, "Loaded Item should have a 3D Object");
 
-			m3dObj.localPosition = Fp.ReadVector3();
-			m3dObj.localRotation = Fp.ReadQuaternion();
-			m3dObj.localScale = Fp.ReadVector3();
+			afp.localPosition = Fp.ReadVector3();
+			afp.localRotation = Fp.ReadQuaternion();
+			afp.localScale = Fp.ReadVector3();
 
 			// Has Rigidbody ?
 			if (Fp.ReadBool())
 			{
-				Rigidbody RB = m3dObj.GetComponent<Rigidbody>();
+				Rigidbody RB = afp.GetComponent<Rigidbody>();
 				CAssert.Check(RB != null, "Loaded Item should have a Rigidbody");
 				RB.velocity = Fp.ReadVector3();
 				RB.angularVelocity = Fp.ReadVector3();
 
-				CDontGoThroughStuff Dont = m3dObj.GetComponent<CDontGoThroughStuff>();
+				CDontGoThroughStuff Dont = afp.GetComponent<CDontGoThroughStuff>();
 				if (Fp.ReadBool())
 				{
 					CAssert.Check(Dont != null, "Loaded Item should have a CDontGoThroughStuff");
@@ -150,49 +149,49 @@ internal class CEntity : CChainElement
 				}
 				else
 				{
-					CAssert.Check(mType != T.Mob || Dont == null, "Loaded Item shouldn't have a CDontGoThroughStuff");
+					CAssert.Check(afr != T.C || Dont == null, "Loaded Item shouldn't have a CDontGoThroughStuff");
 				}
 			}
 		}
 		else
 		{
-			CAssert.Check(m3dObj == null, "Loaded Item shouldn't have a 3D Object");
+			CAssert.Check(afp == null, "Loaded Item shouldn't have a 3D Object");
 		}
 		
-		mType = (T)Fp.ReadByte();
-		DicNum = Fp.ReadShort();
+		afr = (T)Fp.ReadByte();
+		B = Fp.ReadShort();
 		// In thumbnail mode these four fields are still read and dropped so the stream stays
 		// aligned with Save.
-		if (Game.mThumbnail)
+		if (A.mThumbnail)
 		{
 			Fp.ReadByte(); Fp.ReadByte(); Fp.ReadVector3(); Fp.ReadInt();
 		}
 		else
 		{
-			mAnimator = (b.W)Fp.ReadByte();
-			mExitMode = (b.v)Fp.ReadByte();
-			mPosInCell = Fp.ReadVector3();
-			mGenerator = Game.FindGenerator(Fp.ReadInt());
+			afs = (b.W)Fp.ReadByte();
+			aft = (b.v)Fp.ReadByte();
+			afu = Fp.ReadVector3();
+			mGenerator = A.FindGenerator(Fp.ReadInt());
 		}
 
 		// Assert Entity position : should not be too far from its cell
-		if (Cell != null && mType == T.Mob && m3dObj != null)
+		if (Cell != null && afr == T.C && afp != null)
 		{
 			// 42.25 is 6.5 squared; only entities beyond that radius get the per-axis check below.
-			if (m3dObj.localPosition.sqrMagnitude > 42.25f) //    6.5f * 6.5f)
+			if (afp.localPosition.sqrMagnitude > 42.25f) //    6.5f * 6.5f)
 			{
-				if((Mathf.Abs(m3dObj.localPosition.x) > 2.1f)
-				 || (Mathf.Abs(m3dObj.localPosition.z) > 2.1f)
-				 || (Mathf.Abs(m3dObj.localPosition.y) > (Cell.CellHeight + (Cell.mWallKit != 65535 ? 0.2f : 0))))
+				if((Mathf.Abs(afp.localPosition.x) > 2.1f)
+				 || (Mathf.Abs(afp.localPosition.z) > 2.1f)
+				 || (Mathf.Abs(afp.localPosition.y) > (Cell.CellHeight + (Cell.mWallKit != 65535 ? 0.2f : 0))))
 				{
-					Debug.LogError(string.Format("Misplaced {0} -> {1}", ToString(), m3dObj.localPosition.ToString()));
+					Debug.LogError(string.Format("Misplaced {0} -> {1}", ToString(), afp.localPosition.ToString()));
 					// mAssert is false on the first miss so the assert fires once, then is set
 					// true to silence later ones.
 					CAssert.Check(mAssert, "Item is out of its Cell ! [This assert won't appear again ; check log for more details]");
 					mAssert = true;
 
 					// warp it in the center of the cell
-					m3dObj.localPosition = new Vector3(0, Cell.mHeight * 0.5f, 0);
+					afp.localPosition = new Vector3(0, Cell.mHeight * 0.5f, 0);
 				}
 			}
 		}
@@ -204,15 +203,15 @@ internal class CEntity : CChainElement
 	/// 
 	internal void Set3dObj(GameObject Obj, bool Selectable)
 	{
-		m3dObj = Obj.transform;
+		afp = Obj.transform;
 
-		if (Selectable && !Game.mHeadless)
+		if (Selectable && !A.mHeadless)
 		{
-			GameObject RootObj = m3dObj.gameObject;
+			GameObject RootObj = afp.gameObject;
 
 			// The Rigidbody's object becomes the primary selectable; without one the root object
 			// is used and an error is logged.
-			Rigidbody RB = m3dObj.GetComponentInChildren<Rigidbody>();
+			Rigidbody RB = afp.GetComponentInChildren<Rigidbody>();
 			if (RB != null)
 			{
 				RootObj = RB.gameObject;
@@ -222,11 +221,11 @@ internal class CEntity : CChainElement
 				Debug.LogError(string.Format("Entity {0} doesn't have a RigidBody!", Obj.name));
 			}
 
-			mGuiEntity = RootObj.AddComponent<CGuiSelectable>();
-			CAssert.Check(mGuiEntity != null, "Can't find CGuiSelectable Component");
-			if (mGuiEntity != null)
+			afv = RootObj.AddComponent<CGuiSelectable>();
+			CAssert.Check(afv != null, "Can't find CGuiSelectable Component");
+			if (afv != null)
 			{
-				mGuiEntity.mEntity = this;
+				afv.mEntity = this;
 			}
 
 			// Add additional CGuiSelectable component on every child colliders that doesn't have a Rigidbody
@@ -264,33 +263,33 @@ internal class CEntity : CChainElement
 	
 	internal virtual Vector3 GetPos(bool ExactHeight = false)
 	{
-		return m3dObj.position;
+		return afp.position;
 	}
 
 	internal virtual Vector3 GetPosInCell()
 	{
-		return mPosInCell;
+		return afu;
 	}
 
 	////////////////////////////////////
 	/// 
 	internal virtual void DestroyObj()
 	{
-		if (m3dObj != null)
+		if (afp != null)
 		{
 			// Detached first so the pending delete no longer sits under the cell hierarchy.
-			m3dObj.parent = null;
+			afp.parent = null;
 			// Force calling OnTriggerExit on destruction
-			if (mGuiEntity != null && mGuiEntity.mTrigger != null)
+			if (afv != null && afv.mTrigger != null)
 			{
-				mGuiEntity.mTrigger.SendMessage("OnTriggerExit", m3dObj.GetComponentInChildren<Collider>());
+				afv.mTrigger.SendMessage("OnTriggerExit", afp.GetComponentInChildren<Collider>());
 			}
-			CGame.Delete(m3dObj.gameObject, 0f);
-			m3dObj = null;
+			CGame.Delete(afp.gameObject, 0f);
+			afp = null;
 		}
 
 		// Clears the global selection if it still points at this entity's selectable.
-		if (CGuiSelectable.sSelected == mGuiEntity)
+		if (CGuiSelectable.sSelected == afv)
 		{
 			CGuiSelectable.sSelected = null;
 		}
@@ -298,13 +297,13 @@ internal class CEntity : CChainElement
 
 	internal virtual void SetCell(CLevel.m Cell, CLocation Loc = null)
 	{
-		// Requires m3dObj to be set; the object is reparented under the cell's display root.
-		m3dObj.parent = Cell.mGuiCell.mBaseObj.transform;
+		// Requires afp to be set; the object is reparented under the cell's display root.
+		afp.parent = Cell.mGuiCell.mBaseObj.transform;
 		this.Cell = Cell;
 
 		// if hidden, disable renderers
 		if (Cell.IsHidden())
-			CLevel.m.DisplayToggle(false, m3dObj, false);
+			CLevel.m.DisplayToggle(false, afp, false);
 	}
 
 	internal virtual void Dead()
@@ -316,21 +315,21 @@ internal class CEntity : CChainElement
 	///
 	internal virtual Dictionary<string, double> GetVariables()
 	{
-		return CDictionary.mDictionaries[DicNum];
+		return CDictionary.mDictionaries[B];
 	}
 
 	internal virtual void SetVar(string Str, float Value)
 	{
-		CDictionary.SetVar(Str, Value, DicNum);
+		CDictionary.SetVar(Str, Value, B);
 	}
 
 	internal virtual float Eval(CInterpreter.F Tree)
 	{
-		return CDictionary.Eval(Tree, DicNum);
+		return CDictionary.Eval(Tree, B);
 	}
 
 	internal virtual int EvalInt(CInterpreter.F Tree)
 	{
-		return CDictionary.EvalInt(Tree, DicNum);
+		return CDictionary.EvalInt(Tree, B);
 	}
 }

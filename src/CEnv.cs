@@ -13,22 +13,22 @@ internal class CEnv : CChainElement
 	///
 	public enum p
 	{
-		Floor = 0,
-		Ceiling = 1,
-		Wall = 2,
-		Corner = 3,
-		Prop = 4,
-		Field = 5,
-		Mob = 6,
-		Character = 6,
-		Item = 7,
-		Grenade = 8,
-		Projectile = 9,
-		Decal = 10,
-		Fragile = 11,
-		Quarter = 12,
-		Alt = 13,
-		FragileHeat = 14,
+		A = 0,
+		a = 1,
+		B = 2,
+		b = 3,
+		C = 4,
+		c = 5,
+		D = 6,
+		d = 6,
+		E = 7,
+		e = 8,
+		F = 9,
+		f = 10,
+		G = 11,
+		g = 12,
+		H = 13,
+		h = 14,
 	}
 	
 	internal const string mNoRandName = @"-NR";
@@ -41,7 +41,7 @@ internal class CEnv : CChainElement
 	internal UnityEngine.Object[] mAllCorners;
 	internal UnityEngine.Object[] mAllAltObjs;
 	internal bool[][] mAllCornersInWall;
-	internal int mNum;
+	internal int age;
 	internal string mName;
 	internal bool mUsed;
 	internal CSlope[][] mSlopes;
@@ -58,9 +58,9 @@ internal class CEnv : CChainElement
 	internal CEnv(string Name, int Num, CEnv DefaultEnv, CTooIni EnvIni)
 	{
 		mName = Name;
-		mNum = Num;
+		age = Num;
 		// Env numbers are stored in a byte, hence the 255 limit.
-		CAssert.Check(mNum < 256, "Too Much Environments (Max = 255)");
+		CAssert.Check(age < 256, "Too Much Environments (Max = 255)");
 		Name = "Env/" + Name + "/";
 		mAllObjs = new UnityEngine.Object[6][];
 		mSlopes = new CSlope[6][];
@@ -82,7 +82,7 @@ internal class CEnv : CChainElement
 		{
 			p EnvType = (p)i;
 			// Only floors and ceilings carry slope data parsed from their names.
-			bool HasSlopes = EnvType == p.Floor || EnvType == p.Ceiling;
+			bool HasSlopes = EnvType == p.A || EnvType == p.a;
 			mAllObjs[i] = LoadAll(Name + mEnvTypeNames[i], EnvType, DefaultEnv);
 			if (HasSlopes && mAllObjs[i].Length > 0)
 			{
@@ -95,11 +95,11 @@ internal class CEnv : CChainElement
 				if (HasSlopes)
 				{
 					mSlopes[i][SlopeNum].Set(Obj.name);
-					if (EnvType == p.Ceiling)
+					if (EnvType == p.a)
 					{
 						// Ceilings are loaded after floors (index 1 after 0), so the floor slope
 						// table is ready to link against.
-						mSlopes[i][SlopeNum].FindMatchingSlope(mSlopes[(int)p.Floor], SlopeNum);
+						mSlopes[i][SlopeNum].FindMatchingSlope(mSlopes[(int)p.A], SlopeNum);
 					}
 					SlopeNum++;
 				}
@@ -121,8 +121,8 @@ internal class CEnv : CChainElement
 				UnityEngine.Object DefObj = mAllObjs[i][DefaultNum];
 				bool DefInEnv = mAssetsInEnv[i] != null ? mAssetsInEnv[i][DefaultNum] : true;
 				string DefCleanName = mAllEnvCleanNames[i] != null ? mAllEnvCleanNames[i][DefaultNum] : null;
-				int DefRetarget = EnvType == p.Corner ? mRetargetWhenDestroyed[DefaultNum] : 0;
-				bool DefRandomAllowed = EnvType == p.Floor ? mRandomAllowed[DefaultNum] : false;
+				int DefRetarget = EnvType == p.b ? mRetargetWhenDestroyed[DefaultNum] : 0;
+				bool DefRandomAllowed = EnvType == p.A ? mRandomAllowed[DefaultNum] : false;
 				// Shifts entries 0..DefaultNum-1 up by one so every parallel array keeps the same
 				// index as mAllObjs.
 				for (int k = DefaultNum; k > 0; k--)
@@ -132,9 +132,9 @@ internal class CEnv : CChainElement
 						mAssetsInEnv[i][k] = mAssetsInEnv[i][k - 1];
 					if (mAllEnvCleanNames[i] != null)
 						mAllEnvCleanNames[i][k] = mAllEnvCleanNames[i][k - 1];
-					if (EnvType == p.Floor)
+					if (EnvType == p.A)
 						mRandomAllowed[k] = mRandomAllowed[k - 1];
-					else if (EnvType == p.Corner)
+					else if (EnvType == p.b)
 						mRetargetWhenDestroyed[k] = mRetargetWhenDestroyed[k - 1];
 				}
 				mAllObjs[i][0] = DefObj;
@@ -142,9 +142,9 @@ internal class CEnv : CChainElement
 					mAssetsInEnv[i][0] = DefInEnv;
 				if (mAllEnvCleanNames[i] != null)
 					mAllEnvCleanNames[i][0] = DefCleanName;
-				if (EnvType == p.Floor)
+				if (EnvType == p.A)
 					mRandomAllowed[0] = DefRandomAllowed;
-				else if (EnvType == p.Corner)
+				else if (EnvType == p.b)
 					mRetargetWhenDestroyed[0] = DefRetarget;
 			}
 
@@ -163,7 +163,7 @@ internal class CEnv : CChainElement
 				mKitTypes[i][k] = CLevel.GetKitType(EnvType, mAllObjs[i][k].name);
 			}
 
-			if (EnvType == p.Prop)
+			if (EnvType == p.C)
 			{
 				mPropIsLight = new bool[mAllObjs[i].Length];
 				for (int k = 0; k < mAllObjs[i].Length; k++)
@@ -175,9 +175,9 @@ internal class CEnv : CChainElement
 
 		// Corner quarters and prop alternates are loaded after the main loop because LoadAll for
 		// Quarter reads the Corner tables built above.
-		mAllCorners = LoadAll(Name + mEnvTypeNames[(int)p.Corner] + "Quarter", p.Quarter, DefaultEnv);
-		mCornerWidths = new float[mAllObjs[(int)p.Corner].Length];
-		mAllAltObjs = LoadAll(Name + mEnvTypeNames[(int)p.Prop] + "Alt", p.Alt, DefaultEnv);
+		mAllCorners = LoadAll(Name + mEnvTypeNames[(int)p.b] + "Quarter", p.g, DefaultEnv);
+		mCornerWidths = new float[mAllObjs[(int)p.b].Length];
+		mAllAltObjs = LoadAll(Name + mEnvTypeNames[(int)p.C] + "Alt", p.H, DefaultEnv);
 	}
 
 	internal static string[] mWallDirections = { "Cl", "Cg", "Wl", "Cr", "Pp", "Fd" };
@@ -201,9 +201,9 @@ internal class CEnv : CChainElement
 	{
 		switch (Type)
 		{
-			case p.Quarter:
+			case p.g:
 				return mAllCorners;
-			case p.Alt:
+			case p.H:
 				return mAllAltObjs;
 			default:
 				return mAllObjs[(int)Type];
@@ -224,7 +224,7 @@ internal class CEnv : CChainElement
 		UnityEngine.Object[] Objects = Resources.LoadAll(Folder, typeof(GameObject));
 
 		// Alternates are taken as loaded, with no name cleaning or merging from the default Env.
-		if (Type == p.Alt)
+		if (Type == p.H)
 		{
 			return Objects;
 		}
@@ -234,7 +234,7 @@ internal class CEnv : CChainElement
 		bool[] RandomAllowed = null;
 		int[] RetargetNums = null;
 
-		if (Type == p.Floor)
+		if (Type == p.A)
 		{
 			RandomAllowed = new bool[Objects.Length];
 			CleanNames = new string[Objects.Length];
@@ -252,7 +252,7 @@ internal class CEnv : CChainElement
 				}
 			}
 		}
-		else if (Type == p.Corner)
+		else if (Type == p.b)
 		{
 			RetargetNums = new int[Objects.Length];
 			CleanNames = new string[Objects.Length];
@@ -302,14 +302,14 @@ internal class CEnv : CChainElement
 				string Name = ((int)Type < 6) ? DefaultEnv.GetCleanName(Type, j) : DefObjects[j].name;
 
 				// Don't add a Corner Quarter whose Corner belongs to this Env
-				if (Type == p.Quarter)
+				if (Type == p.g)
 				{
 					int Sep = Name.LastIndexOf('_');
 					if (Sep > 0)
 					{
 						string StrEnd = Name.Substring(0, Sep);
-						bool[] CornersInEnv = mAssetsInEnv[(int)p.Corner];
-						UnityEngine.Object[] Corners = mAllObjs[(int)p.Corner];
+						bool[] CornersInEnv = mAssetsInEnv[(int)p.b];
+						UnityEngine.Object[] Corners = mAllObjs[(int)p.b];
 						int c;
 						for (c = 0; c < Corners.Length; c++)
 						{
@@ -322,7 +322,7 @@ internal class CEnv : CChainElement
 				}
 
 				int k;
-				if (Type == p.Floor || Type == p.Corner)
+				if (Type == p.A || Type == p.b)
 				{
 					for (k = 0; k < Objects.Length; k++)
 					{
@@ -351,7 +351,7 @@ internal class CEnv : CChainElement
 				UnityEngine.Object[] NewObjects = new UnityEngine.Object[Objects.Length + mAssetsOutOfEnv.Count];
 				mAssetsInEnv[EnvType] = new bool[NewObjects.Length];
 
-				bool KeepCleanNames = (Type == p.Floor || Type == p.Corner);
+				bool KeepCleanNames = (Type == p.A || Type == p.b);
 				if (KeepCleanNames)
 					mAllEnvCleanNames[EnvType] = new string[NewObjects.Length];
 				
@@ -457,9 +457,9 @@ internal class CEnv : CChainElement
 	{
 		UnityEngine.Object Obj;
 
-		Obj = mAllObjs[(int)p.Prop][Asset];
+		Obj = mAllObjs[(int)p.C][Asset];
 
-		UnityEngine.Object Alt = GetObj(p.Wall, WallKit.mWall);
+		UnityEngine.Object Alt = GetObj(p.B, WallKit.mWall);
 		string AltName = Alt.name;
 		int BonusType = AltName.IndexOf('#');
 		if (mAllAltObjs.Length != 0)

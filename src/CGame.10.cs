@@ -40,7 +40,7 @@ partial class CGame : MonoBehaviour
         {
             this.amy = (this.amx = this.ako.asq.aza);
         }
-        CLevel level = this.akp.bex[this.amx];
+        CLevel level = this.akp.m_Levels[this.amx];
         // Only the height is fixed here; the width follows at 4:3 (883.2 * 1.333 ≈ 1177.3), and
         // x/y are then shifted by half of each so the rect is centred on the origin of the
         // relative GUI matrix.
@@ -71,7 +71,7 @@ partial class CGame : MonoBehaviour
         CGui.SetFontSize(33.75f, global::b.p.b);
         if (level.azn)
         {
-            CGui.Text(CMenuSys.GetText(this.akp.bfb + (level.aza + 1).ToString("00")), zone.x + 70f, titleY, CGui.S.a, CGui.S.A);
+            CGui.Text(CMenuSys.GetText(this.akp.m_LangName + (level.aza + 1).ToString("00")), zone.x + 70f, titleY, CGui.S.a, CGui.S.A);
         }
         // The colour swatches sit halfway between the right end of the title and the zone's right
         // edge; this only sets the centre, and the swatch loop later shifts left by half the total
@@ -128,7 +128,7 @@ partial class CGame : MonoBehaviour
             keyRect.x = zone.x - keyRect.width - 5f;
             keyRect.y += keyRect.height * 0.5f;
             bool newColumn = true;
-            CItem item = this.ako.bwn.A as CItem;
+            CItem item = this.ako.KeyRing.A as CItem;
             // Walks the linked chain of items and shows those whose location level equals the
             // shown level; the loop ends at a null next link.
             while (item != null)
@@ -442,21 +442,21 @@ partial class CGame : MonoBehaviour
                     float angle = (float)this.ako.aso.bek * 90f;
                     if (this.ako.asv == global::c.j.c)
                     {
-                        angle += 90f - ((CGroup)this.ako).C * 90f;
+                        angle += 90f - ((CGroup)this.ako).Progress * 90f;
                     }
                     else if (this.ako.asv == global::c.j.D)
                     {
-                        angle -= 90f - ((CGroup)this.ako).C * 90f;
+                        angle -= 90f - ((CGroup)this.ako).Progress * 90f;
                     }
-                    if (this.ako.IsMoving() && !this.ako.bwg)
+                    if (this.ako.IsMoving() && !this.ako.MoveBlocked)
                     {
                         global::b.v moveWall = CLevel.Turn(this.ako.aso.bek, (int)this.ako.asv - 1);
                         Vector3 moveDir = CLevel.GetDir(moveWall);
                         // While moving, the marker is pulled back toward the start cell by (1 - C)
                         // of a cell, so it slides instead of jumping; y uses + because map rows
                         // grow upward.
-                        playerRect.x -= cellSize * moveDir.x * (1f - ((CGroup)this.ako).C);
-                        playerRect.y += cellSize * moveDir.z * (1f - ((CGroup)this.ako).C);
+                        playerRect.x -= cellSize * moveDir.x * (1f - ((CGroup)this.ako).Progress);
+                        playerRect.y += cellSize * moveDir.z * (1f - ((CGroup)this.ako).Progress);
                     }
                     Vector2 pivot = playerRect.center;
                     GUIUtility.RotateAroundPivot(angle, matrix.MultiplyPoint3x4(pivot));
@@ -912,22 +912,22 @@ partial class CGame : MonoBehaviour
         // The header string and the order of chunks below form the file format; changing either
         // breaks reading of saves.
         file.WriteString("DungeonBreaker1-c");
-        WriteChunk(file, CGame.H.K);
-        WriteChunk(file, CGame.H.B);
-        WriteChunk(file, CGame.H.i);
-        WriteChunk(file, CGame.H.a);
-        WriteChunk(file, CGame.H.b);
-        WriteChunk(file, CGame.H.d);
-        WriteChunk(file, CGame.H.E);
-        WriteChunk(file, CGame.H.f);
-        WriteChunk(file, CGame.H.e);
-        WriteChunk(file, CGame.H.F);
-        WriteChunk(file, CGame.H.G);
-        WriteChunk(file, CGame.H.k);
-        WriteChunk(file, CGame.H.g);
-        WriteChunk(file, CGame.H.H);
-        WriteChunk(file, CGame.H.h);
-        WriteChunk(file, CGame.H.I);
+        WriteChunk(file, CGame.EChunk.MobNames);
+        WriteChunk(file, CGame.EChunk.ItemNames);
+        WriteChunk(file, CGame.EChunk.EnchantNames);
+        WriteChunk(file, CGame.EChunk.Game);
+        WriteChunk(file, CGame.EChunk.Map);
+        WriteChunk(file, CGame.EChunk.Party);
+        WriteChunk(file, CGame.EChunk.Music);
+        WriteChunk(file, CGame.EChunk.CombatEvents);
+        WriteChunk(file, CGame.EChunk.Dying);
+        WriteChunk(file, CGame.EChunk.DelayedSwitches);
+        WriteChunk(file, CGame.EChunk.MovingLifts);
+        WriteChunk(file, CGame.EChunk.Generators);
+        WriteChunk(file, CGame.EChunk.Dots);
+        WriteChunk(file, CGame.EChunk.Projectiles);
+        WriteChunk(file, CGame.EChunk.History);
+        WriteChunk(file, CGame.EChunk.GeneralParameters);
         file.Close();
         // Only the bare name is stored as the last save; autosaves skip the notification.
         path = CTooFile.PutExt(CTooFile.GetName(path), string.Empty);

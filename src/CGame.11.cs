@@ -120,11 +120,11 @@ internal partial class CGame : MonoBehaviour
 	// *******************************************
 	internal struct ItemStack
 	{
-		internal CItem Item;
-		internal int Count;
+		internal CItem A;
+		internal int aqg;
 	};
 
-	IEnumerator _LoadForChunk(CTooFile file, string fileName)
+	IEnumerator SequentialLoad(CTooFile file, string fileName)
 	{
 		long size = file.GetSize();
 		long position = file.GetPosition();
@@ -150,7 +150,7 @@ internal partial class CGame : MonoBehaviour
 
 			try
 			{
-				LoadChunkWithPos(file, out position, ChunkId.CHUNK_LOAD_BEGIN, null, null, ChunkId.CHUNK_LOAD_BEGIN, 0);
+				LoadChunkWithPos(file, out position, EChunk.None, null, null, EChunk.None, 0);
 			}
 			catch (Exception)
 			{
@@ -201,7 +201,7 @@ internal partial class CGame : MonoBehaviour
 
 		// Runs after the file is closed and the notification is shown, so a save with zero health
 		// ends the game at once.
-		if (ako.bwk == 0)
+		if (ako.NbAlive == 0)
 		{
 			GameOver();
 		}

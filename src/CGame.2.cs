@@ -21,7 +21,7 @@ internal partial class CGame: MonoBehaviour {
 	}
 //---------------------------------------------------------------------------------------------
 	internal void UpdateIni(bool Save = false) {
-		if(ajn != null && akr) {
+		if(ajn != null && m_Initial) {
 			if(ann != null) ajn.SetValue("Video", "Bloom", ann.enabled);
 			if(anp != null) ajn.SetValue("Video", "Ssao", anp.enabled);
 			if(ano != null) ajn.SetValue("Video", "Fsaa", ano.enabled);
@@ -39,7 +39,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Game", "ShowFps", ajg);
 			ajn.SetValue("Game", "Analytics", aji);
 			ajn.SetValue("Game", "AutoMapping", ajk);
-			ajn.SetValue("Menu", "Lang", ajr);
+			ajn.SetValue("Menu", "Lang", m_Language);
 			ajn.SetValue("Gui", "UpperScale", (double)aoi);
 			ajn.SetValue("Gui", "CenterScale", (double)aoj);
 			ajn.SetValue("Gui", "BottomScale", (double)aoh);
@@ -47,7 +47,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Dungeon", "Name", CGameState.B);
 			ajn.SetValue("Dungeon", "StartLevel", CGameState.arv);
 
-			ajn.SetValue("Controls", "BufferMode", (int)ako.bvy);
+			ajn.SetValue("Controls", "BufferMode", (int)ako.CommandBufferingMode);
 			ajn.SetValue("Controls", "Bobbing", ajy);
 			ajn.SetValue("Controls", "AutoCenterMouse", (int)ajs);
 
@@ -80,8 +80,8 @@ internal partial class CGame: MonoBehaviour {
 //---------------------------------------------------------------------------------------------
 	internal void UpdateDifficulty() {
 		if(anb.aqi) {
-			anb.a = GetScale(anb.A, anx);
-			anb.B = GetScale(anb.A, any);
+			anb.a = GetScale(anb.A, m_TimeInterval);
+			anb.B = GetScale(anb.A, m_TimeIntervalSquared);
 		}
 
 		for(int I = 0;I < CDictionary.A.Length;I++) {
@@ -127,7 +127,7 @@ internal partial class CGame: MonoBehaviour {
 		if(akw || Force) {
 			bool TT = ako.AddToInventory(Item);
 			if(TT) {
-				ako.bwp += Item.axi.ayi;
+				ako.InventoryWeight += Item.axi.ayi;
 				return true;
 			}
 		}
@@ -171,11 +171,11 @@ internal partial class CGame: MonoBehaviour {
 		anz["xHP"] = Mathf.RoundToInt(anb.a * 100f);
 		anz["xDmg"] = Mathf.RoundToInt(anb.B * 100f);
 		anz["Time"] = (int)(ali/60d);
-		anz["AvrLvl"] = ako.bwj;
+		anz["AvrLvl"] = ako.AverageLevel;
 
 		// Only this dungeon appends the detail to the event name.
-		if(akp.bez == "Guardians") Event += "." + Detail;
-		Analytics.CustomEvent(akp.bez + "." + Event, anz);
+		if(akp.m_Name == "Guardians") Event += "." + Detail;
+		Analytics.CustomEvent(akp.m_Name + "." + Event, anz);
 	}
 //=============================================================================================
 	internal CDot FindAbilityCarrier(CAbilityDesc Ab, CEntity Owner) {
@@ -214,13 +214,13 @@ internal partial class CGame: MonoBehaviour {
 
 			if(aqb == 0) {
 				if(!CGameState.arz) ako.ActivateMyCell();
-				foreach(CGame.c I in ama) {
-					Animation[] A = I.A.afp.GetComponentsInChildren<Animation>();
+				foreach(CDying I in ama) {
+					Animation[] A = I.Mob.afp.GetComponentsInChildren<Animation>();
 					for(int N = 0;N < A.Length;N++) A[N].cullingType = AnimationCullingType.AlwaysAnimate;
 				}
 				if(aks) amu.SetCurrentLevel(amu.C, true);
 				else {
-					if(!L) {
+					if(!m_ResumeSaveGame) {
 						if(CGameState.arz) {
 							SetActivePause(z.A, false, true);
 							GiveExtraGear();
@@ -259,7 +259,7 @@ internal partial class CGame: MonoBehaviour {
 		UpdateVisibility();
 
 		if(CInput.GetKeyDown(t.e)) {
-			if(akf.bov != 0 && akf.bov != global::c.c.J && alm != z.B) {
+			if(akf.MenuContext != 0 && akf.MenuContext != global::c.c.J && alm != z.B) {
 				if(akf.Active()) {
 					akf.MenuExit();
 					if(akt) CGui.LockCursor(true);
@@ -294,12 +294,12 @@ internal partial class CGame: MonoBehaviour {
 				if(CGui.ShiftDown()) {
 					// Shift steps backward. From the head of the chain it wraps to the last mob.
 					if(((CChainElement)M).A == null) {
-						M = M.brf.bun.A as CMob;
+						M = M.MobGroup.bun.A as CMob;
 						for(;((CChainElement)M).a != null;M = ((CChainElement)M).a as CMob);
 					}
 					else M = ((CChainElement)M).A as CMob;
 				}
-				else M = (((CChainElement)M).a != null? ((CChainElement)M).a: M.brf.bun.A) as CMob;
+				else M = (((CChainElement)M).a != null? ((CChainElement)M).a: M.MobGroup.bun.A) as CMob;
 
 				(M.afv as CGuiSelectable).SetSelection();
 			}
@@ -398,7 +398,7 @@ internal partial class CGame: MonoBehaviour {
 			if(!ActivePaused()) ProcessCommand();
 		}
 
-		if(Input.anyKeyDown && ako.bwi && app == null) {
+		if(Input.anyKeyDown && ako.PlayerControlled && app == null) {
 			for(int I = 0;I < 4;I++) {
 				if(CInput.GetKeyDown(t.c + I)) {
 					// Pressing the key of the panel already shown closes it.
@@ -420,16 +420,16 @@ internal partial class CGame: MonoBehaviour {
 				string FN = ajn.GetString("Game", "LastSave");
 				if(FN != null) {
 					if(!akf.IsLocked(FN)) {
-						if(ako.bwk == 0) CGameState.asb = true;
-						CGameState.C = FN;
+						if(ako.NbAlive == 0) CGameState.asb = true;
+						CGameState.m_SaveName = FN;
 						Application.LoadLevel("Game");
 					}
 					else akf.EnterMenu(global::c.c.k);
 				}
 			}
 //#####################################################
-			if(CInput.GetKeyDown(t.b)) SetGuiTargeter(ako.bwq);
-			if(CInput.GetKeyDown(t.C)) SetGuiTargeter(ako.bwr);
+			if(CInput.GetKeyDown(t.b)) SetGuiTargeter(ako.QuickConsumableA);
+			if(CInput.GetKeyDown(t.C)) SetGuiTargeter(ako.QuickConsumableB);
 		}
 	}
 //=============================================================================================
@@ -452,7 +452,7 @@ internal partial class CGame: MonoBehaviour {
 			P.y += aod;
 		}
 
-		transform.position = P + ako.asu*ako.bvv;
+		transform.position = P + ako.asu*ako.HeadMotion;
 
 		if(akq.Looking()) {
 			Quaternion R = akq.GetLook(ali);
@@ -483,7 +483,7 @@ internal partial class CGame: MonoBehaviour {
 		float X = -1f;
 
 		if(all <= 0d) {
-			if(Mathf.Abs(als.x) > 45f && ako.bwy != null && ako.C == 0f) {
+			if(Mathf.Abs(als.x) > 45f && ako.FacingCell != null && ako.FallSpeed == 0f) {
 				float VH = ako.ast.y + 1.7f;
 				bool TF = false;
 				if(als.x > 0f) {
@@ -492,7 +492,7 @@ internal partial class CGame: MonoBehaviour {
 					float GH1A = akp.GetGlobalHeight(ako.bww, VH, v.C, true);
 					bool F = false;
 					if(GH1A >= VH) {
-						if(ako.asr.bdn[(int)ako.aso.bek].IsFlag(CLevel.e.F.E) || ako.bwy.bdn[(int)ako.bww.bek].IsFlag(CLevel.e.F.E)) TF = F = true;
+						if(ako.asr.bdn[(int)ako.aso.bek].IsFlag(CLevel.e.F.E) || ako.FacingCell.bdn[(int)ako.bww.bek].IsFlag(CLevel.e.F.E)) TF = F = true;
 						else if(VH > GH0 + NearOffset && VH > GH1 + NearOffset) {
 							float GH0A = akp.GetGlobalHeight(ako.bww, VH, ako.aso.bek, false);
 							float VHC = Mathf.Lerp(VH, (float)GH0A, 0.333f);
@@ -528,7 +528,7 @@ internal partial class CGame: MonoBehaviour {
 					}
 				}
 				if(X > 0f) {
-					if(!TF && (ako.asr.bdn[(int)ako.aso.bek].Blocking() && (!ako.asr.bdn[(int)ako.aso.bek].IsDoor(true) || ako.asr.bdn[(int)ako.aso.bek].bay.bbb != global::b.X.B) || (ako.bwy.bdn[(int)ako.bww.bek].Blocking() && (!ako.bwy.bdn[(int)ako.bww.bek].IsDoor(true) || ako.bwy.bdn[(int)ako.bww.bek].bay.bbb != global::b.X.B) || (ako.asr.bdo[(int)ako.aso.bek*2].IsBlocking() || ako.bwy.bdo[(int)ako.bww.bek*2].IsBlocking())))) {
+					if(!TF && (ako.asr.bdn[(int)ako.aso.bek].Blocking() && (!ako.asr.bdn[(int)ako.aso.bek].IsDoor(true) || ako.asr.bdn[(int)ako.aso.bek].bay.bbb != global::b.X.B) || (ako.FacingCell.bdn[(int)ako.bww.bek].Blocking() && (!ako.FacingCell.bdn[(int)ako.bww.bek].IsDoor(true) || ako.FacingCell.bdn[(int)ako.bww.bek].bay.bbb != global::b.X.B) || (ako.asr.bdo[(int)ako.aso.bek*2].IsBlocking() || ako.FacingCell.bdo[(int)ako.bww.bek*2].IsBlocking())))) {
 						// A blocked side of the cell keeps the peek to 35%.
 						X *= 0.35f;
 					}
@@ -577,7 +577,7 @@ internal partial class CGame: MonoBehaviour {
 				// anr.vx is zeroed while paused and restored from ans, the MotionBlur setting
 				// saved to the ini.
 				anr.vx = 0f;
-				ako.b = ale;
+				ako.LastUpdateTime = ale;
 			}
 			else {
 				CSoundEngine.Stop("Action", "Freeze");
@@ -587,34 +587,34 @@ internal partial class CGame: MonoBehaviour {
 	}
 //=============================================================================================
 	private void FixedUpdate() {
-		if(akf.Active() && akf.bov == global::c.c.B || akq.WaitingForDialog() || akp.bex == null || aqb >= 1) return;
+		if(akf.Active() && akf.MenuContext == global::c.c.B || akq.WaitingForDialog() || akp.m_Levels == null || aqb >= 1) return;
 		EnterLoop(D.A);
 
 		// The game-over menu opens 3.5 seconds of game time after the fall starts.
 		if(all > 0d && ale > all + 3.5 && !akf.Active()) akf.EnterMenu(global::c.c.J);
 
-		for(CGame.c I = ama.A as CGame.c;I != null;I = I.a as CGame.c) {
-			CMob M = I.A;
+		for(CDying I = ama.A as CDying;I != null;I = I.a as CDying) {
+			CMob M = I.Mob;
 			float pt = 1f, et = 1f;
-			if(M.brk.IsPlaying()) {
+			if(M.AnimCtrl.IsPlaying()) {
 				M.GetAnimState(out pt, out et);
-				if(M.get_m_DeathFxCreation() != V.B && et >= 0f) {
+				if(M.m_DeathFxCreation != V.B && et >= 0f) {
 					float Total = et;
 					if(pt < Total) {
 						// The fade covers the last 2.5 s of the animation, or all of it if
 						// shorter. For et 4, the fade starts at 1.5, and pt 2.75 gives 0.5.
 						float Prelude = Mathf.Min(2.5f, Total);
 						float StartFade = Total - Prelude;
-						if(pt >= StartFade) M.SetDyingCoeff((pt - StartFade)/Prelude, I.aqh);
+						if(pt >= StartFade) M.SetDyingCoeff((pt - StartFade)/Prelude, I.Materials);
 					}
 				}
 			}
-			if(M.get_m_DeathFxCreation() == V.A) {
-				if(M.get_m_DelayToDeath() > 0f) {
+			if(M.m_DeathFxCreation == V.A) {
+				if(M.m_DelayToDeath > 0f) {
 					// Counts down by one fixed step.
-					M.set_m_DelayToDeath(M.get_m_DelayToDeath() - 1f/60f);
-					if(M.get_m_DelayToDeath() <= 0f) {
-						M.set_m_DelayToDeath(0f);
+					M.m_DelayToDeath = M.m_DelayToDeath - 1f/60f;
+					if(M.m_DelayToDeath <= 0f) {
+						M.m_DelayToDeath = 0f;
 						M.Dying(false);
 						M.Dead();
 					}
@@ -622,8 +622,8 @@ internal partial class CGame: MonoBehaviour {
 				else if(pt >= et - 1.25f && et >= 0f) M.Dead();
 			}
 			else {
-				if(M.get_m_DeathFxCreation() != V.B && !M.brk.IsPlaying()) {
-					M.set_m_DeathFxCreation(V.B);
+				if(M.m_DeathFxCreation != V.B && !M.AnimCtrl.IsPlaying()) {
+					M.m_DeathFxCreation = V.B;
 					M.HideMesh();
 				}
 
@@ -656,33 +656,33 @@ internal partial class CGame: MonoBehaviour {
 		}
 		else M = false;
 
-		for(CGame.e E = amb.A as CGame.e, Next;E != null;E = Next) {
+		for(CDelayedSwitch E = m_SwitchList.A as CDelayedSwitch, Next;E != null;E = Next) {
 			// The list must be kept in ascending order of aqo, because the walk stops at the first
 			// entry not yet due.
-			if(E.aqo > ale) break;
+			if(E.Delay > ale) break;
 			// Next is read before the entry is handled, so the walk continues even if handling
 			// relinks it.
-			Next = ((CChainElement)E).a as CGame.e;
+			Next = ((CChainElement)E).a as CDelayedSwitch;
 
-			akp.Clicked(E.aql, E.aql.bek, E.A, E.aqp, E.a, null, E.B, false, E.aqn);
+			akp.Clicked(E.TargetLocation, E.TargetLocation.bek, E.Source, E.FlagA, E.FlagB, null, E.FlagC, false, E.Action);
 			AddDelayedSwitch(E, true);
 	    }
 
-		for(CGame.F G = amc.A as CGame.F, Next;G != null;G = Next) {
+		for(CAGenerator G = m_GeneratorList.A as CAGenerator, Next;G != null;G = Next) {
 			// Generators are ordered by bbn in the same way. A generator that reports done is
 			// dropped.
-			if(G.A.bbn > ale) break;
-			Next = G.a as CGame.F;
-			if(G.A.Generate(ale)) AddGenerator(G, true);
-			else amc.Remove(G);
+			if(G.m_GeneratorData.bbn > ale) break;
+			Next = G.a as CAGenerator;
+			if(G.m_GeneratorData.Generate(ale)) AddGenerator(G, true);
+			else m_GeneratorList.Remove(G);
 		}
 //#####################################################
-		for(CGame.f L = ame.A as CGame.f, Next;L != null;L = Next) {
+		for(CMovingLift L = m_MovingLiftList.A as CMovingLift, Next;L != null;L = Next) {
 			// Next is read first because Remove unlinks the element.
-			Next = L.a as CGame.f;
-			if(!L.A.Move()) {
-				ame.Remove(L);
-				CSoundEngine.Play("Lift", "Stop", Vector3.zero, CBoundObj.Get(L.A.bbe));
+			Next = L.a as CMovingLift;
+			if(!L.Lift.Move()) {
+				m_MovingLiftList.Remove(L);
+				CSoundEngine.Play("Lift", "Stop", Vector3.zero, CBoundObj.Get(L.Lift.bbe));
 			}
 		}
 //#####################################################
@@ -692,7 +692,7 @@ internal partial class CGame: MonoBehaviour {
 
 		ExitLoop(D.A);
 		EnterLoop(D.a);
-		for(int I = 0;I < akp.b;I++) akp.bex[I].Process();
+		for(int I = 0;I < akp.m_NbLevel;I++) akp.m_Levels[I].Process();
 		ExitLoop(D.a);
 	}
 //=============================================================================================
@@ -750,7 +750,7 @@ internal partial class CGame: MonoBehaviour {
 		Collider[] Cols = Mob.afp.GetComponentsInChildren<Collider>();
 		foreach(Collider C in Cols) C.enabled = false;
 
-		Mob.set_m_DelayToDeath(Delay);
-		ama.Add(new CGame.c(Mob));
+		Mob.m_DelayToDeath = Delay;
+		ama.Add(new CDying(Mob));
 	}
 }

@@ -140,7 +140,7 @@ internal partial class CGame : MonoBehaviour {
                 // lifted so it sits above the ramp surface at both ends of its bounds. The slope
                 // term adds half of A divided by ags, and is skipped when ags is 0.
                 if (ako.asr.m_Sloped && (ako.aso.bek & global::b.v.a) != (ako.asr.bdv & global::b.v.a)) {
-                    CEnv.Q slope = akp.GetLevel(ako.aso.bej).GetSlope(ako.asr);
+                    CEnv.CSlope slope = akp.GetLevel(ako.aso.bej).GetSlope(ako.asr);
                     float y = componentInChildren.bounds.extents.y;
                     if (slope.ags > 0)
                         y += (0.5f * slope.A / slope.ags);
@@ -198,7 +198,7 @@ internal partial class CGame : MonoBehaviour {
         }
         transform.position = Pos;
         // Keeps the dragged entity's cell in step with the party's cell while the item moves.
-        if (CGuiItem.A.avz.afq != ako.asr && ako.IsOn(ako.asr))
+        if (CGuiItem.A.avz.Cell != ako.asr && ako.IsOn(ako.asr))
             CGuiItem.A.avz.SetCell(ako.asr, ako.aso);
         CGuiItem.A.avz.afu = transform.localPosition;
         // Releasing the button when awd is set drops the item. Otherwise the item is held as long
@@ -325,9 +325,9 @@ internal partial class CGame : MonoBehaviour {
     }
 
     internal bool CanSave() {
-        // Saving needs no running dialog, a state other than B, and bwk above zero unless aje is
+        // Saving needs no running dialog, a state other than B, and NbAlive above zero unless aje is
         // set.
-        return !this.akq.IsDialogRunning() && this.alm != global::a.z.B && (this.ako.bwk > 0 || CGame.aje);
+        return !this.akq.IsDialogRunning() && this.alm != global::a.z.B && (this.ako.NbAlive > 0 || CGame.aje);
     }
 
     internal void ClickedOnNothing() {
@@ -369,7 +369,7 @@ internal partial class CGame : MonoBehaviour {
     internal void MyOnGUI() {
         // flag1 means nothing can be drawn yet: the level is unset or still loading, or aks is
         // set.
-        bool flag1 = this.aks || this.akp == null || this.akp.bex == null || Loading();
+        bool flag1 = this.aks || this.akp == null || this.akp.m_Levels == null || Loading();
         bool flag2 = false;
         if (Event.current.type == UnityEngine.EventType.Repaint) {
             // Keys pressed since the last repaint are moved to aky once per repaint, so each key
@@ -381,7 +381,7 @@ internal partial class CGame : MonoBehaviour {
             // When the menu is in state F over a live game, input is saved and cleared so the game
             // GUI below does not react. Q and p are restored at the end before the menu renders on
             // top.
-            if (CGame.akf.bow == global::c.c.F && !flag1) {
+            if (CGame.akf.CurrentMenu == global::c.c.F && !flag1) {
                 flag2 = true;
                 this.Q = CInput.C;
                 this.p = CInput.B;
@@ -402,7 +402,7 @@ internal partial class CGame : MonoBehaviour {
                 this.GuiLoadingBar();
             return;
         }
-        if (this.alm == global::a.z.B && (!CGame.akf.Active() || CGame.akf.bow != global::c.c.F))
+        if (this.alm == global::a.z.B && (!CGame.akf.Active() || CGame.akf.CurrentMenu != global::c.c.F))
             return;
         // 0.7111 is roughly 728/1024 and converts the user scale into the 1024x768 virtual layout.
         float Scale = this.aoh * 0.7111f;
@@ -429,7 +429,7 @@ internal partial class CGame : MonoBehaviour {
                     Rect rect = new Rect(0.0f, 0.0f, num1, num1);
                     CGui.DeclareZone(rect);
                     CGui.r stateForZone;
-                    if (this.ako.a == 0 && this.ako.GetInventoryStackIndex(CGuiItem.A.avz as CItem) < 0) {
+                    if (this.ako.NbFreeInventorySlot == 0 && this.ako.GetInventoryStackIndex(CGuiItem.A.avz as CItem) < 0) {
                         stateForZone = CGui.r.b;
                         this.akw = false;
                     }
@@ -527,28 +527,28 @@ internal partial class CGame : MonoBehaviour {
             if (CGuiSelectable.A != null && CGuiSelectable.A.avz.afr == CEntity.T.C) {
                 cmob1 = CGuiSelectable.A.avz as CMob;
                 cgroup1 = cmob1.GetGroup();
-                // Targets out of line of sight for more than 5 seconds are dropped; bwa and cja
+                // Targets out of line of sight for more than 5 seconds are dropped; SavedTime1 and cja
                 // hold the last time each was seen.
                 flag3 = !cgroup1.asr.Is(CLevel.m.N.b) || this.ako.IsTargetInLOS(cgroup1.aso, 30, 0.26f);
-                if (!flag3 && this.ale > this.ako.bwa + 5.0) {
+                if (!flag3 && this.ale > this.ako.SavedTime1 + 5.0) {
                     this.ako.ClearTarget(CGuiSelectable.A.avz as CMob);
                     CGuiSelectable.ClearSelection();
                     foreach (CToon cToon in this.ako.bvt) {
-                        if (cToon.cif != null && cToon.cif.brf == cgroup1)
+                        if (cToon.cif != null && cToon.cif.MobGroup == cgroup1)
                             this.ako.ClearTarget(cToon.cif);
                     }
                 }
             }
             if (flag3)
-                this.ako.bwa = this.ale;
+                this.ako.SavedTime1 = this.ale;
             foreach (CToon cToon in this.ako.bvt) {
                 bool flag4 = true;
                 if (cToon.cif != null) {
-                    if (cToon.cif == cmob1 || cToon.cif.brf == cgroup1) {
+                    if (cToon.cif == cmob1 || cToon.cif.MobGroup == cgroup1) {
                         flag4 = flag3;
                     }
                     else {
-                        flag4 = this.ako.IsTargetInLOS(cToon.cif.brf.aso, 30, 0.26f);
+                        flag4 = this.ako.IsTargetInLOS(cToon.cif.MobGroup.aso, 30, 0.26f);
                         if (!flag4 && this.ale > cToon.cja + 5.0)
                             this.ako.ClearTarget(cToon.cif);
                     }
@@ -621,7 +621,7 @@ internal partial class CGame : MonoBehaviour {
                 // Loading progress is the number of frames since amz divided by the expected frame
                 // count plus 1, or plus 3 when L is set. It is not clamped, so a value above 1
                 // stretches the bar.
-                float num = (float)((double)(Time.frameCount - this.amz) / ((double)this.akp.b + (this.L ? 3.0 : 1.0)));
+                float num = (float)((double)(Time.frameCount - this.m_StartFrame) / ((double)this.akp.m_NbLevel + (this.m_ResumeSaveGame ? 3.0 : 1.0)));
                 rect2.width *= num;
                 Rect sourceRect = new Rect(0.0f, 0.0f, num, 1f);
                 GUI.DrawTextureWithTexCoords(CGui.AutoGetLocal(rect2), CGui.GetTexture(CGui.q.aL, CGui.r.B), sourceRect);

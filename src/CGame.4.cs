@@ -7,14 +7,14 @@ internal partial class CGame : MonoBehaviour
     {
         Matrix4x4 savedMatrix = GUI.matrix;
         Rect indicatorRect = new Rect(0, 0, 512, 48); // data below are "hard-coded".
-        for (CParty.N side = CParty.N.A; (int)side < 3; side++)
+        for (CParty.AttackDirection side = CParty.AttackDirection.Left; (int)side < 3; side++)
         {
-            if (ale < ako.bwv[(int)side])
+            if (ale < ako.AttackedTime[(int)side])
             {
-                // Fade timer: bwv holds a per-side end time. With 1.5 s as the span, alpha runs
+                // Fade timer: AttackedTime holds a per-side end time. With 1.5 s as the span, alpha runs
                 // from near 1 down to 0 as that end time approaches; at or past it nothing is
                 // drawn.
-                float alpha = (float)(ako.bwv[(int)side] - ale) / 1.5f;
+                float alpha = (float)(ako.AttackedTime[(int)side] - ale) / 1.5f;
                 // Piecewise fade: above 0.9 the flash ramps in over the first 10% (alpha 0.95
                 // gives 0.5), from 0.9 to 0.75 it holds at full, and below 0.75 it fades out
                 // linearly.
@@ -39,13 +39,13 @@ internal partial class CGame : MonoBehaviour
                 float angle = 90f * (1 + (int)side);
                 switch (side)
                 {
-                    case CParty.N.A:
-                    case CParty.N.B:
+                    case CParty.AttackDirection.Left:
+                    case CParty.AttackDirection.Right:
                         // Sides A and B sit on the left and right edges, centred vertically. The
                         // 512-wide strip is rotated about its centre, so the x offsets use half
                         // the width plus the height.
                         indicatorRect.y = aol * 0.5f - indicatorRect.height * 0.5f;
-                        if (side == CParty.N.B)
+                        if (side == CParty.AttackDirection.Right)
                         {
                             indicatorRect.x = CGui.aun + 5 - indicatorRect.width * 0.5f + indicatorRect.height;
                         }
@@ -705,7 +705,7 @@ internal partial class CGame : MonoBehaviour
                     selectedCount = ako.GetNbSelected();
                     // When everyone is already selected, the icon shows pressed, and it shows
                     // released while held.
-                    if (selectedCount == ako.bwk)
+                    if (selectedCount == ako.NbAlive)
                     {
                         if (!hovered)
                             state = CGui.r.B;
@@ -728,7 +728,7 @@ internal partial class CGame : MonoBehaviour
 
                 case CGui.q.F:
                 case CGui.q.f:
-                    CItem item = ((shown == CGui.q.F) ? ako.bwq : ako.bwr);
+                    CItem item = ((shown == CGui.q.F) ? ako.QuickConsumableA : ako.QuickConsumableB);
                     if (item != null)
                     {
                         if (showTip)
@@ -781,7 +781,7 @@ internal partial class CGame : MonoBehaviour
                         // Toggling selection: if all are selected, the saved selection in amg is
                         // restored. If that leaves nobody selected, the first living member is
                         // selected.
-                        if (selectedCount == ako.bwk)
+                        if (selectedCount == ako.NbAlive)
                         {
                             bool anySelected = false;
                             for (int i = 0; i < ako.bvt.Length; i++)
@@ -835,7 +835,7 @@ internal partial class CGame : MonoBehaviour
 
                     case CGui.q.F:
                     case CGui.q.f:
-                        SetGuiTargeter((shown == CGui.q.F) ? ako.bwq : ako.bwr);
+                        SetGuiTargeter((shown == CGui.q.F) ? ako.QuickConsumableA : ako.QuickConsumableB);
                         break;
 
                     default:
@@ -883,9 +883,9 @@ internal partial class CGame : MonoBehaviour
                         if (CInput.a)
                         {
                             if (ala == B.a)
-                                ako.bwq = choice;
+                                ako.QuickConsumableA = choice;
                             else if (ala == B.B)
-                                ako.bwr = choice;
+                                ako.QuickConsumableB = choice;
                         }
                     }
 

@@ -119,7 +119,7 @@ internal partial class CGame : MonoBehaviour
 			GUI.DrawTextureWithTexCoords(CGui.AutoGetLocal(position), texture, uv);
 			// Width is in texture pixels before the UV division, so full health gives 340 and half
 			// health gives 170.
-			uv.width = 340f * Mathf.Clamp01((float)mob.abo / (float)mob.get_m_MaxHp());
+			uv.width = 340f * Mathf.Clamp01((float)mob.abo / (float)mob.m_MaxHp);
 			uv.y = 119f;
 			uv.height = 44f;
 			Rect hpZone = new Rect(rect.x + 15.518962f, rect.y + uv.y * 0.31037924f, uv.width * 0.31037924f, uv.height * 0.31037924f);
@@ -132,7 +132,7 @@ internal partial class CGame : MonoBehaviour
 			{
 				// Min rather than Clamp01 because this branch only runs when current mana is
 				// positive.
-				uv.width = 340f * Mathf.Min(1f, (float)mob.abp / (float)mob.get_m_MaxMana());
+				uv.width = 340f * Mathf.Min(1f, (float)mob.abp / (float)mob.m_MaxMana);
 				uv.y = 172f;
 				uv.height = 44f;
 				manaZone = new Rect(rect.x + 15.518962f, rect.y + uv.y * 0.31037924f, uv.width * 0.31037924f, uv.height * 0.31037924f);
@@ -162,16 +162,16 @@ internal partial class CGame : MonoBehaviour
 			{
 				mob.abo,
 				" / ",
-				mob.get_m_MaxHp()
+				mob.m_MaxHp
 			}), hpZone, true, CGui.S.A, CGui.S.A, null, 5f);
-			if (mob.get_m_MaxMana() > 0)
+			if (mob.m_MaxMana > 0)
 			{
 				manaZone.width = position.width;
 				CGui.Text(string.Concat(new object[]
 				{
 					mob.abp,
 					" / ",
-					mob.get_m_MaxMana()
+					mob.m_MaxMana
 				}), manaZone, true, CGui.S.A, CGui.S.A, null, 5f);
 			}
 			if (mob.brb.btr == CMobDesc.n.C)
@@ -183,7 +183,7 @@ internal partial class CGame : MonoBehaviour
 				CGui.DrawTexture(levelZone, CGui.q.O, CGui.r.A);
 				// Level difference picks the colour: below -5 grey, -5 to 0 green, 1 to 5 the
 				// custom colour, above 5 red.
-				int levelDiff = ((CEntity)mob).B - ako.bwj;
+				int levelDiff = ((CEntity)mob).B - ako.AverageLevel;
 				if (levelDiff < -5)
 				{
 					GUI.color = Color.grey;
@@ -253,7 +253,7 @@ internal partial class CGame : MonoBehaviour
 				{
 					// An interrupted cast shows a full bar that fades out over 1.5 seconds; when
 					// fully faded the mob's current ability is cleared.
-					float fade = Mathf.Clamp(1.5f - (float)(ale - mob.get_m_InterruptedTime()), 0f, 1f);
+					float fade = Mathf.Clamp(1.5f - (float)(ale - mob.m_InterruptedTime), 0f, 1f);
 					GUI.color = CGui.GetColor(1f, 1f, 1f, fade);
 					castRatio = 1f;
 					barColor = CGui.r.a;
@@ -419,7 +419,7 @@ internal partial class CGame : MonoBehaviour
 								// Points behind the camera have negative z and are not drawn.
 								if (!(screenPos.z < 0f))
 								{
-									bool targetsMana = combatEvent.adw != null && combatEvent.adw.get_m_TargetMana();
+									bool targetsMana = combatEvent.adw != null && combatEvent.adw.m_TargetMana;
 									Color textColor;
 									if (combatEvent.ady == global::B.K.F)
 									{
@@ -521,11 +521,11 @@ internal partial class CGame : MonoBehaviour
 						{
 							CToon target = combatEvent.adv as CToon;
 							Vector2 anchor = new Vector2(target.civ.x + target.civ.width * 0.5f, target.civ.yMax);
-							bool targetsMana = combatEvent.adw != null && combatEvent.adw.get_m_TargetMana();
+							bool targetsMana = combatEvent.adw != null && combatEvent.adw.m_TargetMana;
 							Color textColor;
 							if (combatEvent.ady == global::B.K.h)
 							{
-								if (combatEvent.adw.get_m_Friendly())
+								if (combatEvent.adw.m_Friendly)
 								{
 									textColor = ((!targetsMana) ? Color.green : manaHealColor);
 								}

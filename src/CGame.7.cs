@@ -68,7 +68,7 @@ internal partial class CGame : MonoBehaviour
         // selected, otherwise against the character's own level.
         int ratingLevel = ((CGuiSelectable.A != null) && (CGuiSelectable.A.avz.afr == CEntity.T.C)) ? ((CEntity)(CGuiSelectable.A.avz as CMob)).B : ((CEntity)this.anv).B;
         int line = 0;
-        B.i[][] groups = aph;
+        B.i[][] groups = c_CombatLogStats;
         for (int i = 0; i < groups.Length; i++)
         {
             B.i[] group = groups[i];
@@ -105,7 +105,7 @@ internal partial class CGame : MonoBehaviour
                     if (line >= apj)
                     {
                         GUI.color = Color.red;
-                        CGui.Text(CMenuSys.GetText(api[i], true, 0), rect2, true, CGui.S.a, CGui.S.A, null, 5f);
+                        CGui.Text(CMenuSys.GetText(c_md_LifeStyleBarLabels[i], true, 0), rect2, true, CGui.S.a, CGui.S.A, null, 5f);
                         GUI.color = Color.white;
                         rect2.y += 22f;
                     }
@@ -226,7 +226,7 @@ internal partial class CGame : MonoBehaviour
                         {
                             // akg is a shared builder; it is cleared before each use so text from
                             // an earlier tooltip does not carry over.
-                            akg.set_Length(0);
+                            akg.Length = 0;
                             // Wraps the tooltip at 40 characters per line.
                             CToo.BreakLine(text, 40, akg);
                             text = akg.ToString();
@@ -385,9 +385,9 @@ internal partial class CGame : MonoBehaviour
                     // item was accepted, so it is not lost when the inventory refuses it.
                     if (CInput.UseRightButtonDown())
                     {
-                        // Slots F and f cannot be changed while bwh is set; the same check guards
+                        // Slots F and f cannot be changed while Fighting is set; the same check guards
                         // starting a drag.
-                        if (this.ako.bwh && ((slot == b.c.F) || (slot == b.c.f)))
+                        if (this.ako.Fighting && ((slot == b.c.F) || (slot == b.c.f)))
                         {
                             CGui.SetWarning(CMenuSys.GetText("WarnEquipCombat", true, 0));
                         }
@@ -399,7 +399,7 @@ internal partial class CGame : MonoBehaviour
                     }
                     else if (CInput.awi && (item != null))
                     {
-                        if (this.ako.bwh && ((slot == b.c.F) || (slot == b.c.f)))
+                        if (this.ako.Fighting && ((slot == b.c.F) || (slot == b.c.f)))
                         {
                             CGui.SetWarning(CMenuSys.GetText("WarnEquipCombat", true, 0));
                         }
@@ -478,7 +478,7 @@ internal partial class CGame : MonoBehaviour
         {
             return false;
         }
-        akg.set_Length(0);
+        akg.Length = 0;
         Dot.aeq.GetToolTip(Dot.aey, 0f, Dot.aeo, true, remaining, akg, null);
         string text = CMenuSys.GetText("ChTip" + Dot.aeq.yv, false, 0);
         if (text != null)

@@ -164,7 +164,7 @@ internal partial class CGame : MonoBehaviour
 			// Health below zero is clamped so the filled part never goes negative. The rest of the
 			// 60 px bar is drawn with the empty texture, using the matching texture coordinates,
 			// so the art does not stretch.
-			texRect.width = Mathf.Max(0f, (float)ceo.abo) / (float)ceo.get_m_MaxHp();
+			texRect.width = Mathf.Max(0f, (float)ceo.abo) / (float)ceo.m_MaxHp;
 			bar.width = 60f * texRect.width;
 			GUI.DrawTextureWithTexCoords(CGui.AutoGetLocal(bar), CGui.GetTexture(CGui.q.Q, CGui.r.A), texRect);
 			if (texRect.width < 1f)
@@ -180,9 +180,9 @@ internal partial class CGame : MonoBehaviour
 			bar.y += 15f;
 			// Heroes with no mana pool get a full empty bar and no text. This also avoids dividing
 			// by a zero max mana.
-			if (ceo.get_m_MaxMana() > 0)
+			if (ceo.m_MaxMana > 0)
 			{
-				texRect.width = (float)ceo.abp / (float)ceo.get_m_MaxMana();
+				texRect.width = (float)ceo.abp / (float)ceo.m_MaxMana;
 				bar.width = 60f * texRect.width;
 				GUI.DrawTextureWithTexCoords(CGui.AutoGetLocal(bar), CGui.GetTexture(CGui.q.q, CGui.r.A), texRect);
 				if (texRect.width < 1f)
@@ -226,12 +226,12 @@ internal partial class CGame : MonoBehaviour
 			// bar.y goes back up one row for the health text, because it was moved down to the
 			// mana row earlier.
 			bar.y -= 1f;
-			if (ceo.get_m_MaxMana() > 0)
+			if (ceo.m_MaxMana > 0)
 			{
-				CGui.Text(string.Concat(ceo.abp, "/", ceo.get_m_MaxMana()), bar, true, CGui.S.A, CGui.S.A, null, 5f);
+				CGui.Text(string.Concat(ceo.abp, "/", ceo.m_MaxMana), bar, true, CGui.S.A, CGui.S.A, null, 5f);
 			}
 			bar.y -= 15f;
-			CGui.Text(string.Concat(ceo.abo, "/", ceo.get_m_MaxHp()), bar, true, CGui.S.A, CGui.S.A, null, 5f);
+			CGui.Text(string.Concat(ceo.abo, "/", ceo.m_MaxHp), bar, true, CGui.S.A, CGui.S.A, null, 5f);
 			Texture2D stunTexture = (!ceo.Is(CAncestor.U.B)) ? null : CGui.GetTexture(CGui.q.S, CGui.r.A);
 			bool tipShown = false;
 			CDot curDot = lastDot;
@@ -318,7 +318,7 @@ internal partial class CGame : MonoBehaviour
 				}
 				CGui.DrawTexture(rect, stunTexture);
 			}
-			else if (ceo.cif == null && (this.ako.bxd || this.ako.bwh) && !ceo.IsDead())
+			else if (ceo.cif == null && (this.ako.AttackStopVisible || this.ako.Fighting) && !ceo.IsDead())
 			{
 				Rect idleRect = rect;
 				idleRect.width *= 0.5f;
@@ -406,7 +406,7 @@ internal partial class CGame : MonoBehaviour
 		// The colours of enemies and targets are rebuilt only when the hovered hero changes, when
 		// N asks for it, or when the hovered hero's target changes. The old colours are restored
 		// before new ones are set.
-		if (ceoOther != this.amh || this.N || (this.amh != null && this.ami != this.amh.cif))
+		if (ceoOther != this.amh || this.m_ShowPrimaryHp || (this.amh != null && this.ami != this.amh.cif))
 		{
 			if (this.amh != null)
 			{
@@ -434,22 +434,22 @@ internal partial class CGame : MonoBehaviour
 				CGuiSelectable targetSelectable = (this.ami == null) ? null : (this.ami.afv as CGuiSelectable);
 				if (targetSelectable != null)
 				{
-					targetSelectable.SetColor(CGame.aka);
+					targetSelectable.SetColor(CGame.s_Color_RectMask);
 				}
 				foreach (CMob mob in ceoOther.cig)
 				{
 					if (mob != this.ami)
 					{
-						(mob.afv as CGuiSelectable).SetColor(CGame.akb);
+						(mob.afv as CGuiSelectable).SetColor(CGame.s_Color_RectLive);
 					}
 					else
 					{
-						(mob.afv as CGuiSelectable).SetColor(CGame.akc);
+						(mob.afv as CGuiSelectable).SetColor(CGame.s_Color_RectHurt);
 					}
 				}
 			}
 			this.amh = ceoOther;
-			this.N = false;
+			this.m_ShowPrimaryHp = false;
 		}
 		if (this.aoy != null)
 		{
@@ -618,7 +618,7 @@ internal partial class CGame : MonoBehaviour
 					int stackIndex = this.ako.GetInventorySmallestStackIndex(itemDesc, Toon.cjd[i].cka, Toon.cjd[i].a);
 					if (stackIndex >= 0)
 					{
-						CItem stackItem = this.ako.bvu[stackIndex].A;
+						CItem stackItem = this.ako.InventorySlots[stackIndex].A;
 						this.SetToolTip(stackItem, true, 0, false);
 						CGui.auc += string.Format(CMenuSys.GetText("InInventory", true, 0), this.ako.GetNbItem(stackItem));
 					}
@@ -630,7 +630,7 @@ internal partial class CGame : MonoBehaviour
 					{
 						if (stackIndex >= 0)
 						{
-							CItem useItem = this.ako.bvu[stackIndex].A;
+							CItem useItem = this.ako.InventorySlots[stackIndex].A;
 							if (secondary)
 							{
 								if (Toon.CanUse(useItem) && Toon.Use(useItem))
@@ -742,13 +742,13 @@ internal partial class CGame : MonoBehaviour
 								}
 								else if (!desc.IsAllowed(Toon.GetWeaponDesc(global::b.c.F)))
 								{
-									akg.set_Length(0);
+									akg.Length = 0;
 									CGui.SetWarning(string.Format(CMenuSys.GetText("AbRequireWp", true, 0), desc.GetWeaponRequirement(akg)));
 								}
 								else if (!slot.A.Is(CAbilityDesc.r.E) || (double)slot.ckd <= this.ale)
 								{
 									bool needTarget = slot.A.NeedTarget();
-									if (slot.A.Is(CAbilityDesc.r.m) && this.ako.bwh)
+									if (slot.A.Is(CAbilityDesc.r.m) && this.ako.Fighting)
 									{
 										CGui.SetWarning(CMenuSys.GetText("AbNoCombat", true, 0));
 									}
@@ -756,7 +756,7 @@ internal partial class CGame : MonoBehaviour
 									{
 										CGui.SetWarning(CMenuSys.GetText("StunnedCantDo", true, 0));
 									}
-									else if (desc.get_m_Friendly())
+									else if (desc.m_Friendly)
 									{
 										if (needTarget)
 										{
@@ -781,7 +781,7 @@ internal partial class CGame : MonoBehaviour
 										// frame.
 										if (needTarget && Toon.cif == null)
 										{
-											this.N = true;
+											this.m_ShowPrimaryHp = true;
 											Toon.SetTarget(this.ako.GetTarget());
 										}
 										if (needTarget && Toon.cif == null)
@@ -843,7 +843,7 @@ internal partial class CGame : MonoBehaviour
 						}
 						else if (draggedItem != null)
 						{
-							Toon.cjd[i].cjz = this.ako.bvu[this.alw].A.axi;
+							Toon.cjd[i].cjz = this.ako.InventorySlots[this.alw].A.axi;
 						}
 					}
 				}
@@ -892,7 +892,7 @@ internal partial class CGame : MonoBehaviour
 	{
 		// The error indicator shows only if an error was counted in the last 30 s, and each of the
 		// 4 counters shows only if it changed in that window.
-		if (this.anm < this.ale - 30.0)
+		if (this.m_stateTime < this.ale - 30.0)
 		{
 			return;
 		}
@@ -908,13 +908,13 @@ internal partial class CGame : MonoBehaviour
 		CGui.SetFontSize(size * 0.8f, global::b.p.b);
 		for (int i = 0; i < 4; i++)
 		{
-			if (this.anl[i] > this.ale - 30.0)
+			if (this.m_runTime[i] > this.ale - 30.0)
 			{
 				CGui.Text(string.Concat(new object[]
 				{
-					CMenuSys.GetText(this.ani[i], true, 0),
+					CMenuSys.GetText(this.c_LoopNames[i], true, 0),
 					": ",
-					this.ank[i]
+					this.m_runCount[i]
 				}), rect.x, rect.y, CGui.S.a, CGui.S.a, true, false, 99999f, null, 5f);
 			}
 			rect.y += size;

@@ -6,7 +6,7 @@ internal partial class CGame : MonoBehaviour {
         string tooltip;
         // Notes show their text wrapped at 40 characters instead of a coloured name.
         if (itemDescription.axt == CItemDesc.Z.o && itemDescription.axu.StartsWith("Note")) {
-            akg.set_Length(0);
+            akg.Length = 0;
             CToo.BreakLine(itemDescription.GetNoteTip(Item.B, Item.axl), 40, akg);
             tooltip = akg.ToString() + "\n";
         } else {
@@ -297,16 +297,16 @@ internal partial class CGame : MonoBehaviour {
             slot.x = 0f;
             for (int i = 0; i < 12; i++) {
                 // The slot being dragged is skipped so its item is drawn only at the cursor.
-                if (slotNum != alw && GuiInventorySlot(slot, ref ako.bvu[slotNum], slotNum)) {
+                if (slotNum != alw && GuiInventorySlot(slot, ref ako.InventorySlots[slotNum], slotNum)) {
                     overItem = slotNum;
-                    if (ako.bvu[slotNum].A != null || DraggingItem()) {
+                    if (ako.InventorySlots[slotNum].A != null || DraggingItem()) {
                         if (CInput.B) {
                             CGui.DrawTexture(slot, tile);
                         } else {
                             CGui.DrawTexture(slot, times);
                         }
                     }
-                    if (CInput.awi && ako.bvu[slotNum].A != null) {
+                    if (CInput.awi && ako.InventorySlots[slotNum].A != null) {
                         alw = slotNum;
                         R = false;
                     }
@@ -323,19 +323,19 @@ internal partial class CGame : MonoBehaviour {
         float maxWeight = ako.GetMaxWeight();
         // At 120% of max weight or more, the weight shows red for crushing. From 100% it shows
         // yellow. Example: with a max of 50, a weight of 60 is red and 55 is yellow.
-        if (ako.bwp >= maxWeight * 1.2f) {
+        if (ako.InventoryWeight >= maxWeight * 1.2f) {
             GUI.color = Color.red;
             if (CGui.IsMouseIn(weightZone)) {
                 SetToolTipGT("CrushingWeight");
             }
-        } else if (ako.bwp >= maxWeight) {
+        } else if (ako.InventoryWeight >= maxWeight) {
             GUI.color = Color.yellow;
             if (CGui.IsMouseIn(weightZone)) {
                 SetToolTipGT("OverWeight");
             }
         }
         CGui.SetFontSize(15f, b.p.b);
-        CGui.Text(ako.bwp.ToString("f1") + " / " + maxWeight.ToString("f1") + CMenuSys.GetText(c.b.Bd, 0), weightZone, false, CGui.S.A, CGui.S.A, null, 5f);
+        CGui.Text(ako.InventoryWeight.ToString("f1") + " / " + maxWeight.ToString("f1") + CMenuSys.GetText(c.b.Bd, 0), weightZone, false, CGui.S.A, CGui.S.A, null, 5f);
         GUI.color = Color.white;
         CGui.Draw9Cell(zone, akm);
         weightZone = new Rect(zone.center.x, zone.y, 0f, 60f);
@@ -356,7 +356,7 @@ internal partial class CGame : MonoBehaviour {
                 int nbCol = ant.GetLength(1);
                 GuiGearSlot(slot, gearSlot / nbCol, gearSlot % nbCol, true);
             } else {
-                GuiInventorySlot(slot, ref ako.bvu[alw], alw, true);
+                GuiInventorySlot(slot, ref ako.InventorySlots[alw], alw, true);
             }
             Pos.x = CGui.aun;
             CGui.SetRelativeGuiMatrix(Pos, Scale);
@@ -373,7 +373,7 @@ internal partial class CGame : MonoBehaviour {
                 }
                 // The weight is taken off before Init moves the item into the world at the party
                 // position, because it is no longer carried.
-                ako.bwp -= itemToTrade.axi.ayi;
+                ako.InventoryWeight -= itemToTrade.axi.ayi;
                 itemToTrade.Init(itemToTrade.axi, itemToTrade.B, itemToTrade.axj, (short)(itemToTrade.axl + (itemToTrade.axm << 8)), ako.aso.bej, ako.aso.a, ako.aso.B, ako.asr, b.W.e);
                 ako.asr.Add(itemToTrade);
                 (itemToTrade.afv as CGuiItem).StartDragging(true);
@@ -392,10 +392,10 @@ internal partial class CGame : MonoBehaviour {
                         CConsumableDesc consumable = extractForFight.axi as CConsumableDesc;
                         switch (consumable.aei) {
                             case CConsumableDesc.ca.A:
-                                ako.bwq = extractForFight;
+                                ako.QuickConsumableA = extractForFight;
                                 break;
                             case CConsumableDesc.ca.a:
-                                ako.bwr = extractForFight;
+                                ako.QuickConsumableB = extractForFight;
                                 break;
                         }
                     }
@@ -410,14 +410,14 @@ internal partial class CGame : MonoBehaviour {
                     if (DraggingGearSlot()) {
                         b.c gearSlot3 = GetDraggedGearSlot();
                         int slotIndex = (int)gearSlot3;
-                        if (ako.bvu[overItem].A == null) {
+                        if (ako.InventorySlots[overItem].A == null) {
                             ako.PutInInventory(anv.cih[slotIndex], overItem);
                             anv.cih[slotIndex] = null;
-                        } else if (ako.bvu[overItem].A.axi.CanWield(gearSlot3, anv)) {
+                        } else if (ako.InventorySlots[overItem].A.axi.CanWield(gearSlot3, anv)) {
                             // A single item can swap places with the gear piece. For a stack, the
                             // worn item is added to the bag first, and one item is then taken from
                             // the dragged slot.
-                            if (ako.bvu[overItem].xy <= 1) {
+                            if (ako.InventorySlots[overItem].xy <= 1) {
                                 CItem itemInStorge = ako.RemoveFromInventory(overItem);
                                 ako.PutInInventory(anv.cih[slotIndex], overItem);
                                 anv.cih[slotIndex] = itemInStorge;
@@ -431,7 +431,7 @@ internal partial class CGame : MonoBehaviour {
                     } else {
                         // A bag-to-bag drop swaps the two cells, so dropping on an empty cell
                         // moves the item.
-                        CToo.Swap(ref ako.bvu[alw], ref ako.bvu[overItem]);
+                        CToo.Swap(ref ako.InventorySlots[alw], ref ako.InventorySlots[overItem]);
                     }
                 } else if (amo != null) {
                     if (DraggingGearSlot()) {
@@ -439,7 +439,7 @@ internal partial class CGame : MonoBehaviour {
                         if (amo.Use(anv.cih[slotIndex2])) {
                             anv.cih[slotIndex2] = null;
                         }
-                    } else if (amo.Use(ako.bvu[alw].A)) {
+                    } else if (amo.Use(ako.InventorySlots[alw].A)) {
                         ako.RemoveFromInventory(alw);
                     }
                 }
@@ -447,9 +447,9 @@ internal partial class CGame : MonoBehaviour {
                 alw = -1;
             }
         }
-        if (overItem >= 0 && ako.bvu[overItem].A != null) {
+        if (overItem >= 0 && ako.InventorySlots[overItem].A != null) {
             if (CInput.UseRightButtonUp()) {
-                CItem itemToUse2 = ako.bvu[overItem].A;
+                CItem itemToUse2 = ako.InventorySlots[overItem].A;
                 if (itemToUse2.axi.ayk != null) {
                     SetGuiTargeter(itemToUse2);
                 }
@@ -471,14 +471,14 @@ internal partial class CGame : MonoBehaviour {
                 if (AllStack) {
                     // Dropping a whole stack removes nbDrop copies one at a time inside the loop
                     // below. Only the first is taken here.
-                    nbDrop = ako.bvu[alw].xy;
+                    nbDrop = ako.InventorySlots[alw].xy;
                 }
                 Item = ako.RemoveFromInventory(alw);
             }
             fromInventory = true;
         }
         // The weight of the whole stack is subtracted up front.
-        ako.bwp -= Item.axi.ayi * nbDrop;
+        ako.InventoryWeight -= Item.axi.ayi * nbDrop;
         Vector3 dir = CLevel.GetDir(CLevel.Turn(ako.aso.bek, -1));
         bool dropInMap = ako.IsFacingOccupiedHolder();
         // This packs the facing direction times 2 plus a flag for whether the item drops onto the
@@ -493,7 +493,7 @@ internal partial class CGame : MonoBehaviour {
             ako.asr.Add(Item);
             if (useGravity) {
                 Vector3 targetPos = Item.afp.localPosition;
-                targetPos.y = ako.ast.y - (ako.asr.bdt + ako.asq.ayx) + Mathf.Min((float)((CGroup)ako).c * 0.75f, (float)(int)ako.asr.bdu * 0.75f);
+                targetPos.y = ako.ast.y - (ako.asr.bdt + ako.asq.ayx) + Mathf.Min((float)((CGroup)ako).GroupHeight * 0.75f, (float)(int)ako.asr.bdu * 0.75f);
                 // A stack is spread out along the facing direction, from the full distance down to
                 // 1/nbDrop. A single item's distance follows the mouse x across 1024 units.
                 targetPos = ((!AllStack) ? (targetPos + dir * 3f * 0.25f * (additionalDis + Mathf.Lerp(1f, -1f, Mathf.Clamp01(CGui.aur.x / 1024f)))) : (targetPos + dir * 3f * 0.25f * (additionalDis + (float)(nbDrop - i) / (float)nbDrop)));
@@ -507,7 +507,7 @@ internal partial class CGame : MonoBehaviour {
                     akp.Clicked(switchable, Item.axo, Item.axo.bek, true, true, C.P.B);
                 }
                 dropInMap = true;
-                string sound = Item.afq.bdn[(int)Item.axo.bek].bax.bas.GetEdName(akp.GetLevel(Item.axo.bej), CEnv.p.C);
+                string sound = Item.Cell.bdn[(int)Item.axo.bek].bax.bas.GetEdName(akp.GetLevel(Item.axo.bej), CEnv.p.C);
                 CSoundEngine.Play2D(Item.axi.GetSoundFamilyForUse(), sound, "Generic");
             }
             // The next copy is pulled from the same bag slot. The last copy is not, since it was
@@ -558,8 +558,8 @@ internal partial class CGame : MonoBehaviour {
                 ToSlot = b.c.F;
             }
         }
-        // Weapons cannot be changed while bwh is set.
-        if (ako.bwh && (ToSlot == b.c.F || ToSlot == b.c.f)) {
+        // Weapons cannot be changed while Fighting is set.
+        if (ako.Fighting && (ToSlot == b.c.F || ToSlot == b.c.f)) {
             CGui.SetWarning(CMenuSys.GetText("WarnEquipCombat", true, 0));
             return;
         }
@@ -643,7 +643,7 @@ internal partial class CGame : MonoBehaviour {
             return anv.cih[(int)GetDraggedGearSlot()];
         }
         if (alw >= 0) {
-            return ako.bvu[alw].A;
+            return ako.InventorySlots[alw].A;
         }
         return null;
     }
@@ -731,7 +731,7 @@ internal partial class CGame : MonoBehaviour {
                 }
             }
             if (!kind) {
-                Graphics.DrawTexture(CGui.AutoGetLocal(Zone), anu[Row, Col], CGui.aua);
+                Graphics.DrawTexture(CGui.AutoGetLocal(Zone), m_PaperDollSlotTextures[Row, Col], CGui.aua);
             }
         }
         if (passed && !Dragging) {

@@ -44,65 +44,65 @@ partial class CGame : MonoBehaviour
 	// SECTION: Class Variables and Methods
 	//
 	
-	static internal Boolean		Analytics	= false;
-	static internal Boolean		AllowDev	= false;
-	static internal Boolean		CheckNewVersion = false;
-	static internal Boolean		AutoMapping	= false;
+	static internal Boolean		aji	= false;
+	static internal Boolean		ajh	= false;
+	static internal Boolean		ajj = false;
+	static internal Boolean		ajk	= false;
 
-	static internal Boolean		m_DevMode		= false;
-	static internal Boolean		m_GhostMode		= false;
+	static internal Boolean		aje		= false;
+	static internal Boolean		ajf		= false;
 	static internal Boolean		m_CheatMode		= false;
-	static internal Boolean		m_ShowFps		= false;
+	static internal Boolean		ajg		= false;
 	static internal Boolean		m_Initialized	= false;
 
 	static internal CStopwatch	m_GameTimer;
-	static internal CGameDb		m_GameDb;
+	static internal CGameDb		ajd;
 	
 	static internal UnityEngine.Object	m_DeathParticleSys;
-	static internal CTooIni				m_Ini;
+	static internal CTooIni				ajn;
 	static internal Int32				m_IgnoreRaycastLayer;
 	static internal Int32				m_ObstructLayerMask;
-	static internal Int32				m_IgnoreRaycastLayerMask;
+	static internal Int32				ajp;
 
 	static internal String				m_Language = "English";
 
-	static internal B.A					m_AutoCenterMouse;
+	static internal B.A					ajs;
 
 	//
 	// SECTION: Static Member Variables and Methods
 	//
 	
-	static internal Single	    m_Bobbing;
-	static internal Single		m_TimeFactor;
-	static private CToon.H		m_CombatLogMode	= CToon.H.A;
+	static internal Single	    ajy;
+	static internal Single		ajz;
+	static private CToon.H		ajx	= CToon.H.A;
 	
 	static private Color		s_Color_RectMask;
 	static private Color		s_Color_RectLive;
 	static private Color		s_Color_RectHurt;
 
 	static internal CIntervalTimer	m_BlinkTimer;
-	static internal CFrameStats		m_FrameStats;
-	static internal CMenuManager	m_MenuManager;
-	static internal Vector3			m_TempVector;
-	static internal GUIStyle		m_StyleNormal;
-	static internal GUIStyle		m_StyleShadow;
-	static internal GUIStyle		m_StyleTitle;
-	static internal GUIStyle		m_StyleSmall;
+	static internal CAverageRate		ake;
+	static internal CMenuManager	akf;
+	static internal Vector3			akj;
+	static internal GUIStyle		akk;
+	static internal GUIStyle		akl;
+	static internal GUIStyle		akm;
+	static internal GUIStyle		akn;
 
 	internal static CGame m_Game;
 
-	static internal Material	m_DyingMaterial;
-	static internal Material	m_DpsLogMaterial;
+	static internal Material	ang;
+	static internal Material	anh;
 	
 	//
 	// SECTION: Public Member Variables
 	//
 	
-	internal CParty		m_ThePlayer;
-	internal CMap		m_Map;
-	internal CStory		m_Story;
+	internal CParty		ako;
+	internal CMap		akp;
+	internal CStory		akq;
 	internal Boolean	m_Initial;
-	internal Boolean	m_EditorMode;
+	internal Boolean	aks;
 	internal Boolean	m_IsBooting;
 	internal Boolean	m_IsLoading;
 	internal Boolean	m_HidePlayerHud;
@@ -113,80 +113,80 @@ partial class CGame : MonoBehaviour
 	internal Boolean	m_Tier3;
 	internal Boolean	m_ResumeSaveGame;
 	
-	internal KeyCode	m_TalentTreeKey;
-	internal KeyCode	m_CharacterKey;
+	internal KeyCode	akx;
+	internal KeyCode	aky;
 
 	internal CInputState	m_InputState;
 	internal CSelection		m_Selection;
-	internal CActionSlot[]	m_ActionSlots;
-	internal CCamera		m_CameraCtrl;
-	internal Camera			m_Camera;
+	internal ItemStack[]	alb;
+	internal CCamera		alc;
+	internal Camera			ald;
 
-	internal Double		m_Timer;
-	internal Double		m_LastTimer;
-	internal Double		m_DeltaTime;
-	internal Double		m_TimerStart;
-	internal Double		m_RealTime;
-	internal Double		m_PauseTime;
+	internal Double		ale;
+	internal Double		alf;
+	internal Double		alg;
+	internal Double		alh;
+	internal Double		ali;
+	internal Double		alj;
 	internal Double		m_ResumeTime;
-	internal Double		m_FrameTime;
+	internal Double		all;
 
-	internal a.z		m_Mode;
+	internal a.z		alm;
 	
-	internal float m_InterfaceAlpha;
-	internal float m_Time;
-	internal float m_FadeIn;
-	internal float m_FadeOut;
-	internal float m_Flash;
+	internal float aln;
+	internal float alo;
+	internal float alp;
+	internal float alq;
+	internal float alr;
 
-	internal Vector3	m_ViewOffset;
-	internal Vector3	m_LevelCenter;
+	internal Vector3	als;
+	internal Vector3	alt;
 
-	internal bool m_DrawArrows;
+	internal bool l;
 	internal bool m_ShowSecondary;
-	internal bool m_DrawDpsLog;
+	internal bool m;
 
-	internal CCombatEvent[]	m_CombatEvents;
-	internal Int32			m_CombatEventIndex;
-	internal Int32			m_SelectedIndex;
-	internal Int32			m_HoverIndex;
-	internal CGuiEntity		m_HoverEntity;
-	internal CGuiEntity		m_DragEntity;
+	internal CCombatEvent[]	alu;
+	internal Int32			alv;
+	internal Int32			alw;
+	internal Int32			alx;
+	internal CGuiEntity		aly;
+	internal CGuiEntity		alz;
 
-	internal CChainList		m_EffectList;
+	internal CChainList		ama;
 	internal CChainList		m_SwitchList;
 	internal CChainList		m_GeneratorList;
 	internal CChainList		m_ActiveList;
 	internal CChainList		m_MovingLiftList;
-	internal CDotList		m_AllDotList;
+	internal CDotList		amf;
 
-	internal bool[]			m_SelectedToons;
-	internal CToon			m_HoverToon;
-	internal CMob			m_HoverMob;
+	internal bool[]			amg;
+	internal CToon			amh;
+	internal CMob			ami;
 	internal bool			m_ShowPrimaryHp;
 	internal bool			m_ShowPrimaryMana;
-	internal a.Z			m_CursorMode;
-	internal CGuiClickable	m_Clicked;
-	internal float			m_ClickTime;
-	private StringBuilder	m_Builder;
-	internal CToon			m_DragToon;
-	internal CToon			m_DropToon;
-	internal CDot			m_HoverDot;
-	internal CItem			m_HoverItem;
-	internal CItem			m_CompareItem;
-	internal CAncestor.t	m_HoverStat;
-	internal CAbilityDesc	m_HoverAbility;
-	internal CMapEditor		m_MapEditor;
-	internal Int32			m_ClickCount;
+	internal a.Z			amj;
+	internal CGuiClickable	amk;
+	internal float			aml;
+	private StringBuilder	amm;
+	internal CToon			amn;
+	internal CToon			amo;
+	internal CDot			amp;
+	internal CItem			amq;
+	internal CItem			amr;
+	internal CAncestor.t	ams;
+	internal CAbilityDesc	amt;
+	internal CMapEditor		amu;
+	internal Int32			amw;
 	internal Int32			m_LastKey;
-	internal Int32			m_FrameCount;
-	internal Int32			m_LastFrame = -1;
+	internal Int32			amv;
+	internal Int32			amy = -1;
 	internal Int32			m_StartFrame;
-	internal float			m_LoadProgress;
-	internal CDifficulty	m_Difficulty;
-	internal Int32			m_DifficultyLevel;
+	internal float			ana;
+	internal CGeneralParams	anb;
+	internal Int32			anc;
 	
-	internal float[] m_Overhead = new float[8] {
+	internal float[] ane = new float[8] {
 		0.000f,
 		0.200f,
 		0.500f,
@@ -197,7 +197,7 @@ partial class CGame : MonoBehaviour
  		-1.000f
 	};
 	
-	internal CLocation		m_StartLoc = new CLocation();
+	internal CLocation		anf = new CLocation();
 
 	private string[] c_LoopNames = new string[] { "LoopGame", "LoopAI", "LoopGUI", "LoopInit" };
 
@@ -206,100 +206,100 @@ partial class CGame : MonoBehaviour
 	private double[]	m_runTime;
 	private double		m_stateTime;
 
-	internal UnityStandardAssets.ImageEffects.BloomOptimized m_Bloom;
-	internal UnityStandardAssets.ImageEffects.Antialiasing m_Fsaa;
-	internal SSAOPro m_Ssao;
-	internal FrostEffect m_FogGui;
+	internal UnityStandardAssets.ImageEffects.BloomOptimized ann;
+	internal UnityStandardAssets.ImageEffects.Antialiasing ano;
+	internal SSAOPro anp;
+	internal FrostEffect anq;
 	internal bool m_BypassChar;
 	internal bool m_Deferred;
 	
-	internal AmplifyMotionEffect m_MotionBlur;
+	internal AmplifyMotionEffect anr;
 
-	internal float m_MotionBlurAmount;
+	internal float ans;
 
 	private static Texture2D[,] m_PaperDollSlotTextures;
 
-	internal CToon	m_ActiveToon;
+	internal CToon	anv;
 
-	private Dictionary<string, object>	m_EventData;
-	private float	m_MessageTime;
-	private string	m_Message;
-	private float	m_MessageFade;
-	private float	m_MessageDuration = 1.7f;
-	private float	m_ShakeTime;
-	private Vector3	m_ShakeOffset;
+	private Dictionary<string, object>	anz;
+	private float	aoa;
+	private string	aob;
+	private float	aoc;
+	private float	aod = 1.7f;
+	private float	aoe;
+	private Vector3	aof;
 
-	internal UnityEngine.Quaternion m_OriginalRotation;
-	internal float m_BottomScale = 1.0f;
-	internal float m_UpperScale = 1.0f;
-	internal float m_CenterScale = 1.0f;
-	internal float m_OriginalZ;
-	internal float m_OriginalTimeScale;
+	internal UnityEngine.Quaternion aog;
+	internal float aoh = 1.0f;
+	internal float aoi = 1.0f;
+	internal float aoj = 1.0f;
+	internal float aok;
+	internal float aol;
 
-	private bool m_PPrev;
-	private bool m_BPrev;
+	private bool Q;
+	private bool p;
 	internal bool m_FirstFrame=true;
 
-	internal Int32	m_LastScreenWidth;
-	internal Int32	m_LastScreenHeight;
-	internal Int32	m_LastQuality;
+	internal Int32	aom;
+	internal Int32	aon;
+	internal Int32	aoo;
 
-	private CStory.a	m_CurrentStory;
-	private CStory.a	m_NextStory;
-	private CStory.a.B	m_StoryPage;
+	private CStory.a	aop;
+	private CStory.a	aoq;
+	private CStory.a.B	aor;
 	private bool		m_Z;
-	private float		m_MaxLogValue = 100.0f;
-	private CChainList	m_UsedLogEntries;
-	private CChainList	m_FreeLogEntries;
-	private CAbilityDesc[]	m_SlotAbilities;
-	private CToon.g		m_StatFilter = default(CToon.g);
-	private CToon		m_LogToon;
-	private CToon		m_LogTarget;
+	private float		aos = 100.0f;
+	private CChainList	aot;
+	private CChainList	aou;
+	private CAbilityDesc[]	aov;
+	private CToon.g		aow = default(CToon.g);
+	private CToon		aox;
+	private CToon		aoy;
 
-	private Int32		m_LogRows;
-	private Int32		m_LogCols;
-	private bool[,]		m_LogFlags;
-	private float[,]	m_LogValues;
-	private string[]	m_SlotLabels;
+	private Int32		apj;
+	private Int32		apk;
+	private bool[,]		apl;
+	private float[,]	apm;
+	private string[]	apn;
 	private bool		m_ShowSecondaryHp;
-	private CLocation	m_TempLoc = new CLocation();
-	private CLevel.z	m_LastCell;
-	private CLevel.z	m_CurrentCell;
+	private CLocation	apo = new CLocation();
+	private CLevel.z	app;
+	private CLevel.z	apq;
 	private bool		m_ShowSecondaryMana;
 	private bool		m_ShowLogDetails;
-	private string		m_ErrorText;
-	private Vector2		m_ScrollPos;
-	private Color[]		m_Palette;
-	private Int32		m_PaletteIndex;
-	private CLocation	m_PosHist = new CLocation();
-	private CLocation	m_LastPos = new CLocation();
-	private Int32		m_MinimapX;
-	private Int32		m_MinimapY;
+	private string		apr;
+	private Vector2		aps;
+	private Color[]		apt;
+	private Int32		apu;
+	private CLocation	apv = new CLocation();
+	private CLocation	apw = new CLocation();
+	private Int32		apx;
+	private Int32		apy;
 
-	internal LinkedList<CLevel.J>	m_PendingGenerators;
-	internal LinkedList<CEntity>	m_PendingEntities;
-	internal Int32		m_LoadSteps;
-	internal Int32[][]	m_LevelTable;
-	internal Int32[]	m_XpTable;
-	internal Int32[]	m_GoldTable;
-	internal String		m_LoadMessage;
-	private bool		m_Dragging;
-	internal bool		m_LoadFailed;
+	internal LinkedList<CLevel.J>	apz;
+	internal LinkedList<CEntity>	aqa;
+	internal Int32		aqb;
+	internal Int32[][]	aqc;
+	internal Int32[]	aqd;
+	internal Int32[]	aqe;
+	internal String		aqf;
+	private bool		S;
+	internal bool		s;
 
 	//
     // SECTION: Class Variables and Methods
 	//
 	
-	static private Boolean	m_CombatLogTotal = false;
-	static private Int32	m_TimeToDisplay	= 12; 
-	static private Int32	m_LogHistory	= 3;
-	static private Int32	m_CombatLogBack	= 0;
+	static private Boolean	ajt = false;
+	static private Int32	aju	= 12; 
+	static private Int32	ajv	= 3;
+	static private Int32	ajw	= 0;
 
-	internal static CStringBuilder	m_MainTextIfString	= new CStringBuilder(2048);
-	internal static CStringBuilder	m_MainTextString	= new CStringBuilder(2048);
-	internal static CLocation m_HackLoc = new CLocation();
+	internal static CStringBuilder	akg	= new CStringBuilder(2048);
+	internal static CStringBuilder	akh	= new CStringBuilder(2048);
+	internal static CLocation aki = new CLocation();
 
-	internal static CGearDesc.Slot[,] m_PaperDollSlotTable = new CGearDesc.Slot[,]
+	internal static CGearDesc.Slot[,] ant = new CGearDesc.Slot[,]
 	{
 		{ CGearDesc.Slot.a, CGearDesc.Slot.A, CGearDesc.Slot.h },
         { CGearDesc.Slot.D, CGearDesc.Slot.b, CGearDesc.Slot.C },
@@ -350,14 +350,14 @@ partial class CGame : MonoBehaviour
     // SECTION: Public Methods
     //
 
-	internal void EnterLoop( LoopId Loop ) {
+	internal void EnterLoop( D Loop ) {
 		
 		// Re-entering a loop that is already active starts a new timed run: the current timer
 		// becomes both this loop's run time and the shared state time, and the run count goes up.
 		// The first entry only marks the loop active, so it is never counted.
 		if (m_stateActive[(int)Loop] )
 		{
-			m_runTime[(int)Loop] = m_stateTime = m_Timer;
+			m_runTime[(int)Loop] = m_stateTime = ale;
 			m_runCount[(int)Loop] ++;
 		}
 		else
@@ -367,7 +367,7 @@ partial class CGame : MonoBehaviour
 
 	}
 
-	internal void ExitLoop( LoopId Loop )
+	internal void ExitLoop( D Loop )
 	{
 		// Entry and exit must pair up. Exiting a loop that was never entered fails the assertion,
 		// and the flag is cleared either way.
@@ -383,7 +383,7 @@ partial class CGame : MonoBehaviour
 	{
 		// A target of the toon type keeps its own dot list. Every other target shares the
 		// game-wide list, so duplicate detection for those targets scans one shared list.
-		return Target.m_Type == CEntity.T.c ? ((CToon)Target).m_DotList : m_AllDotList;
+		return Target.afr == CEntity.T.c ? ((CToon)Target).m_DotList : amf;
 	}
 	
 	internal void StartDot( CEntity Owner, CAncestor Target, CAbilityDesc Ab, Dictionary<string, double> Variables = null, CCombatEvent Ce = null, int AttackerLevel = 0 )
@@ -435,21 +435,21 @@ partial class CGame : MonoBehaviour
 		// Only non-damaging abilities from owners whose type is at or above the lowest group get
 		// the intensity and talent passes. These passes write shared ability variables that the
 		// multiplier below reads back.
-		if ( !Ab.IsDamaging() && Owner != null && Owner.m_Type >= CEntity.T.b )
+		if ( !Ab.IsDamaging() && Owner != null && Owner.afr >= CEntity.T.b )
 		{
 			Double talentX = 0.0;
 			bool doFakeX = false;
 			// The fake TalentX value is read before the effects run and written back afterwards.
 			// Any change the talent pass makes to it therefore does not persist on the toon.
-			if (Owner.m_Type == CEntity.T.c)
+			if (Owner.afr == CEntity.T.c)
 				doFakeX = ((CToon)Owner).m_FakeVariables.TryGetValue("TalentX", out talentX);
 				
-			Single Intensity = ((CAncestor)(Owner)).GetAttributeRatio(B.i.N, Owner.m_Level);
+			Single Intensity = ((CAncestor)(Owner)).GetAttributeRatio(B.i.N, Owner.B);
 			CAbilityDesc.Set( B.P.E, Intensity );
 			if (Ce != null)
 				CAbilityDesc.ApplyAllEffects(CTalentDesc.v.b, Ce );
 			else
-				CAbilityDesc.ApplyAllEffects( CTalentDesc.v.b, (CAncestor)Owner, Ab, Target, Owner.m_Type == CEntity.T.c ? (( CToon )Owner).m_PassiveAbilityDescs : null );
+				CAbilityDesc.ApplyAllEffects( CTalentDesc.v.b, (CAncestor)Owner, Ab, Target, Owner.afr == CEntity.T.c ? (( CToon )Owner).m_PassiveAbilityDescs : null );
 			if (doFakeX)
 				((CToon)Owner).SetVar("TalentX", (Single)talentX);
 		}
@@ -460,7 +460,7 @@ partial class CGame : MonoBehaviour
 		
 		// The refresh count grows by one per reapplication and is capped at the ability's limit.
 		// For example, with a cap of 3 and a previous count of 3, the new count stays 3.
-		CDot	NewCd = new CDot( Owner, Target, Ab, m_Timer, Mathf.Min( CAbilityDesc.GetInt( B.P.C ), RefreshCount + 1 ), Variables, Multiplier );
+		CDot	NewCd = new CDot( Owner, Target, Ab, ale, Mathf.Min( CAbilityDesc.GetInt( B.P.C ), RefreshCount + 1 ), Variables, Multiplier );
 		if (SpecialHalfLife > 0)
 			NewCd.m_SpecialHalfLife = SpecialHalfLife;
 		DotList.AddDot( NewCd );
@@ -487,7 +487,7 @@ partial class CGame : MonoBehaviour
 	{
 		// Whether the switch aims at a switch target is decided from its location string. Only
 		// such switches count against their generator's invocations.
-		var target = CLevel.IsTargettingSwitch(Switch.m_Data.m_LocStr);
+		var target = CLevel.IsTargettingSwitch(Switch.Source.m_LocStr);
 		if(ReAdding)
 		{
 			// A re-added switch is one that just fired. It is taken out of the list first, so it
@@ -503,18 +503,18 @@ partial class CGame : MonoBehaviour
 			if (Switch.m_SourceGen != null)
 				Switch.m_SourceGen.m_Invocations--;
 			
-			Switch.m_Count += 1;
+			Switch.Counter += 1;
 			
 			// Zero activations means unlimited repeats. Otherwise, for example, with 3 activations
 			// the switch stops once its count reaches 3.
-			if(Switch.m_Count >= Switch.m_Data.m_Activations && Switch.m_Data.m_Activations != 0)
+			if(Switch.Counter >= Switch.Source.m_Activations && Switch.Source.m_Activations != 0)
 				return;
 		}
 		
 		// When restoring from a save, the stored call time is kept. Otherwise the delay data is in
 		// tenths of a second, so a data time of 15 fires 1.5 s after now.
 		if(!Loading)
-			Switch.m_CallTime = Switch.m_Data.m_Time * 0.1f + m_Timer;
+			Switch.Delay = Switch.Source.m_Time * 0.1f + ale;
 		
 		if(target && Switch.m_SourceGen != null)
 			Switch.m_SourceGen.m_Invocations++;
@@ -530,7 +530,7 @@ partial class CGame : MonoBehaviour
 		CDelayedSwitch CurSwitch = (CDelayedSwitch)m_SwitchList.m_First;
 		while (true)
 		{
-			if (CurSwitch.m_CallTime > Switch.m_CallTime)
+			if (CurSwitch.Delay > Switch.Delay)
 			{
 				m_SwitchList.AddBefore(Switch, CurSwitch);
 				break;
@@ -610,7 +610,7 @@ partial class CGame : MonoBehaviour
 		// loop sound.
 		while ( CurLift != null )
 		{
-			if ( CurLift.m_Data == Lift )
+			if ( CurLift.Lift == Lift )
 			{
 				return;
 			}
@@ -624,7 +624,7 @@ partial class CGame : MonoBehaviour
 	{
 		// The loop sound is bound to the lift's start location, so it follows the lift and is
 		// released by the unbind in Uninit.
-		CSoundEngine.Play("Lift", "Loop", Vector3.zero, CBoundObj.Get(Lift.m_Data.m_LiftStartLoc));
+		CSoundEngine.Play("Lift", "Loop", Vector3.zero, CBoundObj.Get(Lift.Lift.m_LiftStartLoc));
 		m_MovingLiftList.Add( Lift );
 	}
 
@@ -635,48 +635,48 @@ partial class CGame : MonoBehaviour
 
 	internal void StaticInit()
 	{
-		CGroup.m_Map = m_Map;
-		CTooIni.c Section = m_Ini.FindSection( "NW_Intern", true, false );
+		CGroup.asm = akp;
+		CTooIni.c Section = ajn.FindSection( "NW_Intern", true, false );
 		Section.m_Hidden = true;
-		Section = m_Ini.FindSection( "Intern", true, false );
+		Section = ajn.FindSection( "Intern", true, false );
 		Section.m_Hidden = true;
 
-		m_FrameStats.Init( 3 );
+		ake.Init( 3 );
 		CGui.StaticInit();
 		CToon.m_BaseConstant = new CInterpreter.f( 6.0 );
 
-		QualitySettings.vSyncCount = m_Ini.GetInt( "Video", "VSync", 1 );
-		CInput.Init( m_Ini );
+		QualitySettings.vSyncCount = ajn.GetInt( "Video", "VSync", 1 );
+		CInput.Init( ajn );
 		Debug.Log( "Speaker: " + AudioSettings.speakerMode + "; Support : " + AudioSettings.driverCapabilities );
 
-		m_DevMode		= m_Ini.GetBool( "Game", "DevMode", false );
-		m_GhostMode		= m_Ini.GetBool( "Game", "GhostMode", false );
-		m_ShowFps		= m_Ini.GetBool( "Game", "ShowFps", false );
-		Analytics		= m_Ini.GetBool( "Game", "Analytics", true );
-		AllowDev		= m_Ini.GetBool( "Game", "AllowDev", m_DevMode );
-		CheckNewVersion	= m_Ini.GetBool( "Game", "CheckNewVersion", true );
-		AutoMapping		= m_Ini.GetBool( "Game", "AutoMapping", false );
+		aje		= ajn.GetBool( "Game", "DevMode", false );
+		ajf		= ajn.GetBool( "Game", "GhostMode", false );
+		ajg		= ajn.GetBool( "Game", "ShowFps", false );
+		aji		= ajn.GetBool( "Game", "Analytics", true );
+		ajh		= ajn.GetBool( "Game", "AllowDev", aje );
+		ajj	= ajn.GetBool( "Game", "CheckNewVersion", true );
+		ajk		= ajn.GetBool( "Game", "AutoMapping", false );
 		// Ghost mode is allowed only when dev mode is on or dev access is allowed, whatever the
 		// ini says.
-		if ( !AllowDev && !m_DevMode )
-			m_GhostMode = false;
+		if ( !ajh && !aje )
+			ajf = false;
 
-		m_UpperScale	= m_Ini.GetFloat( "Gui", "UpperScale", 1.0f );
-		m_CenterScale	= m_Ini.GetFloat( "Gui", "CenterScale", 1.0f );
-		m_BottomScale	= m_Ini.GetFloat( "Gui", "BottomScale", 1.0f );
+		aoi	= ajn.GetFloat( "Gui", "UpperScale", 1.0f );
+		aoj	= ajn.GetFloat( "Gui", "CenterScale", 1.0f );
+		aoh	= ajn.GetFloat( "Gui", "BottomScale", 1.0f );
 
-		CGameState.m_Dungeon	= m_Ini.GetString( "Dungeon", "Name", "Guardians" );
-		CGameState.m_StartLevel	= m_Ini.GetInt( "Dungeon", "StartLevel", -1 );
-		CSoundEngine.m_AmbienceScale = m_Ini.GetFloat( "Audio", "AmbienceScale", 1.0f );
+		CGameState.B	= ajn.GetString( "Dungeon", "Name", "Guardians" );
+		CGameState.arv	= ajn.GetInt( "Dungeon", "StartLevel", -1 );
+		CSoundEngine.m_AmbienceScale = ajn.GetFloat( "Audio", "AmbienceScale", 1.0f );
 
-		m_CombatLogTotal	= m_Ini.GetBool( "Gui", "CombatLogTotal", false );
-		m_TimeToDisplay		= m_Ini.GetInt( "Gui", "CombatLogAverage", 12 );
-		m_LogHistory		= m_Ini.GetInt( "Gui", "CombatLogHistory", 3 );
-		m_CombatLogMode		= (CToon.H)m_Ini.GetInt( "Gui", "CombatLogMode", 0 );
-		m_CombatLogBack		= m_Ini.GetInt( "Gui", "CombatLogBack", 0 );
+		ajt	= ajn.GetBool( "Gui", "CombatLogTotal", false );
+		aju		= ajn.GetInt( "Gui", "CombatLogAverage", 12 );
+		ajv		= ajn.GetInt( "Gui", "CombatLogHistory", 3 );
+		ajx		= (CToon.H)ajn.GetInt( "Gui", "CombatLogMode", 0 );
+		ajw		= ajn.GetInt( "Gui", "CombatLogBack", 0 );
 
-		m_Bobbing			= m_Ini.GetFloat( "Controls", "Bobbing", 1.0f );
-		m_AutoCenterMouse	= (B.A)m_Ini.GetInt( "Controls", "AutoCenterMouse", 0 );
+		ajy			= ajn.GetFloat( "Controls", "Bobbing", 1.0f );
+		ajs	= (B.A)ajn.GetInt( "Controls", "AutoCenterMouse", 0 );
 
 		CItem.m_Layer			= LayerMask.NameToLayer( "Item" );
 		// Each mask is one bit at the layer index. NameToLayer returns -1 for an unknown layer
@@ -687,16 +687,16 @@ partial class CGame : MonoBehaviour
 		CTrigger.m_Layer		= LayerMask.NameToLayer( "TriggeredByItem" );
 		CTrigger.m_LayerMask	= 1 << CTrigger.m_Layer;
 		m_IgnoreRaycastLayer	= LayerMask.NameToLayer( "Ignore Raycast" );
-		m_IgnoreRaycastLayerMask = 1 << m_IgnoreRaycastLayer;
-		CProjectile.m_Layer		= LayerMask.NameToLayer( "Projectile" );
-		CProjectile.m_LayerMask	= 1 << CProjectile.m_Layer;
+		ajp = 1 << m_IgnoreRaycastLayer;
+		CProjectile.Layer		= LayerMask.NameToLayer( "Projectile" );
+		CProjectile.TriggerMask	= 1 << CProjectile.Layer;
 
-		m_GameDb			= new CGameDb();
+		ajd			= new CGameDb();
 		m_DeathParticleSys	= Resources.Load( "Particles/PS-Death", typeof( GameObject ) );
 		m_BlinkTimer		= new CIntervalTimer( 0.5f );
-		m_MenuManager		= new CMenuManager();
+		akf		= new CMenuManager();
 
-		Debug.Log( String.Format( "The Fall of the Dungeon Guardians v{0} Build {1} SubBuild {2}", CGameState.m_Version, CGameState.m_Build, m_MenuManager.m_SubBuild ) );
+		Debug.Log( String.Format( "The Fall of the Dungeon Guardians v{0} Build {1} SubBuild {2}", CGameState.gGameVersion, CGameState.m_Build, akf.m_SubBuild ) );
 
 		s_Color_RectMask = CGui.GetColor( 0.75f, 0, 0, 0.5f );
 		s_Color_RectLive = CGui.GetColor( 0.25f, 0, 0.75f, 0.5f );
@@ -713,8 +713,8 @@ partial class CGame : MonoBehaviour
 
 		CLevel.StaticInit();
 
-		Int32 Rows = m_PaperDollSlotTable.GetLength( 0 );
-		Int32 Cols = m_PaperDollSlotTable.GetLength( 1 );
+		Int32 Rows = ant.GetLength( 0 );
+		Int32 Cols = ant.GetLength( 1 );
 		// One slot texture is loaded per paper-doll cell, and the array takes its size from the
 		// slot table, so adding a row or column to the table needs no other change.
 		m_PaperDollSlotTextures = new Texture2D[Rows, Cols];
@@ -722,15 +722,15 @@ partial class CGame : MonoBehaviour
 		{
 			for ( Int32 Col = 0; Col < Cols; Col++ )
 			{
-				m_PaperDollSlotTextures[Row, Col] = CGui.LoadTexture( "Gui/CharacterSheet/Slot" + CGearDesc.m_SlotNames[(int)m_PaperDollSlotTable[Row, Col]], true );
+				m_PaperDollSlotTextures[Row, Col] = CGui.LoadTexture( "Gui/CharacterSheet/Slot" + CGearDesc.m_SlotNames[(int)ant[Row, Col]], true );
 			}
 		}
 
-		m_DyingMaterial		= Resources.Load( "Materials/Dying-BumpSpec" ) as Material;
-		m_DpsLogMaterial	= Resources.Load( "Materials/DpsLog" ) as Material;
+		ang		= Resources.Load( "Materials/Dying-BumpSpec" ) as Material;
+		anh	= Resources.Load( "Materials/DpsLog" ) as Material;
 
-		if ( m_MapEditor != null )
-			m_MapEditor.m_AutoViewDistance = m_Ini.GetBool( "Editor", "AutoViewDistance", true );
+		if ( amu != null )
+			amu.m_AutoViewDistance = ajn.GetBool( "Editor", "AutoViewDistance", true );
 	}
 
 	private void Start()
@@ -741,14 +741,14 @@ partial class CGame : MonoBehaviour
 		m_runCount		= new int[4];
 		m_runTime		= new double[4];
 		m_stateTime		= -99999;
-		EnterLoop( LoopId.Init );
+		EnterLoop( D.b );
 
 		bool IsMenu = GetComponent<CGui>().m_MenuMode;
 		// Static back references are set before anything below runs. Later steps, such as the map,
 		// dungeon load and party, reach the game through them.
 		m_Game = this;
-		m_MapEditor = GetComponent<CMapEditor>();
-		m_EditorMode = m_MapEditor != null;
+		amu = GetComponent<CMapEditor>();
+		aks = amu != null;
 
 		UnityEngine.Random.seed = DateTime.Now.TimeOfDay.Milliseconds;
 		Time.timeScale = 1.0f;
@@ -756,34 +756,34 @@ partial class CGame : MonoBehaviour
 		CDot.m_Game			= this;
 		CDotList.m_Game		= this;
 		CGroup.m_Game		= this;
-		CProjectile.m_Game	= this;
+		CProjectile.Game	= this;
 		CTrigger.m_Game		= this;
 		CStory.m_Game		= this;
 		CMenuManager.m_Game	= this;
 		CGuiEntity.m_Game	= this;
 		CLevel.m_Game		= this;
-		CEntity.m_Game		= this;
+		CEntity.A		= this;
 
 		// The game timer starts at 5 rather than 0, so start-time values such as 0 or -1 always
 		// lie in the past.
-		m_Timer = 5;
+		ale = 5;
 
 		if ( GetComponent<CInput>() == null )
 			gameObject.AddComponent<CInput>();
 
-		m_Camera = GetComponent<Camera>();
+		ald = GetComponent<Camera>();
 		Time.fixedDeltaTime = FIXEDTIME;
 		Time.maximumDeltaTime = 0.1f;
 
 		// Static setup runs only once per process. Later scene loads keep the already-loaded ini,
 		// language and game database.
-		if ( m_GameDb == null )
+		if ( ajd == null )
 		{
 			m_GameTimer = new CStopwatch();
-			m_Ini = new CTooIni( "Dungeon.ini", true );
-			m_Ini.SetExtend( 32, 2048 );
+			ajn = new CTooIni( "Dungeon.ini", true );
+			ajn.SetExtend( 32, 2048 );
 
-			m_Language = m_Ini.GetString( "Menu", "Lang", null );
+			m_Language = ajn.GetString( "Menu", "Lang", null );
 			// With no language set in the ini, the system language is used. Any language other
 			// than French or German falls back to English, and the flag marks the choice as unset.
 			if ( m_Language == null )
@@ -817,120 +817,120 @@ partial class CGame : MonoBehaviour
 
 		CSoundEngine.Init( 16 );
 		if ( IsMenu )
-			CSoundEngine.PlayTrack( "MainMenu", CSoundEngine.r.A, false, true );
-		else if ( m_EditorMode )
+			CSoundEngine.PlayTrack( "MainMenu", CSoundEngine.TRACK.MENU, false, true );
+		else if ( aks )
 			CSoundEngine.StopAmbience();
 
 		// The event lists survive scene reloads together with this instance, so they are created
 		// only once.
-		if ( m_EffectList == null )
+		if ( ama == null )
 		{
-			m_CombatEventIndex	= 0;
-			m_EffectList		= new CChainList();
+			alv	= 0;
+			ama		= new CChainList();
 			m_SwitchList		= new CChainList();
-			m_Builder			= new StringBuilder( 6 );
-			m_CombatEvents		= CToo.NewArray<CCombatEvent>( 100 );
-			m_Story				= new CStory();
+			amm			= new StringBuilder( 6 );
+			alu		= CToo.NewArray<CCombatEvent>( 100 );
+			akq				= new CStory();
 			m_GeneratorList		= new CChainList();
-			m_AllDotList		= new CDotList();
+			amf		= new CDotList();
 			m_ActiveList		= new CChainList();
 			m_MovingLiftList	= new CChainList();
 		}
 
 		m_CheatMode = false;
-		m_StatFilter.m_Stat = CAncestor.t.A;
+		aow.m_Stat = CAncestor.t.A;
 
-		m_Difficulty.m_Global		= m_Ini.GetFloat( "Difficulty", "Global", 1.0f );
-		m_Difficulty.m_AutoScale	= m_Ini.GetBool( "Difficulty", "AutoScale", true );
-		m_Difficulty.m_HpScale		= m_Ini.GetFloat( "Difficulty", "HpScale", 1.0f );
-		m_Difficulty.m_DpsScale		= m_Ini.GetFloat( "Difficulty", "DpsScale", 1.0f );
-		m_DifficultyLevel			= m_Ini.GetInt( "Difficulty", "Level", 2 );
+		anb.A		= ajn.GetFloat( "Difficulty", "Global", 1.0f );
+		anb.aqi	= ajn.GetBool( "Difficulty", "AutoScale", true );
+		anb.a		= ajn.GetFloat( "Difficulty", "HpScale", 1.0f );
+		anb.B		= ajn.GetFloat( "Difficulty", "DpsScale", 1.0f );
+		anc			= ajn.GetInt( "Difficulty", "Level", 2 );
 		UpdateDifficulty();
 
 		CStory.a.Init();
 
-		m_DrawArrows	= m_Ini.GetBool( "Gui", "DrawArrows", true );
-		m_DrawDpsLog	= m_Ini.GetBool( "Gui", "DrawDpsLog", false );
+		l	= ajn.GetBool( "Gui", "DrawArrows", true );
+		m	= ajn.GetBool( "Gui", "DrawDpsLog", false );
 
-		m_SelectedIndex	= -1;
-		m_Mode			= a.z.A;
-		m_ViewOffset.x	= 5.0f;
+		alw	= -1;
+		alm			= a.z.A;
+		als.x	= 5.0f;
 		// Entity and generator id counters are reset, so ids restart at zero for each scene.
-		CEntity.m_NextId = CLevel.J.m_NextId = 0;
+		CEntity.afo = CLevel.J.m_NextId = 0;
 
-		m_ThePlayer = new CParty( this );
-		m_ThePlayer.SetCommandBuffering( (CParty.m)m_Ini.GetInt( "Controls", "BufferMode", 1 ) );
-		m_SelectedToons = new bool[m_ThePlayer.m_Toon.Length];
+		ako = new CParty( this );
+		ako.SetCommandBuffering( (CParty.BufferingMode)ajn.GetInt( "Controls", "BufferMode", 1 ) );
+		amg = new bool[ako.bvt.Length];
 		// The first toon starts selected and active.
-		m_SelectedToons[0] = true;
-		m_ActiveToon = m_ThePlayer.m_Toon[0];
+		amg[0] = true;
+		anv = ako.bvt[0];
 
-		m_ActionSlots	= new CActionSlot[10];
-		m_SlotAbilities	= new CAbilityDesc[10];
-		m_UsedLogEntries = new CChainList();
-		m_FreeLogEntries = new CChainList();
+		alb	= new ItemStack[10];
+		aov	= new CAbilityDesc[10];
+		aot = new CChainList();
+		aou = new CChainList();
 		for ( Int32 i = 0; i < 40; i++ )
-			m_FreeLogEntries.Add( new CLogEntry() );
-		m_SlotLabels = new string[m_ThePlayer.m_Toon[0].m_Gear.Length];
+			aou.Add( new g() );
+		apn = new string[ako.bvt[0].m_Gear.Length];
 
-		m_StartLoc.m_Level = -1;
+		anf.bej = -1;
 
-		m_Bloom		= GetComponent<UnityStandardAssets.ImageEffects.BloomOptimized>();
-		m_Ssao		= GetComponent<SSAOPro>();
-		m_FogGui	= GetComponent<FrostEffect>();
-		m_Fsaa		= GetComponent<UnityStandardAssets.ImageEffects.Antialiasing>();
-		m_MotionBlur = GetComponent<AmplifyMotionEffect>();
+		ann		= GetComponent<UnityStandardAssets.ImageEffects.BloomOptimized>();
+		anp		= GetComponent<SSAOPro>();
+		anq	= GetComponent<FrostEffect>();
+		ano		= GetComponent<UnityStandardAssets.ImageEffects.Antialiasing>();
+		anr = GetComponent<AmplifyMotionEffect>();
 
-		SetMaxDist( m_Ini.GetFloat( "Video", "MaxDist", 30.0f ) );
-		QualitySettings.vSyncCount = m_Ini.GetInt( "Video", "VSync", QualitySettings.vSyncCount );
+		SetMaxDist( ajn.GetFloat( "Video", "MaxDist", 30.0f ) );
+		QualitySettings.vSyncCount = ajn.GetInt( "Video", "VSync", QualitySettings.vSyncCount );
 
-		m_MotionBlurAmount = m_Ini.GetFloat( "Video", "MotionBlur", 1.5f );
-		if ( m_MotionBlur != null )
-			m_MotionBlur.MotionScale = m_MotionBlurAmount;
-		if ( CMath.IsZero( m_MotionBlurAmount ) )
-			m_MotionBlur.enabled = false;
+		ans = ajn.GetFloat( "Video", "MotionBlur", 1.5f );
+		if ( anr != null )
+			anr.MotionScale = ans;
+		if ( CMath.IsZero( ans ) )
+			anr.enabled = false;
 
 		// Deferred rendering is requested first so that the camera can report whether the hardware
 		// supports it. Only after that check is the ini choice applied.
-		m_Camera.renderingPath = RenderingPath.DeferredLighting;
-		m_Deferred = m_Camera.actualRenderingPath == RenderingPath.DeferredLighting;
-		m_Camera.renderingPath = m_Ini.GetBool( "Video", "Deferred", true ) ? RenderingPath.DeferredLighting : RenderingPath.Forward;
+		ald.renderingPath = RenderingPath.DeferredLighting;
+		m_Deferred = ald.actualRenderingPath == RenderingPath.DeferredLighting;
+		ald.renderingPath = ajn.GetBool( "Video", "Deferred", true ) ? RenderingPath.DeferredLighting : RenderingPath.Forward;
 
-		if ( m_Bloom != null )
-			m_Bloom.enabled = m_Ini.GetBool( "Video", "Bloom", true ) && m_Camera.actualRenderingPath == RenderingPath.DeferredLighting;
-		if ( m_Ssao != null )
-			m_Ssao.enabled = m_Ini.GetBool( "Video", "Ssao", true );
-		if ( m_Fsaa != null )
-			m_Fsaa.enabled = m_Ini.GetBool( "Video", "Fsaa", false ) && m_Camera.actualRenderingPath == RenderingPath.DeferredLighting;
+		if ( ann != null )
+			ann.enabled = ajn.GetBool( "Video", "Bloom", true ) && ald.actualRenderingPath == RenderingPath.DeferredLighting;
+		if ( anp != null )
+			anp.enabled = ajn.GetBool( "Video", "Ssao", true );
+		if ( ano != null )
+			ano.enabled = ajn.GetBool( "Video", "Fsaa", false ) && ald.actualRenderingPath == RenderingPath.DeferredLighting;
 
 		m_StartFrame = Time.frameCount;
-		m_CameraCtrl = GetComponent<CCamera>();
-		m_Map = GetComponent<CMap>();
+		alc = GetComponent<CCamera>();
+		akp = GetComponent<CMap>();
 
-		if ( m_Map != null )
+		if ( akp != null )
 		{
-			m_Map.m_Game				= this;
-			CLevel.m_Map				= m_Map;
-			CEntity.m_Map				= m_Map;
-			CGroup.m_Map				= m_Map;
-			CTrigger.m_Map				= m_Map;
-			CDontGoThroughStuff.m_Map	= m_Map;
+			akp.m_Game				= this;
+			CLevel.m_Map				= akp;
+			CEntity.afn				= akp;
+			CGroup.asm				= akp;
+			CTrigger.m_Map				= akp;
+			CDontGoThroughStuff.m_Map	= akp;
 
 			bool PlaceParty = true;
 			bool Sequential = true;
-			m_LoadSteps = 3;
+			aqb = 3;
 
 			if ( IsMenu )
 			{
-				m_Map.LoadDungeon( "DG-Menu", false, true );
+				akp.LoadDungeon( "DG-Menu", false, true );
 				Sequential = false;
 			}
-			else if ( !m_EditorMode )
+			else if ( !aks )
 			{
 				// An empty save name means resume the save last recorded in the ini. A null name
 				// means start the configured dungeon fresh.
 				if ( CGameState.m_SaveName == String.Empty )
-					CGameState.m_SaveName = m_Ini.GetString( "Game", "LastSave", null );
+					CGameState.m_SaveName = ajn.GetString( "Game", "LastSave", null );
 
 				if ( CGameState.m_SaveName != null )
 				{
@@ -941,7 +941,7 @@ partial class CGame : MonoBehaviour
 					}
 					else
 					{
-						m_Map.LoadDungeon( CGameState.m_Dungeon, false, false );
+						akp.LoadDungeon( CGameState.B, false, false );
 					}
 					// The pending save request is cleared whether or not it loaded, so it is not
 					// run again on the next scene start.
@@ -950,32 +950,32 @@ partial class CGame : MonoBehaviour
 				}
 				else
 				{
-					m_Map.LoadDungeon( CGameState.m_Dungeon, false, false );
+					akp.LoadDungeon( CGameState.B, false, false );
 				}
 			}
 			else if ( CGameState.m_LoadFromEditor )
 			{
-				m_Map.LoadDungeon( CGameState.m_Dungeon, false, false );
+				akp.LoadDungeon( CGameState.B, false, false );
 			}
 			else
 			{
-				m_Map.DefaultInit();
+				akp.DefaultInit();
 				PlaceParty = false;
 			}
 
 			if ( PlaceParty )
 			{
-				m_ThePlayer.SetLocation( m_Map.m_Entrance, false, 0, false );
-				if ( !m_EditorMode )
+				ako.SetLocation( akp.m_PartyStart, false, 0, false );
+				if ( !aks )
 				{
-					foreach ( CToon Toon in m_ThePlayer.m_Toon )
+					foreach ( CToon Toon in ako.bvt )
 						Toon.LoadPortrait();
 
-					m_Mode = a.z.B;
+					alm = a.z.B;
 					// A normal start finalizes the map over several frames. The menu scene only
 					// updates the camera at once.
 					if ( Sequential )
-						StartCoroutine( m_Map.SequencialFinalizing() );
+						StartCoroutine( akp.SequencialFinalizing() );
 					else
 						UpdateCamera();
 				}
@@ -983,37 +983,37 @@ partial class CGame : MonoBehaviour
 
 			// The party's current level is marked visited, and the deepest level reached is raised
 			// to at least this level.
-			m_Map.m_Levels[m_ThePlayer.m_Location.m_Level].m_Visited = true;
-			m_ThePlayer.m_MaxLevel = Mathf.Max( m_ThePlayer.m_MaxLevel, m_ThePlayer.m_Location.m_Level );
+			akp.m_Levels[ako.aso.bej].m_Visited = true;
+			ako.B = Mathf.Max( ako.B, ako.aso.bej );
 		}
 
 		Debug.Log( String.Format( "GC Memory Used: {0:0.0}MB", CMemory.GetUsedMemory() ) );
 
-		if ( m_MapEditor != null )
-			m_MapEditor.m_LastTime = m_MapEditor.m_StartTime = m_RealTime;
+		if ( amu != null )
+			amu.m_LastTime = amu.m_StartTime = ali;
 
-		if ( !IsMenu && !m_EditorMode && CGameState.m_SaveName == null )
-			m_Map.m_Levels[m_ThePlayer.m_Location.m_Level].PlayAmbience();
+		if ( !IsMenu && !aks && CGameState.m_SaveName == null )
+			akp.m_Levels[ako.aso.bej].PlayAmbience();
 
 		Input.ResetInputAxes();
 		m_Initial = true;
-		ExitLoop( LoopId.Init );
+		ExitLoop( D.b );
 	}
 
 	internal void GiveExtraGear()
 	{
-		m_ThePlayer.AutoAssignVoices();
-		m_Map.FinalizeTargetedItem(false);
+		ako.AutoAssignVoices();
+		akp.FinalizeTargetedItem(false);
 		
 		// A start at level 0 or below gives no extra levels or gear.
-		if (m_Map.m_Entrance.m_Level <= 0)
+		if (akp.m_PartyStart.bej <= 0)
 			return;
 		else
 		{
 			// Toons are levelled to one more than the entrance level. For example, an entrance at
 			// level 4 gives toons level 5 and adds 4 to the base value.
-			Int32 minLevel = m_Map.m_Entrance.m_Level + 1;
-			foreach (CToon t in m_ThePlayer.m_Toon)
+			Int32 minLevel = akp.m_PartyStart.bej + 1;
+			foreach (CToon t in ako.bvt)
 			{
 				t.SetLevel(minLevel, true);
 				t.m_Varraw.m_Base += minLevel - 1;
@@ -1053,7 +1053,7 @@ partial class CGame : MonoBehaviour
 						rarity = CItemDesc.cb.b;
 					
 					CEnchantmentDesc enchDesc;
-					CItemDesc lootDesc = m_ThePlayer.FindRandomLoot(t, rarity, pdSlot, levelMin, out enchDesc, true, true);
+					CItemDesc lootDesc = ako.FindRandomLoot(t, rarity, pdSlot, levelMin, out enchDesc, true, true);
 					if (lootDesc != null)
 					{
 						CItem loot = new CItem(lootDesc, levelMin, CItemDesc.cb.a , 0, -1,0,0, null, CItemDesc.AffixTable.e);
@@ -1084,9 +1084,9 @@ partial class CGame : MonoBehaviour
 
 	internal void StartFromEditor(String DungeonName)
 	{
-		CGameState.m_Dungeon = DungeonName;
+		CGameState.B = DungeonName;
 		Application.LoadLevel("Game");
-		CGameState.m_StartingFromEditor = true;
+		CGameState.arz = true;
 	}
 	
 	internal void Uninit()
@@ -1096,22 +1096,22 @@ partial class CGame : MonoBehaviour
 		if (ActivePaused())
 		{
 			SetActivePause(a.z.A, false, true);
-			m_FogGui.enabled = false;
+			anq.enabled = false;
 		}
 
-		m_Story.m_TopTier.m_CastTime = 0; 
-		m_Story.m_TopTier.m_RefreshTime = -1;
+		akq.m_TopTier.m_CastTime = 0; 
+		akq.m_TopTier.m_RefreshTime = -1;
 		m_Tier3 = false;
 		
 		CSoundEngine.UnbounAll();
 		
 		// Marking every combat event as long expired lets all their slots be reused.
-		foreach (CCombatEvent ce in m_CombatEvents)
+		foreach (CCombatEvent ce in alu)
 			ce.m_TimeRemove = -100;
 		
-		m_ThePlayer.ClearAllTarget();
+		ako.ClearAllTarget();
 		
-		m_AllDotList.Clear();
+		amf.Clear();
 		m_ActiveList.Clear();
 		m_SwitchList.Clear();
 		m_GeneratorList.Clear();

@@ -84,7 +84,7 @@ partial class CGame : MonoBehaviour
 			case EChunk.History: CStory.a.SaveAll(Fp); break;
 			case EChunk.GeneralParameters: anb.Save(Fp); break;
 			case EChunk.Animation: CPropAnim.Save(Obj as Animation, Fp); break;
-			case EChunk.XMob: (Obj as CMob.X).WriteChunk(Fp); break;
+			case EChunk.XMob: (Obj as CMob.Mecanim).WriteChunk(Fp); break;
 			case EChunk.Cell: (Obj as CLevel.m).Save(Fp, Param); break;
 			case EChunk.LevelItem: (Obj as CLevel.m).SaveItem(Fp); break;
 			case EChunk.Switchable: (Obj as CLevel.m).SaveSwitchable(Fp); break;
@@ -156,7 +156,7 @@ partial class CGame : MonoBehaviour
 		Fp.WriteByte((byte)(amh != null ? amh.cij : -1));
 		Fp.WriteByte((byte)anv.cij);
 
-		Fp.WriteBool(N);
+		Fp.WriteBool(m_ShowPrimaryHp);
 
 		Fp.WriteInt(CEntity.afo);
 		Fp.WriteInt(CLevel.J.A);
@@ -206,10 +206,10 @@ partial class CGame : MonoBehaviour
 			// field only when its bit is set, in this same order.
 			Fp.WriteByte((byte)Opt);
 
-			if (IsFlag(Opt, ECombatEventFlag.Entity)) Fp.WriteInt(Ev.A.a);
+			if (IsFlag(Opt, ECombatEventFlag.Entity)) Fp.WriteInt(Ev.A.Num);
 			// The ancestor is written through its entity ID and resolved again with FindEntity on
 			// load.
-			if (IsFlag(Opt, ECombatEventFlag.Ancestor)) Fp.WriteInt(((CEntity)Ev.adv).a);
+			if (IsFlag(Opt, ECombatEventFlag.Ancestor)) Fp.WriteInt(((CEntity)Ev.adv).Num);
 			if (IsFlag(Opt, ECombatEventFlag.Desc)) Fp.WriteInt(Ev.adw.yt);
 			if (IsFlag(Opt, ECombatEventFlag.Item))
 			{
@@ -248,8 +248,8 @@ partial class CGame : MonoBehaviour
 
 	void SaveDelayedSwitch(CTooFile Fp)
 	{
-		Fp.WriteShort((short)amb.Count);
-		foreach (CDelayedSwitch Ev in amb)
+		Fp.WriteShort((short)m_SwitchList.Count);
+		foreach (CDelayedSwitch Ev in m_SwitchList)
 		{
 			Ev.Source.Save(Fp);
 			Ev.TargetLocation.Save(Fp);
@@ -264,8 +264,8 @@ partial class CGame : MonoBehaviour
 
 	void SaveMovingLift(CTooFile Fp)
 	{
-		Fp.WriteShort((short)ame.Count);
-		foreach (CMovingLift Ev in ame)
+		Fp.WriteShort((short)m_MovingLiftList.Count);
+		foreach (CMovingLift Ev in m_MovingLiftList)
 		{
 			// The lift location is followed by a separate short field; LoadMovingLift reads it
 			// after the location and uses both to find the lift.
@@ -276,15 +276,15 @@ partial class CGame : MonoBehaviour
 
 	void SaveGenerator(CTooFile Fp)
 	{
-		Fp.WriteShort((short)amc.Count);
-		foreach (CGenerator Ev in amc)
-			Fp.WriteInt(Ev.Generator.a);
+		Fp.WriteShort((short)m_GeneratorList.Count);
+		foreach (CAGenerator Ev in m_GeneratorList)
+			Fp.WriteInt(Ev.m_GeneratorData.a);
 	}
 
 	void SaveProjectile(CTooFile Fp)
 	{
-		Fp.WriteShort((short)amd.Count);
-		foreach (CEntity Ev in amd)
+		Fp.WriteShort((short)m_ActiveList.Count);
+		foreach (CEntity Ev in m_ActiveList)
 		{
 			CProjectile Proj = Ev.afp.GetComponent<CProjectile>();
 			Proj.Save(Fp);
@@ -445,7 +445,7 @@ partial class CGame : MonoBehaviour
 				case EChunk.Animation: CPropAnim.Load(Obj as Animation, Fp, (Parent as CMob).brb.GetClipName(CMobDesc.O.I)); break;
 				case EChunk.XMob: 
 					CMob Xmob = Obj as CMob;
-					(Xmob.brk as CMob.X).LoadChunk(Fp, Xmob);
+					(Xmob.AnimCtrl as CMob.Mecanim).LoadChunk(Fp, Xmob);
 					break;
 
 				case EChunk.Cell:
@@ -511,14 +511,14 @@ partial class CGame : MonoBehaviour
 		return null;
 	}
 
-	internal CEntity FindEntity(int Id, CEntity.T Type = CEntity.T.A, bool Needed = true)
+	internal CEntity FindEntity(int Id, CEntity.T Type = CEntity.T.Level, bool Needed = true)
 	{//Find entity by Id in CGame.aqa
 		//Can be OPtional (dying mob) or Needed (projectile's source)
 
 		if (Id == -1) return null;
 
 		foreach (CEntity Next in aqa)
-			if (Next.a == Id)
+			if (Next.Num == Id)
 				if (Next.afr == Type || Type == 0 || (Type == CEntity.T.b && (Next.afr == CEntity.T.C || Next.afr == CEntity.T.c)))
 					return Next;
 
@@ -621,7 +621,7 @@ partial class CGame : MonoBehaviour
 		if (ToonTargetedNum != -1) amh = ako.bvt[ToonTargetedNum]; else amh = null;
 		anv = ako.bvt[Fp.ReadByte()];
 
-		N = Fp.ReadBool();
+		m_ShowPrimaryHp = Fp.ReadBool();
 
 		CEntity.afo = Fp.ReadInt();
 		CLevel.J.A = Fp.ReadInt();
@@ -630,7 +630,7 @@ partial class CGame : MonoBehaviour
 
 		anc = Fp.ReadByte();
 		// A stored value of 0 is replaced by 4 when the global factor equals 1.
-		if (anc == 0 && CMath.Same(anb.GlobalFactor, 1.0f)) anc = 4;
+		if (anc == 0 && CMath.Same(anb.A, 1.0f)) anc = 4;
 		ako.B = Fp.ReadShort() - 1;
 
 		if (Fp.ReadBool())
@@ -656,7 +656,7 @@ partial class CGame : MonoBehaviour
 		{
 			CCombatEvent Ev = new CCombatEvent();
 			int Opt = Fp.ReadByte();
-			if (IsFlag(Opt, ECombatEventFlag.Entity)) Ev.A = FindEntity(Fp.ReadInt(), CEntity.T.A, false);
+			if (IsFlag(Opt, ECombatEventFlag.Entity)) Ev.A = FindEntity(Fp.ReadInt(), CEntity.T.Level, false);
 			if (IsFlag(Opt, ECombatEventFlag.Ancestor)) Ev.adv = FindEntity(Fp.ReadInt(), CEntity.T.b, false) as CAncestor;
 			if (IsFlag(Opt, ECombatEventFlag.Desc)) Ev.adw = ajd.ara[Fp.ReadInt()];
 			if (IsFlag(Opt, ECombatEventFlag.Item))
@@ -698,7 +698,7 @@ partial class CGame : MonoBehaviour
 
 	void LoadDelayedSwitch(CTooFile Fp)
 	{
-		CAssert.Check(amb.Count == 0, "DelayedSwitch List should be empty when Loading Saved Game!");
+		CAssert.Check(m_SwitchList.Count == 0, "DelayedSwitch List should be empty when Loading Saved Game!");
 		int Size = Fp.ReadShort();
 		for (int i = 0; i < Size; i++)
 		{
@@ -735,14 +735,14 @@ partial class CGame : MonoBehaviour
 
 			// Lifts that can no longer be found are dropped silently.
 			if (Lift != null)
-				ame.Add(new CMovingLift(Lift));
+				m_MovingLiftList.Add(new CMovingLift(Lift));
 		}
 	}
 
 	void LoadGenerator(CTooFile Fp)
 	{
 		//Generator
-		CAssert.Check(amc.Count == 0, "Generator List should be empty when Loading Saved Game!");
+		CAssert.Check(m_GeneratorList.Count == 0, "Generator List should be empty when Loading Saved Game!");
 		int Size = Fp.ReadShort();
 		for (int i = 0; i < Size; i++)
 		{
@@ -754,7 +754,7 @@ partial class CGame : MonoBehaviour
 	void LoadProjectile(CTooFile Fp)
 	{
 		//Projectile List
-		CAssert.Check(amd.Count == 0, "Projectile List should be empty when Loading Saved Game!");
+		CAssert.Check(m_ActiveList.Count == 0, "Projectile List should be empty when Loading Saved Game!");
 		int Size = Fp.ReadShort();
 		for (int i = 0; i < Size; i++)
 		{
@@ -811,22 +811,22 @@ partial class CGame : MonoBehaviour
 
 	internal struct CGeneralParams
 	{
-		internal float GlobalFactor;
-		internal float FactorA;
-		internal float FactorB;
-		internal bool UseGlobal;
-		internal bool IsSame(ref CGame.CGeneralParams Other) { return (UseGlobal != Other.UseGlobal) ? false : (UseGlobal) ? CMath.Same(GlobalFactor, Other.GlobalFactor) : CMath.Same(FactorA, Other.FactorA) && CMath.Same(FactorB, Other.FactorB); }
+		internal float A;
+		internal float a;
+		internal float B;
+		internal bool aqi;
+		internal bool IsSame(ref CGame.CGeneralParams Other) { return (aqi != Other.aqi) ? false : (aqi) ? CMath.Same(A, Other.A) : CMath.Same(a, Other.a) && CMath.Same(B, Other.B); }
 		internal void Save(CTooFile Fp) {
-			Fp.WriteFloat(GlobalFactor);
-			Fp.WriteFloat(FactorA);
-			Fp.WriteFloat(FactorB);
-			Fp.WriteBool(UseGlobal);
+			Fp.WriteFloat(A);
+			Fp.WriteFloat(a);
+			Fp.WriteFloat(B);
+			Fp.WriteBool(aqi);
 		}
 		internal void Load(CTooFile Fp) {
-			GlobalFactor = Fp.ReadFloat();
-			FactorA = Fp.ReadFloat();
-			FactorB = Fp.ReadFloat();
-			UseGlobal = Fp.ReadBool();
+			A = Fp.ReadFloat();
+			a = Fp.ReadFloat();
+			B = Fp.ReadFloat();
+			aqi = Fp.ReadBool();
 		}
 	}
 
@@ -894,6 +894,6 @@ partial class CGame : MonoBehaviour
 	}
 
 	internal class CMovingLift : CChainElement { internal CLevel.l Lift; internal CMovingLift(CLevel.l Lift) { this.Lift = Lift; } }
-	internal class CGenerator : CChainElement { internal CLevel.J Generator; internal CGenerator(CLevel.J Generator) { this.Generator = Generator; } }
-	class CRectElement : CChainElement { internal Rect Area; }
+	internal class CAGenerator : CChainElement { internal CLevel.J m_GeneratorData; internal CAGenerator(CLevel.J Generator) { this.m_GeneratorData = Generator; } }
+	class g : CChainElement { internal Rect A; }
 };

@@ -10,56 +10,56 @@ class CGroup : CChainElement
 	const float StepTolerance = .5f;
 
 	[Flags]
-	internal enum GroupFlags : short { Party = 1 << 0, Flying = 1 << 1, Flag2 = 1 << 2, Flag3 = 1 << 3, Flag4 = 1 << 4, AboveBridge = 1 << 5, Flag6 = 1 << 6, Flag7 = 1 << 7, Flag8 = 1 << 8, Flag9 = 1 << 9, Flag10 = 1 << 10, Flag11 = 1 << 11, Flag12 = 1 << 12, Flag13 = 1 << 13 }
+	internal enum L : short { A = 1 << 0, a = 1 << 1, B = 1 << 2, b = 1 << 3, C = 1 << 4, c = 1 << 5, D = 1 << 6, d = 1 << 7, E = 1 << 8, e = 1 << 9, F = 1 << 10, f = 1 << 11, G = 1 << 12, g = 1 << 13 }
 	enum CellSlot { None, Current, Previous, Unknown }
 	
 	
-	internal static CGame Game;
-	internal static CMap Map;
+	internal static CGame asl;
+	internal static CMap asm;
 
-	internal CLocation Location;
-	internal CLocation PreviousLocation;
-	internal CLevel CurrentLevel;
-	internal CLevel.m CurrentCell;
+	internal CLocation aso;
+	internal CLocation asp;
+	internal CLevel asq;
+	internal CLevel.m asr;
 
-	internal CLevel.m PreviousCell;
+	internal CLevel.m ass;
 
-	internal Vector3 Position;
-	internal Quaternion Rotation;
-	internal c.j Command;
+	internal Vector3 ast;
+	internal Quaternion asu;
+	internal c.j asv;
 
-	internal double CommandTime;
+	internal double asw;
 	internal float Progress, GroupHeight;
-	internal float MoveSpeed, TurnSpeed;
+	internal float D, d;
 
-	internal float MaxDropHeight = -1f;
+	internal float E = -1f;
 
-	internal GroupFlags StateFlags;
+	internal L StateFlags;
 
 	internal static string[] CommandNames = new string[] { "None", "Forward", "Right", "Backward", "Left", "TurnLeft", "TurnRight", "Attack", "AttackStop", "FlyUpDown", "RepositionMob", "WaitaBit" };
 	internal static c.j GetCommand(string Name) { return (c.j)CToo.GetIndex(Name, CommandNames, "GroupCommand", null); }
 
 
-	internal CGroup() { Location = new CLocation(); PreviousLocation = new CLocation(); }
+	internal CGroup() { aso = new CLocation(); asp = new CLocation(); }
 	
 	/// <summary>
 	/// The field order here must match Load byte for byte.
 	/// </summary>
 	internal void Save(CTooFile Fp)
 	{
-		Location.Save(Fp);
-		PreviousLocation.Save(Fp);
-		Fp.WriteShort((short)CurrentLevel.aza);
-		SaveCell(Fp, CurrentCell);
-		SaveCell(Fp, PreviousCell);
-		Fp.Write(Position);
-		Fp.Write(Rotation);
-		Fp.WriteByte((byte)Command);
-		Fp.WriteDouble(CommandTime);
+		aso.Save(Fp);
+		asp.Save(Fp);
+		Fp.WriteShort((short)asq.aza);
+		SaveCell(Fp, asr);
+		SaveCell(Fp, ass);
+		Fp.Write(ast);
+		Fp.Write(asu);
+		Fp.WriteByte((byte)asv);
+		Fp.WriteDouble(asw);
 		Fp.WriteFloat(Progress);
 		Fp.WriteFloat(GroupHeight);
-		Fp.WriteFloat(MoveSpeed);
-		Fp.WriteFloat(TurnSpeed);
+		Fp.WriteFloat(D);
+		Fp.WriteFloat(d);
 
 		Fp.WriteShort((short)StateFlags);
 	}
@@ -68,39 +68,39 @@ class CGroup : CChainElement
 	/// </summary>
 	internal void Load(CTooFile Fp, CLevel.m Cell)
 	{
-		Location = new CLocation(Fp);
-		PreviousLocation = new CLocation(Fp);
-		CurrentLevel = Map.bex[Fp.ReadShort()];
-		CurrentCell = LoadCell(Fp);
-		PreviousCell = LoadCell(Fp);
-		Position = Fp.ReadVector3();
-		Rotation = Fp.ReadQuaternion();
-		Command = (c.j)Fp.ReadByte();
-		CommandTime = Fp.ReadDouble();
+		aso = new CLocation(Fp);
+		asp = new CLocation(Fp);
+		asq = asm.m_Levels[Fp.ReadShort()];
+		asr = LoadCell(Fp);
+		ass = LoadCell(Fp);
+		ast = Fp.ReadVector3();
+		asu = Fp.ReadQuaternion();
+		asv = (c.j)Fp.ReadByte();
+		asw = Fp.ReadDouble();
 		Progress = Fp.ReadFloat();
 		GroupHeight = Fp.ReadFloat();
-		MoveSpeed = Fp.ReadFloat();
-		TurnSpeed = Fp.ReadFloat();
+		D = Fp.ReadFloat();
+		d = Fp.ReadFloat();
 
-		StateFlags = (GroupFlags)Fp.ReadShort();
+		StateFlags = (L)Fp.ReadShort();
 
-		CAssert.Check((Cell == null || Cell == CurrentCell), "Group on Wrong Cell ?!");
+		CAssert.Check((Cell == null || Cell == asr), "Group on Wrong Cell ?!");
 	}
 	/// <summary>
 	/// The cell is stored as a slot byte rather than an index: 0 is null, 1 is the cell at
-	/// Location, 2 is the cell at PreviousLocation, 3 is not found. This depends on both locations
+	/// aso, 2 is the cell at asp, 3 is not found. This depends on both locations
 	/// being saved before the cells.
 	/// </summary>
 	internal void SaveCell(CTooFile Fp, CLevel.m Cell)
 	{
 		if (Cell == null) { Fp.WriteByte(0); return; }
-		if (Map.GetCell(Location) == Cell) { Fp.WriteByte(1); return; }
-		if (Map.GetCell(PreviousLocation) == Cell) { Fp.WriteByte(2); return; }
+		if (asm.GetCell(aso) == Cell) { Fp.WriteByte(1); return; }
+		if (asm.GetCell(asp) == Cell) { Fp.WriteByte(2); return; }
 		CAssert.Check(false, "CGroup.SaveCell : Unknown Cell Location!");
 		{ Fp.WriteByte(3); return; }
 	}
 	/// <summary>
-	/// Must run after Location and PreviousLocation are read. Slot 3 and any unknown byte load as
+	/// Must run after aso and asp are read. Slot 3 and any unknown byte load as
 	/// null.
 	/// </summary>
 	internal CLevel.m LoadCell(CTooFile Fp)
@@ -109,31 +109,31 @@ class CGroup : CChainElement
 		switch (loc)
 		{
 			case CellSlot.None: return null;
-			case CellSlot.Current: return Map.GetCell(Location);
-			case CellSlot.Previous: return Map.GetCell(PreviousLocation);
+			case CellSlot.Current: return asm.GetCell(aso);
+			case CellSlot.Previous: return asm.GetCell(asp);
 			default: return null;
 		}
 	}
 
-	internal bool Is(GroupFlags Flag) { return ((StateFlags & Flag) != 0); }
+	internal bool Is(L Flag) { return ((StateFlags & Flag) != 0); }
 	/// <summary>
 	/// The complement is taken on short, the enum's underlying type, so only the given bits are
 	/// cleared.
 	/// </summary>
-	internal void Clear(GroupFlags Flag) { StateFlags &= (GroupFlags)(short)~(short)Flag; }
-	internal void Set(GroupFlags Flag) { StateFlags |= Flag; }
+	internal void Clear(L Flag) { StateFlags &= (L)(short)~(short)Flag; }
+	internal void Set(L Flag) { StateFlags |= Flag; }
 
 
 	/// <summary>
 	/// The party and monster groups use different no-trigger bits, C.P.A and C.P.a.
 	/// </summary>
-	internal C.P NoTriggerType() { return Is(GroupFlags.Party) ? C.P.A : C.P.a; }
+	internal C.P NoTriggerType() { return Is(L.A) ? C.P.A : C.P.a; }
 
 	internal virtual float GetCurrentSpeed() { return 0f; }
 
 	internal void TeleportSound(CLocation Loc)
 	{
-		CLevel.m Cell = Map.GetCell(Location);
+		CLevel.m Cell = asm.GetCell(aso);
 		if (Cell != null)
 		{
 			bool Audible = true;
@@ -144,55 +144,55 @@ class CGroup : CChainElement
 						Audible = false;
 
 			if (Audible)
-				if (Is(GroupFlags.Party))
+				if (Is(L.A))
 					CSoundEngine.Play2D("Party", "Teleport", null, 1f, true);
 				else
-					CSoundEngine.Play("Party", "Teleport", Map.GetPosHeight(Loc), null, null, 1f, true, true);
+					CSoundEngine.Play("Party", "Teleport", asm.GetPosHeight(Loc), null, null, 1f, true, true);
 		}
 	}
 	internal virtual void SetLocation(CLocation Loc, bool Teleport = false, int Turn = 0, bool TeleporterJustActivated = false)
 	{
 		// Location -> (Level, Cell) + Party Pos & Rot & Height
 
-		if (TeleporterJustActivated || (Teleport && Is(GroupFlags.Party)))
-			if (!Game.Loading())
+		if (TeleporterJustActivated || (Teleport && Is(L.A)))
+			if (!asl.Loading())
 				TeleportSound(Loc);
 
 
-		// PreviousLocation is used as scratch space. The relative facings C, c, D and d are
-		// resolved against the current facing before Location is overwritten. Any other facing is
+		// asp is used as scratch space. The relative facings C, c, D and d are
+		// resolved against the current facing before aso is overwritten. Any other facing is
 		// turned by Turn steps.
-		PreviousLocation.Set(Loc);
+		asp.Set(Loc);
 
-		if (PreviousLocation.bek == b.v.C) PreviousLocation.bek = Location.bek;
-		else if (PreviousLocation.bek == b.v.c) PreviousLocation.bek = CLevel.GetOppositeWall(Location.bek);
-		else if (PreviousLocation.bek == b.v.D) PreviousLocation.bek = CLevel.Turn(Location.bek, -1);
-		else if (PreviousLocation.bek == b.v.d) PreviousLocation.bek = CLevel.Turn(Location.bek, 1);
-		else PreviousLocation.bek = CLevel.Turn(PreviousLocation.bek, Turn);
+		if (asp.bek == b.v.C) asp.bek = aso.bek;
+		else if (asp.bek == b.v.c) asp.bek = CLevel.GetOppositeWall(aso.bek);
+		else if (asp.bek == b.v.D) asp.bek = CLevel.Turn(aso.bek, -1);
+		else if (asp.bek == b.v.d) asp.bek = CLevel.Turn(aso.bek, 1);
+		else asp.bek = CLevel.Turn(asp.bek, Turn);
 
-		Location.Set(PreviousLocation);
+		aso.Set(asp);
 
-		CurrentLevel = Map.bex[Location.bej];
-		CurrentCell = CurrentLevel.GetCell(Location);
-		SetRotation(CLevel.GetRotation(Location.bek));
+		asq = asm.m_Levels[aso.bej];
+		asr = asq.GetCell(aso);
+		SetRotation(CLevel.GetRotation(aso.bek));
 
-		Vector3 Pos = Map.GetPos(Location);
-		Pos.y = Map.GetExactHeight(Location, b.W.E);
+		Vector3 Pos = asm.GetPos(aso);
+		Pos.y = asm.GetExactHeight(aso, b.W.E);
 		SetPos(Pos);
 
-		if (!Game.aks)
-			if (!Game.Loading())
+		if (!asl.aks)
+			if (!asl.Loading())
 				ActivateMyCell();
 	}
 
 	internal void ActivateMyCell()
 	{
-		Map.Clicked(Location, true, NoTriggerType(), Is(GroupFlags.Flying), false);
-		CurrentCell.ApplyEffect(this);
+		asm.Clicked(aso, true, NoTriggerType(), Is(L.a), false);
+		asr.ApplyEffect(this);
 	}
 
-	internal virtual void SetPos(Vector3 Pos) { Position = Pos; }
-	internal virtual void SetRotation(Quaternion Rot) { Rotation = Rot; }
+	internal virtual void SetPos(Vector3 Pos) { ast = Pos; }
+	internal virtual void SetRotation(Quaternion Rot) { asu = Rot; }
 
 
 	internal CLevel.m GetNextReachableCell(b.v WallDir, bool ForAttack) { int GoalRow; int GoalCol; CLevel GoalLevel; c.K Reachable; float BorderHeight; return GetNextReachableCell(WallDir, out GoalRow, out GoalCol, out GoalLevel, out Reachable, out BorderHeight, ForAttack); }
@@ -213,8 +213,8 @@ class CGroup : CChainElement
 
 		CLevel.m FromCell;
 		CLevel FromLevel;
-		if (FromLocation == null)		{ FromLevel = CurrentLevel;						FromLocation = Location;	FromCell = CurrentCell; }
-		else							{ FromLevel = Map.GetLevel(FromLocation.bej);	FromCell = Map.GetCell(FromLocation); }
+		if (FromLocation == null)		{ FromLevel = asq;						FromLocation = aso;	FromCell = asr; }
+		else							{ FromLevel = asm.GetLevel(FromLocation.bej);	FromCell = asm.GetCell(FromLocation); }
 		GoalLevel = FromLevel;
 
 		GoalRow = FromLocation.a + (int)Dir.z;
@@ -222,7 +222,7 @@ class CGroup : CChainElement
 		CAssert.Check(FromCell != null, "Group isn't in a valid cell ?!");
 
 		float MyHeight;
-		bool FreeToIgnore3DWalls = (CGame.ajf) && Is(GroupFlags.Party) && !ForAttack;
+		bool FreeToIgnore3DWalls = (CGame.ajf) && Is(L.A) && !ForAttack;
 
 		if (FromCell != null)
 		{
@@ -232,7 +232,7 @@ class CGroup : CChainElement
 			for (int i = 0; i < 2; i++)
 			{
 				CLevel.e.F WallType = FromCell.bdn[(int)WallDir].GetType();
-				BorderDeltaHeight = MyHeight = GetExactHeight(FromLevel, FromCell, Position.y, WallDir, 1f);
+				BorderDeltaHeight = MyHeight = GetExactHeight(FromLevel, FromCell, ast.y, WallDir, 1f);
 
 				if (CLevel.IsDoor(WallType, true))				{ if (!FreeToIgnore3DWalls && (FromCell.bdn[(int)WallDir].bay.GetState() == global::b.B.A)) Reachable = c.K.E; }
 				else if (WallType == CLevel.e.F.B)				GoalLevel = FromCell.GetNextLevel(WallDir);
@@ -245,10 +245,10 @@ class CGroup : CChainElement
 
 				if (i == 0)
 				{
-					if (FromCell.B == 65535 || Position.y < (FromCell.bdt + FromCell.bdu + FromLevel.ayx) - .5f)
+					if (FromCell.B == 65535 || ast.y < (FromCell.bdt + FromCell.bdu + FromLevel.ayx) - .5f)
 						break;
 
-					FromLevel = Map.GetLevel(FromCell.B);
+					FromLevel = asm.GetLevel(FromCell.B);
 					FromCell = FromLevel.GetCell(FromLocation);
 					GoalLevel = FromLevel;
 
@@ -262,7 +262,7 @@ class CGroup : CChainElement
 		}
 		else
 		{
-			BorderDeltaHeight = MyHeight = Position.y;
+			BorderDeltaHeight = MyHeight = ast.y;
 		}
 
 		// Goal coordinates are global. Subtracting ayz and d gives the level's own indices.
@@ -287,10 +287,10 @@ class CGroup : CChainElement
 
 		CGroup agent = this;
 		if (ForAttack)
-			if (Is(GroupFlags.Party))
+			if (Is(L.A))
 				{ if (ngb.bdz != null) agent = ngb.bdz; }
 			else
-				agent = Game.ako;
+				agent = asl.ako;
 
 		float NgbHeight = agent.GetExactHeight(GoalLevel, ngb, BorderDeltaHeight, OppositeWallDir, 1f, false);
 		BorderDeltaHeight = NgbHeight - BorderDeltaHeight;
@@ -313,14 +313,14 @@ class CGroup : CChainElement
 		}
 
 		// Explication du prochain test : on veut eviter de faire un trou dans le plafond
-		float MyCeilingHeight = GetExactCeilingHeight(FromLevel, FromCell, Position.y, WallDir, 1f);
+		float MyCeilingHeight = GetExactCeilingHeight(FromLevel, FromCell, ast.y, WallDir, 1f);
 		float NgbCeilingHeight = GetExactCeilingHeight(GoalLevel, ngb, NgbHeight, OppositeWallDir, 1f);
 
 
-		if (!Is(GroupFlags.Party))
+		if (!Is(L.A))
 			if (ngb.FallThrough())
 				if (ngb.bdy != 65535)
-					{ CLocation loc = new CLocation(ngb.bdy, GoalRow, GoalCol, FromLocation.bek); CLevel.m LowerCell = Map.GetCell(loc); if (LowerCell != null) { CLevel LowerLevel = Map.GetLevel(loc.bej); NgbHeight = LowerLevel.GetWorldHeight(LowerCell, OppositeWallDir); } }
+					{ CLocation loc = new CLocation(ngb.bdy, GoalRow, GoalCol, FromLocation.bek); CLevel.m LowerCell = asm.GetCell(loc); if (LowerCell != null) { CLevel LowerLevel = asm.GetLevel(loc.bej); NgbHeight = LowerLevel.GetWorldHeight(LowerCell, OppositeWallDir); } }
 
 
 		// Clearance rule. The next ceiling must sit at least 0.7 × GroupHeight above our floor,
@@ -334,26 +334,26 @@ class CGroup : CChainElement
 		// A rise of more than 0.5 blocks walking unless the group flies. An attack still reaches
 		// up to 3 above, so 2.9 is hit and 3.1 is not.
 		if (NgbHeight > MyHeight + .5f)
-			if (!Is(GroupFlags.Flying))
+			if (!Is(L.a))
 				{ Reachable = c.K.D;  if (!ForAttack) { return null; } else { return NgbHeight > (MyHeight + 3f) ? null : ngb; } }
 
 		if (ForAttack)
 		{
-			if (!Is(GroupFlags.Party))
+			if (!Is(L.A))
 				if (MyHeight > NgbHeight + 3f)
-					if (!Is(GroupFlags.Flying))
+					if (!Is(L.a))
 						{ Reachable = c.K.d; return null; }
 		}
 		else
 		{
-			if (!Is(GroupFlags.Flying))
-				if (MaxDropHeight > 0f)
-					if ((NgbHeight < MyHeight - MaxDropHeight) || (ngb.FallThrough() && ngb.bdy != 65535))
+			if (!Is(L.a))
+				if (E > 0f)
+					if ((NgbHeight < MyHeight - E) || (ngb.FallThrough() && ngb.bdy != 65535))
 						{ Reachable = c.K.d; return null; }
 		}
 
 
-		if (ngb == Game.ako.CurrentCell)
+		if (ngb == asl.ako.asr)
 			{ Reachable = c.K.B; return (ForAttack ? ngb : null); }
 		if (ngb.bdo[8].IsBlocking())
 			{ Reachable = c.K.b; return (ForAttack ? ngb : null); }
@@ -361,17 +361,17 @@ class CGroup : CChainElement
 		if ((ngb.bds != null) && (ngb.bds.bbj == CLevel.g.H.c) && (!ngb.bds.Triggered()))
 		{
 			CLevel.K Trigger = ngb.bds as CLevel.K;
-			if ((Is(GroupFlags.Party) && ((Trigger.A & C.P.A) == 0)) || ((!Is(GroupFlags.Party)) && ((Trigger.A & C.P.a) == 0))) { Reachable = c.K.b; return (ForAttack ? ngb : null); }
+			if ((Is(L.A) && ((Trigger.A & C.P.A) == 0)) || ((!Is(L.A)) && ((Trigger.A & C.P.a) == 0))) { Reachable = c.K.b; return (ForAttack ? ngb : null); }
 		}
 
 		if (ngb.bdz != null)
 		{
-			if (Is(GroupFlags.Party))
+			if (Is(L.A))
 			{
 				// The party may share a cell with a monster group when one is on the bridge and
 				// the other is below it.
 				bool IsAbove = IsAboveBridge(GoalLevel, ngb, MyHeight, OppositeWallDir);
-				if (((!IsAbove) && ngb.bdz.Is(GroupFlags.AboveBridge)) || ((IsAbove) && !ngb.bdz.Is(GroupFlags.AboveBridge)))
+				if (((!IsAbove) && ngb.bdz.Is(L.c)) || ((IsAbove) && !ngb.bdz.Is(L.c)))
 				{
 					Reachable = c.K.e;
 					return ngb;
@@ -387,7 +387,7 @@ class CGroup : CChainElement
 	}
 	internal void SetDir(b.v Dir)
 	{
-		PreviousLocation.bek = Location.bek = Dir;
+		asp.bek = aso.bek = Dir;
 		SetRotation(CLevel.GetRotation(Dir));
 	}
 	internal bool MoveToNewCell(b.v Dir)
@@ -395,43 +395,43 @@ class CGroup : CChainElement
 		C.P NoTrigger = NoTriggerType();
 		bool TeleportationOccurred = false;
 
-		bool IsAbove = Is(GroupFlags.Flying);
+		bool IsAbove = Is(L.a);
 		if (!IsAbove)
 		{
-			CLevel Level = Map.GetLevel(PreviousLocation.bej);
-			CLevel.m Cell = Level.GetCell(PreviousLocation);
-			IsAbove = IsAboveBridge(Level, Cell, Position.y, CLevel.GetOppositeWall(Dir));
+			CLevel Level = asm.GetLevel(asp.bej);
+			CLevel.m Cell = Level.GetCell(asp);
+			IsAbove = IsAboveBridge(Level, Cell, ast.y, CLevel.GetOppositeWall(Dir));
 		}
 
 			// The previous cell is released before the new one is entered or a teleport starts.
-			Map.Clicked(PreviousLocation, false, NoTrigger, IsAbove, false);
+			asm.Clicked(asp, false, NoTrigger, IsAbove, false);
 
 			// A teleporter fires only when the group is below any bridge and within 3 of the floor
 			// at Location.
-			if ((!Is (GroupFlags.AboveBridge)) && Teleporting (NoTrigger) && (Position.y < Map.GetExactHeight(Location, b.W.E) + 3f))
+			if ((!Is (L.c)) && Teleporting (NoTrigger) && (ast.y < asm.GetExactHeight(aso, b.W.E) + 3f))
 				{
 				TeleportationOccurred = true;
-				CLocation loc = ((CurrentCell.bds as CLevel.i).A);
+				CLocation loc = ((asr.bds as CLevel.i).A);
 
-				if (!Is(GroupFlags.Party))
+				if (!Is(L.A))
 					loc = AvoidOccupiedCell(loc);
 
 				// 1 - Command gives the turn applied on arrival from the direction the move
 				// command had.
-				SetLocation(loc, true, 1 - (int)Command);
+				SetLocation(loc, true, 1 - (int)asv);
 				}
 			else
-				Map.Clicked(Location, true, NoTrigger, (Is(GroupFlags.Flying | GroupFlags.AboveBridge)));
+				asm.Clicked(aso, true, NoTrigger, (Is(L.a | L.c)));
 
-		CurrentCell.ApplyEffect(this);
+		asr.ApplyEffect(this);
 		return TeleportationOccurred;
 	}
 	internal CLocation AvoidOccupiedCell(CLocation TargetLoc)
 	{
 	// If we must teleport into a cell that already contains a group, try to teleport into a free neighbouring cell.
 
-		CLevel.m Cell = Map.GetCell(TargetLoc);
-		if ((Cell == Game.ako.CurrentCell) || (Cell.bdz != null))
+		CLevel.m Cell = asm.GetCell(TargetLoc);
+		if ((Cell == asl.ako.asr) || (Cell.bdz != null))
 		{
 			int Rand = CGame.GetRand(4);
 			for (b.v i = b.v.A; i < b.v.C; i++)
@@ -451,11 +451,11 @@ class CGroup : CChainElement
 	{
 		if (Cell.bdz == null) return;
 
-		if (Is(GroupFlags.Party))
+		if (Is(L.A))
 		{
 			// The party crushes only a group on the same side of the bridge, and never while ajf
 			// is set.
-			if ((Is(GroupFlags.AboveBridge) != Cell.bdz.Is(GroupFlags.AboveBridge)) || CGame.ajf) return;
+			if ((Is(L.c) != Cell.bdz.Is(L.c)) || CGame.ajf) return;
 		}
 
 		if (Cell.bdz.RunAway()) return;
@@ -471,7 +471,7 @@ class CGroup : CChainElement
 				// Delta is the drop from the group's height to 95% of the mob's height. Time to
 				// fall that far starting at 2 under gravity 9.81 solves Delta = 2t + 9.81t²/2. For
 				// Delta 1: sqrt(4 + 19.62) ≈ 4.86, so t ≈ (4.86 - 2) / 9.81 ≈ 0.29.
-				float Delta = Position.y - (Mob.afp.position.y + Mob.brb.bsz * .95f);
+				float Delta = ast.y - (Mob.afp.position.y + Mob.brb.bsz * .95f);
 				float Discriminant = 2f * 2f + 2 * 9.81f * Delta;
 				float time = (-2f + Mathf.Sqrt(Discriminant)) / 9.81f;
 				Mob.Killed(time);
@@ -491,18 +491,18 @@ class CGroup : CChainElement
 			{
 				// The bridge underside, 0.2 below its top, counts as a ceiling only for a group at
 				// or below it. For the current cell this also updates the AboveBridge flag.
-				if (Cell == CurrentCell) Clear(GroupFlags.AboveBridge);
+				if (Cell == asr) Clear(L.c);
 				return CeilingHeight;
 			}
-			else if (Cell == CurrentCell) Set(GroupFlags.AboveBridge);
+			else if (Cell == asr) Set(L.c);
 		}
-		else if (Cell == CurrentCell) Clear(GroupFlags.AboveBridge);
+		else if (Cell == asr) Clear(L.c);
 
 		if (CMath.IsZero(Coeff))		return Level.ayx + Level.GetExactCeilingHeight(Cell);
 		if (CMath.Same(Coeff, 1f))		return Level.ayx + Level.GetExactCeilingHeight(Cell, Dir);
 		return Level.ayx + Level.GetExactCeilingHeight(Cell, Dir, Coeff);
 	}
-	internal float GetExactCeilingHeight() { return GetExactCeilingHeight(CurrentLevel, CurrentCell, Position.y); }
+	internal float GetExactCeilingHeight() { return GetExactCeilingHeight(asq, asr, ast.y); }
 
 	internal bool IsAboveBridge(CLevel Level, CLevel.m Cell, float FromHeight, b.v Dir, float Coeff = 1f)
 	{
@@ -531,11 +531,11 @@ class CGroup : CChainElement
 
 	internal float GetExactHeight(Vector3 DeltaPos)
 	{
-		if (Is(GroupFlags.AboveBridge)) { float BridgeHeight = GetBridgeHeight(CurrentCell, DeltaPos); if (BridgeHeight > 0f) return CurrentLevel.ayx + CurrentCell.bdt + BridgeHeight; }
+		if (Is(L.c)) { float BridgeHeight = GetBridgeHeight(asr, DeltaPos); if (BridgeHeight > 0f) return asq.ayx + asr.bdt + BridgeHeight; }
 
-		return CurrentLevel.GetRelativeHeight(CurrentCell, DeltaPos) + CurrentLevel.ayx + CurrentCell.bdt;
+		return asq.GetRelativeHeight(asr, DeltaPos) + asq.ayx + asr.bdt;
 	}
-	internal float GetRelativeHeight(b.v Dir, float MyHeight, float Coeff = 1f, bool CanChangeAboveBridgeFlag = true) { return GetRelativeHeight(CurrentLevel, CurrentCell, MyHeight, Dir, Coeff, CanChangeAboveBridgeFlag); }
+	internal float GetRelativeHeight(b.v Dir, float MyHeight, float Coeff = 1f, bool CanChangeAboveBridgeFlag = true) { return GetRelativeHeight(asq, asr, MyHeight, Dir, Coeff, CanChangeAboveBridgeFlag); }
 
 	internal float GetExactHeight(CLevel Level, CLevel.m Cell, float MyHeight, b.v Dir = global::b.v.C, float Coeff = 0f, bool CanChangeAboveBridgeFlag = true)
 	{
@@ -550,46 +550,46 @@ class CGroup : CChainElement
 		float BridgeHeight = GetBridgeHeight(Cell, Dir, Coeff);
 		if (BridgeHeight >= 0)
 			if (CMath.LowerOrEqual(BridgeHeight + Level.ayx + Cell.bdt, MyHeight + (GroupHeight * .25f + .2f)))
-				{ if ((Cell == CurrentCell) && (CanChangeAboveBridgeFlag)) Set(GroupFlags.AboveBridge); return BridgeHeight; }
+				{ if ((Cell == asr) && (CanChangeAboveBridgeFlag)) Set(L.c); return BridgeHeight; }
 
 
 		CMobGroup mob = this as CMobGroup;
 		if ((mob != null) && (mob.buo == CMobGroup.e.b))
-			if (Is (GroupFlags.AboveBridge))
-			if (Cell == CurrentCell)
+			if (Is (L.c))
+			if (Cell == asr)
 				mob.buo = CMobGroup.e.b;
 
 		// Only the current cell may change the flag. Checks on neighbours pass other cells, or
 		// turn this off.
-		if ((Cell == CurrentCell) && (CanChangeAboveBridgeFlag)) Clear(GroupFlags.AboveBridge);
+		if ((Cell == asr) && (CanChangeAboveBridgeFlag)) Clear(L.c);
 
 		if (CMath.IsZero(Coeff))		return Level.GetRelativeHeight(Cell);
 		if (CMath.Same(Coeff, 1f))		return Level.GetRelativeHeight(Cell, Dir, 1f);
 		return Level.GetRelativeHeight(Cell, Dir, Coeff);
 	}
-	internal float GetExactHeight() { return GetExactHeight(CurrentLevel, CurrentCell, Position.y); }
+	internal float GetExactHeight() { return GetExactHeight(asq, asr, ast.y); }
 	internal float GetExactHeightAndFall(float FallSpeed)
 	{
 		float Height = GetExactHeight();
 
-		if (Is(GroupFlags.AboveBridge))
+		if (Is(L.c))
 		{
-			if (Position.y < Height) Position.y = Height;
+			if (ast.y < Height) ast.y = Height;
 		}
-		else if ((CurrentCell.bdy != 65535) && (Position.y - .0001f <= CurrentLevel.ayx + CurrentCell.bdt + .1f + FallSpeed * (1f / 60f)))
+		else if ((asr.bdy != 65535) && (ast.y - .0001f <= asq.ayx + asr.bdt + .1f + FallSpeed * (1f / 60f)))
 		{
-			Vector3 myCenter = CurrentLevel.GetPos(Location.a, Location.B);
-			if ((Mathf.Abs(Position.x - myCenter.x) < 1.5f) && (Mathf.Abs(Position.z - myCenter.z) < 1.5f))
-				if (CurrentCell.FallThrough())
+			Vector3 myCenter = asq.GetPos(aso.a, aso.B);
+			if ((Mathf.Abs(ast.x - myCenter.x) < 1.5f) && (Mathf.Abs(ast.z - myCenter.z) < 1.5f))
+				if (asr.FallThrough())
 				{
-					Location.bej = CurrentCell.bdy;
-					CurrentLevel = Map.bex[CurrentCell.bdy];
-					CurrentCell = Map.GetCell(Location);
+					aso.bej = asr.bdy;
+					asq = asm.m_Levels[asr.bdy];
+					asr = asm.GetCell(aso);
 					Height = GetExactHeight();
 
 					// The landing cell is crushed after the level switch, so Crush sees the lower
 					// cell's monsters.
-					Crush(CurrentCell);
+					Crush(asr);
 				}
 		}
 		return Height;
@@ -603,7 +603,7 @@ class CGroup : CChainElement
 	}
 	internal float GetExactHeight(CLocation Loc, b.v Dir, float MyHeight, float Coeff = 1f)
 	{
-		CLevel Level = Map.GetLevel(Loc.bej);
+		CLevel Level = asm.GetLevel(Loc.bej);
 		CLevel.m Cell = Level.GetCell(Loc);
 		// An invalid cell falls back to the level's base height.
 		if (!CLevel.Valid(Cell))		return Level.ayx;		// It's likely Loc = Cell(Level)
@@ -618,7 +618,7 @@ class CGroup : CChainElement
 	}
 	internal float GetExactCeilingHeight(CLocation Loc, b.v Dir, float MyHeight, float Coeff = 1f)
 	{
-		CLevel Level = Map.GetLevel(Loc.bej);
+		CLevel Level = asm.GetLevel(Loc.bej);
 		CLevel.m Cell = Level.GetCell(Loc);
 		if (!CLevel.Valid(Cell))		return Level.ayx;		// It's likely Loc = Cell(Level)
 
@@ -631,31 +631,31 @@ class CGroup : CChainElement
 	{
 		// The group counts as on its new cell once the move passes halfway. Before that it is on
 		// the previous cell.
-		if (TargetCell == CurrentCell)								{ if ((!IsMoving()) || (Progress > .5f)) return true; }
-		else if ((TargetCell == PreviousCell) && IsMoving())			{ if (Progress < .5f) return true; }
+		if (TargetCell == asr)								{ if ((!IsMoving()) || (Progress > .5f)) return true; }
+		else if ((TargetCell == ass) && IsMoving())			{ if (Progress < .5f) return true; }
 		return false;
 	}
 	internal void Teleport(CLocation Target, CLocation From = null, bool Sound = true)
 	{
 		if (From == null)
 		{
-			if ((PreviousCell != null) && IsOn(PreviousCell))				From = PreviousLocation;
-			else if (IsOn(CurrentCell))							From = Location;
-			else Debug.LogWarning("Group is not on any cell ?!? (teleported to => " + Target.ToString() + " ; from " + Location.ToString());
+			if ((ass != null) && IsOn(ass))				From = asp;
+			else if (IsOn(asr))							From = aso;
+			else Debug.LogWarning("Group is not on any cell ?!? (teleported to => " + Target.ToString() + " ; from " + aso.ToString());
 		}
 		
 		if (From != null)
-			Map.Clicked(From, false, (Is(GroupFlags.Party)) ? C.P.A : C.P.a, Is(GroupFlags.Flying));
+			asm.Clicked(From, false, (Is(L.A)) ? C.P.A : C.P.a, Is(L.a));
 
 		if (Sound) TeleportSound(Target);
 		SetLocation(Target);
-		Command = c.j.A;
-		PreviousCell = null;
+		asv = c.j.A;
+		ass = null;
 	}
 
 	internal bool Teleporting(C.P NoTrigger)
 	{
-		CLevel.i Tp = CurrentCell.GetTeleporter();
+		CLevel.i Tp = asr.GetTeleporter();
 		// The teleporter fires only in state b.X.B, and only when its bbk mask lacks this group's
 		// no-trigger bit.
 		return ((Tp != null) && (Tp.bbb == global::b.X.B) && ((Tp.bbk & (int)NoTrigger) == 0));
@@ -663,7 +663,7 @@ class CGroup : CChainElement
 
 	internal void TeleportToBack(CGroup Target)
 	{
-		b.v BackDir = CLevel.GetOppositeWall(Target.Location.bek);
+		b.v BackDir = CLevel.GetOppositeWall(Target.aso.bek);
 		// Tries behind the target, then to its right, then to its left. A cell is taken only if
 		// its height is within 0.3 of the target's.
 		for (int dy = 0; dy < 3; dy++)
@@ -684,11 +684,11 @@ class CGroup : CChainElement
 					{
 					C.P NoTrigger = NoTriggerType();
 
-					Map.Clicked(Location, false, NoTrigger, Is(GroupFlags.Flying));
+					asm.Clicked(aso, false, NoTrigger, Is(L.a));
 
 					// The group is placed facing back toward the target.
-					Location.Set(Level.aza, dr, dc, CLevel.GetOppositeWall(Dir));
-					SetLocation(Location, true);
+					aso.Set(Level.aza, dr, dc, CLevel.GetOppositeWall(Dir));
+					SetLocation(aso, true);
 
 					return;
 					}
@@ -698,8 +698,8 @@ class CGroup : CChainElement
 	internal bool IsTargetInLOS(CLocation TargetLocation, int MaxAggroDistance = 30, float CosAggroAngle = .26f, bool NoDiagonal = false, bool JustCheckingLineOfSight = true)
 	{
 		// Check Distance between joins
-		int dx = TargetLocation.a - Location.a;
-		int dz = TargetLocation.B - Location.B;
+		int dx = TargetLocation.a - aso.a;
+		int dz = TargetLocation.B - aso.B;
 		int adx = Mathf.Abs(dx);
 		int adz = Mathf.Abs(dz);
 		// Distance is counted in cells along the larger axis. When JustCheckingLineOfSight is true
@@ -719,7 +719,7 @@ class CGroup : CChainElement
 		}
 		else
 		{
-			Vector3 Dir = CLevel.GetDir(Location.bek);
+			Vector3 Dir = CLevel.GetDir(aso.bek);
 			// A directly adjacent target is rejected only when it is behind. Farther targets must
 			// lie within the cone whose cosine is CosAggroAngle; 0.26 is about 75 degrees off the
 			// facing.
@@ -737,10 +737,10 @@ class CGroup : CChainElement
 		// Check Height Diff.
 		float myHeight;
 		b.v HeightDir = CLevel.GetDir(dx,dz);
-		float myLevelHeight = Map.GetExactHeight(Location, out myHeight, HeightDir);
+		float myLevelHeight = asm.GetExactHeight(aso, out myHeight, HeightDir);
 
 		float heroLevelHeight;
-		float heroHeight = Map.GetExactHeight(TargetLocation, out heroLevelHeight, CLevel.GetOppositeWall(HeightDir));
+		float heroHeight = asm.GetExactHeight(TargetLocation, out heroLevelHeight, CLevel.GetOppositeWall(HeightDir));
 
 
 		if (myHeight <= heroHeight+.05f || myLevelHeight >= heroLevelHeight-.05f) 
@@ -748,18 +748,18 @@ class CGroup : CChainElement
 		
 
 		// Check basic Obstructions
-		CLevel RayLevel = Game.akp.GetLevel(Location.bej);
+		CLevel RayLevel = asl.akp.GetLevel(aso.bej);
 		bool HasLOS = false;
 		int i;
 
 		if (CMath.IsZero(LOS.x) || CMath.IsZero(LOS.z))
 		{
 			// Traverse cells without crossing diagonals
-			CLevel.m RayCell = CurrentCell;
+			CLevel.m RayCell = asr;
 			b.v Dir = CLevel.GetDir(dx, dz);
 			Vector3 Delta = CLevel.GetDir(Dir);
 
-			int jx = Location.a, jy = Location.B;
+			int jx = aso.a, jy = aso.B;
 			int adistance = Mathf.RoundToInt(Mathf.Max(Mathf.Abs(LOS.x), Mathf.Abs(LOS.z)));
 			for (i = 0; i < adistance; i++)		// allows NoDiagonal
 			{
@@ -780,8 +780,8 @@ class CGroup : CChainElement
 			// enough.
 			for (j = 0; j < 2; j++)
 			{
-				CLevel.m RayCell = CurrentCell;
-				float jx = Location.a+.5f, jy = Location.B+.5f;
+				CLevel.m RayCell = asr;
+				float jx = aso.a+.5f, jy = aso.B+.5f;
 				Vector3 LOSMargin = LOS;
 				if (j == 0) LOSMargin.x += (LOS.x > 0f) ? .35f : -.35f;
 						else LOSMargin.z += (LOS.z > 0f) ? .35f : -.35f;
@@ -877,6 +877,6 @@ class CGroup : CChainElement
 
 	internal bool IsMoving()
 	{
-		return (Command >= c.j.a && Command <= c.j.C);
+		return (asv >= c.j.a && asv <= c.j.C);
 	}
 }

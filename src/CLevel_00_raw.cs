@@ -4,9 +4,9 @@ class CLocation : CChainElement
 {
   internal static CMap G;
 
-  internal int LevelNum;
-  internal int Row, Col;
-  internal CLevel.CWall.EDir Wall;
+  internal int bej;
+  internal int a, B;
+  internal b.v bek;
 
   internal CLocation()
   {
@@ -18,14 +18,14 @@ class CLocation : CChainElement
   }
 
   internal CLocation(
-    int Level, int Row, int Col, CLevel.CWall.EDir Wall = CLevel.CWall.EDir.NONE, bool Relative = false)
+    int Level, int Row, int Col, b.v Wall = b.v.C, bool Relative = false)
   {
     Set(Level, Row, Col, Wall, Relative);
   }
 
   internal CLocation(int Level, int Row, int Col, bool Relative)
   {
-    Set(Level, Row, Col, CLevel.CWall.EDir.NONE, Relative);
+    Set(Level, Row, Col, b.v.C, Relative);
   }
 
   internal CLocation(CLocation Loc)
@@ -38,43 +38,43 @@ class CLocation : CChainElement
   /// </summary>
   internal void Save(CTooFile Fp)
   {
-    Fp.WriteShort((short)LevelNum);
-    Fp.WriteShort((short)Row);
-    Fp.WriteShort((short)Col);
-    Fp.WriteByte((byte)Wall);
+    Fp.WriteShort((short)bej);
+    Fp.WriteShort((short)a);
+    Fp.WriteShort((short)B);
+    Fp.WriteByte((byte)bek);
   }
 
   internal void Load(CTooFile Fp)
   {
-    LevelNum = Fp.ReadShort();
-    Row = Fp.ReadShort();
-    Col = Fp.ReadShort();
-    Wall = (CLevel.CWall.EDir)Fp.ReadByte();
+    bej = Fp.ReadShort();
+    a = Fp.ReadShort();
+    B = Fp.ReadShort();
+    bek = (b.v)Fp.ReadByte();
   }
 
   internal void Set(
-    int LevelNum, int Row, int Col, CLevel.CWall.EDir Wall = CLevel.CWall.EDir.NONE, bool Relative = false)
+    int LevelNum, int Row, int Col, b.v Wall = b.v.C, bool Relative = false)
   {
-    this.LevelNum = LevelNum;
-    this.Row = Row;
-    this.Col = Col;
-    this.Wall = Wall;
+    this.bej = LevelNum;
+    this.a = Row;
+    this.B = Col;
+    this.bek = Wall;
     if (Relative)
     {
       // Relative coordinates are offset by the level's own Row and Col, so G must be set and
-      // LevelNum must index aLevels.
-      CLevel Lv = G.aLevels[LevelNum];
-      this.Row += Lv.Row;
-      this.Col += Lv.Col;
+      // LevelNum must index m_Levels.
+      CLevel Lv = G.m_Levels[LevelNum];
+      this.a += Lv.Row;
+      this.B += Lv.Col;
     }
   }
 
   internal void Set(CLocation Loc)
   {
-    LevelNum = Loc.LevelNum;
-    Row = Loc.Row;
-    Col = Loc.Col;
-    Wall = Loc.Wall;
+    bej = Loc.bej;
+    a = Loc.a;
+    B = Loc.B;
+    bek = Loc.bek;
   }
 
   /// <summary>
@@ -82,37 +82,37 @@ class CLocation : CChainElement
   /// </summary>
   internal bool SameThan(CLocation Loc, bool MatchWall = false)
   {
-    return LevelNum == Loc.LevelNum
-      && Row == Loc.Row && Col == Loc.Col
-      && ( !MatchWall || Wall == Loc.Wall );
+    return bej == Loc.bej
+      && a == Loc.a && B == Loc.B
+      && ( !MatchWall || bek == Loc.bek );
   }
 
   internal void Move(int DeltaLevel, int DeltaRow, int DeltaCol)
   {
-    LevelNum += DeltaLevel;
-    Row += DeltaRow;
-    Col += DeltaCol;
+    bej += DeltaLevel;
+    a += DeltaRow;
+    B += DeltaCol;
   }
 
-  internal void Move(CLevel.CWall.EDir Wall) { Move(CLevel.GetDir(Wall)); }
+  internal void Move(b.v Wall) { Move(CLevel.GetDir(Wall)); }
 
   /// <summary>
   /// z moves the row and x the column. y is ignored and fractions truncate toward zero.
   /// </summary>
   internal void Move(Vector3 Dir)
   {
-    Row += (int)Dir.z;
-    Col += (int)Dir.x;
+    a += (int)Dir.z;
+    B += (int)Dir.x;
   }
 
   internal bool InZone(int FromLevel, bool Zoned)
   {
-    if (LevelNum != FromLevel)
+    if (bej != FromLevel)
       return false;
 
     if (Zoned)
     {
-      CLevel.CMapCell MC = G.GetCell(this);
+      CLevel.m MC = G.GetCell(this);
       // A position with no cell counts as outside the zone.
       if (MC == null || MC.Zone != G.ZoneCur)
         return false;
@@ -124,17 +124,17 @@ class CLocation : CChainElement
   internal bool Match(int Level, int Row, int Col)
   {
     return
-      Level == LevelNum
-      && Row == this.Row && Col == this.Col;
+      Level == bej
+      && Row == this.a && Col == this.B;
   }
 
   internal bool Match(
     CLocation Other, bool MatchWall = true)
   {
     return
-      Other.LevelNum == LevelNum
-      && Other.Row == Row && Other.Col == Col
-      && ( !MatchWall || Other.Wall == Wall );
+      Other.bej == bej
+      && Other.a == a && Other.B == B
+      && ( !MatchWall || Other.bek == bek );
   }
 
   /// <summary>
@@ -142,8 +142,8 @@ class CLocation : CChainElement
   /// </summary>
   internal int GetSquareDist(CLocation Other)
   {
-    int DistRow = Row - Other.Row;
-    int DistCol = Col - Other.Col;
+    int DistRow = a - Other.a;
+    int DistCol = B - Other.B;
     return ( DistRow * DistRow + DistCol * DistCol );
   }
 
@@ -152,32 +152,32 @@ class CLocation : CChainElement
   {
     // Values are 1-based except the wall: level 0, row 4, col 7, wall 2 gives "1 5 8 2".
     return
-      ( LevelNum + 1 ) + " " + ( Row + 1 ) + " " + ( Col + 1 )
-      + " " + (int)Wall;
+      ( bej + 1 ) + " " + ( a + 1 ) + " " + ( B + 1 )
+      + " " + (int)bek;
   }
 
   public override string ToString()
   {
     return
-      "L" + ( LevelNum + 1 ) + " R" + ( Row + 1 ) + " C" + ( Col + 1 )
+      "L" + ( bej + 1 ) + " R" + ( a + 1 ) + " C" + ( B + 1 )
       + " " + CMenuSys.GetText(
-        CLevel.DecodeMapStr[(int)Wall], 0 );
+        CLevel.DecodeMapStr[(int)bek], 0 );
   }
 
   // Show coordinates with wall name for teleporter.
   internal string TipForTeleporter()
   {
     return
-      "L" + ( LevelNum + 1 ) + " R" + ( Row + 1 ) + " C" + ( Col + 1 )
+      "L" + ( bej + 1 ) + " R" + ( a + 1 ) + " C" + ( B + 1 )
       + " " + CMenuSys.GetText(
-        CLevel.DecodeMapToChk[(int)Wall], 0 );
+        CLevel.DecodeMapToChk[(int)bek], 0 );
   }
 }
 
 
 class CLoot : CChainElement
 {
-  internal CItemDesc Desc;
+  internal CItemDesc A;
   internal int Level;
   internal CItemDesc.EQuality Quality;  // For special nArmor.
   internal short SubId;  // For scroll & ide, this is essence level.
@@ -188,7 +188,7 @@ class CLoot : CChainElement
     int Id = Fp.ReadShort();
     // The saved id goes through aiIDToConstId before indexing its group's description table, so
     // both tables must hold that group and id.
-    Desc = CGame.Inst.adIDToDesc[ItemGroup][CGame.Get().aiIDToConstId[ItemGroup][Id]];
+    A = CGame.ajd.adIDToDesc[ItemGroup][CGame.Get().aqc[ItemGroup][Id]];
     Level = Fp.ReadShort();
     Quality = (CItemDesc.EQuality)Fp.ReadByte();
     SubId = (short)Fp.ReadShort();
@@ -196,7 +196,7 @@ class CLoot : CChainElement
 
   internal CLoot(CItemDesc Desc, int Level, CItemDesc.EQuality Quality, short SubId)
   {
-    this.Desc = Desc;
+    this.A = Desc;
     this.Level = Level;
     this.Quality = Quality;
     this.SubId = SubId;
@@ -204,7 +204,7 @@ class CLoot : CChainElement
 
   internal CLoot(CLoot Src)
   {
-    this.Desc = Src.Desc;
+    this.A = Src.A;
     this.Level = Src.Level;
     this.Quality = Src.Quality;
     this.SubId = Src.SubId;
@@ -216,8 +216,8 @@ class CLoot : CChainElement
   /// </summary>
   internal void Save(CTooFile Fp)
   {
-    Fp.WriteByte((byte)Desc.enGroup);
-    Fp.WriteShort((short)Desc.enId);
+    Fp.WriteByte((byte)A.enGroup);
+    Fp.WriteShort((short)A.enId);
     Fp.WriteShort((short)Level);
     Fp.WriteByte((byte)Quality);
     Fp.WriteShort(SubId);

@@ -25,7 +25,7 @@ internal class CMap : MonoBehaviour
 		{
 			for (int j = 0; j < this.m_Levels.Length; j++)
 			{
-				this.m_Game.WriteChunk(Fp, CGame.H.L, this.m_Levels[j], version);
+				this.m_Game.WriteChunk(Fp, CGame.EChunk.Level, this.m_Levels[j], version);
 			}
 		}
 	}
@@ -87,7 +87,7 @@ internal class CMap : MonoBehaviour
 						yield return null;
 					}
 				}
-				this.m_Game.LoadChunk(Fp, CGame.H.L, this.m_Levels[i], null, CGame.H.A, Version);
+				this.m_Game.LoadChunk(Fp, CGame.EChunk.Level, this.m_Levels[i], null, CGame.EChunk.None, Version);
 				if (Version == 1)
 				{
 					this.m_Levels[i].Display(false, true);
@@ -199,7 +199,7 @@ internal class CMap : MonoBehaviour
 	{
 		for (int i = 0; i < CMap.s_Envs.Length; i++)
 		{
-			if (CMap.s_Envs[i].agf == Name)
+			if (CMap.s_Envs[i].mName == Name)
 			{
 				return CMap.s_Envs[i];
 			}
@@ -217,7 +217,7 @@ internal class CMap : MonoBehaviour
 	{
 		CMap.s_Instance = this;
 		this.m_PartyStart = new CLocation();
-		CLocation.A = this;
+		CLocation.G = this;
 		this.LoadAllEnv();
 		this.m_VisibleCells = new CChainList();
 		this.m_NextVisibleCells = new CChainList();
@@ -243,9 +243,9 @@ internal class CMap : MonoBehaviour
 
 	internal void Uninit()
 	{
-		if (this.m_Game.amc != null)
+		if (this.m_Game.m_GeneratorList != null)
 		{
-			this.m_Game.amc.Clear();
+			this.m_Game.m_GeneratorList.Clear();
 		}
 		if (this.m_Levels != null)
 		{
@@ -657,7 +657,7 @@ internal class CMap : MonoBehaviour
 						if (Triggerer != P.B && (switchTarget.B & 4) == 0)
 						{
 							CPlateTrigger plateTrigger = cell.bdm.bau.GetComponentInChildren<CPlateTrigger>();
-							if (plateTrigger != null && plateTrigger.A > 0)
+							if (plateTrigger != null && plateTrigger.Count > 0)
 							{
 								continue;
 							}
@@ -857,16 +857,16 @@ internal class CMap : MonoBehaviour
 			bool cancelAll = TargetLoc.A == w.f;
 			if (switchTarget != null && (cancelAll || switchTarget.a > 0))
 			{
-				CGame.e delayed = this.m_Game.amb.A as CGame.e;
+				CGame.CDelayedSwitch delayed = this.m_Game.m_SwitchList.A as CGame.CDelayedSwitch;
 				while (delayed != null)
 				{
-					CGame.e nextDelayed = ((CChainElement)delayed).a as CGame.e;
-					if (delayed.aqk == switchTarget)
+					CGame.CDelayedSwitch nextDelayed = ((CChainElement)delayed).a as CGame.CDelayedSwitch;
+					if (delayed.Target == switchTarget)
 					{
-						bool repeatable = CLevel.IsRepeatableSwitch(delayed.A.A);
+						bool repeatable = CLevel.IsRepeatableSwitch(delayed.Source.A);
 						if (cancelAll || repeatable)
 						{
-							this.m_Game.amb.Remove(delayed);
+							this.m_Game.m_SwitchList.Remove(delayed);
 							if (repeatable)
 							{
 								switchTarget.a--;
@@ -1013,7 +1013,7 @@ internal class CMap : MonoBehaviour
 					CLevel.m lowerCell = this.GetCell(lowerLocation);
 					float closedHeight = this.GetExactHeight(lowerLocation, W.E) + lowerCell.bdu;
 					CParty party = this.m_Game.ako;
-					if ((lowerCell.bdz != null && lowerCell.bdz.ast.y > closedHeight - ((CGroup)lowerCell.bdz).c * 0.75f) || (party.asr == lowerCell && party.ast.y > closedHeight - ((CGroup)party).c * 0.75f))
+					if ((lowerCell.bdz != null && lowerCell.bdz.ast.y > closedHeight - ((CGroup)lowerCell.bdz).GroupHeight * 0.75f) || (party.asr == lowerCell && party.ast.y > closedHeight - ((CGroup)party).GroupHeight * 0.75f))
 					{
 						return C.o.B;
 					}

@@ -10,21 +10,21 @@ partial class CMapEditor : MonoBehaviour
 
     void OnGUI()
     {
-	    if(!s_Main.bReady || s_Map.mLevels == null) return;
+	    if(!s_Main.bReady || bhu.m_Levels == null) return;
 
 	    bool b_CancelRightClick = false;
 
-	    CLevel CurEdLevel = s_Map.mLevels[currentlevel]; // Get Current level
+	    CLevel CurEdLevel = bhu.m_Levels[C]; // Get Current level
 
 	    CGui.SetContext();
 	    // While orbiting, only Repaint events are handled. Every other event type returns here, so
 	    // the editor controls below neither draw nor take input until orbiting ends.
-	    if(CGui.mouse_browsing.bActive)
+	    if(CGui.atf.acd)
 	    {
 		    if(Event.current.type != EventType.Repaint) return;
-		    if(!CGame.sPause.Active() && CGame.s_bDisplayDebugInfo)
+		    if(!CGame.akf.Active() && CGame.ajg)
             {
-                CGui.Text("(" + Mathf.RoundToInt(CGui.mouse_browsing.angle_p % 360f) + " ; " + Mathf.RoundToInt(CGui.mouse_browsing.angle_t % 360f) + ") - " + CGame.s_Timer_RealTimeFPS.Get().ToString("f1") + " Fps", 5, 5, CGui.EAlign.Left, CGui.EAlign.Left, true, false);
+                CGui.Text("(" + Mathf.RoundToInt(CGui.mouse_browsing.angle_p % 360f) + " ; " + Mathf.RoundToInt(CGui.mouse_browsing.angle_t % 360f) + ") - " + CGame.ake.Get().ToString("f1") + " Fps", 5, 5, CGui.EAlign.Left, CGui.EAlign.Left, true, false);
             }
             s_Main.Watermark.OnGui(new Vector2(5.0f, 768.0f - 5.0f), 1.0f, 0f);
 
@@ -33,7 +33,7 @@ partial class CMapEditor : MonoBehaviour
 		    // that camera on the next pass.
 		    if( UseMiddleButtonDown() )
             {
-                CGui.mouse_browsing.StopOrbiting();
+                CGui.atf.StopOrbiting();
                 SetPanel();
                 m_bSomethingChanged = true;
                 s_EdLight.enabled = true;
@@ -77,8 +77,8 @@ partial class CMapEditor : MonoBehaviour
                     {
                         // The camera cell is kept between -m_px + 1 and mw - 2, or mh - 2 for z,
                         // so panning cannot push the level entirely out of view.
-                        m_cx = Mathf.Clamp(m_cx - (int) Diff.x, -m_px + 1, CurEdLevel.mw - 2);
-                        m_cz = Mathf.Clamp(m_cz - (int) Diff.z, -m_pz + 1, CurEdLevel.mh - 2);
+                        E = Mathf.Clamp(E - (int) Diff.x, -m_px + 1, CurEdLevel.mw - 2);
+                        d = Mathf.Clamp(d - (int) Diff.z, -m_pz + 1, CurEdLevel.mh - 2);
 
                         m_bEditorCamSet = true;
                         SetCam();
@@ -116,7 +116,7 @@ partial class CMapEditor : MonoBehaviour
             // Remember last key pressed
             if(Event.current.type == EventType.KeyDown && GUIUtility.keyboardControl == 0 && Event.current.keyCode != KeyCode.None)
             {
-                s_LastKey = Event.current.keyCode;
+                PendingKey = Event.current.keyCode;
             }
 
         }
@@ -124,7 +124,7 @@ partial class CMapEditor : MonoBehaviour
 	    // Gui
 	    GUI.depth = 3;
 
-        CEnv env = m_CurEditedItem.nIndex == 0 ? CurEdLevel.mEnv : m_CurEditedItem;
+        CEnv env = bjo.age == 0 ? CurEdLevel.mEnv : bjo;
 	    // The grid extent is recomputed from the camera only after a change. One grid cell is 3
 	    // world units, which is why both axes are divided by 3 and why the 3-unit offset is used
 	    // to find the arrow offsets.
@@ -143,8 +143,8 @@ partial class CMapEditor : MonoBehaviour
     		// m_pz and m_px are taken from the unclamped visible grid size. The width and height
     		// are capped to the level size only after that, so a small level does not also shrink
     		// the camera limits.
-    		m_pz = m_GridWidth - m_cz; // Move camera
-	    	m_px = m_GridHeight - m_cx + 1; // Move camera
+    		m_pz = m_GridWidth - d; // Move camera
+	    	m_px = m_GridHeight - E + 1; // Move camera
 	    	m_GridWidth = Mathf.Min(m_GridWidth, CurEdLevel.mh - 1);
 	    	m_GridHeight = Mathf.Min(m_GridHeight, CurEdLevel.mw - 1);
 	    }
@@ -153,7 +153,7 @@ partial class CMapEditor : MonoBehaviour
 	    TextAnchor OldAlign = CGui.sdef.box.alignment;
 	    CGui.sdef.box.alignment = TextAnchor.MiddleCenter;
 
-	    s_StrTemp.Length = 0;
+	    bnu.Length = 0;
 
 	    CGui.BeginGroup(m_Area);
             // Top buttons
@@ -214,8 +214,8 @@ partial class CMapEditor : MonoBehaviour
 			                case 0:
 				                Value = (int)m_TypeNeeded;
 				                MaxValue = 9;
-				                buttonstring = m_seltexts[(int)m_Type];
-				                Array = m_seltexts;
+				                buttonstring = BrushTexts[(int)m_Type];
+				                Array = BrushTexts;
 				                break;
 
 			                case 2:
@@ -225,7 +225,7 @@ partial class CMapEditor : MonoBehaviour
 					                MaxValue = 25;
 					                buttonstring = CMenuSys.GetText(Global.TEXTS.VISIBLE) + ": " + Value;
 					                bZero = true;
-					                SubInc = currentlevel+1;
+					                SubInc = C+1;
 					                // SubInc is the extra value offered by the arrow button, here
 					                // the current level number. It is cleared when it equals the
 					                // current value so that value does not appear twice.
@@ -236,9 +236,9 @@ partial class CMapEditor : MonoBehaviour
 					                // The mob list selection is offset by one because entry 0 is
 					                // Auto. The quantity cap is the mob footprint. For example, a
 					                // 2×2 mob allows up to 4.
-					                CMobDesc pMob = CGame.sDatabase.MobList[m_Selection[(int)m_Type][(int)m_CurAssetPack[(int)m_Type]] - 1];
+					                CMobDesc pMob = CGame.ajd.aqz[m_Selection[(int)m_Type][(int)m_CurAssetPack[(int)m_Type]] - 1];
 					                MaxValue = pMob.bWidth * pMob.bHeight;
-					                buttonstring = CMenuSys.GetText(Global.TEXTS.QUANTITY) + ": " + Value;
+					                buttonstring = CMenuSys.GetText(global::c.b.z) + ": " + Value;
 				                }
 				                else
 				                {
@@ -266,7 +266,7 @@ partial class CMapEditor : MonoBehaviour
 					                MaxValue = 20;
 					                buttonstring = "Level: " + m_CurEditedItemLevelsHA[(int)m_Type];
 					                bZero = true;
-					                SubInc = currentlevel+1;
+					                SubInc = C+1;
 				                }
 				                else if(m_Type == CEnv.ELayer.Complements)
 				                {
@@ -277,9 +277,9 @@ partial class CMapEditor : MonoBehaviour
 				                }
 				                else
 				                {
-					                Value = m_CurEditedItem.nIndex;
+					                Value = bjo.age;
 					                MaxValue = CMap.sEnvList.Length - 1;
-					                buttonstring = m_CurEditedItem.sLocalizedTextName;
+					                buttonstring = bjo.sLocalizedTextName;
 				                }
 				                break;
 
@@ -299,7 +299,7 @@ partial class CMapEditor : MonoBehaviour
 					                {
 						                Value = m_SubItemId;
 						                MaxValue = 127;
-						                buttonstring = CMenuSys.GetText(Global.TEXTS.DIRECTION) + ": " + Value;
+						                buttonstring = CMenuSys.GetText(global::c.b.aV) + ": " + Value;
 						                bZero = true;
 						                // For non-trap items, the extra arrow value is -1. Case 3
 						                // in the second switch turns -1 into an automatic sub id.
@@ -392,7 +392,7 @@ partial class CMapEditor : MonoBehaviour
 					                }
 					                m_LevelNeeded = Value;
 				                }
-				                else if(Value != m_CurEditedItem.nIndex) m_CurEditedItem = s_Map.GetEnv(Value);
+				                else if(Value != bjo.age) bjo = bhu.GetEnv(Value);
 				                break;
 
 			                case 3:
@@ -412,7 +412,7 @@ partial class CMapEditor : MonoBehaviour
 										{
 											if(m_SubItemId == 0 && m_ItemNum >= 0)
 											{
-												CItemDesc pItemDesc = CGame.sDatabase.ItemList[(int)m_ItemType][m_ItemNum];
+												CItemDesc pItemDesc = CGame.ajd.arf[(int)m_ItemType][m_ItemNum];
 												Value = CurEdLevel.FindFirstAvailableSubId(pItemDesc, m_ItemLevel);
 											}
 											else Value = 0;
@@ -491,7 +491,7 @@ partial class CMapEditor : MonoBehaviour
 
 					                if(n==-1)
 					                {
-						                val_to_copy = CMenuSys.GetText(Global.TEXTS.AUTO);
+						                val_to_copy = CMenuSys.GetText(global::c.b.a);
 					                }
 					                else if(n==0)
 					                {
@@ -535,7 +535,7 @@ partial class CMapEditor : MonoBehaviour
 		                }
 		                else if(m_Type == CEnv.ELayer.Mobs)
 		                {
-			                int total = CGame.sDatabase.MobList.Length;
+			                int total = CGame.ajd.aqz.Length;
 			                int total_all = total + 1;
 
 			                Area = new Rect( m_Area.width * 0.05f, Area.y + 5, m_Area.width * 0.9f, 200 );
@@ -551,11 +551,11 @@ partial class CMapEditor : MonoBehaviour
 
 				                // Yes, fill it
 				                m_tmpcomplements = new string[total_all];
-				                m_tmpcomplements[0] = CMenuSys.GetText(Global.TEXTS.AUTO);
+				                m_tmpcomplements[0] = CMenuSys.GetText(global::c.b.a);
 
 				                for(int n = 1; n <= total; n++)
 				                {
-					                string val_to_copy = CGame.sDatabase.MobList[n-1].sLocalizedTextName;
+					                string val_to_copy = CGame.ajd.aqz[n-1].sLocalizedTextName;
 					                m_tmpcomplements[n] = val_to_copy;
 				                }
 			                }
@@ -575,10 +575,10 @@ partial class CMapEditor : MonoBehaviour
 							GUI.EndScrollView();
 							if(n1 > 0)
 							{
-								Item = CGame.sDatabase.MobList[n1-1].GetObj();
+								Item = CGame.ajd.aqz[n1-1].GetObj();
 								if(GUI.changed)
 								{
-									CMobDesc pMobDesc = CGame.sDatabase.MobList[n1 - 1];
+									CMobDesc pMobDesc = CGame.ajd.aqz[n1 - 1];
 									// When the quantity option is in use, choosing another mob
 									// resets the quantity to that mob's full footprint.
 									if(m_CurEditedItemComponentHA[(int)m_Type] != 0) m_ExtraAssetSpawn = (EExtraSpawn)(pMobDesc.bWidth * pMobDesc.bHeight);
@@ -587,7 +587,7 @@ partial class CMapEditor : MonoBehaviour
 		                }
 		                else if(m_Type == CEnv.ELayer.Items && m_ItemType != CItemDesc.EType.Trap)
 		                {
-				                CItemDesc[] db = CGame.sDatabase.ItemList[(int)m_ItemType];
+				                CItemDesc[] db = CGame.ajd.arf[(int)m_ItemType];
 				                int len = db.Length + 1;
 
 				                // Each filter is active only when it is set to something other
@@ -644,7 +644,7 @@ partial class CMapEditor : MonoBehaviour
 
 					                // Row 0 is always Default and maps to database index 0, so the
 					                // list is never empty.
-					                m_tmpcomplements[0] = "-- " + CMenuSys.GetText(Global.TEXTS.DEFAULT) + " --";
+					                m_tmpcomplements[0] = "-- " + CMenuSys.GetText(global::c.b.D) + " --";
 					                m_AllowedItems[0] = 0;
 
 					                int offset = 1;
@@ -725,7 +725,7 @@ partial class CMapEditor : MonoBehaviour
 
 							if(m_Type == CEnv.ELayer.Mobs)
 							{
-								m_EditorGuiItem = CGame.sDatabase.MobList[ItemIndex-1].InstantiateObj();
+								m_EditorGuiItem = CGame.ajd.aqz[ItemIndex-1].InstantiateObj();
 							}
 							else
 			                    m_EditorGuiItem = Instantiate(Item) as GameObject;
@@ -786,20 +786,20 @@ partial class CMapEditor : MonoBehaviour
 					                m_EditorGuiItem.transform.position = new Vector3(0, -0.75f, 0);
 					                m_EditorGuiItem.transform.eulerAngles = new Vector3(0, 180, 0);
 
-					                CMobDesc pFakeMob = CGame.sDatabase.MobList[ItemIndex-1];
+					                CMobDesc pFakeMob = CGame.ajd.aqz[ItemIndex-1];
 					                Animator animator = m_EditorGuiItem.GetComponentInChildren<Animator>();
 
 					                // Play first animation
 					                if(animator == null)
 					                {
 						                Animation pGui_anim = m_EditorGuiItem.GetComponentInChildren<Animation>();
-						                if(pGui_anim != null) pFakeMob.PlayAnimDirect(pGui_anim, CMobDesc.EAnim.Idle);
+						                if(pGui_anim != null) pFakeMob.PlayAnimDirect(pGui_anim, CMobDesc.AnimType.Idle);
 					                }
 					                else animator.Play(CMobDesc.szAnim[0],0);
 				                break;
 
 				                case CEnv.ELayer.Items:
-					                bool bIsSaber = m_ItemType == CItemDesc.EType.Weapon && (CGame.sDatabase.ItemList[(int)m_ItemType][ItemIndex] as CWeaponDesc).bIsSaber;
+					                bool bIsSaber = m_ItemType == CItemDesc.EType.Weapon && (CGame.ajd.arf[(int)m_ItemType][ItemIndex] as CWeaponDesc).bIsSaber;
 					                m_EditorGuiItem.transform.position = new Vector3(0,0 , 0);
 					                m_EditorGuiItem.transform.eulerAngles = new Vector3(bIsSaber ? 90f : 270f, 0 , 0);
 				                break;
@@ -854,11 +854,11 @@ partial class CMapEditor : MonoBehaviour
                 Area.width *= 0.5f;
                 // Undo is available while there is an edit to step back to. Redo is available only
                 // while the current edit is behind the last one.
-                GUI.enabled = (currentedition >= 0);
-                if(CGui.Button(Area, Global.TEXTS.MENU_EDITOR38)) Undo();
+                GUI.enabled = (UndoLast >= 0);
+                if(CGui.Button(Area, global::c.b.By)) Undo();
                 Area.x += Area.width;
-                GUI.enabled = (currentedition != lastedition);
-                if(CGui.Button(Area, Global.TEXTS.MENU_EDITOR39)) Redo();
+                GUI.enabled = (UndoLast != UndoTop);
+                if(CGui.Button(Area, global::c.b.BZ)) Redo();
                 GUI.enabled = true;
             }
 
@@ -877,7 +877,7 @@ partial class CMapEditor : MonoBehaviour
 	    if(Event.current.type == EventType.Repaint)
         {
 		        GuiCell(m_Area, b_CancelRightClick);
-		        if(CGui.mouse_browsing.bActive)
+		        if(CGui.atf.acd)
                 {
                     return;
                 }
@@ -927,8 +927,8 @@ partial class CMapEditor : MonoBehaviour
 
 	    // The slider min and max are reversed, so the top of the bar gives the highest z. Adding
 	    // 0.5 before the floor rounds the slider value to the nearest cell.
-	    m_cz = Mathf.FloorToInt( UnityEngine.GUI.VerticalSlider( CGui.AutoGet( new Rect( CGui.leftsafety, ymargin, 10, 768 - (ymargin*2))), m_cz, CurEdLevel.mh - m_pz, -1) + 0.5f);
-	    m_cx = Mathf.FloorToInt( UnityEngine.GUI.HorizontalSlider( CGui.AutoGet( new Rect( CGui.leftsafety + ymargin, 758, m_Area.x - CGui.leftsafety - (ymargin*2), 10)), m_cx, -1, CurEdLevel.mw - m_px) + 0.5f);
+	    d = Mathf.FloorToInt( UnityEngine.GUI.VerticalSlider( CGui.AutoGet( new Rect( CGui.leftsafety, ymargin, 10, 768 - (ymargin*2))), d, CurEdLevel.mh - m_pz, -1) + 0.5f);
+	    E = Mathf.FloorToInt( UnityEngine.GUI.HorizontalSlider( CGui.AutoGet( new Rect( CGui.leftsafety + ymargin, 758, m_Area.x - CGui.leftsafety - (ymargin*2), 10)), E, -1, CurEdLevel.mw - m_px) + 0.5f);
 
 	    // The camera is moved only when a slider actually changed in this pass, since GUI.changed
 	    // was cleared just above.
@@ -939,14 +939,14 @@ partial class CMapEditor : MonoBehaviour
 
 	    s_Main.Watermark.OnGui(new Vector2(5.0f, 768.0f - 5.0f), 1.0f, 0f);
 
-	    if(s_StrTemp.Length > 0)
+	    if(bnu.Length > 0)
 	    {
 		    // The hover text is drawn to the left of the pointer when over the right-hand panel
 		    // and to its right otherwise, so it stays on screen.
 		    if(CGui.mouse_pos_in_screen.x > m_Area.x)
-                CGui.Text(s_StrTemp.ToString(), CGui.mouse_pos_in_screen.x + 40, CGui.mouse_pos_in_screen.y + 40 , CGui.EAlign.Right, CGui.EAlign.Left, false, true);
+                CGui.Text(bnu.ToString(), CGui.mouse_pos_in_screen.x + 40, CGui.mouse_pos_in_screen.y + 40 , CGui.EAlign.Right, CGui.EAlign.Left, false, true);
 	        else
-                CGui.Text(s_StrTemp.ToString(), CGui.mouse_pos_in_screen.x + 40, CGui.mouse_pos_in_screen.y + 00 , CGui.EAlign.Left, CGui.EAlign.Left, false, true);
+                CGui.Text(bnu.ToString(), CGui.mouse_pos_in_screen.x + 40, CGui.mouse_pos_in_screen.y + 00 , CGui.EAlign.Left, CGui.EAlign.Left, false, true);
 	    }
     }
 
@@ -954,11 +954,11 @@ partial class CMapEditor : MonoBehaviour
     {
 	    Area.y += 5;
 	    // Levels are stored from 0 and shown from 1.
-	    SetCurrentLevel( ArrowBarButton( ref Area, CMenuSys.GetText(Global.TEXTS.LEVEL) + " " + (currentlevel+1).ToString(), currentlevel, 0, s_Map.mLevelNum - 1), false);
+	    SetCurrentLevel( ArrowBarButton( ref Area, CMenuSys.GetText(Global.TEXTS.LEVEL) + " " + (C+1).ToString(), C, 0, bhu.m_NbLevel - 1), false);
 	    Area.y += 5;
 	    // When the other level shown equals the current level, the button shows Auto instead of a
 	    // number.
-	    SetSeeOtherLevel( ArrowBarButton(ref Area, CMenuSys.GetText(Global.TEXTS.MENU_EDITOR41) + ": " + (currentseeotherlevel == currentlevel ? CMenuSys.GetText(Global.TEXTS.AUTO) : (currentseeotherlevel+1).ToString()), currentseeotherlevel, 0, s_Map.mLevelNum - 1, currentlevel));
+	    SetSeeOtherLevel( ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aC) + ": " + (SeeLevel == C ? CMenuSys.GetText(global::c.b.a) : (SeeLevel+1).ToString()), SeeLevel, 0, bhu.m_NbLevel - 1, C));
     }
 
     string[] ETc2String(Global.TEXTS[] Tc)

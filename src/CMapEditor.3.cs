@@ -200,7 +200,7 @@ internal partial class CMapEditor : global::UnityEngine.MonoBehaviour
             int num2 = 0;
             foreach (global::CPath cPath in Level.azh)
             {
-                global::CMapEditor.bio[num2++] = cPath.A;
+                global::CMapEditor.bio[num2++] = cPath.Name;
             }
             return;
         }
@@ -281,16 +281,16 @@ internal partial class CMapEditor : global::UnityEngine.MonoBehaviour
         {
             // The undo entry has to be recorded before the cell's wall data is changed, so undo
             // restores the earlier state.
-            global::CMapEditor.bhv.amu.AddUndo(Level, Row, Col, Cell);
+            global::CMapEditor.Game.amu.AddUndo(Level, Row, Col, Cell);
             if (this.biy[(int)BrushType] == global::CMapEditor.v.B)
             {
                 // The stored values are one below the UI value, and the reapply below adds 1 back.
-                Cell.bdn[Wall].a.bat = (short)(this.bjc[2][2] - 1);
+                Cell.bdn[Wall].a.bat = (short)(this.SelectedAssets[2][2] - 1);
                 Cell.bdn[Wall].a.A = (sbyte)this.bjo.age;
             }
             else
             {
-                Cell.bdn[Wall].B.bat = (short)(this.bjc[2][1] - 1);
+                Cell.bdn[Wall].B.bat = (short)(this.SelectedAssets[2][1] - 1);
                 Cell.bdn[Wall].B.A = (sbyte)this.bjo.age;
             }
             // The wall is set again from its current or stored data, so the cell is refreshed

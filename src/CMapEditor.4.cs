@@ -11,10 +11,10 @@ internal partial class CMapEditor : MonoBehaviour
 	/// </summary>
 	private void GuiCell(Rect Panel, bool GoOrbiting)
 	{
-		CLevel level = this.bhu.bex[this.C];
+		CLevel level = bhu.m_Levels[this.C];
 		// compareLevel is only set when a second level index differs from the edited one; it is
 		// used to show the height of an empty cell taken from that other level.
-		CLevel compareLevel = (this.c != this.C) ? this.bhu.bex[this.c] : null;
+		CLevel compareLevel = (this.SeeLevel != this.C) ? bhu.m_Levels[this.SeeLevel] : null;
 		// The grid is laid out on a 768-unit-high virtual screen with rows growing upward, so the
 		// first row sits at 768 minus one row height and each later row moves up by bjr.
 		Rect cellRect = new Rect(0f, 768f - this.bjr, this.bjq, this.bjr);
@@ -42,7 +42,7 @@ internal partial class CMapEditor : MonoBehaviour
 		this.SetFakeItem();
 		if (this.biv == CEnv.p.c && this.j > 0)
 		{
-			fieldType = CLevel.GetFieldTypeFromName(level.GetEnv(this.bjo.age).aga[(int)this.biv][this.j - 1].name);
+			fieldType = CLevel.GetFieldTypeFromName(level.GetEnv(this.bjo.age).mAllObjs[(int)this.biv][this.j - 1].name);
 		}
 		Color lightColor = CGui.GetColor(0.8f, 0.8f, 0.8f, 1f);
 		Color darkColor = CGui.GetColor(0.6f, 0.6f, 0.6f, 1f);
@@ -65,7 +65,7 @@ internal partial class CMapEditor : MonoBehaviour
 		}
 		// Pushing the mouse far off screen makes every Contains test below fail, so nothing under
 		// an open overlay reacts to the mouse.
-		if (this.bkb.acd)
+		if (this.EditorCCamera.acd)
 		{
 			CGui.aur.x = -10000f;
 		}
@@ -130,9 +130,9 @@ internal partial class CMapEditor : MonoBehaviour
 							CGui.SetFontSize(this.bjr * 0.35f, global::b.p.b);
 							GUI.Box(CGui.AutoGet(cornerRect), string.Empty, CGui.ath);
 							string levelText = (this.C + 1).ToString() + "\n";
-							if (this.c != this.C)
+							if (this.SeeLevel != this.C)
 							{
-								levelText += (this.c + 1).ToString();
+								levelText += (this.SeeLevel + 1).ToString();
 							}
 							else
 							{
@@ -369,17 +369,17 @@ internal partial class CMapEditor : MonoBehaviour
 											{
 												// The start is only placed while no asset is
 												// selected in the current sub-mode (that entry of
-												// bjc is 0).
-												if (CInput.awi && this.bjc[(int)this.biv][(int)this.biy[(int)this.biv]] == 0)
+												// SelectedAssets is 0).
+												if (CInput.awi && this.SelectedAssets[(int)this.biv][(int)this.biy[(int)this.biv]] == 0)
 												{
-													this.bhu.SetPartyStart(this.C, row + level.ayz, col + level.d, (global::b.v)startDir);
+													bhu.SetPartyStart(this.C, row + level.ayz, col + level.d, (global::b.v)startDir);
 													// The level's stored start is copied from the newly
 													// set party start so the two stay in step.
-													level.azf.Set(this.bhu.bff);
+													level.azf.Set(bhu.m_PartyStart);
 												}
 												GUI.color = Color.yellow;
 											}
-											else if (this.bhu.bff.bej == this.C && row + level.ayz == this.bhu.bff.a && col + level.d == this.bhu.bff.B && startDir == (int)this.bhu.bff.bek)
+											else if (bhu.m_PartyStart.bej == this.C && row + level.ayz == bhu.m_PartyStart.a && col + level.d == bhu.m_PartyStart.B && startDir == (int)bhu.m_PartyStart.bek)
 											{
 												GUI.color = Color.red;
 											}
@@ -395,10 +395,10 @@ internal partial class CMapEditor : MonoBehaviour
 										}
 										GUI.color = Color.yellow;
 									}
-									else if (this.bhu.bff.bej == this.C && row + level.ayz == this.bhu.bff.a && col + level.d == this.bhu.bff.B)
+									else if (bhu.m_PartyStart.bej == this.C && row + level.ayz == bhu.m_PartyStart.a && col + level.d == bhu.m_PartyStart.B)
 									{
 										GUI.color = Color.red;
-										Rect partyRect = this.ScaleRectForWall(cellRect, this.bhu.bff.bek, 0.3f);
+										Rect partyRect = this.ScaleRectForWall(cellRect, bhu.m_PartyStart.bek, 0.3f);
 										GUI.DrawTexture(CGui.AutoGet(partyRect), texture);
 									}
 									else if (level.azf.bej == this.C && row + level.ayz == level.azf.a && col + level.d == level.azf.B)
@@ -1428,7 +1428,7 @@ internal partial class CMapEditor : MonoBehaviour
 													// side.
 													if (!groupMode || cell.bdz == null)
 													{
-														level.SetMob(row, col, this.biv, (int)this.bja[(int)this.biv], this.bjb[(int)this.biv], this.GetSelectedAssetNum(CInput.c), (global::b.v)mobDir, this.bjs, this.N, this.n, level.F, this.bkr);
+														level.SetMob(row, col, this.biv, (int)this.bja[(int)this.biv], this.BrushModes[(int)this.biv], this.GetSelectedAssetNum(CInput.c), (global::b.v)mobDir, this.bjs, this.N, this.n, level.F, this.bkr);
 													}
 													else
 													{
@@ -1456,7 +1456,7 @@ internal partial class CMapEditor : MonoBehaviour
 															groupMob.SetPosCorner(CLevel.Turn(groupMob.afs, turn * 2), false, 0f);
 															groupMob.afp.localPosition = new Vector3(groupMob.afp.localPosition.x, height, groupMob.afp.localPosition.z);
 															groupMob.afp.localPosition = groupMob.afu;
-															groupMob.afp.localRotation = cell.bdz.asu * Quaternion.Euler(groupMob.B, groupMob.brj, 0f);
+															groupMob.afp.localRotation = cell.bdz.asu * Quaternion.Euler(groupMob.FlyHeight, groupMob.Rotation, 0f);
 														}
 													}
 												}
@@ -1556,7 +1556,7 @@ internal partial class CMapEditor : MonoBehaviour
 																int newMob = this.GetSelectedAssetNum(CInput.c);
 																if (newMob > 0)
 																{
-																	cell.bdz.Add(newMob - 1, this.bjb[(int)this.biv], slotCorner, true, global::b.v.C);
+																	cell.bdz.Add(newMob - 1, this.BrushModes[(int)this.biv], slotCorner, true, global::b.v.C);
 																}
 																else
 																{
@@ -1905,17 +1905,17 @@ internal partial class CMapEditor : MonoBehaviour
 														{
 															CLoot loot = firstCornerMob.brm.A as CLoot;
 															this.t = (int)loot.A.axt;
-															this.blc = (CMapEditor.V)loot.bel;
+															this.blc = (CMapEditor.V)loot.Level;
 															if (loot.A.axt == CItemDesc.Z.d)
 															{
-																this.bld = (CMapEditor.v)loot.ben;
+																this.NextBrushSubType = (CMapEditor.v)loot.SubId;
 															}
 															else
 															{
-																this.blr = loot.ben;
+																this.blr = loot.SubId;
 															}
-															this.bly = loot.bem;
-															this.T = this.bit[(int)loot.A.ayn];
+															this.bly = loot.Quality;
+															this.NextSlotIndex = SlotIndex[(int)loot.A.ayn];
 															// The selection list uses 1-based indices, so the
 															// position of the item description is stored plus
 															// one.
@@ -1923,7 +1923,7 @@ internal partial class CMapEditor : MonoBehaviour
 															{
 																if ((object)CGame.ajd.arf[(int)loot.A.axt][lootIndex] == (object)loot.A)
 																{
-																	this.bjc[(int)this.biv][this.t] = lootIndex + 1;
+																	this.SelectedAssets[(int)this.biv][this.t] = lootIndex + 1;
 																	break;
 																}
 															}
@@ -1939,19 +1939,19 @@ internal partial class CMapEditor : MonoBehaviour
 																this.blc = (CMapEditor.V)copyItem.B;
 																if (copyItem.axi.axt == CItemDesc.Z.d)
 																{
-																	this.bld = (CMapEditor.v)copyItem.GetExtendedSubId();
+																	this.NextBrushSubType = (CMapEditor.v)copyItem.GetExtendedSubId();
 																}
 																else
 																{
 																	this.blr = copyItem.GetExtendedSubId();
 																}
 																this.bly = copyItem.axj;
-																this.T = this.bit[(int)copyItem.axi.ayn];
+																this.NextSlotIndex = SlotIndex[(int)copyItem.axi.ayn];
 																for (int itemIndex = 0; itemIndex < CGame.ajd.arf[(int)copyItem.axi.axt].Length; itemIndex++)
 																{
 																	if ((object)CGame.ajd.arf[(int)copyItem.axi.axt][itemIndex] == (object)copyItem.axi)
 																	{
-																		this.bjc[(int)this.biv][this.t] = itemIndex + 1;
+																		this.SelectedAssets[(int)this.biv][this.t] = itemIndex + 1;
 																		break;
 																	}
 																}
@@ -2334,7 +2334,7 @@ internal partial class CMapEditor : MonoBehaviour
 					}
 					// The counter bfl is incremented once per paste so that the source and
 					// destination cells can be stamped with the same mark.
-					this.bhu.bfl++;
+					bhu.bfl++;
 				}
 				for (int pasteIndex = 0; pasteIndex < this.bme.Length; pasteIndex++)
 				{
@@ -2353,16 +2353,16 @@ internal partial class CMapEditor : MonoBehaviour
 								pasteLoc.a = pasteRow + level.ayz;
 								pasteLoc.B = pasteCol + level.d;
 								// Undo records the target cell before Paste overwrites it.
-								this.AddUndo(level, pasteRow, pasteCol, this.bhu.GetCell(pasteLoc));
+								this.AddUndo(level, pasteRow, pasteCol, bhu.GetCell(pasteLoc));
 								this.bme[pasteIndex].Paste(pasteLoc, true, pasting);
-								CLevel.m pastedCell = this.bhu.GetCell(pasteLoc);
+								CLevel.m pastedCell = bhu.GetCell(pasteLoc);
 								if (pastedCell != null)
 								{
 									pastedCell.m_InPasteZone = true;
 								}
 								if (this.bml)
 								{
-									this.bme[pasteIndex].bog.bea = this.bhu.bfl;
+									this.bme[pasteIndex].bog.bea = bhu.bfl;
 								}
 							}
 						}
@@ -2374,26 +2374,26 @@ internal partial class CMapEditor : MonoBehaviour
 					{
 						if (this.bme[sourceIndex].Selected())
 						{
-							CLevel.m sourceCell = this.bhu.GetCell(this.bme[sourceIndex].boh);
+							CLevel.m sourceCell = bhu.GetCell(this.bme[sourceIndex].boh);
 							if (sourceCell != null)
 							{
 								// Source cells are stamped after all pasting is done. In move
 								// mode, selection entries whose bea still equals the stamp are
 								// moved to their new location and all others are unselected.
-								sourceCell.bea = this.bhu.bfl;
+								sourceCell.bea = bhu.bfl;
 							}
 						}
 					}
 					pasteLoc.a = mouseRow + level.ayz;
 					pasteLoc.B = mouseCol + level.d;
-					this.bhu.ZoneMoved(new CLocation(this.aD, this.aB, this.ab, global::b.v.C, false), pasteLoc, this.bmk);
+					bhu.ZoneMoved(new CLocation(this.aD, this.aB, this.ab, global::b.v.C, false), pasteLoc, this.bmk);
 					if (this.bml)
 					{
 						for (int movedIndex = 0; movedIndex < this.bme.Length; movedIndex++)
 						{
 							if (this.bme[movedIndex].Selected())
 							{
-								if (this.bme[movedIndex].bog.bea == this.bhu.bfl)
+								if (this.bme[movedIndex].bog.bea == bhu.bfl)
 								{
 									int newRow = this.bme[movedIndex].boh.a + rowShift;
 									int newCol = this.bme[movedIndex].boh.B + colShift;

@@ -116,7 +116,7 @@ internal partial class CMapEditor : MonoBehaviour
 	/// </summary>
 	private bool CellFilteredOut(CLevel.m Cell)
 	{
-		switch (bmn)
+		switch (Border)
 		{
 			case Z.B:
 				if (CLevel.Valid(Cell))
@@ -159,7 +159,7 @@ internal partial class CMapEditor : MonoBehaviour
 
 	private void UnselectCell(int Index)
 	{
-		CLevel.m Cell = bhu.GetCell(bme[Index].m_Location);
+		CLevel.m Cell = bhu.GetCell(bme[Index].boh);
 		// Filtered cells are kept selected, matching SelectCell, which never adds them unless
 		// AlwaysSelect is set.
 		if (CellFilteredOut(Cell))
@@ -195,7 +195,7 @@ internal partial class CMapEditor : MonoBehaviour
 			{
 				bme[i].Copy();
 
-				CLocation Location = bme[i].m_Location;
+				CLocation Location = bme[i].boh;
 				// The first selected cell seeds the bounding box; later cells widen it, giving
 				// rows aB..aC and columns ab..ac on level aD.
 				if (FirstCopy)
@@ -231,7 +231,7 @@ internal partial class CMapEditor : MonoBehaviour
 					if ((Row = Location.Row - LevelData.m_RowShift) >= 0 && Row < LevelData.nbRows &&
 						(Col = Location.Col - LevelData.m_ColShift) >= 0 && Col < LevelData.nbCols)
 					{
-						LevelData.SetCell(Row, Col, CEnv.p.A, bjo.m_EnvNum, 0, 0, global::b.Y.a);
+						LevelData.SetCell(Row, Col, CEnv.p.A, bjo.age, 0, 0, global::b.Y.a);
 					}
 				}
 			}
@@ -261,11 +261,11 @@ internal partial class CMapEditor : MonoBehaviour
 		{
 			if (bme[i].Selected())
 			{
-				CLevel.m Cell = bhu.GetCell(bme[i].m_Location);
+				CLevel.m Cell = bhu.GetCell(bme[i].boh);
 				if (Cell != null)
 				{
 					// undo
-					CLocation Location = bme[i].m_Location;
+					CLocation Location = bme[i].boh;
 					CLevel Level = bhu.GetLevel(Location.Level);
 					AddUndo(Level, Location.Row - Level.m_RowShift, Location.Col - Level.m_ColShift, Cell);
 
@@ -293,10 +293,10 @@ internal partial class CMapEditor : MonoBehaviour
 		{
 			if (bme[i].Selected())
 			{
-				CLevel.m Cell = bhu.GetCell(bme[i].m_Location);
+				CLevel.m Cell = bhu.GetCell(bme[i].boh);
 				if (Cell != null)
 				{
-					CLocation Location = bme[i].m_Location;
+					CLocation Location = bme[i].boh;
 					CLevel Level = bhu.GetLevel(Location.Level);
 					Level.SetCell(Location.Row - Level.m_RowShift, Location.Col - Level.m_ColShift,
 						CEnv.p.A, Cell.Tile.EnvNum, (int)Cell.TileOrientation == 0 ? 0 : Cell.Tile.AssetNum + 1,
@@ -549,10 +549,10 @@ internal partial class CMapEditor : MonoBehaviour
 
 					case CLevel.J.j.A:
 						bln = PassageField.m_Count;
-						set_m_ItemType(PassageField.m_ItemType);
-						set_m_ItemLevel(PassageField.m_Level);
+						m_ItemType = PassageField.m_ItemType;
+						m_ItemLevel = PassageField.m_Level;
 						bly = PassageField.m_GenUpgrade;
-						set_m_ItemNum(PassageField.m_Num);
+						m_ItemNum = PassageField.m_Num;
 						CopyRandomSubId(PassageField.m_RandomSubId);
 						blh = PassageField.m_GenerationChance;
 						bll = PassageField.m_ItemUsage;
@@ -564,15 +564,15 @@ internal partial class CMapEditor : MonoBehaviour
 					#region Mob
 
 					default:
-						set_m_NbMob(PassageField.m_Count);
-						set_m_MobLevel(PassageField.m_Level);
+						m_NbMob = PassageField.m_Count;
+						m_MobLevel = PassageField.m_Level;
 						// t takes the level only when the mob asset list is active; otherwise the
 						// experience total is recalculated.
 						if (biv == CEnv.p.D)
 							t = PassageField.m_Level;
 						else
 							CalculateTotalXpInCurrentLevel(-1);
-						SetAssetSelectionNum(bjo.m_EnvNum, PassageField.m_Num, CEnv.p.D);
+						SetAssetSelectionNum(bjo.age, PassageField.m_Num, CEnv.p.D);
 						N = PassageField.m_MobSpeedNum;
 						n = PassageField.m_SpeedOverLevel;
 						blf = PassageField.m_MobGroupType;
@@ -602,7 +602,7 @@ internal partial class CMapEditor : MonoBehaviour
 				CLevel.k Abi = (CLevel.k) Cell.Field;
 				af = Abi.m_Duration;
 				bnj = Abi.m_Ability;
-				aG = CGame.Instance.GetFieldEffectContentIndex(Abi.m_Level);
+				aG = CGame.Get().GetFieldEffectContentIndex(Abi.m_Level);
 				bnc = (Abi.m_Object & global::C.P.A) == 0;
 				bnd = (Abi.m_Object & global::C.P.a) == 0;
 				break;
@@ -639,16 +639,16 @@ internal partial class CMapEditor : MonoBehaviour
 
 	private void CopySettings(CSwitchTarget SwitchTarget)
 	{
-		set_m_ItemType(SwitchTarget.Type);
+		m_ItemType = SwitchTarget.Type;
 		// A switch of type A is a field condition with no item, so only the type is copied.
 		if (SwitchTarget.Type != CItemDesc.Z.A) // Item is a switch
 		{
 			// deposit
-			set_m_ItemNum(SwitchTarget.m_ItemNum);
+			m_ItemNum = SwitchTarget.m_ItemNum;
 			ae = SwitchTarget.SwitchPositionIndex;
 
 			// item
-			set_m_ItemLevel(SwitchTarget.m_ItemLevel);
+			m_ItemLevel = SwitchTarget.m_ItemLevel;
 			blr = SwitchTarget.m_ItemUsage;
 		}
 	}

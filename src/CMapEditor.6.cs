@@ -14,30 +14,30 @@ internal partial class CMapEditor : MonoBehaviour
         if (CGui.Button(Area, global::c.b.Bk))
         {
           this.bkc = CMapEditor.X.A;
-          if (CMapEditor.bhu.b > 1)
+          if (CMapEditor.bhu.m_NbLevel > 1)
           {
             Level.Uninit();
             // The flag is set only when levels after the deleted one had to be renumbered.
-            if (this.C < CMapEditor.bhu.b - 1)
-              CMapEditor.bhu.bfd = true;
+            if (this.C < CMapEditor.bhu.m_NbLevel - 1)
+              CMapEditor.bhu.m_LevelsReordered = true;
             // Shift the following levels down one slot and renumber them, so that aza stays equal
             // to the array index.
-            for (int index = this.C; index < CMapEditor.bhu.b - 1; ++index)
+            for (int index = this.C; index < CMapEditor.bhu.m_NbLevel - 1; ++index)
             {
-              CMapEditor.bhu.bex[index] = CMapEditor.bhu.bex[index + 1];
-              CMapEditor.bhu.bex[index].aza = index;
-              CMapEditor.bhu.bex[index].SetParentName();
+              CMapEditor.bhu.m_Levels[index] = CMapEditor.bhu.m_Levels[index + 1];
+              CMapEditor.bhu.m_Levels[index].aza = index;
+              CMapEditor.bhu.m_Levels[index].SetParentName();
             }
             // Drop the last slot, then copy into an array sized to the new count, so that
-            // bex.Length equals b again.
-            CMapEditor.bhu.bex[CMapEditor.bhu.b - 1] = (CLevel) null;
-            --CMapEditor.bhu.b;
-            CLevel[] clevelArray = new CLevel[CMapEditor.bhu.b];
-            for (int index = 0; index < CMapEditor.bhu.b; ++index)
-              clevelArray[index] = CMapEditor.bhu.bex[index];
-            CMapEditor.bhu.bex = clevelArray;
+            // m_Levels.Length equals m_NbLevel again.
+            CMapEditor.bhu.m_Levels[CMapEditor.bhu.m_NbLevel - 1] = (CLevel) null;
+            --CMapEditor.bhu.m_NbLevel;
+            CLevel[] clevelArray = new CLevel[CMapEditor.bhu.m_NbLevel];
+            for (int index = 0; index < CMapEditor.bhu.m_NbLevel; ++index)
+              clevelArray[index] = CMapEditor.bhu.m_Levels[index];
+            CMapEditor.bhu.m_Levels = clevelArray;
             // When the last level is deleted, the selection moves to the new last level.
-            this.C = Mathf.Min(this.C, CMapEditor.bhu.b - 1);
+            this.C = Mathf.Min(this.C, CMapEditor.bhu.m_NbLevel - 1);
             this.SetCurrentLevel(this.C, true);
           }
           else
@@ -78,7 +78,7 @@ internal partial class CMapEditor : MonoBehaviour
         Area.y += Area.height + 5f;
         if (CGui.Button(Area, global::c.b.Bn))
         {
-          this.AddLevel(CMapEditor.bhu.b - 1, false);
+          this.AddLevel(CMapEditor.bhu.m_NbLevel - 1, false);
           this.bkc = CMapEditor.X.A;
         }
         Area.y += Area.height + 5f;
@@ -153,15 +153,15 @@ internal partial class CMapEditor : MonoBehaviour
           this.bkd = CMapEditor.bhu.MoveLevel(this.C, MaxV1, MaxV2);
           Level.azf.a -= this.R;
           Level.azf.B -= this.r;
-          if (CMapEditor.bhu.bff.bej == Level.aza)
-            CMapEditor.bhu.bff.Set(Level.azf);
+          if (CMapEditor.bhu.m_PartyStart.bej == Level.aza)
+            CMapEditor.bhu.m_PartyStart.Set(Level.azf);
           // If the net shift came back to zero, no confirm step is needed.
           if (this.R == 0 && this.r == 0)
             this.bkd = false;
           this.ClearUndo();
         }
-        int MaxV3 = CMapEditor.bhu.b * 3 + 50;
-        int MinV = -(CMapEditor.bhu.b * 15 + 50);
+        int MaxV3 = CMapEditor.bhu.m_NbLevel * 3 + 50;
+        int MinV = -(CMapEditor.bhu.m_NbLevel * 15 + 50);
         int Value = this.ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aG) + ": " + (object) Level.ayx, Level.ayx, MaxV3, MinV, -Level.aza * 9);
         if (Value != Level.ayx)
         {
@@ -386,9 +386,9 @@ internal partial class CMapEditor : MonoBehaviour
             this.bkc = CMapEditor.X.f;
           }
           Area.y += Area.height + 5f;
-          Area = new Rect(this.bku.width * 0.05f, Area.y + 5f, this.bku.width * 0.9f, 200f);
+          Area = new Rect(this.m_Area.width * 0.05f, Area.y + 5f, this.m_Area.width * 0.9f, 200f);
           Rect rect1 = Area;
-          Rect position = new Rect(this.bku.width * 0.025f, Area.y - 2.5f, this.bku.width * 0.95f, Area.height + 2.5f);
+          Rect position = new Rect(this.m_Area.width * 0.025f, Area.y - 2.5f, this.m_Area.width * 0.95f, Area.height + 2.5f);
           rect1.height = (float) (CMapEditor.bio.Length * 25);
           GUIStyle GUIStyle1 = new GUIStyle(GUI.skin.button);
           GUIStyle1.alignment = TextAnchor.MiddleLeft;
@@ -441,9 +441,9 @@ internal partial class CMapEditor : MonoBehaviour
             this.BuildPathLocName(Level);
           }
           Area.y += Area.height + 5f;
-          Area = new Rect(this.bku.width * 0.05f, Area.y + 5f, this.bku.width * 0.9f, 200f);
+          Area = new Rect(this.m_Area.width * 0.05f, Area.y + 5f, this.m_Area.width * 0.9f, 200f);
           Rect rect2 = Area;
-          Rect position = new Rect(this.bku.width * 0.025f, Area.y - 2.5f, this.bku.width * 0.95f, Area.height + 2.5f);
+          Rect position = new Rect(this.m_Area.width * 0.025f, Area.y - 2.5f, this.m_Area.width * 0.95f, Area.height + 2.5f);
           rect2.height = (float) (CMapEditor.bip.Length * 25);
           GUIStyle GUIStyle2 = new GUIStyle(GUI.skin.button);
           GUIStyle2.alignment = TextAnchor.MiddleLeft;
@@ -481,23 +481,16 @@ internal partial class CMapEditor : MonoBehaviour
     return CGui.ArrowBarButton(ref Area, Label, Value, MinV, MaxV, true, Default);
   }
 
-  internal void ForceReSetCam()
-  {
-    // Changing bmw makes it differ from its last value, and that forces the camera to be set
-    // again.
-    this.bmw -= 1f;
-  }
-
   private void AddLevel(int Num, bool Before)
   {
     // New levels copy azg from the current level and take their size from the crop fields. Width
     // is bmg - Y + 1, so 1..10 gives 10.
-    CMapEditor.bhu.AddLevel(Num, Before, CMapEditor.bhu.bex[this.C].azg, this.bmg - this.Y + 1, this.bmh - this.bmf + 1, this.Y - 1, this.bmf - 1);
+    CMapEditor.bhu.AddLevel(Num, Before, CMapEditor.bhu.m_Levels[this.C].azg, this.bmg - this.Y + 1, this.bmh - this.bmf + 1, this.Y - 1, this.bmf - 1);
     this.C = Num;
     // An insert after Num puts the new level at Num + 1.
     if (!Before)
       ++this.C;
-    CMapEditor.bhu.bex[this.C].azd = CMapEditor.bhu.GetDefaultLevelName(this.C);
+    CMapEditor.bhu.m_Levels[this.C].azd = CMapEditor.bhu.GetDefaultLevelName(this.C);
     this.ClearUndo();
     this.SetCurrentLevel(this.C, true);
   }
@@ -713,8 +706,8 @@ internal partial class CMapEditor : MonoBehaviour
     this.ClearLastAssigned();
     // Indices wrap: below zero goes to the last level and past the end goes to level 0.
     if (Lvl < 0)
-      Lvl = CMapEditor.bhu.b - 1;
-    else if (Lvl >= CMapEditor.bhu.b)
+      Lvl = CMapEditor.bhu.m_NbLevel - 1;
+    else if (Lvl >= CMapEditor.bhu.m_NbLevel)
       Lvl = 0;
     this.af = Lvl + 1;
     this.m_ItemLevel = this.af;
@@ -724,25 +717,25 @@ internal partial class CMapEditor : MonoBehaviour
     // Only a step to the neighbouring level shifts d and E by the origin difference, so the view
     // stays over the same map spot. Wrapping from the last level to the first has a difference of
     // b-1 and gets no shift unless b is 2.
-    if (Mathf.Abs(Lvl - this.C) % CMapEditor.bhu.b == 1)
+    if (Mathf.Abs(Lvl - this.C) % CMapEditor.bhu.m_NbLevel == 1)
     {
-      this.d -= CMapEditor.bhu.bex[Lvl].ayz - CMapEditor.bhu.bex[this.C].ayz;
-      this.E -= CMapEditor.bhu.bex[Lvl].d - CMapEditor.bhu.bex[this.C].d;
+      this.d -= CMapEditor.bhu.m_Levels[Lvl].ayz - CMapEditor.bhu.m_Levels[this.C].ayz;
+      this.E -= CMapEditor.bhu.m_Levels[Lvl].d - CMapEditor.bhu.m_Levels[this.C].d;
     }
     // If the other shown level was the current one, it follows to the new level.
-    if (this.c == this.C)
-      this.c = Lvl;
+    if (this.SeeLevel == this.C)
+      this.SeeLevel = Lvl;
     if (Force)
     {
-      for (int index = 0; index < CMapEditor.bhu.b; ++index)
-        CMapEditor.bhu.bex[index].Display(CMapEditor.bhu.bex[index].aza == Lvl || CMapEditor.bhu.bex[index].aza == this.c, true);
+      for (int index = 0; index < CMapEditor.bhu.m_NbLevel; ++index)
+        CMapEditor.bhu.m_Levels[index].Display(CMapEditor.bhu.m_Levels[index].aza == Lvl || CMapEditor.bhu.m_Levels[index].aza == this.SeeLevel, true);
     }
     else
     {
-      CMapEditor.bhu.bex[this.C].Display(false, true);
-      CMapEditor.bhu.bex[Lvl].Display(true, true);
+      CMapEditor.bhu.m_Levels[this.C].Display(false, true);
+      CMapEditor.bhu.m_Levels[Lvl].Display(true, true);
     }
-    CLevel cLevel = CMapEditor.bhu.bex[Lvl];
+    CLevel cLevel = CMapEditor.bhu.m_Levels[Lvl];
     cLevel.AnimateAllMob();
     // C is set only after the old level has been hidden through the old C above.
     this.C = Lvl;
@@ -754,18 +747,18 @@ internal partial class CMapEditor : MonoBehaviour
 
   private void SetSeeOtherLevel(int Lvl)
   {
-    if (Lvl == this.c)
+    if (Lvl == this.SeeLevel)
       return;
     if (Lvl < 0)
-      Lvl = CMapEditor.bhu.b - 1;
-    else if (Lvl >= CMapEditor.bhu.b)
+      Lvl = CMapEditor.bhu.m_NbLevel - 1;
+    else if (Lvl >= CMapEditor.bhu.m_NbLevel)
       Lvl = 0;
-    if (this.c != this.C)
-      CMapEditor.bhu.bex[this.c].Display(false, true);
-    this.c = Lvl;
-    if (this.c == this.C)
+    if (this.SeeLevel != this.C)
+      CMapEditor.bhu.m_Levels[this.SeeLevel].Display(false, true);
+    this.SeeLevel = Lvl;
+    if (this.SeeLevel == this.C)
       return;
-    CMapEditor.bhu.bex[this.c].Display(true, true);
+    CMapEditor.bhu.m_Levels[this.SeeLevel].Display(true, true);
   }
 
   internal void SetTargetItem(CSwitchTarget SwitchTarget, bool HandleMultiple = true)
@@ -814,7 +807,7 @@ internal partial class CMapEditor : MonoBehaviour
       MobLevel = this.m_MobLevel;
     this.q = this.Q = 0;
     this.aI = this.ai = this.aH = this.ah = 0;
-    CLevel cLevel = CMapEditor.bhu.bex[this.C];
+    CLevel cLevel = CMapEditor.bhu.m_Levels[this.C];
     for (int Row = 0; Row < cLevel.ayv; ++Row)
     {
       for (int Col = 0; Col < cLevel.ayw; ++Col)
@@ -903,7 +896,7 @@ internal partial class CMapEditor : MonoBehaviour
       return;
     if (ForToon == this.blt)
     {
-      int index = CMapEditor.bit[(int) Slot];
+      int index = CMapEditor.SlotIndex[(int) Slot];
       // The first entry adds the slot label, and later entries are joined with " -". Example: "X:
       // Q12(L3)".
       if (this.boe[index] == null)

@@ -25,7 +25,7 @@ internal partial class CMapEditor : MonoBehaviour
 			int cols = types.GetLength(1);
 			for (int row = 0; row < rows; row++) {
 				for (int col = 0; col < cols; col++) {
-					bof[bit[(int) types[row, col]]] = true;
+					bof[SlotIndex[(int) types[row, col]]] = true;
 				}
 			}
 		} else {
@@ -34,8 +34,8 @@ internal partial class CMapEditor : MonoBehaviour
 			}
 		}
 
-		for (int levelIndex = 0; levelIndex < bhu.b; levelIndex++) {
-			CLevel level = bhu.bex[levelIndex];
+		for (int levelIndex = 0; levelIndex < bhu.m_NbLevel; levelIndex++) {
+			CLevel level = bhu.m_Levels[levelIndex];
 			for (int row = 0; row < level.ayv; row++) {
 				for (int col = 0; col < level.ayw; col++) {
 					// Cells are stored row-major, so row 2, col 3 in a level 10 wide is index 23.
@@ -64,8 +64,8 @@ internal partial class CMapEditor : MonoBehaviour
 								if (loot.A.axt == CItemDesc.Z.d) {
 									int subId;
 									global::b.c kind;
-									UnpackRandomSubId(loot.ben, out subId, out kind);
-									AddTargetedRandom(subId, kind, loot.bel, loot.bem, levelIndex);
+									UnpackRandomSubId(loot.SubId, out subId, out kind);
+									AddTargetedRandom(subId, kind, loot.Level, loot.Quality, levelIndex);
 								}
 							}
 						}
@@ -88,28 +88,28 @@ internal partial class CMapEditor : MonoBehaviour
 
 		Ini.SetValue("Editor", "1stRow", d);
 		Ini.SetValue("Editor", "1stCol", E);
-		Ini.SetValue("Editor", "CamHeight", bhw);
+		Ini.SetValue("Editor", "CamHeight", CamHeight);
 
-		Ini.SetValue("Editor", "BoostAmbient", bns);
+		Ini.SetValue("Editor", "BoostAmbient", AmbientOn);
 
-		Ini.SetValue("Editor", "ViewLight", bnq);
+		Ini.SetValue("Editor", "ViewLight", EdLight);
 	}
 
 	internal void LoadIni (CTooIni Ini)
 	{
 		C = Ini.GetInt("Editor", "Level", 0);
 		// Both level fields start from the saved level so the editor opens where it was left.
-		c = C;
+		SeeLevel = C;
 
 		// -1 is the stored default for the first row and column when no setting exists.
 		d = Ini.GetInt("Editor", "1stRow", -1);
 		E = Ini.GetInt("Editor", "1stCol", -1);
-		bhw = Ini.GetFloat("Editor", "CamHeight", 50);
+		CamHeight = Ini.GetFloat("Editor", "CamHeight", 50);
 
 		// Goes through SetAmbient so the loaded value also takes effect, not just gets stored.
 		SetAmbient(Ini.GetBool("Editor", "BoostAmbient", true));
 
-		bnq = Ini.GetBool("Editor", "ViewLight", true);
+		EdLight = Ini.GetBool("Editor", "ViewLight", true);
 	}
 
 	internal enum u : int
@@ -277,7 +277,7 @@ internal partial class CMapEditor : MonoBehaviour
 		{
 			// The flag stays raised for the whole paste and is cleared on the normal exit at the
 			// end.
-			bhv.amu.bks = true;
+			Game.amu.bks = true;
 			CLevel level = bhu.GetLevel(location.bej);
 			CLevel.m cell = bhu.GetCell(location);
 			// An empty target gets a new cell only when there is something to paste.
@@ -291,7 +291,7 @@ internal partial class CMapEditor : MonoBehaviour
 			} else {
 				// The last argument is true before the change and false after, so the old cell's
 				// XP is counted first and the new cell's afterwards.
-				CGame.Get().amu.CountXpInCell(cell, bhv.amu.get_m_MobLevel(), true);
+				CGame.Get().amu.CountXpInCell(cell, Game.amu.m_MobLevel, true);
 			}
 			var backup = new CLevel.m();
 			backup.CreateArrays();
@@ -336,8 +336,8 @@ internal partial class CMapEditor : MonoBehaviour
 					}
 				}
 			}
-			CGame.Get().amu.CountXpInCell(cell, bhv.amu.get_m_MobLevel(), false);
-			bhv.amu.bks = false;
+			CGame.Get().amu.CountXpInCell(cell, Game.amu.m_MobLevel, false);
+			Game.amu.bks = false;
 		}
 	}
 }

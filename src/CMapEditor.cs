@@ -7,9 +7,9 @@ internal partial class CMapEditor : MonoBehaviour {
 	const float DefaultMobHPRatio=0.25f;
 	public Camera EditorCamera;
 	public GUITexture PanelTexture;
-	internal static CMap Map;
+	internal static CMap bhu;
 	internal static CGame Game;
-	internal int CurLevel, SeeLevel, TargetLevel;
+	internal int C, SeeLevel, TargetLevel;
 	internal static c.b[] ViewTextIds={c.b.J, c.b.j, c.b.K, c.b.k}, LevelTextIds={c.b.L}, CellTextIds={
 		c.b.l, c.b.M, c.b.m, c.b.N, c.b.n, c.b.O, c.b.o, c.b.P,
 		c.b.p, c.b.Q, c.b.q, c.b.R, c.b.r, c.b.S, c.b.s, c.b.T, c.b.t, c.b.U
@@ -20,55 +20,55 @@ internal partial class CMapEditor : MonoBehaviour {
 	internal static c.b[] MobTextIds={c.b.bR, c.b.br, c.b.bS, c.b.bs, c.b.bT, c.b.bt, c.b.bU}, ItemTextIds={
 		c.b.CA, c.b.Ca, c.b.CB, c.b.Cb, c.b.CC, c.b.Cc, c.b.CD
 	}, BrushAltTextIds={c.b.Bw, c.b.BW}, TriggerTextIds={c.b.Bz, c.b.bA, c.b.ba}, DoorTextIds={c.b.bB, c.b.bb};
-	internal static b.W[] WallDirs={b.W.d, b.W.A, b.W.a, b.W.D, b.W.E, b.W.B, b.W.c, b.W.C, b.W.b};
+	internal b.W[] biu={b.W.d, b.W.A, b.W.a, b.W.D, b.W.E, b.W.B, b.W.c, b.W.C, b.W.b};
 	internal static string[] BrushPopupTexts=null, ItemPopupTexts=null;
 	static int[] GoldValues={3000, 150, 1800, 100, 600, 50, 300, 10, 50, 5, 0, 1};
 	internal static string[] BrushTexts, CellTexts, ItemTexts, ItemNames;
-	internal static string[] SlotNames, GearTexts, MobTexts, SoundTexts, MusicTexts, LightTexts, WeaponNames;
+	internal static string[] bil, GearTexts, MobTexts, SoundTexts, MusicTexts, LightTexts, WeaponNames;
 	internal static b.c[] Slots;
 	internal static int[] SlotIndex;
-	CEnv.p BrushType, LastBrushType, PrevBrushType;
-	internal v[] BrushSubTypes;
+	CEnv.p biv, bix, PrevBrushType;
+	internal v[] biy;
 	v LastBrushSubType;
-	internal V[] BrushValues;
+	internal V[] bja;
 	internal int[] BrushModes;
 	internal int[][] SelectedAssets;
 	int AssetCount;
 	float[] CamHeights;
 	bool[] LayerVisible;
-	w EditState;
+	w bjg;
 	int EditStep;
 	int HoverRow, HoverCol, HoverLevel;
 	CLevel.m CopiedCell;
 	string[] PopupTexts;
 	int[] PopupValues;
 	Vector2[] AssetScroll;
-	Vector2 PanelScroll, PopupScroll;
-	internal CEnv CurEnv, OtherEnv;
+	Vector2 bjm, bjn;
+	internal CEnv bjo, OtherEnv;
 	float LastClickTime, LastKeyTime;
-	internal int SelStartRow, SelStartCol, SelEndRow, SelEndCol, DragRow, DragCol, ViewRows, ViewCols, CopyRow;
+	internal int SelStartRow, SelStartCol, SelEndRow, SelEndCol, DragRow, DragCol, m_pz, m_px, CopyRow;
 	internal int UndoLast, UndoFirst, UndoTop;
 	internal int PasteRow, PasteCol, CopyRows, CopyCols, MobRow, MobCol;
-	internal CMobGroup.e MobGroup;
+	internal CMobGroup.e bjs;
 	Vector3 DragStart, DragEnd;
-	internal bool NeedRefresh, PopupOpen, ShowGrid, ShowPaths, ShowLights;
+	internal bool m_bSomethingChanged, PopupOpen, ShowGrid, ShowPaths, ShowLights;
 	internal CCamera EditorCCamera;
-	X ViewState;
+	X bkc;
 	internal bool ShowMobs, ShowItems, ShowTriggers, ShowSounds, ShowDoors, ShowDecals, ShowWater, ShowFog, ShowMinimap, ShowStats, ShowHelp;
 	int MenuRow, MenuCol, PickRow, PickCol;
-	CPath.Z PathNode;
-	Rect PanelRect;
-	CMob SelMob;
+	CPath.Z bkt;
+	Rect m_Area;
+	CMob bkv;
 	internal double LastBackupTime, LastLongBackupTime;
 	KeyCode PendingKey;
 	CEnv.p NextBrushType;
-	V NextBrushValue;
+	V blc;
 	v NextBrushSubType;
 	int NextSlotIndex;
 	CGearDesc.d NextGear;
-	int NextBrushMode;
+	int t;
 	int NextBrushParam;
-	CMobGroup.e NextMobGroup;
+	CMobGroup.e blf;
 	internal CLevel.J.j TriggerData;
 	internal int LastAssignedRow, LastAssignedCol, LastAssignedLevel;
 	internal bool ItemIdentified, ItemCursed, ItemUnique;
@@ -76,13 +76,13 @@ internal partial class CMapEditor : MonoBehaviour {
 	int ItemSlotIndex, ItemToon;
 	b.c CurSlot;
 	CGearDesc.d CurGear, LastGear;
-	CItem EdItem;
+	CItem blx;
 	CWeaponDesc.cf WeaponType;
 	CWeaponDesc.ce WeaponClass;
-	x[] UndoBuffer, CopyBuffer;
+	x[] UndoBuffer, bme;
 	int PopupX, PopupY, PopupW, PopupH, PopupSel, PopupHover, PopupId;
 	bool ShiftDown, CtrlDown, AltDown, MouseDown;
-	y ToolState;
+	y bmm;
 	Z Border;
 	float PanX, PanY;
 	internal int BrushParam, BrushParam2, BrushParam3;
@@ -91,7 +91,7 @@ internal partial class CMapEditor : MonoBehaviour {
 	internal bool ShowCeilingLights;
 	internal float TrapTimer;
 	internal bool TrapActive;
-	internal CStringBuilder TextBuilder, TooltipBuilder;
+	internal CStringBuilder bnv, bnu;
 	Object LoadedAsset;
 	GameObject PreviewObject;
 	float LastFarDecrease, LastFarIncrease;
@@ -100,7 +100,7 @@ internal partial class CMapEditor : MonoBehaviour {
 	string[] StatTexts;
 	bool[] StatFlags;
 	int StatLevel, StatRow, StatCol;
-	internal int CamRow=-1, CamCol=-1;
+	internal int d=-1, E=-1;
 	public float CamHeight=50, ZoomSpeed=50;
 	internal int CopyLevel=-2, PasteLevel=-2;
 	float PanelWidth=204.8f;
@@ -134,10 +134,10 @@ internal partial class CMapEditor : MonoBehaviour {
 	int StatSel=-1;
 	internal int m_NbMob {
 		get {
-			return (int)BrushValues[6];
+			return (int)bja[6];
 		}
 		set {
-			BrushValues[6]=(V)value;
+			bja[6]=(V)value;
 		}
 	}
 	internal int m_MobLevel {
@@ -158,10 +158,10 @@ internal partial class CMapEditor : MonoBehaviour {
 	}
 	internal int m_ItemLevel {
 		get {
-			return (int)BrushValues[7];
+			return (int)bja[7];
 		}
 		set {
-			BrushValues[7]=(V)value;
+			bja[7]=(V)value;
 		}
 	}
 	/// <summary>
@@ -209,16 +209,16 @@ internal partial class CMapEditor : MonoBehaviour {
 	}
 	z m_CellEditMode {
 		get {
-			return (z)BrushModes[(int)BrushType];
+			return (z)BrushModes[(int)biv];
 		}
 	}
 	void Start() {
-		Map=GetComponent<CMap>();
+		bhu=GetComponent<CMap>();
 		EditorCCamera=EditorCamera.GetComponent<CCamera>();
 		Game=GetComponent<CGame>();
-		NeedRefresh=true;
-		BrushValues=new V[10];
-		BrushSubTypes=new v[10];
+		m_bSomethingChanged=true;
+		bja=new V[10];
+		biy=new v[10];
 		SelectedAssets=new int[10][];
 		AssetScroll=new Vector2[10];
 		
@@ -237,8 +237,8 @@ internal partial class CMapEditor : MonoBehaviour {
 		UndoBuffer=CToo.NewArray<x>(UndoSize);
 		for(int i=0; i<UndoSize; i++) UndoBuffer[i].Init();
 		ClearUndo();
-		CopyBuffer=CToo.NewArray<x>(CopySize);
-		for(int i=0; i<CopySize; i++) CopyBuffer[i].Init();
+		bme=CToo.NewArray<x>(CopySize);
+		for(int i=0; i<CopySize; i++) bme[i].Init();
 		for(int i=0; i<10; i++) {
 			// Brush type 7 keeps one selection per item type, which is 18 entries. Every other
 			// brush type keeps 3.
@@ -259,7 +259,7 @@ internal partial class CMapEditor : MonoBehaviour {
 		for(int i=0; i<ScriptParams.Length; i++) ScriptParams[i]="0";
 		int MainSlots=0;
 		for(int i=0; i<18; i++) if(CGearDesc.ash[i]==b.c.J) MainSlots++;
-		SlotNames=new string[MainSlots];
+		bil=new string[MainSlots];
 		Slots=new b.c[MainSlots];
 		SlotIndex=new int[18];
 		// The first pass gives each slot that maps to b.c.J its own index in Slots. The second
@@ -269,7 +269,7 @@ internal partial class CMapEditor : MonoBehaviour {
 			b.c Cell=CGearDesc.ash[i];
 			if(Cell==b.c.J) {
 				SlotIndex[i]=j;
-				SlotNames[j]=CGearDesc.GetName((b.c) i);
+				bil[j]=CGearDesc.GetName((b.c) i);
 				Slots[j++]=(b.c) i;
 			}
 		}
@@ -283,17 +283,17 @@ internal partial class CMapEditor : MonoBehaviour {
 		SelectedAssets[3][0]=2;
 		SelectedAssets[0][0]=1;
 
-		CurEnv=CMap.bfh[0];
+		bjo=CMap.s_Envs[0];
 		PopupTexts=null;
 		PopupOpen=false;
-		EditState=w.A;
-		ViewState=X.A;
+		bjg=w.A;
+		bkc=X.A;
 		
-		TextBuilder=new CStringBuilder();
-		TooltipBuilder=new CStringBuilder();
+		bnv=new CStringBuilder();
+		bnu=new CStringBuilder();
 		m_ItemSlot=b.c.J;
 		CurGear=CGearDesc.d.D;
-		EdItem=new CItem();
+		blx=new CItem();
 		m_NbMob=1;
 		m_MobLevel=1;
 		SelectedAssets[7][6]=1;
@@ -303,7 +303,7 @@ internal partial class CMapEditor : MonoBehaviour {
 	internal void StartFromGame() {
 		Input.ResetInputAxes();
 		Game.aks=true;
-		Map.Uninit();
+		bhu.Uninit();
 		Game.Uninit();
 		CGui.ComputeContext();
 		PanelTexture.enabled=true;
@@ -316,17 +316,17 @@ internal partial class CMapEditor : MonoBehaviour {
 	/// The panel is anchored to the right edge of a 1024x768 layout, inset by CGui.aun.
 	/// </summary>
 	void SetPanel() {
-		CGui.Set(PanelTexture, PanelRect=new Rect(1024-PanelWidth-CGui.aun, 0, PanelWidth, 768));
+		CGui.Set(PanelTexture, m_Area=new Rect(1024-PanelWidth-CGui.aun, 0, PanelWidth, 768));
 	}
 	internal void SetCam() {
-		CLevel Level=Map.bex[CurLevel];
-		// The view's top-left corner is moved onto cell (CamRow, CamCol). Cells are 3 units wide,
+		CLevel Level=bhu.m_Levels[C];
+		// The view's top-left corner is moved onto cell (d, E). Cells are 3 units wide,
 		// and the 0.01 offset keeps the edge just inside the cell.
 		Vector3 CornerPos=CGui.ScreenToWorldPoint(new Vector3(CGui.aun, 768, CamHeight)),
-			NewPos=new Vector3((CamCol+Level.d)*3f+0.01f, Level.ayx+CamHeightOffset, (CamRow+Level.ayz)*3f+0.01f);
+			NewPos=new Vector3((E+Level.d)*3f+0.01f, Level.ayx+CamHeightOffset, (d+Level.ayz)*3f+0.01f);
 		CGui.atg.atd.transform.position+=NewPos-CornerPos;
 		SetPanel();
-		NeedRefresh=true;
+		m_bSomethingChanged=true;
 	}
 	/// <summary>
 	/// Adds an entry and then swaps it with the one that was last, so the new entry sits before the
@@ -372,7 +372,7 @@ internal partial class CMapEditor : MonoBehaviour {
 				if(--UndoLast<0) UndoLast+=UndoSize;
 				if(!IsGroup) break;
 			}
-			if(BrushType==CEnv.p.E) FindAllTargetedRandom(true);
+			if(biv==CEnv.p.E) FindAllTargetedRandom(true);
 		}
 	}
 	internal void Redo() {
@@ -389,19 +389,19 @@ internal partial class CMapEditor : MonoBehaviour {
 			UndoLast=Next;
 			UndoBuffer[UndoLast].Undo();
 		}
-		if(BrushType==CEnv.p.E) FindAllTargetedRandom(true);
+		if(biv==CEnv.p.E) FindAllTargetedRandom(true);
 	}
 	void ResetNextValues() {
-		NextBrushType=BrushType;
-		NextBrushMode=BrushModes[(int)BrushType];
-		NextBrushValue=BrushValues[(int)BrushType];
+		NextBrushType=biv;
+		t=BrushModes[(int)biv];
+		blc=bja[(int)biv];
 		NextSlotIndex=ItemSlotIndex;
 		if(NextBrushType==CEnv.p.E) {
 			if(m_ItemType==CItemDesc.Z.d) NextBrushSubType=(v)GetItemSubId();
 		}
-		else NextBrushSubType=BrushSubTypes[(int)BrushType];
+		else NextBrushSubType=biy[(int)biv];
 		NextGear=CurGear;
-		NextMobGroup=MobGroup;
+		blf=bjs;
 		NextBrushParam=BrushParam;
 	}
 	/// <summary>
@@ -427,7 +427,7 @@ internal partial class CMapEditor : MonoBehaviour {
 		MiddleUp=CInput.GetKeyUp(b.t.aU);
 		MiddleHeld=CInput.GetKey(b.t.aU);
 		
-		if(!Game.aks || CGame.akf.Active() || Map.bex==null) return;
+		if(!Game.aks || CGame.akf.Active() || bhu.m_Levels==null) return;
 		
 		Game.alg+=Time.deltaTime;
 		// This runs a backup every 300 seconds of Game.ali. When at least 1800 seconds have passed
@@ -437,13 +437,13 @@ internal partial class CMapEditor : MonoBehaviour {
 			LastBackupTime=Game.ali;
 			if(Game.ali>LastLongBackupTime+1800) {
 				LastLongBackupTime=Game.ali;
-				Map.BackupDungeon("30min", false);
+				bhu.BackupDungeon("30min", false);
 			}
-			else Map.BackupDungeon("5min", true);
+			else bhu.BackupDungeon("5min", true);
 		}
 		
-		if(CInput.GetKeyReapeat(b.t.ak)) SetCurrentLevel(CurLevel-1, false);
-		else if(CInput.GetKeyReapeat(b.t.aK)) SetCurrentLevel(CurLevel+1, false);
+		if(CInput.GetKeyReapeat(b.t.ak)) SetCurrentLevel(C-1, false);
+		else if(CInput.GetKeyReapeat(b.t.aK)) SetCurrentLevel(C+1, false);
 		else if(CInput.GetKeyReapeat(b.t.al)) SetSeeOtherLevel(SeeLevel-1);
 		else if(CInput.GetKeyReapeat(b.t.aL)) SetSeeOtherLevel(SeeLevel+1);
 		
@@ -468,7 +468,7 @@ internal partial class CMapEditor : MonoBehaviour {
 			if(AutoFarClip) {
 				float Fps=CGame.ake.Get();
 				float FarLow, FarHigh;
-				if(SeeLevel!=CurLevel) {
+				if(SeeLevel!=C) {
 					FarLow=35; FarHigh=47.5f;
 				}
 				else {
@@ -492,19 +492,19 @@ internal partial class CMapEditor : MonoBehaviour {
 			return;
 		}
 		
-		CLevel Level=Map.bex[CurLevel];
+		CLevel Level=bhu.m_Levels[C];
 		bool MovedHorizontally=true, MovedVertically=true;
-		if(CInput.GetKeyReapeat(b.t.aN)) CamCol=Mathf.Max(-10, CamCol-1);
-		else if(CInput.GetKeyReapeat(b.t.an)) CamCol=Mathf.Min(Level.ayw-2, CamCol+1);
+		if(CInput.GetKeyReapeat(b.t.aN)) E=Mathf.Max(-10, E-1);
+		else if(CInput.GetKeyReapeat(b.t.an)) E=Mathf.Min(Level.ayw-2, E+1);
 		else MovedHorizontally=false;
-		if(CInput.GetKeyReapeat(b.t.am)) CamRow=Mathf.Max(-10, CamRow-1);
-		else if(CInput.GetKeyReapeat(b.t.aM)) CamRow=Mathf.Min(Level.ayv-2, CamRow+1);
+		if(CInput.GetKeyReapeat(b.t.am)) d=Mathf.Max(-10, d-1);
+		else if(CInput.GetKeyReapeat(b.t.aM)) d=Mathf.Min(Level.ayv-2, d+1);
 		else MovedVertically=false;
 		Vector3 OldHoveredCell=Vector3.zero;
 		float OldCamHeight=CamHeight;
 		// Zoom is scaled by the current height, so each wheel step changes height by the same
 		// fraction. Height is clamped to 3..150, and wheel input over the side panel is ignored.
-		if(!PanelRect.Contains(CGui.aur)) CamHeight=Mathf.Clamp(CamHeight-Input.GetAxis("Mouse ScrollWheel")*Time.deltaTime*ZoomSpeed*CamHeight, 3, 150);
+		if(!m_Area.Contains(CGui.aur)) CamHeight=Mathf.Clamp(CamHeight-Input.GetAxis("Mouse ScrollWheel")*Time.deltaTime*ZoomSpeed*CamHeight, 3, 150);
 		bool CamHeightOffsetChanged=(Mathf.Abs(CamHeight+(Level.ayx+CamHeightOffset)-CGui.atg.atd.transform.position.y)>0.001f);
 		if(CamHeightOffsetChanged) {
 			OldHoveredCell=GetCellUnderMouse(OldCamHeight);
@@ -522,19 +522,19 @@ internal partial class CMapEditor : MonoBehaviour {
 				&& OldHoveredCell.x<=Level.d+Level.ayw-1 && OldHoveredCell.z<=Level.ayz+Level.ayv-1)
 			{
 				Vector3 ResetOffset=GetCellUnderMouse()-OldHoveredCell;
-				CamCol=Mathf.Clamp(CamCol-(int) ResetOffset.x, -ViewCols+1, Level.ayw-2);
-				CamRow=Mathf.Clamp(CamRow-(int) ResetOffset.z, -ViewRows+1, Level.ayv-2);
+				E=Mathf.Clamp(E-(int) ResetOffset.x, -m_px+1, Level.ayw-2);
+				d=Mathf.Clamp(d-(int) ResetOffset.z, -m_pz+1, Level.ayv-2);
 				SetCam();
 			}
 		}
 		if(PressedKey!=KeyCode.None) {
 			if(CInput.IsKey(PressedKey, b.t.aJ)) {
-				Map.SaveDungeon();
-				Game.StartFromEditor(Map.bez);
+				bhu.SaveDungeon();
+				Game.StartFromEditor(bhu.m_Name);
 				Input.ResetInputAxes();
 			}
 			else if(CInput.IsKey(PressedKey, b.t.aI)) Level.Save(null, null, true);
-			else if(CInput.IsKey(PressedKey, b.t.ai)) Map.SaveDungeon();
+			else if(CInput.IsKey(PressedKey, b.t.ai)) bhu.SaveDungeon();
 			else {
 				// Ten consecutive brush keys map in order to brush types 0..9. The choice only
 				// takes effect through NextBrushType.
@@ -553,10 +553,10 @@ internal partial class CMapEditor : MonoBehaviour {
 	}
 	internal void SetEdLight(bool On) {
 		// Which light is set depends on the current EdLight field. The On parameter only switches
-		// Game.ako.bws.
+		// Game.ako.PartyLight.
 		if(EdLight) Game.ako.SetCustomLight(1.2f, 15, Color.white, new Vector3(0.5f, -0.25f, 0));
 		else Game.ako.SetAmbientLight();
-		if(Game.ako.bws!=null) Game.ako.bws.enabled=On;
+		if(Game.ako.PartyLight!=null) Game.ako.PartyLight.enabled=On;
 	}
 	Vector3 GetCellUnderMouse() {
 		return GetCellUnderMouse(CamHeight);
@@ -586,16 +586,16 @@ internal partial class CMapEditor : MonoBehaviour {
 		return NeedAutoAndNone(BrushType, BrushSubType)? -1 : 0;
 	}
 	internal int GetSelectedAsset(CEnv.p Type) {
-		int SelectedAsset=SelectedAssets[(int)Type][(int)BrushSubTypes[(int)Type]];
-		if(NeedAutoAndNone(Type, BrushSubTypes[(int)Type])) SelectedAsset--;
+		int SelectedAsset=SelectedAssets[(int)Type][(int)biy[(int)Type]];
+		if(NeedAutoAndNone(Type, biy[(int)Type])) SelectedAsset--;
 		return SelectedAsset;
 	}
 	int GetSelectedAssetNum(bool Clearing=false) {
 		if(Clearing) return 0;
 		int SelectedAsset;
-		if(BrushType==CEnv.p.E) SelectedAsset=SelectedAssets[(int)BrushType][(int)m_ItemType];
-		else SelectedAsset=SelectedAssets[(int)BrushType][(int)BrushSubTypes[(int)BrushType]];
-		if(NeedAutoAndNone(BrushType, BrushSubTypes[(int)BrushType])) SelectedAsset--;
+		if(biv==CEnv.p.E) SelectedAsset=SelectedAssets[(int)biv][(int)m_ItemType];
+		else SelectedAsset=SelectedAssets[(int)biv][(int)biy[(int)biv]];
+		if(NeedAutoAndNone(biv, biy[(int)biv])) SelectedAsset--;
 		return SelectedAsset;
 	}
 	internal string GetSelectedAssetName(CEnv.p Type) {
@@ -607,7 +607,7 @@ internal partial class CMapEditor : MonoBehaviour {
 	/// </summary>
 	internal string GetAssetName(CEnv.p Type, int Num) {
 		if(Num<0) return CMenuSys.GetText("<"+c.b.A+">", true, 0);
-		return Map.GetLevel(CurLevel).GetEnv(CurEnv.age).GetObj(Type, Num).name;
+		return bhu.GetLevel(C).GetEnv(bjo.age).GetObj(Type, Num).name;
 	}
 	/// <summary>
 	/// The stored selection is one-based, and it gets one more step when the brush list begins with
@@ -616,16 +616,16 @@ internal partial class CMapEditor : MonoBehaviour {
 	/// 10*25=250, scaled by CGui.GetH.
 	/// </summary>
 	void SetAssetSelectionNum(int EnvNum, int Asset, CEnv.p BrushType=CEnv.p.f) {
-		if(BrushType==CEnv.p.f) BrushType=this.BrushType;
-		if(EnvNum!=CurEnv.age && EnvNum>=0) CurEnv=Map.GetEnv(EnvNum);
-		if(NeedAutoAndNone(BrushType, BrushSubTypes[(int)BrushType])) Asset++;
-		SelectedAssets[(int)BrushType][(int)BrushSubTypes[(int)BrushType]]=Asset=Asset+1;
+		if(BrushType==CEnv.p.f) BrushType=this.biv;
+		if(EnvNum!=bjo.age && EnvNum>=0) bjo=bhu.GetEnv(EnvNum);
+		if(NeedAutoAndNone(BrushType, biy[(int)BrushType])) Asset++;
+		SelectedAssets[(int)BrushType][(int)biy[(int)BrushType]]=Asset=Asset+1;
 		AssetScroll[(int)BrushType].y=Mathf.Clamp(AssetScroll[(int)BrushType].y, CGui.GetH((Asset-VisibleAssetCount+AssetScrollMargin)*AssetRowHeight), CGui.GetH(Asset*AssetRowHeight));
 	}
 	void StartOrbiting(int Row, int Col) {
 		if(EditorCCamera.acd) return;
 		
-		CGui.atf.StartOrbiting(Map.bex[CurLevel].GetExactCellPos(Row, Col), 1.5f);
+		CGui.atf.StartOrbiting(bhu.m_Levels[C].GetExactCellPos(Row, Col), 1.5f);
 		PanelTexture.enabled=false;
 		EditorCamera.enabled=false;
 		SetEdLight(true);

@@ -11,7 +11,7 @@ Gestion des menus
 internal class CMenuManager {
 
 	private const uint LockDetectorMask = 0x80001234;
-	private const CGame.H LockFlagsMask = (CGame.H)7;
+	private const CGame.EChunk LockFlagsMask = (CGame.EChunk)7;
 	private const float MainButtonWidth = 250;
 	private const float MainButtonHeight = 60;
 	private const string SaveHeader = "DungeonBreaker1-c";
@@ -184,7 +184,7 @@ internal class CMenuManager {
 			CTooFile F = CTooFile.Open(Name, FileAccess.ReadWrite);
 			string s = F.ReadString();
 			if (s == SaveHeader) {
-				CGame.H Flags = (CGame.H)F.ReadShort();
+				CGame.EChunk Flags = (CGame.EChunk)F.ReadShort();
 				int Detector = F.ReadInt();
 				if ((Detector < 0) != Locking) {
 					Flags ^= LockFlagsMask;
@@ -255,7 +255,7 @@ internal class CMenuManager {
 
 		// Update music
 		if (Menu == c.c.A) {
-			CSoundEngine.PlayTrack("MainMenu", CSoundEngine.r.A, false, true);
+			CSoundEngine.PlayTrack("MainMenu", CSoundEngine.TRACK.MENU, false, true);
 		}
 
 		PlaySound("Enter");
@@ -466,7 +466,7 @@ internal class CMenuManager {
 			}
 		}
 
-		CGame.C NewDiffInfo = Game.anb;
+		CGame.CGeneralParams NewDiffInfo = Game.anb;
 
 		// Manual Adjust
 		MainButton.height = 25;
@@ -655,7 +655,7 @@ internal class CMenuManager {
 
 		// Deferred
 		bool OldDeferred = Game.ald.actualRenderingPath == RenderingPath.DeferredLighting;
-		GUI.enabled = Game.o;
+		GUI.enabled = Game.m_Deferred;
 		bool NewDeferred = CGui.ToggleGT(Line1, OldDeferred, "Deferred");
 		if (NewDeferred != OldDeferred) {
 			Game.ald.renderingPath = NewDeferred ? RenderingPath.DeferredLighting : RenderingPath.Forward;
@@ -728,8 +728,8 @@ internal class CMenuManager {
 				}
 				Game.SetFog();
 
-				if (Game.amu != null && Game.amu.bkb != null) {
-					Game.amu.bkb.SetGamma(Gamma, Brightness, Contrast, Ambient);
+				if (Game.amu != null && Game.amu.EditorCCamera != null) {
+					Game.amu.EditorCCamera.SetGamma(Gamma, Brightness, Contrast, Ambient);
 				}
 			}
 		}
@@ -759,7 +759,7 @@ internal class CMenuManager {
 		int ViewBobbing = Mathf.RoundToInt(CGame.ajy * 10);
 		CGame.ajy = 0.1f * CGui.ArrowBarButton(ref Gui, CMenuSys.GetText("ViewBobbing", true) + ": " + Mathf.RoundToInt(CGame.ajy * 100).ToString() + "%", ViewBobbing, 0, 20, true, ViewBobbing == 10 ? 0 : 10);
 		CParty Party = CGame.Get().ako;
-		Party.bvy = (CParty.m)CGui.ArrowButton(CMenuSys.GetText("CmdBuffering", true) + ": " + CMenuSys.GetText(string.Format("CmdBuffering{0:00}", (int)Party.bvy), true), Gui, (int)Party.bvy, 0, 2, true, 1);
+		Party.CommandBufferingMode = (CParty.BufferingMode)CGui.ArrowButton(CMenuSys.GetText("CmdBuffering", true) + ": " + CMenuSys.GetText(string.Format("CmdBuffering{0:00}", (int)Party.CommandBufferingMode), true), Gui, (int)Party.CommandBufferingMode, 0, 2, true, 1);
 
 		// Mouse Smooth
 		Gui.y += 25;
@@ -796,7 +796,7 @@ internal class CMenuManager {
 		if (DefaultButton()) {
 			CInput.awt = CInput.awu = 1;
 			CInput.d = false;
-			Party.bvy = CParty.m.a;
+			Party.CommandBufferingMode = CParty.BufferingMode.Timed;
 			CGame.ajy = 1;
 			CGame.ajz = 0;
 		}
@@ -1100,7 +1100,7 @@ internal class CMenuManager {
 		// Resume Game
 		if (CGame.ajn.GetString("Game", "LastSave", (string)null) != null && ButtonGT(MainButton, "ResumeGame")) {
 			MenuExit();
-			CGameState.C = CGame.ajn.GetString("Game", "LastSave", (string)null);
+			CGameState.m_SaveName = CGame.ajn.GetString("Game", "LastSave", (string)null);
 			Application.LoadLevel("Game");
 		}
 		MainButton.y += MainButton.height + 5;
@@ -1153,7 +1153,7 @@ internal class CMenuManager {
 
 		// Show build info
 		CGui.SetFontSize(11f, b.p.b);
-		CGui.Text("v" + CGameState.A + " - " + CMenuSys.GetText("Build", true) + ": " + CGameState.aru + "." + BuildDate, 108.75f, 771f, CGui.S.A, CGui.S.B, true, false, 99999f, (GUIStyle)null, 5f);
+		CGui.Text("v" + CGameState.gGameVersion + " - " + CMenuSys.GetText("Build", true) + ": " + CGameState.m_Build + "." + BuildDate, 108.75f, 771f, CGui.S.A, CGui.S.B, true, false, 99999f, (GUIStyle)null, 5f);
 		CGui.SetFontSize(0f, b.p.b);
 	}
 
@@ -1184,7 +1184,7 @@ internal class CMenuManager {
 				}
 				MenuExit();
 				CGui.ClearToolTip();
-				CGameState.C = null;
+				CGameState.m_SaveName = null;
 				Application.LoadLevel("Game");
 			}
 			MainButton.y += Gap;
@@ -1276,7 +1276,7 @@ internal class CMenuManager {
 		MainButton.y += m;
 		if (CGame.ajn.GetString("Game", "LastSave", (string)null) != null && ButtonGT(MainButton, "LoadLastGame")) {
 			MenuExit();
-			CGameState.C = CGame.ajn.GetString("Game", "LastSave", (string)null);
+			CGameState.m_SaveName = CGame.ajn.GetString("Game", "LastSave", (string)null);
 			CGameState.asb = true;
 			Application.LoadLevel("Game");
 		}
@@ -1485,7 +1485,7 @@ internal class CMenuManager {
 										Game.akq.AddNotification("GameSaved", new string[] { "PartyImported" });
 									}
 								} else {
-									CGameState.C = SaveNames[i];
+									CGameState.m_SaveName = SaveNames[i];
 									Application.LoadLevel("Game");
 								}
 							}
@@ -1675,12 +1675,12 @@ internal class CMenuManager {
 		AddBg(Line1);
 
 		// Speaker mode
-		CSoundEngine.SetSpeakerMode(CGui.ArrowBarButton(ref Line1, CMenuSys.GetText("SpeakerMode", true) + ": " + CMenuSys.GetText("SpeakerMode" + CSoundEngine.C.ToString("00"), true), CSoundEngine.C, 0, CSoundEngine.bze.Length - 1, true, CSoundEngine.c), true);
+		CSoundEngine.SetSpeakerMode(CGui.ArrowBarButton(ref Line1, CMenuSys.GetText("SpeakerMode", true) + ": " + CMenuSys.GetText("SpeakerMode" + CSoundEngine.SPEAKER_MODE.ToString("00"), true), CSoundEngine.SPEAKER_MODE, 0, CSoundEngine.SPEAKER_MODES.Length - 1, true, CSoundEngine.SPEAKER_MODE_MAX), true);
 
 		// Volume
-		CSoundEngine.R CurrenTrackInfo = CSoundEngine.GetTrack();
+		CSoundEngine.CChannel CurrenTrackInfo = CSoundEngine.GetTrack();
 		float MasterVol = 0.01f * CGui.ArrowBarButton(ref Line1, CMenuSys.GetText("MasterVol", true) + ": " + string.Format("{0:0.}", AudioListener.volume * 100) + "%", Mathf.RoundToInt(AudioListener.volume * 100), 0, 100, true, 100);
-		int Tmp = Mathf.RoundToInt(CSoundEngine.byz * 100);
+		int Tmp = Mathf.RoundToInt(CSoundEngine.MUSIC_VOLUME * 100);
 		float Music = 0.01f * CGui.ArrowBarButton(ref Line1, CMenuSys.GetText("MusicVol", true) + ": " + string.Format("{0:0}", Tmp) + "%", Tmp, 0, 100, true, Tmp == 100 ? 0 : 100);
 		Tmp = Mathf.RoundToInt(CSoundEngine.byy * 100);
 		float Ambience = 0.01f * CGui.ArrowBarButton(ref Line1, CMenuSys.GetText("AmbienceVol", true) + ": " + string.Format("{0:0}", Tmp) + "%", Tmp, 0, 100, true, Tmp == 60 ? 0 : 60);
@@ -1699,33 +1699,33 @@ internal class CMenuManager {
 			AudioListener.volume = MasterVol;
 			CGame.ajn.SetValue("Audio", "MasterVol", (double)MasterVol);
 		}
-		CSoundEngine.r NewTrack = CSoundEngine.r.B;
+		CSoundEngine.TRACK NewTrack = CSoundEngine.TRACK.HUD;
 		float PreviousVol = 0;
-		if (!CMath.Same(Music, CSoundEngine.byz)) {
-			PreviousVol = CSoundEngine.byz;
-			CSoundEngine.byz = Music;
+		if (!CMath.Same(Music, CSoundEngine.MUSIC_VOLUME)) {
+			PreviousVol = CSoundEngine.MUSIC_VOLUME;
+			CSoundEngine.MUSIC_VOLUME = Music;
 			CGame.ajn.SetValue("Audio", "MusicVol", (double)Music);
-			NewTrack = CSoundEngine.r.A;
+			NewTrack = CSoundEngine.TRACK.MENU;
 		}
 		if (!CMath.Same(Ambience, CSoundEngine.byy)) {
 			PreviousVol = CSoundEngine.byy;
 			CSoundEngine.byy = Ambience;
 			CGame.ajn.SetValue("Audio", "AmbienceVol", (double)Ambience);
-			if (CSoundEngine.bzg == CSoundEngine.r.a) {
-				NewTrack = CSoundEngine.r.a;
+			if (CSoundEngine.TRACK_CHANNEL_INDEX == CSoundEngine.TRACK.GAME) {
+				NewTrack = CSoundEngine.TRACK.GAME;
 			}
 		}
-		if (NewTrack == CSoundEngine.bzg && !CSoundEngine.GetFadingOut().bzt.isPlaying) {
-			CurrenTrackInfo.bzt.volume = CSoundEngine.GetCurrentTrackVolume();
+		if (NewTrack == CSoundEngine.TRACK_CHANNEL_INDEX && !CSoundEngine.GetFadingOut().ASource.isPlaying) {
+			CurrenTrackInfo.ASource.volume = CSoundEngine.GetCurrentTrackVolume();
 			if (CMath.IsZero(PreviousVol)) {
-				if (CurrenTrackInfo.bzt.clip == null) {
-					CSoundEngine.PlayTrack(CurrenTrackInfo.a, CSoundEngine.bzg, true, true);
+				if (CurrenTrackInfo.ASource.clip == null) {
+					CSoundEngine.PlayTrack(CurrenTrackInfo.ClipName, CSoundEngine.TRACK_CHANNEL_INDEX, true, true);
 				} else {
-					CurrenTrackInfo.bzt.Play();
+					CurrenTrackInfo.ASource.Play();
 				}
 			} else {
-				if (CMath.IsZero(CurrenTrackInfo.bzt.volume) && CurrenTrackInfo.bzt.clip != null) {
-					CurrenTrackInfo.bzt.Pause();
+				if (CMath.IsZero(CurrenTrackInfo.ASource.volume) && CurrenTrackInfo.ASource.clip != null) {
+					CurrenTrackInfo.ASource.Pause();
 				}
 			}
 		}
@@ -1821,7 +1821,7 @@ internal class CMenuManager {
 					SetToolTip(CMenuSys.GetText("IncompatibleMember", true, Toon.cis));
 				}
 			}
-			if (Toon.cij == Game.ako.e) {
+			if (Toon.cij == Game.ako.MainToon) {
 				CGui.DrawTexture(Small, CGui.q.aS, CGui.r.A);
 				if (CGui.IsMouseIn(Small)) {
 					SetToolTip(CMenuSys.GetText("MainCharacter", true, Toon.cis));
@@ -2635,8 +2635,8 @@ internal class CMenuManager {
 
 			// Language name
 			if (Button(Line1, LanguageNames[i], false)) {
-				CGame.ajr = LanguageNames[i];
-				CMenuSys.ParseLanguageFile("Menu", CGame.ajr, 0);
+				CGame.m_Language = LanguageNames[i];
+				CMenuSys.ParseLanguageFile("Menu", CGame.m_Language, 0);
 			}
 			Line1.y += GapV;
 		}

@@ -252,7 +252,7 @@ internal class CMenuSys
 
   internal static void ParseLanguageFile(string DirName, string Name, int Alternate)
   {
-    CGame.Chrono.Start();
+    CGame.m_GameTimer.Start();
     // Clearing the old state makes the next pass rebuild the codes, the dictionary and the EText
     // table.
     if (CMenuSys.m_CodeIndex != null)
@@ -318,8 +318,8 @@ internal class CMenuSys
     // entry.
     CAssert.Check(CMenuSys.GetText(EText.None, 0) == "---", "ETc enums mismatch with CMenuSys.m_AllCode !");
     CMenuSys.m_Alternate = Alternate;
-    CGame.Chrono.Stop();
-    UnityEngine.Debug.Log("TotalParseLang " + CMenuSys.m_CodeTexts.Length.ToString() + " codes = " + CGame.Chrono.GetElapsedMs().ToString() + "ms");
+    CGame.m_GameTimer.Stop();
+    UnityEngine.Debug.Log("TotalParseLang " + CMenuSys.m_CodeTexts.Length.ToString() + " codes = " + CGame.m_GameTimer.GetElapsedMs().ToString() + "ms");
   }
 
   internal static void ParseLanguageFile(

@@ -10,7 +10,7 @@ internal class CMob : CAncestor
 {
     internal static int Spare;
 
-    internal CMobDesc Desc;                                 // Cached reference to the mob's description
+    internal CMobDesc brb;                                 // Cached reference to the mob's description
     internal double[] CoolDowns;                            // An array holding the time each ability is available again
     internal CToon Aggressor;                               // Our current target
     internal CToon TopThreat;                               // Toon with the highest threat
@@ -21,11 +21,11 @@ internal class CMob : CAncestor
     internal float Rotation;                                // Actual rotation
     internal float FlyHeight;                               // Current floor height of the mob, moved toward GoalFlyHeight
     internal float GoalFlyHeight;                           // Goal floor height of the mob to come to
-    internal float AuxValue;
+    internal float C;
     internal float WaitBeforeMove;                          // Delay before the mob moves
     internal CMob.IMobAnimator AnimCtrl;                    // Cached reference to the mob's animator
     internal CMobDesc.O CurAnim;                            // Current animation
-    internal CChainList LootList;                           // Chain list of loot items to drop when this mob dies
+    internal CChainList brm;                           // Chain list of loot items to drop when this mob dies
 
     // ----------------------------------------------------------------------------------------------
     /// <summary> Empty constructor </summary>
@@ -50,18 +50,18 @@ internal class CMob : CAncestor
         afs = Src.afs;
         aft = Src.aft;
         ((CEntity)this).B = ((CEntity)Src).B;
-        Desc = Src.Desc;
+        brb = Src.brb;
 
         // Each loot entry is copied, so the copy and the source never share CLoot objects.
-        if (Src.LootList != null)
+        if (Src.brm != null)
         {
-            LootList = new CChainList();
-            foreach (CLoot Loot in Src.LootList)
-                LootList.Add(new CLoot(Loot));
+            brm = new CChainList();
+            foreach (CLoot Loot in Src.brm)
+                brm.Add(new CLoot(Loot));
         }
         else
         {
-            LootList = null;
+            brm = null;
         }
     }
 
@@ -140,7 +140,7 @@ internal class CMob : CAncestor
     // ----------------------------------------------------------------------------------------------
     public override string ToString()
     {
-        return Desc.bsl + '°' + ((CEntity)this).B;
+        return brb.bsl + '°' + ((CEntity)this).B;
     }
 
     // ----------------------------------------------------------------------------------------------
@@ -156,7 +156,7 @@ internal class CMob : CAncestor
         if (IsDead)
             Fp.WriteFloat(0f);
 
-        Fp.WriteShort((short)Desc.bsp);
+        Fp.WriteShort((short)brb.bsp);
         Fp.WriteShort((short)CoolDowns.Length);
         for (int i = 0; i < CoolDowns.Length; i++)
             Fp.WriteDouble(CoolDowns[i]);
@@ -180,12 +180,12 @@ internal class CMob : CAncestor
             AnimCtrl.Save(Fp);
 
         // The loot count is 0 when there is no list.
-        Fp.WriteShort((short)(LootList != null ? LootList.acv : 0));
-        if (LootList != null && LootList.acv > 0)
-            foreach (CLoot Loot in LootList)
+        Fp.WriteShort((short)(brm != null ? brm.acv : 0));
+        if (brm != null && brm.acv > 0)
+            foreach (CLoot Loot in brm)
                 Loot.Save(Fp);
 
-        Fp.WriteFloat(AuxValue);
+        Fp.WriteFloat(C);
         Fp.WriteFloat(WaitBeforeMove);
 
         // Kept so the layout matches Load, which reads and discards it.
@@ -211,7 +211,7 @@ internal class CMob : CAncestor
         // Mobs sent across through GuId by the in build editor
         int mobIndex = Fp.ReadShort();
         // When aqe is set, the saved index is remapped through it before indexing aqz.
-        Desc = CGame.ajd.aqz[CEntity.A.aqe != null ? CEntity.A.aqe[mobIndex] : mobIndex];
+        brb = CGame.ajd.aqz[CEntity.A.aqe != null ? CEntity.A.aqe[mobIndex] : mobIndex];
 
         // Must run before AnimCtrl.Load, because AnimCtrl is assigned here. Dead mobs are created
         // non-selectable.
@@ -245,12 +245,12 @@ internal class CMob : CAncestor
         Length = Fp.ReadShort();
         if (Length > 0)
         {
-            LootList = new CChainList();
+            brm = new CChainList();
             for (int i = 0; i < Length; i++)
-                LootList.Add(new CLoot(Fp));
+                brm.Add(new CLoot(Fp));
         }
 
-        AuxValue = Fp.ReadFloat();
+        C = Fp.ReadFloat();
         WaitBeforeMove = Fp.ReadFloat();
 
         Fp.ReadInt();     // Not in use anymore
@@ -283,7 +283,7 @@ internal class CMob : CAncestor
         afr = CEntity.T.C;
 
         // Store informations about the mob nature
-        Desc = Db.aqz[NumDb];
+        brb = Db.aqz[NumDb];
 
         // Get the mob level
         ((CEntity)this).B = Level;
@@ -310,9 +310,9 @@ internal class CMob : CAncestor
     {
         // CoolDowns is only allocated when the descriptor lists abilities. Otherwise it keeps its
         // previous value.
-        if (Desc.bug.Length > 0)
+        if (brb.bug.Length > 0)
         {
-            CoolDowns = new double[Desc.bug.Length];
+            CoolDowns = new double[brb.bug.Length];
         }
         // Threat of each of the 4 toons of the party
         Threats = new float[4];
@@ -320,13 +320,13 @@ internal class CMob : CAncestor
 
     private void InitCoolDown()
     {
-        if (Desc.bug.Length > 0)
+        if (brb.bug.Length > 0)
         {
-            for (int i = 0; i < Desc.bug.Length; i++)
+            for (int i = 0; i < brb.bug.Length; i++)
             {
                 // The first availability is the descriptor's bui offset from now. With bui 2 and
                 // ale 100, the ability becomes available at 102.
-                CoolDowns[i] = Desc.bug[i].bui + CEntity.A.ale;
+                CoolDowns[i] = brb.bug[i].bui + CEntity.A.ale;
             }
         }
     }
@@ -354,7 +354,7 @@ internal class CMob : CAncestor
     // ----------------------------------------------------------------------------------------------
     internal void Create3dObj(CLevel.m Cell, bool Selectable = true)
     {
-        Set3dObj(Desc.InstantiateObj(), Selectable);
+        Set3dObj(brb.InstantiateObj(), Selectable);
 
         if (afp != null)
         {
@@ -410,15 +410,15 @@ internal class CMob : CAncestor
     internal float GetDefaultFlyHeight()
     {
         // Only for btu descriptors. bsz 1 gives 1.0 and bsz 3 gives 0.
-        if (Desc.btu)
-            return 1.5f - Desc.bsz * 0.5f;
+        if (brb.btu)
+            return 1.5f - brb.bsz * 0.5f;
         return 0f;
     }
 
     /// <summary> Number of xp point given when this mob dies </summary>
     internal int GetXp()
     {
-        return Desc.GetXp(((CEntity)this).B);
+        return brb.GetXp(((CEntity)this).B);
     }
 
     // CAncestor
@@ -437,13 +437,13 @@ internal class CMob : CAncestor
     internal override CAncestor GetCurrentTarget()
     {
         // abt equal to A means no ability is active.
-        return abt != CAncestor.t.A && Desc.bug[(int)abt].A.m_SelfTarget
+        return abt != CAncestor.t.A && brb.bug[(int)abt].A.m_SelfTarget
             ? (CAncestor)this : Aggressor;
     }
 
     internal override float GetHeight()
     {
-        return Desc.bsz;
+        return brb.bsz;
     }
 
     internal override Vector3 GetPos(bool ExactHeight = false)
@@ -459,11 +459,11 @@ internal class CMob : CAncestor
         GameObject FxStart = CGame.FindInChildren(afp, "_FSP");
         if (FxStart != null)
             return FxStart.transform.position;
-        if (!Desc.btw)
+        if (!brb.btw)
         {
-            Debug.LogWarning(Desc.bsl + " has no _FSP (FireStartPoint)");
+            Debug.LogWarning(brb.bsl + " has no _FSP (FireStartPoint)");
             // The warning is logged only once per descriptor.
-            Desc.btw = true;
+            brb.btw = true;
         }
         return base.GetFirePos();
     }
@@ -478,19 +478,19 @@ internal class CMob : CAncestor
 
     internal override CAbilityDesc GetAbility(CAncestor.t AbilityNum)
     {
-        return Desc.bug[(int)AbilityNum].A;
+        return brb.bug[(int)AbilityNum].A;
     }
 
     internal override int GetDeltaLevel(int OtherLevel)
     {
         // Descriptors of class n.C always report 3. Otherwise this is the level difference, so 12
         // against 10 gives 2.
-        return Desc.btr == CMobDesc.n.C ? 3 : ((CEntity)this).B - OtherLevel;
+        return brb.btr == CMobDesc.n.C ? 3 : ((CEntity)this).B - OtherLevel;
     }
 
     internal override float GetAttribute(B.i Att)
     {
-        float Base = Desc.bud[(int)Att] != null ? Eval(Desc.bud[(int)Att]) : 0f;
+        float Base = brb.bud[(int)Att] != null ? Eval(brb.bud[(int)Att]) : 0f;
         float BaseMod = 0f;
 
         // Loop into the dot list. Search for variables that modify this ability outcome
@@ -537,7 +537,7 @@ internal class CMob : CAncestor
 
     internal override bool CantStun()
     {
-        return Desc.bua;
+        return brb.bua;
     }
 
     internal void SetPosCorner(b.W Corner, bool KeepLocalY = false, float WaitBeforeMove = 0f)
@@ -553,7 +553,7 @@ internal class CMob : CAncestor
             afu.y = MobGroup.GetRelativeHeightAndRotation(MobGroup.aso, afu, aft, out GoalFlyHeight, null, false) + GetDefaultFlyHeight();
 
         // Descriptors without bts always aim for height 0.
-        if (!Desc.bts)
+        if (!brb.bts)
             GoalFlyHeight = 0f;
 
         this.WaitBeforeMove = WaitBeforeMove;
@@ -572,7 +572,7 @@ internal class CMob : CAncestor
     // ----------------------------------------------------------------------------------------------
     internal bool HasLoot()
     {
-        return LootList != null && LootList.acv > 0;
+        return brm != null && brm.acv > 0;
     }
 
     // ----------------------------------------------------------------------------------------------
@@ -604,17 +604,17 @@ internal class CMob : CAncestor
             {
                 // Only descriptors with bty, or a killing blow from an r.K ability, can die. Any
                 // other mob is held at 1.
-                if (Desc.bty || Ab != null && Ab.Is(CAbilityDesc.r.K))
+                if (brb.bty || Ab != null && Ab.Is(CAbilityDesc.r.K))
                 {
                     if (Toon != null)
                     {
                         Toon.Increase(CToon.h.b, 1f);
-                        CEntity.A.ako.Increase(CParty.O.B, 1f);
+                        CEntity.A.ako.Increase(CParty.Stat.Hit, 1f);
 
                         CAchievements.UnlockAchievement(global::B.l.A);
                         CAchievements.IncreaseStat(global::B.M.B, 1, true);
 
-                        if (Desc.btr >= CMobDesc.n.a && CEntity.A.ako.bwk == 1)
+                        if (brb.btr >= CMobDesc.n.a && CEntity.A.ako.NbAlive == 1)
                         {
                             // The loop stops at the first living toon in bvt, so achievement F
                             // only looks at that one toon.
@@ -640,7 +640,7 @@ internal class CMob : CAncestor
             {
                 // Hurt plays unless a cast is pending and within btf + 0.5 of abr, so it does not
                 // cut the charge-up clip.
-                if (abt == CAncestor.t.A || Is(CAncestor.U.A) || (CEntity.A.ale < abr - Desc.btf[Desc.bug[(int)abt].buh] - 0.5))
+                if (abt == CAncestor.t.A || Is(CAncestor.U.A) || (CEntity.A.ale < abr - brb.btf[brb.bug[(int)abt].buh] - 0.5))
                     PlayAnim(CMobDesc.O.H);
                 PlaySound("Hurt");
             }
@@ -705,17 +705,17 @@ internal class CMob : CAncestor
 
         if (HasLoot())
         {
-            CLoot Loot = LootList.A as CLoot;
+            CLoot Loot = brm.A as CLoot;
             while (Loot != null)
             {
-                CItem Item = CItem.New(Loot.A, Loot.bel, Loot.bem, Loot.ben, MobGroup.aso.bej, MobGroup.aso.a, MobGroup.aso.B, MobGroup.asr, afs);
+                CItem Item = CItem.New(Loot.A, Loot.Level, Loot.Quality, Loot.SubId, MobGroup.aso.bej, MobGroup.aso.a, MobGroup.aso.B, MobGroup.asr, afs);
                 Item.SetPosition(GetLootPos(), true);
                 Loot = Loot.a as CLoot;
             }
         }
 
         // Xp is granted whether or not loot dropped.
-        CEntity.A.ako.AddXp(GetXp(), Desc.GetNameCode(), ((CEntity)this).B);
+        CEntity.A.ako.AddXp(GetXp(), brb.GetNameCode(), ((CEntity)this).B);
     }
 
     internal Vector3 GetLootPos()
@@ -723,7 +723,7 @@ internal class CMob : CAncestor
         Vector3 Point = afp.position - MobGroup.asr.bdm.bau.transform.position;
         // Loot floats above the death height by half the size, capped at 1.5, but never lower than
         // 0.5 above the floor. With death height 0 and bsz 2, y is 1.0. With bsz 5, y is 1.5.
-        Point.y = Mathf.Max(m_HeightInCellOnDeath + Mathf.Min(Desc.bsz * 0.5f, 1.5f), CEntity.afn.GetRelativeHeight(MobGroup.aso, afs) + 0.5f);
+        Point.y = Mathf.Max(m_HeightInCellOnDeath + Mathf.Min(brb.bsz * 0.5f, 1.5f), CEntity.afn.GetRelativeHeight(MobGroup.aso, afs) + 0.5f);
         return Point;
     }
 
@@ -755,7 +755,7 @@ internal class CMob : CAncestor
                 Mat[m].shader = CGame.ang.shader;
                 Mat[m].SetFloat("_DissolveEmissionThickness", CGame.ang.GetFloat("_DissolveEmissionThickness"));
                 Mat[m].SetTexture("_DissolveTex", CGame.ang.GetTexture("_DissolveTex"));
-                Texture2D Env = CMobDesc.bsj[(int)Desc.btq];
+                Texture2D Env = CMobDesc.bsj[(int)brb.btq];
                 Mat[m].SetTexture("_BorderTex", Env != null ? Env : CGame.ang.GetTexture("_BorderTex"));
                 Mat[m].SetTextureScale("_BorderTex", CGame.ang.GetTextureScale("_BorderTex"));
             }
@@ -816,7 +816,7 @@ internal class CMob : CAncestor
             HideMesh();
 
         // We do not need it anymore
-        afq = null;
+        Cell = null;
 
         // Stop ALL playground particle sytems
         ParticlePlayground.PlaygroundParticlesC[] parts = afp.GetComponentsInChildren<ParticlePlayground.PlaygroundParticlesC>();
@@ -837,7 +837,7 @@ internal class CMob : CAncestor
 
         foreach (SkinnedMeshRenderer Render in Skins)
         {
-            GameObject Obj = Object.Instantiate(CGame.ajm) as GameObject;
+            GameObject Obj = Object.Instantiate(CGame.m_DeathParticleSys) as GameObject;
             ParticlePlayground.PlaygroundParticlesC Scr = Obj.GetComponent<ParticlePlayground.PlaygroundParticlesC>();
             // The template's particle count is split by vertex share, multiplying first in
             // integers. A 300-vertex mesh out of 1200 with 1000 particles gets 250.
@@ -848,8 +848,8 @@ internal class CMob : CAncestor
             Scr.skinnedWorldObject = ParticlePlayground.PlaygroundParticlesC.NewSkinnedWorldObject(Render.transform, Skip);
             Scr.disableOnDone = true;
 
-            if (CMobDesc.bsk[(int)Desc.btq] != null)
-                Scr.GetComponent<Renderer>().material = CMobDesc.bsk[(int)Desc.btq];
+            if (CMobDesc.bsk[(int)brb.btq] != null)
+                Scr.GetComponent<Renderer>().material = CMobDesc.bsk[(int)brb.btq];
             Obj.transform.position = afp.position;
             Obj.transform.rotation = afp.rotation;
             Obj.transform.localScale = afp.localScale;
@@ -957,12 +957,12 @@ internal class CMob : CAncestor
         }
 
         if (Toon == CEntity.A.amh || (Aggressor == CEntity.A.amh && Aggressor != null))
-            CEntity.A.N = true;
+            CEntity.A.m_ShowPrimaryHp = true;
 
         if (Aggressor != null)
         {
             Aggressor.RestoreAggroColor();
-            CEntity.A.N = true;
+            CEntity.A.m_ShowPrimaryHp = true;
             Aggressor.cig.Remove(this);
         }
 
@@ -1039,7 +1039,7 @@ internal class CMob : CAncestor
                 continue;
 
             // Count the number of friendlies
-            if (Obj.abt != CAncestor.t.A && Obj.Desc.bug[(int)Obj.abt].A.m_Friendly)
+            if (Obj.abt != CAncestor.t.A && Obj.brb.bug[(int)Obj.abt].A.m_Friendly)
                 NumFriendlyTotal++;
 
             // Obtain percentage of hp remaining
@@ -1092,7 +1092,7 @@ internal class CMob : CAncestor
     // ----------------------------------------------------------------------------------------------
     internal override B.K Hit(CAncestor.t AbilityNum, CAncestor Target, bool Channeling = false)
     {
-        CAbilityDesc Ab = Desc.bug[(int)AbilityNum].A;
+        CAbilityDesc Ab = brb.bug[(int)AbilityNum].A;
         B.K Ret = Hit(Ab, Target);
 
         // If we were able to reach the target (NotOk is ignored)
@@ -1189,7 +1189,7 @@ internal class CMob : CAncestor
         int MaxThreatId = MaxThreat.cik;
 
         // Do not switch target if casting non instant spells
-        if (abt == CAncestor.t.A || Is(CAncestor.U.A) || (Aggressor == null && Desc.bug[(int)abt].A.IsRanged()))
+        if (abt == CAncestor.t.A || Is(CAncestor.U.A) || (Aggressor == null && brb.bug[(int)abt].A.IsRanged()))
         {
             if ((CEntity.A.ale > TargetTime + 2) || Aggressor == null)
             {
@@ -1223,7 +1223,7 @@ internal class CMob : CAncestor
             // The yaw is relative to the cell facing. Angles above 180 wrap to negative and are
             // clamped to ±Limit, so 300 becomes -60 and then -45.
             GoalRotation = Quaternion.FromToRotation(CLevel.GetDir(aft), Aggressor.GetPos(false) - GetPos(false)).eulerAngles.y;
-            float Limit = (Desc.bst == 1 && Desc.bss > 1) ? 22.5f : 45.0f;		// This mob can only put it's reticle to the 8 spots, avoid wierd animation
+            float Limit = (brb.bst == 1 && brb.bss > 1) ? 22.5f : 45.0f;		// This mob can only put it's reticle to the 8 spots, avoid wierd animation
             if (GoalRotation > 180.0f)
             {
                 GoalRotation -= 360.0f;
@@ -1264,7 +1264,7 @@ internal class CMob : CAncestor
         int NbTicks;
         if (abt != CAncestor.t.A)
         {
-            CAbilityDesc Ab = Desc.bug[(int)abt].A;
+            CAbilityDesc Ab = brb.bug[(int)abt].A;
             if (!Is(CAncestor.U.A))
             {
                 // Check if we intenteded to cast the spell, but we moved hence cancelled the cast
@@ -1305,7 +1305,7 @@ internal class CMob : CAncestor
                         // Test for priming animation
                         if (GetChannelTick(Ab, CEntity.A.ale - 0.1f) < NbTotalTicks - 1)
                         {
-                            int ChargeN = Desc.bug[(int)abt].buh;
+                            int ChargeN = brb.bug[(int)abt].buh;
                             // Charge clips follow O.e consecutively and are indexed by buh. With
                             // ChargeN 0 no priming clip plays here.
                             if (ChargeN > 0 && !IsAnimPlaying(CMobDesc.O.e + ChargeN))
@@ -1334,7 +1334,7 @@ internal class CMob : CAncestor
                 if (Cancel)
                 {
                     // Only abilities without a charge clip return to the E animation on cancel.
-                    if (Desc.bug[(int)abt].buh == 0)
+                    if (brb.bug[(int)abt].buh == 0)
                         PlayAnim(CMobDesc.O.E);
                     abt = CAncestor.t.A;
                     Clear(CAncestor.U.A);
@@ -1347,7 +1347,7 @@ internal class CMob : CAncestor
         if (Aggressor != null && abt == CAncestor.t.A && CEntity.A.ale > abq)
         {
             // In mode f the mob casts only while C is non-negative or the combat idle is playing.
-            if (MobGroup.asv != global::c.j.f || ((CGroup)MobGroup).C >= 0f || IsAnimPlaying(CMobDesc.O.E))
+            if (MobGroup.asv != global::c.j.f || ((CGroup)MobGroup).Progress >= 0f || IsAnimPlaying(CMobDesc.O.E))
             {
                 bool Visible = false;
                 bool LosVis = false;
@@ -1400,15 +1400,15 @@ internal class CMob : CAncestor
                 bool NeedMoreMana = false;
                 // Abilities are tried in descriptor order and the first usable one is cast, so
                 // earlier slots have priority.
-                for (int i = 0; i < Desc.bug.Length; i++)
+                for (int i = 0; i < brb.bug.Length; i++)
                 {
                     if (CoolDowns[i] > CEntity.A.ale)
                         continue;
 
-                    CAbilityDesc Ab = Desc.bug[i].A;
+                    CAbilityDesc Ab = brb.bug[i].A;
 
                     // Off mana cast another if there's one avail, otherwise spin the first cast for more reloading is available
-                    if (Ab.NeedMana() && NeedMoreMana && i < Desc.bug.Length - 1)
+                    if (Ab.NeedMana() && NeedMoreMana && i < brb.bug.Length - 1)
                         continue;
 
                     // Check if friendly spell can be casted
@@ -1428,7 +1428,7 @@ internal class CMob : CAncestor
                         if (!EnoughMana(Ab, false))
                         {
                             // Do not set on temp mobs without mana management
-                            if (Desc.F)
+                            if (brb.F)
                                 NeedMoreMana = true;
                             continue;
                         }
@@ -1458,7 +1458,7 @@ internal class CMob : CAncestor
                         if (!EnoughMana(Ab, false))
                         {
                             // Do not set on temp mobs without mana management
-                            if (Desc.F)
+                            if (brb.F)
                                 NeedMoreMana = true;
                             continue;
                         }
@@ -1471,7 +1471,7 @@ internal class CMob : CAncestor
                     // Go into combat mode
                     float Haste = GetHaste();
                     float CastTime = Eval(Ab.zd) * Haste;
-                    float CoolDown = Desc.bug[i].GetCooldown(this);
+                    float CoolDown = brb.bug[i].GetCooldown(this);
                     float GlobalCoolDown = Ab.GetGlobalCoolDown(this) * Haste;
                     {
                         // Cooldown is always relative to when we started the cast
@@ -1499,18 +1499,18 @@ internal class CMob : CAncestor
                     abr = CEntity.A.ale + (CastTime * Ab.yp);
                     Clear(CAncestor.U.A);		// Make Mecanim machine think we're not idle anymore
 
-                    int ChargeN = Desc.bug[(int)abt].buh;
+                    int ChargeN = brb.bug[(int)abt].buh;
                     if (Ab.Is(CAbilityDesc.r.l))
                         CSoundEngine.Play(Ab.yv, "Cast", Vector3.zero, CBoundObj.Get(this), "FriendlySpell", 1f, true, false);
 
                     // If Ab.zq is false, the ability will cause a cast anim to transition into a no-cast anim, which would
                     // start with a weird looking blend or sudden change in speed, so the spell cast anim should only be played if it can be blended
                     // for at least some part of a second
-                    if (!Ab.zq && (abr - CEntity.A.ale >= Desc.btf[ChargeN] + 0.4f))
+                    if (!Ab.zq && (abr - CEntity.A.ale >= brb.btf[ChargeN] + 0.4f))
                     {
                         PlayAnim(CMobDesc.O.e);
                         if (!Ab.Is(CAbilityDesc.r.l) && ChargeN == 0)
-                            PlaySound("Grunt", true, CSoundEngine.bzb);
+                            PlaySound("Grunt", true, CSoundEngine.GRUNT_RATE);
                     }
                     else if (!IsMoving())
                         CurAnim = CMobDesc.O.E;
@@ -1527,21 +1527,21 @@ internal class CMob : CAncestor
         // Cast spell to be fired soon
         if (CEntity.A.ale < abr && !Is(CAncestor.U.A) && abt != CAncestor.t.A)
         {
-            CAbilityDesc Ab = Desc.bug[(int)abt].A;
-            int ChargeN = Desc.bug[(int)abt].buh;
+            CAbilityDesc Ab = brb.bug[(int)abt].A;
+            int ChargeN = brb.bug[(int)abt].buh;
             // The charge clip starts btf[ChargeN] before abr. If it starts more than 0.05 late, it
             // jumps ahead by the lateness scaled by bth[ChargeN + 10]. For example, with btf 1 and
             // 0.5 remaining, the clip starts at 0.5 × bth.
-            if (CEntity.A.ale >= abr - Desc.btf[ChargeN] && CurAnim != CMobDesc.O.e + ChargeN)
+            if (CEntity.A.ale >= abr - brb.btf[ChargeN] && CurAnim != CMobDesc.O.e + ChargeN)
             {
                 float AnimTime = float.NegativeInfinity;
-                if (abr - CEntity.A.ale <= Desc.btf[ChargeN] - 0.05f)
-                    AnimTime = (Desc.btf[ChargeN] - (float)(abr - CEntity.A.ale)) * Desc.bth[ChargeN + 10];
+                if (abr - CEntity.A.ale <= brb.btf[ChargeN] - 0.05f)
+                    AnimTime = (brb.btf[ChargeN] - (float)(abr - CEntity.A.ale)) * brb.bth[ChargeN + 10];
 
                 // A grunt plays on entering the charge clip, except when coming from clip e on a
                 // cast of 3 or less.
                 if (CurAnim != CMobDesc.O.e || Eval(Ab.zd) * Ab.yp > 3f)
-                    PlaySound("Grunt", true, CSoundEngine.bzb);
+                    PlaySound("Grunt", true, CSoundEngine.GRUNT_RATE);
                 PlayAnim(CMobDesc.O.e + ChargeN, AnimTime);
             }
             AbilitySpawnFx(global::B.L.B, abr);
@@ -1553,7 +1553,7 @@ internal class CMob : CAncestor
     /// <summary> Spawn an ability fx for the target phase that is relative to time </summary>
     internal void AbilitySpawnFx(B.L Phase, double HitTime)
     {
-        CAbilityDesc Ab = Desc.bug[(int)abt].A;
+        CAbilityDesc Ab = brb.bug[(int)abt].A;
         CAncestor Target = Ab.m_Friendly ? GetCurrentTarget() : Aggressor;
         // The fx attaches to the caster when there is no target, when the target is of type T.c,
         // or when the target is self.
@@ -1564,7 +1564,7 @@ internal class CMob : CAncestor
     internal void PlaySound(string Name, bool Replace = true, float Volume = 1f)
     {
         bool rep = Replace;
-        CSoundEngine.Play(Desc.bsl, Name, Vector3.zero, CBoundObj.Get(this), Desc.E, Volume, true, rep);
+        CSoundEngine.Play(brb.bsl, Name, Vector3.zero, CBoundObj.Get(this), brb.E, Volume, true, rep);
     }
 
     // ----------------------------------------------------------------------------------------------
@@ -1574,7 +1574,7 @@ internal class CMob : CAncestor
     {
         // Uses taunt clip i when the descriptor has slot 17 or the avatar is humanoid. Legacy
         // animators are never humanoid.
-        if (Desc.buc[17] == null && !AnimCtrl.IsHuman())
+        if (brb.buc[17] == null && !AnimCtrl.IsHuman())
             PlayAnim(CMobDesc.O.E);
         else
             PlayAnim(CMobDesc.O.i);
@@ -1597,12 +1597,12 @@ internal class CMob : CAncestor
 
         public void Save(CTooFile Fp)
         {
-            CEntity.A.WriteChunk(Fp, CGame.H.J, Anim, 0);
+            CEntity.A.WriteChunk(Fp, CGame.EChunk.Animation, Anim, 0);
         }
 
         public int Load(CTooFile Fp, CMob Mob)
         {
-            CEntity.A.LoadChunk(Fp, CGame.H.J, Anim, Mob, CGame.H.A, 0);
+            CEntity.A.LoadChunk(Fp, CGame.EChunk.Animation, Anim, Mob, CGame.EChunk.None, 0);
             // Counts the enabled clip states. A count of 0 makes Load replay the death clip.
             int ret = 0;
             foreach (AnimationState State in Anim)
@@ -1615,14 +1615,14 @@ internal class CMob : CAncestor
             {
                 if (Mob.MobGroup.buo == CMobGroup.e.c)
                 {
-                    if (!Anim.IsPlaying(Mob.Desc.GetClipName(CMobDesc.O.J)))
-                        Mob.Desc.PlayAnimDirect(Anim, CMobDesc.O.J);
+                    if (!Anim.IsPlaying(Mob.brb.GetClipName(CMobDesc.O.J)))
+                        Mob.brb.PlayAnimDirect(Anim, CMobDesc.O.J);
                 }
                 else
                 {
                     CMobDesc.O IdleAnim = Mob.Aggressor != null || Mob.MobGroup.bvb != null ? CMobDesc.O.E : CMobDesc.O.A;
-                    if (!Anim.IsPlaying(Mob.Desc.GetClipName(IdleAnim)))
-                        Mob.Desc.EnqueueAnim(Anim, IdleAnim, 0.3f);
+                    if (!Anim.IsPlaying(Mob.brb.GetClipName(IdleAnim)))
+                        Mob.brb.EnqueueAnim(Anim, IdleAnim, 0.3f);
                 }
             }
 
@@ -1639,7 +1639,7 @@ internal class CMob : CAncestor
             {
                 return;
             }
-            string Name = Mob.Desc.PlayAnim(Anim, Clip);
+            string Name = Mob.brb.PlayAnim(Anim, Clip);
             if (Time > 0f && Name != null)
                 Anim[Name].time = Time;
 
@@ -1650,14 +1650,14 @@ internal class CMob : CAncestor
                     if (Clip != CMobDesc.O.I && Clip != CMobDesc.O.E && Clip != CMobDesc.O.A)
                     {
                         CMobDesc.O IdleAnim = Clip == CMobDesc.O.K ? CMobDesc.O.J : Mob.Aggressor != null || Mob.MobGroup.bvb != null ? CMobDesc.O.E : CMobDesc.O.A;
-                        Mob.Desc.EnqueueAnim(Anim, IdleAnim, Mathf.Min(0.3f, Name != null ? Anim[Name].length * 0.45f : 0.3f));
+                        Mob.brb.EnqueueAnim(Anim, IdleAnim, Mathf.Min(0.3f, Name != null ? Anim[Name].length * 0.45f : 0.3f));
                     }
             }
         }
 
         public void PlayDirect(CMobDesc.O Clip, CMob Mob, float NormalizedTime = float.NegativeInfinity)
         {
-            string Name = Mob.Desc.PlayAnimDirect(Anim, Clip);
+            string Name = Mob.brb.PlayAnimDirect(Anim, Clip);
             // A NormalizedTime of 0 or less leaves the clip's start time alone.
             if (NormalizedTime > 0f && Name != null)
                 Anim[Name].normalizedTime = NormalizedTime;
@@ -1682,12 +1682,12 @@ internal class CMob : CAncestor
                 if (Mob.CurAnim != Clip)
                     return false;
             }
-            return Anim.IsPlaying(Mob.Desc.GetClipName(Clip));
+            return Anim.IsPlaying(Mob.brb.GetClipName(Clip));
         }
 
         public void GetState(CMob Mob, out float Time, out float Length)
         {
-            AnimationState State = Anim[Mob.Desc.GetClipName(Mob.CurAnim)];
+            AnimationState State = Anim[Mob.brb.GetClipName(Mob.CurAnim)];
             Time = State.time;
             Length = State.length;
         }
@@ -1719,12 +1719,12 @@ internal class CMob : CAncestor
         public void SetAnimValue(CMob Mob)
         {
             for (int i = 0; i < 21; i++)
-                Ani.SetFloat(CMobDesc.bsf[i], Mob.Desc.bth[i]);
+                Ani.SetFloat(CMobDesc.bsf[i], Mob.brb.bth[i]);
         }
 
         public void Save(CTooFile Fp)
         {
-            CEntity.A.WriteChunk(Fp, CGame.H.j, this, 0);
+            CEntity.A.WriteChunk(Fp, CGame.EChunk.XMob, this, 0);
         }
 
         /// <summary>
@@ -1810,7 +1810,7 @@ internal class CMob : CAncestor
 
         public int Load(CTooFile Fp, CMob Mob)
         {
-            CEntity.A.LoadChunk(Fp, CGame.H.j, Mob, null, CGame.H.A, 0);
+            CEntity.A.LoadChunk(Fp, CGame.EChunk.XMob, Mob, null, CGame.EChunk.None, 0);
             // Returns 1 so Load never replays the death clip for Mecanim mobs.
             return 1;
         }
@@ -1839,7 +1839,7 @@ internal class CMob : CAncestor
                 TargetWeight = 0f;
 
             // Crossfade normally
-            Ani.CrossFade(CMobDesc.bse[(int)Clip], HalfFade, 0, Time / Mob.Desc.btg[(int)Clip]);
+            Ani.CrossFade(CMobDesc.bse[(int)Clip], HalfFade, 0, Time / Mob.brb.btg[(int)Clip]);
 
             if (Mob.afp.gameObject.activeInHierarchy)
                 Ani.SetBool(CMobDesc.bsi, Mob.Aggressor != null || Mob.MobGroup.bvb != null);

@@ -103,12 +103,12 @@ internal class CMobGroup : CGroup
 		asv = Src.asv;
 		asw = Src.asw;
 
-		base.C = ((CGroup) Src).C;
-		base.c = ((CGroup) Src).c;
+		base.Progress = ((CGroup) Src).Progress;
+		base.GroupHeight = ((CGroup) Src).GroupHeight;
 		base.D = ((CGroup) Src).D;
 		base.d = ((CGroup) Src).d;
 		base.E = ((CGroup) Src).E;
-		asx = Src.asx;
+		StateFlags = Src.StateFlags;
 		b = Src.b;
 
 		bul = new CLocation(Src.bul);
@@ -203,7 +203,7 @@ internal class CMobGroup : CGroup
 		CMob lcMob = bun.A as CMob;
 		while (lcMob != null)
 		{
-			asl.WriteChunk(Fp, CGame.H.D, lcMob, 0);
+			asl.WriteChunk(Fp, CGame.EChunk.Entity, lcMob, 0);
 			lcMob = ((CChainElement) lcMob).a as CMob;
 		}
 
@@ -211,7 +211,7 @@ internal class CMobGroup : CGroup
 		if (bvd != null)
 		{
 			Fp.WriteShort((short) bvg);
-			Fp.WriteString(bvd.A);
+			Fp.WriteString(bvd.Name);
 			Fp.WriteShort((short) bvf);
 			Fp.WriteDouble(bvh);
 		}
@@ -267,7 +267,7 @@ internal class CMobGroup : CGroup
 		for (int lcMob = 0; lcMob < lcNewNb; lcMob++)
 		{
 			CMob newMob = new CMob();
-			asl.LoadChunk(Fp, CGame.H.D, newMob, Cell, CGame.H.A, 0);
+			asl.LoadChunk(Fp, CGame.EChunk.Entity, newMob, Cell, CGame.EChunk.None, 0);
 			bun.AddEnd(newMob);
 		}
 
@@ -318,7 +318,7 @@ internal class CMobGroup : CGroup
 		Clear(CGroup.L.g);
 		Set(CGroup.L.f);
 		Set(CGroup.L.F);
-		base.c = 0.0f;
+		base.GroupHeight = 0.0f;
 		d = 0;
 		CMob lcLast = null;
 		CMob lcMob = bun.A as CMob;
@@ -363,7 +363,7 @@ internal class CMobGroup : CGroup
 				}
 			}
 
-			base.c = Mathf.Max(base.c, lcMob.brb.bsz);
+			base.GroupHeight = Mathf.Max(base.GroupHeight, lcMob.brb.bsz);
 			d = Mathf.Max(d, ((CEntity) lcMob).B);
 
 			if (!lcMob.brb.btu)
@@ -450,7 +450,7 @@ internal class CMobGroup : CGroup
 		asr = Cell;
 		bup = (buo = BaseBehavior);
 		asv = global::c.j.A;
-		base.c = 2.0f;
+		base.GroupHeight = 2.0f;
 		bvk = (short) CGroup.asm.C;
 
 		bvc = new CSwitchTarget[3];
@@ -604,7 +604,7 @@ internal class CMobGroup : CGroup
 					// Aggro by a group holding any mob at or above rank a stamps the party's time.
 					if (lcMob.brb.btr >= CMobDesc.n.a)
 					{
-						asl.ako.bwb = asl.ale;
+						asl.ako.SavedTime2 = asl.ale;
 						break;
 					}
 					lcMob = ((CChainElement) lcMob).a as CMob;
@@ -618,7 +618,7 @@ internal class CMobGroup : CGroup
 			if (Behavior == e.a && buo == e.b && buu > 0.0d)
 			{
 				CAchievements.UnlockAchievement(global::B.l.D);
-				asl.ako.d = asl.ako.asq.aza;
+				asl.ako.CurrentLevel = asl.ako.asq.aza;
 			}
 		}
 
@@ -641,7 +641,7 @@ internal class CMobGroup : CGroup
 			CMob lcMob = bun.A as CMob;
 			while (lcMob != null)
 			{
-				lcMob.brk.SetAnimValue(lcMob);
+				lcMob.AnimCtrl.SetAnimValue(lcMob);
 				lcMob = ((CChainElement) lcMob).a as CMob;
 			}
 
@@ -726,7 +726,7 @@ internal class CMobGroup : CGroup
 			// Find the point at the current location.
 			if (!asl.aks)
 			{
-				if (bvd.bxf && FindClosestPoint)
+				if (bvd.Drawing && FindClosestPoint)
 				{
 					CPath.Z lcPatrol = bve;
 					int lcIndex = 0;
@@ -1123,7 +1123,7 @@ internal class CMobGroup : CGroup
 			asr.bdz = null;
 			if (!asl.ako.ClearTarget(null))
 			{
-				if (asl.ako.bwi && CanSave)
+				if (asl.ako.PlayerControlled && CanSave)
 				{
 					asl.j = true;
 				}
@@ -1139,7 +1139,7 @@ internal class CMobGroup : CGroup
 				CLevel.m lcRandomLootCell = asr;
 				CLocation lcRandomLootLoc = aso;
 				// Mid-move loot uses the previous cell until halfway across.
-				if (ass != null && base.C < 0.5f)
+				if (ass != null && base.Progress < 0.5f)
 				{
 					asr = ass;
 					aso = asp;
@@ -1182,7 +1182,7 @@ internal class CMobGroup : CGroup
 			// The elite achievement needs the last elite down and aggro after the party's own
 			// mark.
 			if (lcElite
-				&& asl.ako.bwb >= asl.ako.b)
+				&& asl.ako.SavedTime2 >= asl.ako.LastUpdateTime)
 			{
 				CAchievements.UnlockAchievement((Mob.brb.btr == CMobDesc.n.C) ? global::B.l.N : global::B.l.m); // Epic/Elite.
 			}
@@ -1241,7 +1241,7 @@ internal class CMobGroup : CGroup
 			while (lcMob != null)
 			{
 				// Mobs without a current target, or whose target is down, switch to the attacker.
-				if (lcMob.brd == null || lcMob.brd.abo <= 0)
+				if (lcMob.Aggressor == null || lcMob.Aggressor.abo <= 0)
 				{
 					lcMob.SetTarget(Toon);
 				}
@@ -1404,7 +1404,7 @@ internal class CMobGroup : CGroup
 			// The next link is read first because Killed may unlink the mob.
 			CMob lcNext = ((CChainElement) lcMob).a as CMob;
 
-			if (lcMob.afw == Gen)
+			if (lcMob.mGenerator == Gen)
 			{
 				lcMob.Killed(0.0f);
 			}
@@ -1823,7 +1823,7 @@ internal class CMobGroup : CGroup
 					CMob lcMob5 = bun.A as CMob;
 					while (lcMob5 != null)
 					{
-						if (lcMob5.brf == this && lcMob5.afs == lcMobCorner)
+						if (lcMob5.MobGroup == this && lcMob5.afs == lcMobCorner)
 						{
 							lcMobExtraCursorRating = 0.0f;
 							break;
@@ -1974,7 +1974,7 @@ internal class CMobGroup : CGroup
 			while (lcMob6 != null)
 			{
 				lcMob6.afs = m_MergeSavedCorners[LastIndex++];
-				if (lcMob6.brf != this)
+				if (lcMob6.MobGroup != this)
 				{
 					bun.Remove(lcMob6);
 					Cell.bdz.bun.Add(lcMob6);
@@ -2011,17 +2011,17 @@ internal class CMobGroup : CGroup
 			Vector3 lcMobPos = lcMob7.afp.position;
 
 			// Finally, reparent.
-			if (lcMob7.brf != this)
+			if (lcMob7.MobGroup != this)
 			{
 				// Extra yaw is the facing difference in quarter turns, mapped to -90..180. For
 				// example, a difference of 3 gives 270, stored as -90.
-				lcMob7.brj = (((int) lcMob7.brf.aso.bek - (int) aso.bek) & 3) * 90.0f;
-				if (lcMob7.brj > 180.0f)
+				lcMob7.Rotation = (((int) lcMob7.MobGroup.aso.bek - (int) aso.bek) & 3) * 90.0f;
+				if (lcMob7.Rotation > 180.0f)
 				{
-					lcMob7.brj -= 360.0f;
+					lcMob7.Rotation -= 360.0f;
 				}
 					
-				lcMob7.brf = this;
+				lcMob7.MobGroup = this;
 				lcMob7.SetParent(asr.bdm.bau);
 				
 				lcMob7.afp.position = lcMobPos;
@@ -2029,7 +2029,7 @@ internal class CMobGroup : CGroup
 				// Turn if needed.
 				if (asv == global::c.j.F)
 				{
-					lcMob7.PlayAnim((lcMob7.brj > 0.0f) ? CMobDesc.O.D : CMobDesc.O.d, 0.0f);
+					lcMob7.PlayAnim((lcMob7.Rotation > 0.0f) ? CMobDesc.O.D : CMobDesc.O.d, 0.0f);
 				}
 			}
 			else
@@ -2104,7 +2104,7 @@ internal class CMobGroup : CGroup
 		float lcExactHeigth = lcGravity ? GetExactHeightAndFall() : GetExactHeight();
 		
 		// Update cell stuff.
-		if (ass != null && base.C < 0.5f)
+		if (ass != null && base.Progress < 0.5f)
 		{
 			ass.ApplyEffect(this, true);
 		}
@@ -2141,14 +2141,14 @@ internal class CMobGroup : CGroup
 			switch (asv)
 			{
 			case global::c.j.f:
-				if (base.C >= 0.0f)
+				if (base.Progress >= 0.0f)
 				{
-					if (asl.ale > asw + base.C)
+					if (asl.ale > asw + base.Progress)
 					{
 						asv = global::c.j.A;
 					}
 				}
-				else if (base.C >= -0.5f)
+				else if (base.Progress >= -0.5f)
 				{
 					bool lcWakingWait = true;
 					CMob lcWakingMob = bun.A as CMob;
@@ -2170,7 +2170,7 @@ internal class CMobGroup : CGroup
 				}
 				else
 				{
-					base.C += 1.0f / 60.0f;
+					base.Progress += 1.0f / 60.0f;
 				}
 				break;
 
@@ -2179,23 +2179,23 @@ internal class CMobGroup : CGroup
 				Quaternion lcRot = Quaternion.identity;
 				// The trigger is clicked only on the first frame of the turn, while progress is
 				// still exactly 0.
-				if (base.C == 0.0f && asr.IsOrientedTrigger())
+				if (base.Progress == 0.0f && asr.IsOrientedTrigger())
 				{
 					asm.Clicked(asp, false, global::C.P.a, Is(CGroup.L.a | CGroup.L.c), true);
 				}
 
 				// Turn progress per second is 3 × (bux / 3)^0.35. At bux = 3 a quarter turn takes
 				// 1/3 s; faster groups turn only slightly faster.
-				base.C += 1.0f / 60.0f * 3.0f * Mathf.Pow(bux / 3.0f, 0.35f);
-				if (base.C < 1.0f)
+				base.Progress += 1.0f / 60.0f * 3.0f * Mathf.Pow(bux / 3.0f, 0.35f);
+				if (base.Progress < 1.0f)
 				{
 					Quaternion lcFrom = CLevel.GetRotation(asp.bek);
 					Quaternion lcTo = CLevel.GetRotation(aso.bek);
 					// The mob offset starts at the old-minus-new facing and lerps back to
 					// identity, so the corner swap done in Turn is hidden visually.
 					Quaternion lcMobRot = CLevel.GetRotation((b.v) ((int) asp.bek - (int) aso.bek));
-					asu = Quaternion.Lerp(lcFrom, lcTo, base.C);
-					lcRot = Quaternion.Lerp(lcMobRot, Quaternion.identity, base.C);
+					asu = Quaternion.Lerp(lcFrom, lcTo, base.Progress);
+					lcRot = Quaternion.Lerp(lcMobRot, Quaternion.identity, base.Progress);
 				}
 				else
 				{
@@ -2216,7 +2216,7 @@ internal class CMobGroup : CGroup
 					if (!Is(CGroup.L.f))
 					{
 						Vector3 lcPos = lcRot * lcMob4.afu;
-						if (base.C < 1.0f)
+						if (base.Progress < 1.0f)
 						{
 							// Height eases at 1 unit per second during the turn instead of
 							// snapping to the rotated offset.
@@ -2226,7 +2226,7 @@ internal class CMobGroup : CGroup
 						lcMob4.afp.localPosition = lcPos;
 					}
 
-					lcMob4.afp.localRotation = asu * Quaternion.Euler(lcMob4.B, lcMob4.brj, 0.0f);
+					lcMob4.afp.localRotation = asu * Quaternion.Euler(lcMob4.FlyHeight, lcMob4.Rotation, 0.0f);
 					lcMob4 = ((CChainElement) lcMob4).a as CMob;
 				}
 
@@ -2246,20 +2246,20 @@ internal class CMobGroup : CGroup
 				}
 
 				// Wait for the party to leave the cell.
-				if ((object) asr == (object) asl.ako.ass && ((CGroup) asl.ako).C * 3.0f / asl.ako.c < 0.175f)
+				if ((object) asr == (object) asl.ako.ass && ((CGroup) asl.ako).Progress * 3.0f / asl.ako.MoveSpeed < 0.175f)
 				{
 					break;
 				}
 
 				// Update interval.
 				bool lcLastCellFirstHalf = false;
-				float lcPrevousGroupCell = base.C;
+				float lcPrevousGroupCell = base.Progress;
 				// One cell is 3 units, so progress per frame is bux / 3 / 60. At bux = 3 a cell
 				// takes one second; at bux = 6, half a second.
-				base.C += 1.0f / 60.0f * bux / 3.0f;
+				base.Progress += 1.0f / 60.0f * bux / 3.0f;
 				// The cell reference switches exactly when progress crosses the midpoint, and only
 				// once per move.
-				if (lcPrevousGroupCell <= 0.5f && base.C > 0.5f)
+				if (lcPrevousGroupCell <= 0.5f && base.Progress > 0.5f)
 				{
 					lcLastCellFirstHalf = MoveToNewCell(CLevel.Turn(lcMoveDir, (int) asv - 1));
 				}
@@ -2272,7 +2272,7 @@ internal class CMobGroup : CGroup
 					float lcSoundInterval = (bux < buw) ? bvj.brb.btd : bvj.brb.bte;
 					// A step sound plays each time progress × rate crosses an integer. For
 					// example, rate 4 gives sounds at 0.25, 0.5, 0.75 and 1.0.
-					if (Mathf.FloorToInt(base.C * lcSoundInterval) > Mathf.FloorToInt(lcPrevousGroupCell * lcSoundInterval))
+					if (Mathf.FloorToInt(base.Progress * lcSoundInterval) > Mathf.FloorToInt(lcPrevousGroupCell * lcSoundInterval))
 					{
 						StepSound();
 					}
@@ -2287,11 +2287,11 @@ internal class CMobGroup : CGroup
 					Vector3 lcDisplacement = lcDir * 3.0f;
 
 					// In progress.
-					if (base.C < 1.0f)
+					if (base.Progress < 1.0f)
 					{
 						float lcCurrentHeight = ast.y;
-						float lcGroupHeight = GetExactHeight(asp, aso, ast.y, lcMoveDir, base.C);
-						ast = lcPrevousGroupPos + lcDisplacement * base.C;
+						float lcGroupHeight = GetExactHeight(asp, aso, ast.y, lcMoveDir, base.Progress);
+						ast = lcPrevousGroupPos + lcDisplacement * base.Progress;
 						if (Is(CGroup.L.a))
 						{
 							ast.y = lcGroupHeight;
@@ -2303,13 +2303,13 @@ internal class CMobGroup : CGroup
 								float lcTargetHeight = GetExactHeight(bvb.aso, CLevel.GetOppositeWall(lcMoveDir), ast.y, 1.0f);
 								if (lcHeight + buy < lcTargetHeight - 0.75f)
 								{
-									float lcBuffer = GetExactCeilingHeight() - base.c;
+									float lcBuffer = GetExactCeilingHeight() - base.GroupHeight;
 									buy = Mathf.Min(lcBuffer, lcTargetHeight) - lcHeight;
 								}
 							}
 
 							lcExactHeigth = lcGroupHeight;
-							lcGroupHeight = Mathf.Min(lcGroupHeight + buy, GetExactCeilingHeight(asp, aso, ast.y, lcMoveDir, base.C) - base.c);
+							lcGroupHeight = Mathf.Min(lcGroupHeight + buy, GetExactCeilingHeight(asp, aso, ast.y, lcMoveDir, base.Progress) - base.GroupHeight);
 						}
 						else
 						{
@@ -2330,7 +2330,7 @@ internal class CMobGroup : CGroup
 							ast.y = lcExactHeigth;
 
 							// Extend the ceiling.
-							float lcCeiling = GetExactCeilingHeight() - base.c;
+							float lcCeiling = GetExactCeilingHeight() - base.GroupHeight;
 							if (bvb != null && buo == e.b && aso.GetSquareDist(bvb.aso) == 1)
 							{
 								float lcHeight = GetExactHeight(aso, lcMoveDir, ast.y, 1.0f);
@@ -2354,7 +2354,7 @@ internal class CMobGroup : CGroup
 
 					// Gravity is suspended during the first half of the cell move, before the cell
 					// reference has switched.
-					if (base.C < 0.5f)
+					if (base.Progress < 0.5f)
 					{
 						lcGravity = false;
 					}
@@ -2378,7 +2378,7 @@ internal class CMobGroup : CGroup
 				CMob lcTurningMob = bun.A as CMob;
 				while (lcTurningMob != null)
 				{
-					if (lcTurningMob.brj != lcTurningMob.bri)
+					if (lcTurningMob.Rotation != lcTurningMob.GoalRotation)
 					{
 						lcMergeTurning = true;
 					}
@@ -2531,7 +2531,7 @@ internal class CMobGroup : CGroup
 
 				if (lcPosMob.brb.bts)
 				{
-					lcPosMob.b = lcSlopeAngle;
+					lcPosMob.GoalFlyHeight = lcSlopeAngle;
 				}
 
 				// Fall.
@@ -2605,7 +2605,7 @@ internal class CMobGroup : CGroup
 				
 				// While c is positive the mob holds its horizontal place and c counts down one
 				// frame at a time.
-				if (lcPosMob.c <= 0.0f)
+				if (lcPosMob.WaitBeforeMove <= 0.0f)
 				{
 					lcMobPos.x = Mathf.MoveTowards(lcMobPos.x, lcPositionResult.x, bux * (1.0f / 60.0f));
 					lcMobPos.z = Mathf.MoveTowards(lcMobPos.z, lcPositionResult.z, bux * (1.0f / 60.0f));
@@ -2625,7 +2625,7 @@ internal class CMobGroup : CGroup
 					{
 						lcMobPos.y = lcPosMob.afp.localPosition.y;
 					}
-					lcPosMob.c -= 1.0f / 60.0f;
+					lcPosMob.WaitBeforeMove -= 1.0f / 60.0f;
 					Set(CGroup.L.B);	// Keep loop.
 				}
 				
@@ -2685,7 +2685,7 @@ internal class CMobGroup : CGroup
 		}
 
 		// Process mobs.
-		CMob.x lcMobsRange = CMob.x.a;
+		CMob.ProcessResult lcMobsRange = CMob.ProcessResult.Stay;
 		bool lcIsIdle = true;
 		CMob lcMob7 = bun.A as CMob;
 		bool lcIsThereAtLeastOneUnavailableMob = false;
@@ -2700,21 +2700,21 @@ internal class CMobGroup : CGroup
 				lcMob7.Regen(asl.ale < buu + 10.0d);
             }
 			
-			lcIsThereAtLeastOneUnavailableMob = lcIsThereAtLeastOneUnavailableMob || lcMob7.brd != null;
+			lcIsThereAtLeastOneUnavailableMob = lcIsThereAtLeastOneUnavailableMob || lcMob7.Aggressor != null;
 			switch (lcMob7.Process())
 			{
-			case CMob.x.A:
-				lcMobsRange = CMob.x.A;
+			case CMob.ProcessResult.Move:
+				lcMobsRange = CMob.ProcessResult.Move;
 				break;
 
-			case CMob.x.B:
-				if (lcMobsRange != CMob.x.A)
+			case CMob.ProcessResult.Turn:
+				if (lcMobsRange != CMob.ProcessResult.Move)
 				{
-					lcMobsRange = CMob.x.B;
+					lcMobsRange = CMob.ProcessResult.Turn;
 				}
 				break;
 			}
-			lcIsThereAtLeastOneUnavailableMob = lcIsThereAtLeastOneUnavailableMob || lcMob7.brd != null || lcMob7.abt != CAncestor.t.A;
+			lcIsThereAtLeastOneUnavailableMob = lcIsThereAtLeastOneUnavailableMob || lcMob7.Aggressor != null || lcMob7.abt != CAncestor.t.A;
 			lcIdleMob &= lcMob7.Is(CAncestor.U.B);
 
 			if (lcMob7.abt != CAncestor.t.A)
@@ -2732,14 +2732,14 @@ internal class CMobGroup : CGroup
 		// If no mob is busy, range is forced to A and the group will not close in on its own.
 		if (!lcIsThereAtLeastOneUnavailableMob)
 		{
-			lcMobsRange = CMob.x.A;
+			lcMobsRange = CMob.ProcessResult.Move;
 		}
-		else if (lcMobsRange == CMob.x.B && FindTarget(true))
+		else if (lcMobsRange == CMob.ProcessResult.Turn && FindTarget(true))
 		{
-			lcMobsRange = CMob.x.a;
+			lcMobsRange = CMob.ProcessResult.Stay;
 		}
 
-		if (asl.ako.bwk == 0 && buo == e.b)
+		if (asl.ako.NbAlive == 0 && buo == e.b)
 		{
 			LostAggro();
 		}
@@ -2760,7 +2760,7 @@ internal class CMobGroup : CGroup
 				break;
 
 			case e.b:
-				if (lcMobsRange != CMob.x.a && bvb != null)
+				if (lcMobsRange != CMob.ProcessResult.Stay && bvb != null)
 				{
 					MoveToTarget(bvb.aso, e.b, lcMobsRange);
 				}
@@ -2972,7 +2972,7 @@ internal class CMobGroup : CGroup
 				continue;
 			}
 
-			if (lcMob.brd == null)
+			if (lcMob.Aggressor == null)
 			{
 				lcMob.SetTarget(Nearest);
 			}
@@ -3043,7 +3043,7 @@ internal class CMobGroup : CGroup
 		asv = global::c.j.f;
 		asw = asl.ale;
 		// Negative C puts the group in a waiting state until the wake animations end.
-		base.C = -1.0f;
+		base.Progress = -1.0f;
 
 		// Update mobs.
 		CMob lcMob = bun.A as CMob;
@@ -3055,7 +3055,7 @@ internal class CMobGroup : CGroup
 		}
 	}
 
-	private void MoveToTarget(CLocation TargetLocation, e Behavior = e.b, CMob.x InRange = CMob.x.a)
+	private void MoveToTarget(CLocation TargetLocation, e Behavior = e.b, CMob.ProcessResult InRange = CMob.ProcessResult.Stay)
 	{
 		if (asv != global::c.j.A)
 		{
@@ -3349,7 +3349,7 @@ internal class CMobGroup : CGroup
 							if (lcNextCell != null)
 							{
 								if (Behavior == e.C
-									|| InRange == CMob.x.B)
+									|| InRange == CMob.ProcessResult.Turn)
 								{
 									break;
 								}
@@ -3435,7 +3435,7 @@ internal class CMobGroup : CGroup
 		if (asv != global::c.j.A)
 		{
 			asw = asl.ale;
-			base.C = 0.0f;
+			base.Progress = 0.0f;
 		}
 		// Can't move.
 		else if (Behavior == e.C)
@@ -3472,7 +3472,7 @@ internal class CMobGroup : CGroup
 			{
 				asv = global::c.j.f;
 				asw = asl.ale;
-				base.C = -1.0f;
+				base.Progress = -1.0f;
 				CMob lcMob = bun.A as CMob;
 				while (lcMob != null)
 				{
@@ -3601,7 +3601,7 @@ internal class CMobGroup : CGroup
 		{
 			asv = global::c.j.f;
 			asw = asl.ale;
-			base.C = 3.0f;
+			base.Progress = 3.0f;
 			return;
 		}
 
@@ -3737,7 +3737,7 @@ internal class CMobGroup : CGroup
 		if (asv != global::c.j.A)
 		{
 			asw = asl.ale;
-			base.C = 0.0f;
+			base.Progress = 0.0f;
 		}
 	}
 
@@ -3798,7 +3798,7 @@ internal class CMobGroup : CGroup
 		if (asv != global::c.j.A)
 		{
 			asw = asl.ale;
-			base.C = 0.0f;
+			base.Progress = 0.0f;
 
 			// Attack the toon.
 			bvb = asl.ako;
@@ -3825,7 +3825,7 @@ internal class CMobGroup : CGroup
 			c = 0.0f;
 			float lcFromHeight = asq.GetWorldHeight(asr, lcMoveWall);
 			float lcToHeight = Level.GetWorldHeight(Cell, lcEntryWall);
-			float lcHalfHeight = 1.5f - base.c * 0.5f;
+			float lcHalfHeight = 1.5f - base.GroupHeight * 0.5f;
 			float lcFromLevel = lcFromHeight + lcHalfHeight;
 
 			// Floor.
@@ -3911,9 +3911,9 @@ internal class CMobGroup : CGroup
 		CMob lcMob = bun.A as CMob;
 		while (lcMob != null)
 		{
-			if (OnlyReplaceLoopAnim && CMobDesc.bsb[(int) lcMob.brl] != WrapMode.Loop)
+			if (OnlyReplaceLoopAnim && CMobDesc.bsb[(int) lcMob.CurAnim] != WrapMode.Loop)
 			{
-				lcMob.brk.ClearLegState();
+				lcMob.AnimCtrl.ClearLegState();
 			}
 			else
 			{
@@ -3933,7 +3933,7 @@ internal class CMobGroup : CGroup
 		// Create copy of every HP.
 		int lcListLength = bun.acv;
 		// An excluded mob shrinks the list only if it belongs to this group.
-		if (Exclude != null && Exclude.brf == this)
+		if (Exclude != null && Exclude.MobGroup == this)
 		{
 			lcListLength--;
 		}
@@ -3996,7 +3996,7 @@ internal class CMobGroup : CGroup
 		CMob lcMob = bun.A as CMob;
 		while (lcMob != null)
 		{
-			lcMob.afw = Generator;
+			lcMob.mGenerator = Generator;
 			lcMob.brb.SpawnFx(lcMob.afp.position, null);
 			lcMob = ((CChainElement) lcMob).a as CMob;
 		}

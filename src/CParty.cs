@@ -41,12 +41,12 @@ internal class CParty : CGroup
 
 	const int SaveVersion = 2;
 	
-	internal CToon[] Toons; // List of player characters
+	internal CToon[] bvt; // List of player characters
 	
 	// Inventory:
 	internal c.l[] InventorySlots;
 	internal int NbFreeInventorySlot; // Number of free inventory slots
-	internal int MaxLevelSeen; // Max level seen by player
+	internal int B; // Max level seen by player
 
 	internal Vector3 HeadMotion; // Current head motion (important with Head Bob)
 	internal c.j QueuedCommand; // Command Queue for party
@@ -91,7 +91,7 @@ internal class CParty : CGroup
 	internal Color AmbientLightColor;
 	internal CLightAnim LightAnim;
 	internal double[] AttackedTime;
-	internal CLocation FacingLocation;
+	internal CLocation bww;
 	internal CLevel FacingLevel;
 	internal CLevel.m FacingCell;
 	internal int LastFootStep;
@@ -109,7 +109,7 @@ internal class CParty : CGroup
 	/// Indexed by command value; entries pair each command with another, so keep the order in step
 	/// with the c.j values.
 	/// </summary>
-	internal static c.j[] CommandMap = { global::c.j.A, global::c.j.c, global::c.j.a, global::c.j.D, global::c.j.C, global::c.j.b, global::c.j.B, global::c.j.E, global::c.j.d, global::c.j.A };
+	internal static c.j[] bvr = { global::c.j.A, global::c.j.c, global::c.j.a, global::c.j.D, global::c.j.C, global::c.j.b, global::c.j.B, global::c.j.E, global::c.j.d, global::c.j.A };
 	internal static string[] FootSteps = {"FootStep#1","FootStep#2","FootStep#3","FootStep#4","FootStep#5"};
 	internal static string[] StatNames = { "", "", "" };
 
@@ -129,10 +129,10 @@ internal class CParty : CGroup
 		// both assume this size.
 		NbFreeInventorySlot = (int)Limit.Inventory;
 		InventorySlots = new c.l[NbFreeInventorySlot];
-		Toons = CToon.NewArray(this, (int)Limit.MaxToon);
+		bvt = CToon.NewArray(this, (int)Limit.MaxToon);
 		CommandBuffer = new c.j[5];
 		AttackedTime = new double[(int)AttackDirection.Max];
-		FacingLocation = new CLocation();
+		bww = new CLocation();
 
 		MainToon = 0;
 		SecondToon = 1;
@@ -144,27 +144,27 @@ internal class CParty : CGroup
 		
 		// Player Toon order code
 		
-		Toons[FirstRoleToon].cik = 0;
-		Toons[SecondRoleToon].cik = 1;
+		bvt[FirstRoleToon].cik = 0;
+		bvt[SecondRoleToon].cik = 1;
 
 		int T = 2;
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
 			// This compares array positions (cij) with role indices, so it relies on the toons
 			// still sitting at their constructor positions.
-			if (Toons[i].cij != FirstRoleToon && Toons[i].cij != SecondRoleToon)
+			if (bvt[i].cij != FirstRoleToon && bvt[i].cij != SecondRoleToon)
 			{
 				// Yes, increase T after calculation
-				Toons[i].cik = T++;
+				bvt[i].cik = T++;
 			}
 		}
 
 		asv = global::c.j.A;
-		base.c = 2.1f;
+		base.GroupHeight = 2.1f;
 		CalculateAverageLevel();
 
-		LootSlotUsed = new bool[Toons.Length];
-		NbLootSlotLeft = Toons.Length;
+		LootSlotUsed = new bool[bvt.Length];
+		NbLootSlotLeft = bvt.Length;
 		
 		// Load Party Geometry
 		
@@ -177,7 +177,7 @@ internal class CParty : CGroup
 			// Child names are "Toon1".."Toon4"; subtracting the character '1' turns the fifth
 			// character into an array index (for example "Toon3" gives 2). Any other naming throws
 			// out of range.
-			CToon toon = Toons[(transform.name[4] - 0x31)];
+			CToon toon = bvt[(transform.name[4] - 0x31)];
 			trigger.A = toon;
 			toon.afp = transform;
 		}
@@ -209,9 +209,9 @@ internal class CParty : CGroup
 	{
 		// Save all party player (first)
 		
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			CGroup.asl.WriteChunk(Fp, CGame.H.D, Toons[i], 0);
+			CGroup.asl.WriteChunk(Fp, CGame.EChunk.Entity, bvt[i], 0);
 		}
 
 		// Save party inventory. Custom format to avoid storing empty slots
@@ -237,7 +237,7 @@ internal class CParty : CGroup
 			}
 			if (InventorySlots[i].A != null)
 			{
-				CGroup.asl.WriteChunk(Fp, CGame.H.D, InventorySlots[i].A, 0);
+				CGroup.asl.WriteChunk(Fp, CGame.EChunk.Entity, InventorySlots[i].A, 0);
 				Fp.WriteShort((short)InventorySlots[i].xy);
 			}
 		}
@@ -258,7 +258,7 @@ internal class CParty : CGroup
 		Fp.WriteShort((short)KeyRing.Count);
 		foreach (CItem entity in KeyRing)
 		{
-			CGroup.asl.WriteChunk(Fp, CGame.H.D, entity, 0);
+			CGroup.asl.WriteChunk(Fp, CGame.EChunk.Entity, entity, 0);
 		}
 
 		Fp.WriteByte((byte)NbLootSlotLeft);
@@ -286,11 +286,11 @@ internal class CParty : CGroup
 		Fp.WriteFloat(FallSpeed);
 		Fp.WriteBool(MoveBlocked);
 		Fp.WriteBool(Fighting);
-		Fp.WriteShort((short)MaxLevelSeen);
+		Fp.WriteShort((short)B);
 		// Quick consumables are stored by entity id, with -1 for none. Load resolves the id back
 		// against the loaded entities and falls back to the best match.
-		Fp.WriteInt((QuickConsumableA != null) ? ((CEntity)QuickConsumableA).a : -1);
-		Fp.WriteInt((QuickConsumableB != null) ? ((CEntity)QuickConsumableB).a : -1);
+		Fp.WriteInt((QuickConsumableA != null) ? ((CEntity)QuickConsumableA).Num : -1);
+		Fp.WriteInt((QuickConsumableB != null) ? ((CEntity)QuickConsumableB).Num : -1);
 		// The stat count is written so that a file with a different number of stats still loads;
 		// Load reads at most Stats.Length of them.
 		Fp.WriteShort((short)Stats.Length);
@@ -320,11 +320,11 @@ internal class CParty : CGroup
 		// Read all party toon, count how many are still alive
 		
 		NbAlive = 0;
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			CGroup.asl.LoadChunk(Fp, CGame.H.D, Toons[i]);
+			CGroup.asl.LoadChunk(Fp, CGame.EChunk.Entity, bvt[i]);
 			// Alive count is rebuilt here, not taken from the file.
-			if (!Toons[i].IsDead())
+			if (!bvt[i].IsDead())
 			{
 				NbAlive = NbAlive + 1;
 			}
@@ -370,7 +370,7 @@ internal class CParty : CGroup
 			if ((num & (int)(1 << (i - index))) != 0)
 			{
 				InventorySlots[i].A = new CItem();
-				CGroup.asl.LoadChunk(Fp, CGame.H.D, InventorySlots[i].A);
+				CGroup.asl.LoadChunk(Fp, CGame.EChunk.Entity, InventorySlots[i].A);
 				InventorySlots[i].xy = Fp.ReadShort();
 				NbFreeInventorySlot--;
 			}
@@ -379,7 +379,7 @@ internal class CParty : CGroup
 				InventorySlots[i].A = null;
 			}
 		}
-		foreach (CToon toon in Toons)
+		foreach (CToon toon in bvt)
 		{
 			// Levels are reapplied after the inventory load, and before the carry weight and
 			// average level are recomputed from them.
@@ -407,7 +407,7 @@ internal class CParty : CGroup
 		for (int i = 0; i < len; i++)
 		{
 			CItem entity = new CItem();
-			CGroup.asl.LoadChunk(Fp, CGame.H.D, entity);
+			CGroup.asl.LoadChunk(Fp, CGame.EChunk.Entity, entity);
 			KeyRing.AddEnd(entity);
 		}
 
@@ -440,7 +440,7 @@ internal class CParty : CGroup
 		FallSpeed = Fp.ReadFloat();
 		MoveBlocked = Fp.ReadBool();
 		Fighting = Fp.ReadBool();
-		MaxLevelSeen = Fp.ReadShort();
+		B = Fp.ReadShort();
 
 		// Read quickitem, reset if not found
 		
@@ -600,8 +600,8 @@ internal class CParty : CGroup
 	/// </summary>
 	internal void Swap(CToon ToonFrom, CToon ToonTo)
 	{
-		Toons[ToonFrom.cij] = ToonTo;
-		Toons[ToonTo.cij] = ToonFrom;
+		bvt[ToonFrom.cij] = ToonTo;
+		bvt[ToonTo.cij] = ToonFrom;
 		CToo.Swap<int>(ref ToonFrom.cij, ref ToonTo.cij);
 		CToonTrigger trigger = ToonFrom.afp.GetComponent<CToonTrigger>();
 		CToonTrigger trigger2 = ToonTo.afp.GetComponent<CToonTrigger>();
@@ -636,7 +636,7 @@ internal class CParty : CGroup
 	internal bool ClearTarget(CMob Mob)
 	{
 		bool active = false;
-		foreach (CToon toon in Toons)
+		foreach (CToon toon in bvt)
 		{
 			if (Mob != null)
 			{
@@ -668,7 +668,7 @@ internal class CParty : CGroup
 		}
 		if (Mob == null && !active)
 		{
-			foreach (CToon toon2 in Toons)
+			foreach (CToon toon2 in bvt)
 			{
 				if (toon2.cif == null)
 				{
@@ -685,7 +685,7 @@ internal class CParty : CGroup
 	}
 	internal void ClearAllTarget()
 	{
-		foreach (CToon toon in Toons)
+		foreach (CToon toon in bvt)
 		{
 			toon.SetTarget(null);
 			toon.abt = CAncestor.t.A;
@@ -705,15 +705,15 @@ internal class CParty : CGroup
 	internal void CalculateAverageLevel()
 	{
 		int num = 0;
-		if (Toons == null)
+		if (bvt == null)
 		{
 			return;
 		}
-		foreach (CToon toon in Toons)
+		foreach (CToon toon in bvt)
 		{
 			num += ((CEntity)toon).B;
 		}
-		AverageLevel = (num + (Toons.Length / 2)) / Toons.Length;
+		AverageLevel = (num + (bvt.Length / 2)) / bvt.Length;
 	}
 	/// <summary>
 	/// Same picking scheme as FindFreeSpot on a bool array: NbSlotLeft must equal the count of
@@ -739,11 +739,11 @@ internal class CParty : CGroup
 	}
 	internal CToon GetBaseToon(int BaseNum)
 	{
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			if (Toons[i].cik == BaseNum)
+			if (bvt[i].cik == BaseNum)
 			{
-				return Toons[i];
+				return bvt[i];
 			}
 		}
 		CAssert.Check(false);
@@ -1052,7 +1052,7 @@ internal class CParty : CGroup
 	}
 	internal void SetToonDir(b.v Dir)
 	{
-		foreach (CToon toon in Toons)
+		foreach (CToon toon in bvt)
 		{
 			toon.aft = Dir;
 		}
@@ -1097,9 +1097,9 @@ internal class CParty : CGroup
 	bool IsStunned()
 	{
 		bool result = true;
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			result &= Toons[i].Is(CAncestor.U.B);
+			result &= bvt[i].Is(CAncestor.U.B);
 		}
 		return result;
 	}
@@ -1250,7 +1250,7 @@ internal class CParty : CGroup
 				}
 				this.asv = Command;
 				this.asw = CGroup.asl.ale;
-				base.C = 0f;
+				base.Progress = 0f;
 			}
 			else if (CommandBufferingMode == BufferingMode.Queued)
 			{
@@ -1285,7 +1285,7 @@ internal class CParty : CGroup
 					CAssert.Check(false, "Couldn't find a target to attack ?!");
 					return;
 				}
-				foreach (CToon toon in Toons)
+				foreach (CToon toon in bvt)
 				{
 					if (toon.IsSelected())
 					{
@@ -1296,7 +1296,7 @@ internal class CParty : CGroup
 				break;
 			}
 		case global::c.j.E:
-			foreach (CToon toon2 in Toons)
+			foreach (CToon toon2 in bvt)
 			{
 				if (toon2.IsSelected())
 				{
@@ -1400,7 +1400,7 @@ internal class CParty : CGroup
 	internal bool ShowAttackStop()
 	{
 		AttackStopVisible = false;
-		foreach (CToon toon in Toons)
+		foreach (CToon toon in bvt)
 		{
 			if (toon.IsSelected() && toon.cif != null)
 			{
@@ -1413,7 +1413,7 @@ internal class CParty : CGroup
 			return AttackStopVisible;
 		}
 		CMob mob = CGuiSelectable.A.avz as CMob;
-		foreach (CToon toon2 in Toons)
+		foreach (CToon toon2 in bvt)
 		{
 			if (toon2.IsSelected() && toon2.cif != mob)
 			{
@@ -1441,9 +1441,9 @@ internal class CParty : CGroup
 	internal void ComputeNbTarget()
 	{
 		NbTarget = 0;
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			CToon cToon = Toons[i];
+			CToon cToon = bvt[i];
 			if (cToon.cif == null || cToon.IsDead())
 			{
 				continue;
@@ -1451,7 +1451,7 @@ internal class CParty : CGroup
 			int j;
 			for (j = 0; j < i; j++)
 			{
-				if (Toons[j].cif == cToon.cif)
+				if (bvt[j].cif == cToon.cif)
 				{
 					break;
 				}
@@ -1465,9 +1465,9 @@ internal class CParty : CGroup
 	internal int GetNbSelected()
 	{
 		int num = 0;
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			if (Toons[i].IsSelected())
+			if (bvt[i].IsSelected())
 			{
 				num++;
 			}
@@ -1493,7 +1493,7 @@ internal class CParty : CGroup
 	/// </summary>
 	void LevelAchievement()
 	{
-		if (this.asq.aza > 0 && this.asq.aza < 20 && CGroup.asm.bez == "Guardians")
+		if (this.asq.aza > 0 && this.asq.aza < 20 && CGroup.asm.m_Name == "Guardians")
 		{
 			CAchievements.UnlockAchievement((global::B.l)(1 + this.asq.aza - 1));
 		}
@@ -1520,11 +1520,11 @@ internal class CParty : CGroup
 				// marked "NoLevelSave" postpone it.
 				if (!this.asq.azo)
 				{
-					MaxLevelSeen = Mathf.Max(MaxLevelSeen, this.asq.aza);
+					B = Mathf.Max(B, this.asq.aza);
 					if (this.asr.bds == null || this.asr.bds.bbj != CLevel.g.H.E || !(this.asr.bds as CLevel.M).Is("NoLevelSave"))
 					{
 						this.asq.azo = true;
-						CGroup.asl.Save(CGroup.asm.bez + "-Level" + (this.asq.aza + 1).ToString("00"), CGame.h.A);
+						CGroup.asl.Save(CGroup.asm.m_Name + "-Level" + (this.asq.aza + 1).ToString("00"), CGame.h.A);
 						CGroup.asl.AnalyticEvent("Lvl", (this.asq.aza + 1).ToString());
 						LevelAchievement();
 					}
@@ -1579,11 +1579,11 @@ internal class CParty : CGroup
 			if (FacingCell != null)
 			{
 				Vector3 dir = CLevel.GetDir(this.aso.bek);
-				FacingLocation.bej = FacingLevel.aza;
-				FacingLocation.a = this.aso.a + (int)dir.z;
-				FacingLocation.B = this.aso.B + (int)dir.x;
-				FacingLocation.bek = CLevel.GetOppositeWall(this.aso.bek);
-				if (!FacingCell.Is(CLevel.m.N.D) && PlayerControlled && CLevel.SeeThrough(ref FacingCell.bdn[(int)FacingLocation.bek]))
+				bww.bej = FacingLevel.aza;
+				bww.a = this.aso.a + (int)dir.z;
+				bww.B = this.aso.B + (int)dir.x;
+				bww.bek = CLevel.GetOppositeWall(this.aso.bek);
+				if (!FacingCell.Is(CLevel.m.N.D) && PlayerControlled && CLevel.SeeThrough(ref FacingCell.bdn[(int)bww.bek]))
 				{
 					FacingCell.Set(CLevel.m.N.D);
 				}
@@ -1594,7 +1594,7 @@ internal class CParty : CGroup
 			FacingCell = null;
 		}
 		// During the first half of a step the effects of the cell being left still apply.
-		if (this.ass != null && base.C < 0.5f)
+		if (this.ass != null && base.Progress < 0.5f)
 		{
 			this.ass.ApplyEffect(this, true);
 		}
@@ -1625,18 +1625,18 @@ internal class CParty : CGroup
 			case global::c.j.c:
 			case global::c.j.D:
 			{
-				float progress = base.C;
-				if (base.C == 0f && this.asr.IsOrientedTrigger())
+				float progress = base.Progress;
+				if (base.Progress == 0f && this.asr.IsOrientedTrigger())
 				{
 					CGroup.asm.Clicked(this.asp, false, global::C.P.A, this.Is(CGroup.L.a | CGroup.L.c), true);
 				}
-				base.C += 0.016666668f * MoveSpeed;
-				if (base.C < 1f)
+				base.Progress += 0.016666668f * MoveSpeed;
+				if (base.Progress < 1f)
 				{
 					Quaternion cFrom = CLevel.GetRotation(this.asp.bek);
 					Quaternion to = CLevel.GetRotation(this.aso.bek);
-					SetRotation(Quaternion.Lerp(cFrom, to, base.C));
-					if (progress <= 0.5f && base.C > 0.5f)
+					SetRotation(Quaternion.Lerp(cFrom, to, base.Progress));
+					if (progress <= 0.5f && base.Progress > 0.5f)
 					{
 						PlayFootStep();
 					}
@@ -1668,14 +1668,14 @@ internal class CParty : CGroup
 					break;
 				}
 				float c2 = MoveBlocked ? 20f : MoveSpeed;
-				float num = base.C;
+				float num = base.Progress;
 				// Progress advances by speed / 3 per second, so at the default 6 one cell takes
 				// 0.5 s. A blocked step runs at 20 and lasts about 0.15 s.
-				base.C += 0.016666668f * c2 / 3f;
+				base.Progress += 0.016666668f * c2 / 3f;
 				b.v dir2 = CLevel.Turn(this.aso.bek, (int)this.asv - 1);
 				// The cell switch happens when progress crosses 0.5. asp is moved forward so the
 				// rest of the lerp starts from the cell just entered.
-				if (!MoveBlocked && num < 0.5f && base.C >= 0.5f)
+				if (!MoveBlocked && num < 0.5f && base.Progress >= 0.5f)
 				{
 					if (MoveToNewCell(dir2))
 					{
@@ -1692,20 +1692,20 @@ internal class CParty : CGroup
 				Vector3 vector = pos + dir4 * 3f;
 				vector.y = (pos.y = this.ast.y);
 				Vector3 vector2;
-				if (base.C < 1f)
+				if (base.Progress < 1f)
 				{
 					if (MoveBlocked)
 					{
 						// A blocked step moves out to 10% of the way and back as a small bounce.
-						float t = (base.C > 0.5f) ? (1f - base.C) : base.C;
+						float t = (base.Progress > 0.5f) ? (1f - base.Progress) : base.Progress;
 						vector2 = Vector3.Lerp(pos, vector, t * 0.1f);
 						vector2.y = (exactHeightAndFall = this.GetExactHeight(this.asp, dir2, this.ast.y, t * 0.1f));
 					}
 					else
 					{
 						float y2 = this.ast.y;
-						vector2 = Vector3.Lerp(pos, vector, base.C);
-						exactHeightAndFall = this.GetExactHeight(this.asp, this.aso, this.ast.y, dir2, Mathf.Min(1f, base.C));
+						vector2 = Vector3.Lerp(pos, vector, base.Progress);
+						exactHeightAndFall = this.GetExactHeight(this.asp, this.aso, this.ast.y, dir2, Mathf.Min(1f, base.Progress));
 						vector2.y = (CMath.Bigger(FallSpeed, 0f) ? y2 : Mathf.MoveTowards(y2, exactHeightAndFall, c2 * 1f * 0.016666668f));
 					}
 				}
@@ -1718,7 +1718,7 @@ internal class CParty : CGroup
 					this.ass = null;
 				}
 				SetPos(vector2);
-				if (base.C < 0.5f)
+				if (base.Progress < 0.5f)
 				{
 					exactHeightAndFall = this.ast.y;
 				}
@@ -1808,7 +1808,7 @@ internal class CParty : CGroup
 					float num4 = Mathf.Min(1f, 0.1f * CMath.Squarred((FallStartHeight - exactHeightAndFall) / 3f));
 					if (num4 >= 0.08f)
 					{
-						foreach (CToon toon in Toons)
+						foreach (CToon toon in bvt)
 						{
 							toon.ApplyDamage(null, num4 * (float)toon.GetAttribute(global::B.i.c), global::B.j.d);
 						}
@@ -1820,27 +1820,27 @@ internal class CParty : CGroup
 			}
 		}
 		Fighting = false;
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			if (Toons[i].cig.Count > 0)
+			if (bvt[i].cig.Count > 0)
 			{
 				Fighting = true;
 				break;
 			}
 		}
-		for (int j = 0; j < Toons.Length; j++)
+		for (int j = 0; j < bvt.Length; j++)
 		{
-			Toons[j].Process();
+			bvt[j].Process();
 		}
 		// NbAlive is recounted only while flag M is set and someone is alive (or aje is set), so
 		// an all-dead party stays at 0.
 		if (CGroup.asl.M && (NbAlive > 0 || CGame.aje))
 		{
 			NbAlive = 0;
-			for (int k = 0; k < Toons.Length; k++)
+			for (int k = 0; k < bvt.Length; k++)
 			{
-				Toons[k].Regen(Fighting);
-				if (!Toons[k].IsDead())
+				bvt[k].Regen(Fighting);
+				if (!bvt[k].IsDead())
 				{
 					NbAlive++;
 				}
@@ -2049,7 +2049,7 @@ internal class CParty : CGroup
 		else
 		{
 			cItem = new CItem(cItem);
-			((CEntity)cItem).a = ++CEntity.afo;
+			((CEntity)cItem).Num = ++CEntity.afo;
 		}
 		return cItem;
 	}
@@ -2106,7 +2106,7 @@ internal class CParty : CGroup
 	/// description and level, and returns the entry count. Selection must be large enough for every
 	/// distinct match.
 	/// </summary>
-	internal int GetAllMatchingConsumable(CItem MatchItem, ref CGame.b[] Selection)
+	internal int GetAllMatchingConsumable(CItem MatchItem, ref CGame.ItemStack[] Selection)
 	{
 		int num = 0;
 		CConsumableDesc cConsumableDesc = MatchItem.axi as CConsumableDesc;
@@ -2170,14 +2170,14 @@ internal class CParty : CGroup
 				Xp.ToString()
 			});
 		}
-		foreach (CToon toon in Toons)
+		foreach (CToon toon in bvt)
 		{
 			// Before a level-up by a toon at the party's highest level, every toon's current cjv
 			// is copied into cjx at its current level.
 			if (toon.B + Xp >= toon.b)
 			{
 				bool flag = true;
-				foreach (CToon toon2 in Toons)
+				foreach (CToon toon2 in bvt)
 				{
 					if (((CEntity)toon2).B > ((CEntity)toon).B)
 					{
@@ -2187,7 +2187,7 @@ internal class CParty : CGroup
 				}
 				if (flag)
 				{
-					foreach (CToon toon3 in Toons)
+					foreach (CToon toon3 in bvt)
 					{
 						if (((CEntity)toon3).B < toon3.cjx.Length)
 						{
@@ -2201,7 +2201,7 @@ internal class CParty : CGroup
 			if (toon.AddXp(Xp) && ((CEntity)toon).B == 2)
 			{
 				bool flag2 = true;
-				foreach (CToon toon4 in Toons)
+				foreach (CToon toon4 in bvt)
 				{
 					if (toon4.cij != toon.cij && ((CEntity)toon4).B != 1)
 					{
@@ -2227,7 +2227,7 @@ internal class CParty : CGroup
 				InventoryWeight += (float)InventorySlots[i].xy * InventorySlots[i].A.axi.ayi;
 			}
 		}
-		foreach (CToon toon in Toons)
+		foreach (CToon toon in bvt)
 		{
 			foreach (CItem cItem in toon.cih)
 			{
@@ -2251,9 +2251,9 @@ internal class CParty : CGroup
 	internal float GetMaxWeight()
 	{
 		float num = 0f;
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			num += Mathf.Sqrt((float)(Toons[i].GetAttribute(global::B.i.A) + Toons[i].GetBaseAttribute(global::B.i.A)));
+			num += Mathf.Sqrt((float)(bvt[i].GetAttribute(global::B.i.A) + bvt[i].GetBaseAttribute(global::B.i.A)));
 		}
 		return num * CGame.ajd.ars;
 	}
@@ -2276,7 +2276,7 @@ internal class CParty : CGroup
 		int[] array = new int[num];
 		CToon[] array2 = new CToon[num];
 		int num2 = 0;
-		foreach (CToon cToon in Toons)
+		foreach (CToon cToon in bvt)
 		{
 			if (!(cToon == Exclude) && !cToon.IsDead())
 			{
@@ -2345,9 +2345,9 @@ internal class CParty : CGroup
 	internal void AutoAssignVoices()
 	{
 		bool[][] array = null;
-		for (int i = 0; i < Toons.Length; i++)
+		for (int i = 0; i < bvt.Length; i++)
 		{
-			CToon cToon = Toons[i];
+			CToon cToon = bvt[i];
 			if (cToon.cit)
 			{
 				if (array == null)
@@ -2358,9 +2358,9 @@ internal class CParty : CGroup
 				if (array[num2] == null)
 				{
 					array[num2] = new bool[CSoundEngine.bzc[num2].Length];
-					for (int j = 0; j < Toons.Length; j++)
+					for (int j = 0; j < bvt.Length; j++)
 					{
-						CToon cToon2 = Toons[j];
+						CToon cToon2 = bvt[j];
 						if (!cToon2.cit && cToon2.cis == cToon.cis)
 						{
 							for (int k = 0; k < CSoundEngine.bzc[num2].Length; k++)

@@ -225,10 +225,10 @@ class CSoundEngine
     internal static int                                         CHANNEL_MAX;                // The number of channels available for sounds
 
     // Music Channels
-    internal static float                                       AMBIENCE_VOL    = 0.6f;
+    internal static float                                       byy             = 0.6f;
 
     internal static float                                       MUSIC_VOLUME    = 1.0f;
-    internal static string[][]                                  VOICE;
+    internal static string[][]                                  bzc;
     internal static AudioConfiguration                          AUDIO_CONFIGURATION;
 
     internal static int                                         SPEAKER_MODE;
@@ -447,9 +447,9 @@ class CSoundEngine
             CONFIG                                              =   new CTooIni("Ini/Sound.ini", true);
             SOUND                                               =   new Dictionary<string, Dictionary<string, CSound>>();
 
-            VOICE                                               =   new string[VOICE_COUNT][];
-            VOICE[0] = CToo.GetToken(CONFIG.GetString("Voices", "Male"          , "01"), ',');
-            VOICE[1] = CToo.GetToken(CONFIG.GetString("Voices", "Female"        , "01"), ',');
+            bzc                                                 =   new string[VOICE_COUNT][];
+            bzc[0] = CToo.GetToken(CONFIG.GetString("Voices", "Male"          , "01"), ',');
+            bzc[1] = CToo.GetToken(CONFIG.GetString("Voices", "Female"        , "01"), ',');
         }
 
         // Init chanels
@@ -489,10 +489,10 @@ class CSoundEngine
             CBoundObj.NULL                                      = new CBoundObj();
 
         // Load sound volumes
-        AudioListener.volume                                    = CGame.CONFIG.GetFloat("Audio", "MasterVol" ,1.0f);
-        AMBIENCE_VOL                                            = CGame.CONFIG.GetFloat("Audio", "AmbienceVol"           ,0.6f);
-        MUSIC_VOLUME                                            = CGame.CONFIG.GetFloat("Audio", "MusicVol"              ,1.0f);
-        GRUNT_RATE                                              = CGame.CONFIG.GetFloat("Audio", "GruntVol"              ,0.8f);
+        AudioListener.volume                                    = CGame.ajn.GetFloat("Audio", "MasterVol" ,1.0f);
+        byy                                                     = CGame.ajn.GetFloat("Audio", "AmbienceVol"           ,0.6f);
+        MUSIC_VOLUME                                            = CGame.ajn.GetFloat("Audio", "MusicVol"              ,1.0f);
+        GRUNT_RATE                                              = CGame.ajn.GetFloat("Audio", "GruntVol"              ,0.8f);
 		
 		InitSpeakerMode();
     }
@@ -504,7 +504,7 @@ class CSoundEngine
         SPEAKER_MODE_MAX                        = GetSpeakerMode(AudioSettings.driverCapabilities);
         // Defaults to the best mode the driver reports; Init passes false so the track is not
         // restarted before anything plays.
-        SetSpeakerMode(CGame.CONFIG.GetInt("Audio", "SpeakerMode", SPEAKER_MODE_MAX), false);
+        SetSpeakerMode(CGame.ajn.GetInt("Audio", "SpeakerMode", SPEAKER_MODE_MAX), false);
     }
 
     /// <summary>
@@ -542,7 +542,7 @@ class CSoundEngine
 		
 		if (RestartAmbience)
         {
-            CGame.CONFIG.SetValue("Audio", "SpeakerMode"    , (double)Mode);
+            CGame.ajn.SetValue("Audio", "SpeakerMode"    , (double)Mode);
             // Force is needed because the clip name is unchanged and PlayTrack would otherwise
             // return early.
             PlayTrack(GetTrack().ClipName, Force:true, Track: TRACK_CHANNEL_INDEX);
@@ -609,7 +609,7 @@ class CSoundEngine
     {
         if (TRACK.MENU == TRACK_CHANNEL_INDEX)
             return MUSIC_VOLUME;
-        return AMBIENCE_VOL * AMBIENCE_RATE;
+        return byy * AMBIENCE_RATE;
     }
 
     internal static void PlayTrack(string ClipName = "MainMenu", TRACK Track = TRACK.MENU, bool Force = false, bool Loop = true)

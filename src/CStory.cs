@@ -75,7 +75,7 @@ using UnityEngine;
 			}
 			section = ini.FindSection("Party", true, true);
 			section.a = true;
-			section.SetValue("Pc", (double)(party.e + 1), ini);
+			section.SetValue("Pc", (double)(party.MainToon + 1), ini);
 			CSpecialization tankSpec = party.GetBaseToon(0).cjv.GetMainSpecialization();
 			section.SetValue("TankSpec", tankSpec != null ? tankSpec.A : "<None>", ini);
 			section = ini.FindSection("Arg", true, true);
@@ -185,7 +185,7 @@ using UnityEngine;
 				}
 				// The party has finished its queued commands, so the dialog may take over again.
 				if(Game.ako.asv == 0) {
-					Game.ako.bwd = 0f;
+					Game.ako.HeadBobAmount = 0f;
 					waitingForParty = false;
 					Game.SetActivePause(global::a.z.a, false, false);
 					return true;
@@ -212,7 +212,7 @@ using UnityEngine;
 		}
 
 		internal bool HideGui() {
-			return dialog.inCredits || !Game.ako.bwi;
+			return dialog.inCredits || !Game.ako.PlayerControlled;
 		}
 
 		internal void AddNotification(string TextCode, params string[] Param) {
@@ -722,16 +722,16 @@ using UnityEngine;
 				CParty party = CStory.Game.ako;
 				// Single-letter talkers map to party values so scripts and expressions can refer
 				// to them; C is the caller passed to LoadDialog.
-				Talkers["P"] = party.e;
-				Talkers["B"] = party.F;
-				Talkers["N"] = party.f;
-				Talkers["G"] = party.G;
-				Talkers["T"] = party.g;
-				Talkers["H"] = party.h;
-				Talkers["D"] = party.H;
+				Talkers["P"] = party.MainToon;
+				Talkers["B"] = party.SecondToon;
+				Talkers["N"] = party.ThirdToon;
+				Talkers["G"] = party.FourthToon;
+				Talkers["T"] = party.FirstRoleToon;
+				Talkers["H"] = party.SecondRoleToon;
+				Talkers["D"] = party.ThirdRoleToon;
 				Talkers["C"] = caller;
-				Talkers["T1"] = party.g;
-				Talkers["T2"] = party.h;
+				Talkers["T1"] = party.FirstRoleToon;
+				Talkers["T2"] = party.SecondRoleToon;
 				Talkers["T3"] = party.GetBaseToon(2).cij;
 				Talkers["T4"] = party.GetBaseToon(3).cij;
 			}
@@ -819,7 +819,7 @@ using UnityEngine;
 				string[] localized = null;
 
 				// try to find localized content file
-				string localPath = "Dialog/" + CGame.ajr + "/" + dialogName + ".txt";
+				string localPath = "Dialog/" + CGame.m_Language + "/" + dialogName + ".txt";
 				CTooTextFile file = CTooFile.OpenText(localPath);
 				if(file!=null){
 					content = file.ReadAll();
@@ -1127,7 +1127,7 @@ using UnityEngine;
 										Debug.LogWarning(String.Format("Unknown Keyword '{1}' after 'PlayTrack' (in {0})", dialogName, trackParams[1]));
 									}
 								}
-								CSoundEngine.PlayTrack(trackParams[0], CSoundEngine.r.A, true, loop);
+								CSoundEngine.PlayTrack(trackParams[0], CSoundEngine.TRACK.MENU, true, loop);
 							}
 							break;
 
@@ -1397,7 +1397,7 @@ using UnityEngine;
 							break;
 
 						case Command.Exploring:
-							CStory.Game.ako.bwi = (code == "On");
+							CStory.Game.ako.PlayerControlled = (code == "On");
 							break;
 
 						case Command.CommandSpeedScale:
@@ -1599,7 +1599,7 @@ using UnityEngine;
 				// Switch modes 5..22 are matched against menu texts 23..40, so both ranges must
 				// stay aligned.
 				for(int i = 5; i < 23; i++) {
-					if(CMenuSys.A[23+i-5]==mode) {
+					if(CMenuSys.m_AllCode[23+i-5]==mode) {
 						switchLocation.A = (global::b.w)i;
 						break;
 					}
@@ -2038,7 +2038,7 @@ using UnityEngine;
 				// Player changes are applied lazily, the next time the player speaks.
 				if(name=="P" && playerChanged) {
 					playerChanged = false;
-					CToon toon = CStory.Game.ako.bvt[CStory.Game.ako.e];
+					CToon toon = CStory.Game.ako.bvt[CStory.Game.ako.MainToon];
 					toon.SetCharacter(player, false);
 					toon.LoadPortrait();
 					story.UpdateIni();

@@ -99,11 +99,11 @@ public static CStringBuilder operator+(CStringBuilder Sb, CItem Item)
 public static CStringBuilder operator+(CStringBuilder Sb, CLoot Loot)
   {
   Sb += "["+ CMapEditor.ItemTypeName[(int)Loot.A.axt] +"] "+ CMenuSys.GetText(Loot.A.axu,true,0); // get the Name of the item
-  if ((Loot.bel != 0) || (Loot.ben != 0) || (Loot.A.axt == CItemDesc.Z.d)
-	 || (Loot.bem != CItemDesc.cb.a)) /*E_NORMAL*/
+  if ((Loot.Level != 0) || (Loot.SubId != 0) || (Loot.A.axt == CItemDesc.Z.d)
+	 || (Loot.Quality != CItemDesc.cb.a)) /*E_NORMAL*/
 	 {
 	 Sb += " ";
-	 Sb.AddItemSubIdTip(Loot.A, Loot.bel, Loot.bem, Loot.ben);
+	 Sb.AddItemSubIdTip(Loot.A, Loot.Level, Loot.Quality, Loot.SubId);
 	 }
   return Sb;
   }

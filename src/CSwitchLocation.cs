@@ -115,7 +115,7 @@ class CSwitchTarget : CChainList {
 		// The file stores the kind as an index into the per-type index table; it is replaced by
 		// the unique index that IsTriggering compares against axw.
 		if ((triggItemTp != CItemDesc.Z.A) && (triggKind != _ANY_SW_KND_))
-			triggKind = CGame.ItemDb.ItemArray[(int)triggItemTp][CGame.Get().IndexArray[(int)triggItemTp][triggKind]].axw; // real index -> unique index
+			triggKind = CGame.ajd.ItemArray[(int)triggItemTp][CGame.Get().aqc[(int)triggItemTp][triggKind]].axw; // real index -> unique index
 
         int NbLoc = Fp.ReadShort();
 		for (int L = 0; L < NbLoc; L++) {
@@ -218,10 +218,10 @@ class CSwitchTarget : CChainList {
 		// Weapons compare by weapon kind rather than unique index, so variants of one kind all
 		// count.
 		if (triggItemTp == CItemDesc.Z.B) {// to avoid comparing a Mace with a Mace1
-			return ((Item.axi as CWeaponDesc).ckw == (CGame.ItemDb.ItemArray[(int)triggItemTp][triggKind] as CWeaponDesc).ckw);
+			return ((Item.axi as CWeaponDesc).ckw == (CGame.ajd.ItemArray[(int)triggItemTp][triggKind] as CWeaponDesc).ckw);
 			}
 		if (triggItemTp == CItemDesc.Z.b) {// to avoid comparing a Shield with a Shield1
-			return ((Item.axi as CGearDesc).ayn == (CGame.ItemDb.ItemArray[(int)triggItemTp][triggKind] as CGearDesc).ayn);
+			return ((Item.axi as CGearDesc).ayn == (CGame.ajd.ItemArray[(int)triggItemTp][triggKind] as CGearDesc).ayn);
 			}
 		return (Item.axi.axw == triggKind);
 		}
@@ -245,7 +245,7 @@ class CSwitchTarget : CChainList {
 	  if (triggItemTp == CItemDesc.Z.A)
 		return String.Empty;
 
-	  CItemDesc[] list = CGame.ItemDb.ItemArray[(int)triggItemTp];
+	  CItemDesc[] list = CGame.ajd.ItemArray[(int)triggItemTp];
 
 	  String Str = CMenuSys.GetText(c.b.aQ,0)+" "+ Hold +"X\n"+ "["+ CMapEditor.ItemTypeName[(int)triggItemTp] +"] ";
 
@@ -283,7 +283,7 @@ class CSwitchTarget : CChainList {
 
 		// Same Level -> write localaly connected targets
 		foreach (CSwitchLocation Loc in this) {
-			if (Loc.Level == CurrentLevel) {
+			if (Loc.bej == CurrentLevel) {
 				if (Heading) {
 					Heading = false;
 					if (DisplayIntro)
@@ -299,7 +299,7 @@ class CSwitchTarget : CChainList {
 		if (Other) {
 			Heading = true;
 			foreach (CSwitchLocation Loc in this) {
-				if (Loc.Level != CurrentLevel) {
+				if (Loc.bej != CurrentLevel) {
 					if (Heading) {
 						Heading = false;
 						Str += "\n "+ CMenuSys.GetText(c.b.ao,0) +" : ";

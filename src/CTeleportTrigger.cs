@@ -36,7 +36,7 @@ public class CTeleportTrigger : CTrigger
             float height = localPos.y;
             localPos.y = 0f;
             Vector3 cellOffset = targetCell.bdm.bau.transform.position - this.m_Cell.bdm.bau.transform.position;
-            Vector3 velocity = (projectile != null) ? projectile.bxp : body.velocity;
+            Vector3 velocity = (projectile != null) ? projectile.Left : body.velocity;
             float speed = velocity.magnitude;
             if (targetCell == this.m_Cell)
             {
@@ -120,13 +120,13 @@ public class CTeleportTrigger : CTrigger
             }
             if (projectile != null)
             {
-                projectile.bxn = speed;
-                projectile.bxp = velocity;
+                projectile.Speed = speed;
+                projectile.Left = velocity;
                 if (speed > 0f)
                 {
                     velocity /= speed;
                 }
-                projectile.bxq = velocity;
+                projectile.Heading = velocity;
                 // The transform is written directly for projectiles so it matches at once.
                 body.transform.position = body.position;
                 body.transform.rotation = body.rotation;

@@ -6,7 +6,7 @@ using Object=UnityEngine.Object;
 class CPath : CChainElement
 {
 	internal string Name;
-	internal CChainList Rev;
+	internal CChainList bxe;
 	internal bool Drawing;
 
 	internal class Z : CLocation
@@ -33,7 +33,7 @@ class CPath : CChainElement
 	internal CPath(string Name)
 	{
 		this.Name = Name;
-		Rev = new CChainList();
+		bxe = new CChainList();
 	}
 
 	public override string ToString()
@@ -111,7 +111,7 @@ class CPerfTest
 
 public class CPlateTrigger : CTrigger
 {
-	int		Count;
+	internal int		Count;
 	CLocation	Loc;			//level/row/col
 
 	public CPlateTrigger() {}
@@ -213,7 +213,7 @@ class CProjectile : MonoBehaviour
 		// and its ordinal; a non-negative leading value is read as the bare desc ordinal with the
 		// position left at zero.
 		Fp.WriteShort(-1);	//constructed from an effect, not a desc
-		Fp.Write(Ent.Obj.position);
+		Fp.Write(Ent.afp.position);
 		Fp.WriteString(Desc.Name);
 		Fp.WriteShort((short)Desc.Seq);
 		// Owner, target and weapon are stored by sequence number, -1 when absent; Load resolves
@@ -263,7 +263,7 @@ class CProjectile : MonoBehaviour
 			Seq = Num;
 			Num = 0;
 
-			ED = CGame.Db.Descs[5][Seq] as CProjectileDesc;
+			ED = CGame.ajd.Descs[5][Seq] as CProjectileDesc;
 
 		} else
 		{
@@ -279,23 +279,23 @@ class CProjectile : MonoBehaviour
 
 			// The ordinal is used only when it is in range and its name still matches; otherwise
 			// the desc is looked up by name.
-			if ( Seq>=CGame.Db.Descs[5].Length || n!=CGame.Db.Descs[5][Seq].Name )
+			if ( Seq>=CGame.ajd.Descs[5].Length || n!=CGame.ajd.Descs[5][Seq].Name )
 			{
-				ED = CGame.Db.GetProjectile(n,false);
+				ED = CGame.ajd.GetProjectile(n,false);
 
-			} else ED = CGame.Db.Descs[5][Seq] as CProjectileDesc;
+			} else ED = CGame.ajd.Descs[5][Seq] as CProjectileDesc;
 		}
 
 		//Access everything in order
 
-		Ent.Obj = (Object.Instantiate(ED.GetObj(),p,Quaternion.identity) as GameObject).transform;
-		CProjectile ET = Ent.Obj.gameObject.AddComponent<CProjectile>();
+		Ent.afp = (Object.Instantiate(ED.GetObj(),p,Quaternion.identity) as GameObject).transform;
+		CProjectile ET = Ent.afp.gameObject.AddComponent<CProjectile>();
 		ET.Desc = ED;
 
-		ET.Owner = Game.FindEntity(Fp.ReadInt(),CEntity.T.Ancestor,true) as CAncestor;
-		ET.Target = Game.FindEntity(Fp.ReadInt(),CEntity.T.Ancestor,true) as CAncestor;
+		ET.Owner = Game.FindEntity(Fp.ReadInt(),CEntity.T.b,true) as CAncestor;
+		ET.Target = Game.FindEntity(Fp.ReadInt(),CEntity.T.b,true) as CAncestor;
 		ET.Ent = Ent;
-		ET.Weapon = Game.FindEntity(Fp.ReadInt(),CEntity.T.Item,true) as CItem;
+		ET.Weapon = Game.FindEntity(Fp.ReadInt(),CEntity.T.a,true) as CItem;
 
 		ET.Speed = Fp.ReadFloat();
 		ET.CritDice = Fp.ReadFloat();
@@ -312,16 +312,16 @@ class CProjectile : MonoBehaviour
 			if ( Num == -2 )
 			{
 				Num = Fp.ReadShort();
-				ET.AbDesc = CGame.Db.Abilities[Num];
+				ET.AbDesc = CGame.ajd.Abilities[Num];
 
 				string n = Fp.ReadString();
 				if ( n != ET.AbDesc.Name )
 				{
-					ET.AbDesc = CGame.Db.GetAbility(n,null,false,true);
+					ET.AbDesc = CGame.ajd.GetAbility(n,null,false,true);
 				}
 			} else
 			{
-				ET.AbDesc = CGame.Db.Abilities[Num];
+				ET.AbDesc = CGame.ajd.Abilities[Num];
 			}
 		}
 
@@ -346,7 +346,7 @@ class CProjectile : MonoBehaviour
 			Vector3 Pos,Vector3 Dir,float Speed,
 			B.K AttackResult = B.K.noPoint,CAncestor Owner = null,CItem Weapon = null,
 			float CritDice = 0f,CAbilityDesc Ab = null,
-			CAncestor Target = null,bool AutoAttack = false,CLevel.Generator Gen = null)
+			CAncestor Target = null,bool AutoAttack = false,CLevel.J Gen = null)
 	{
 		//Backup copies of directions
 
@@ -370,8 +370,8 @@ class CProjectile : MonoBehaviour
 
 		CProjectile G2 = G.AddComponent<CProjectile>();
 		G2.Ent = new CEntity();
-		G2.Ent.Tag = CEntity.T.Effect;
-		G2.Ent.Obj = G.transform;
+		G2.Ent.afr = CEntity.T.Effect;
+		G2.Ent.afp = G.transform;
 		
 		G2.Desc = Desc;
 		// Speed is stored per fixed step; at 60 steps per second a speed of 30 gives 0.5 units per
@@ -407,7 +407,7 @@ class CProjectile : MonoBehaviour
 
 		if ( Gen != null )
 		{
-			G2.Ent.Creator = Gen;
+			G2.Ent.mGenerator = Gen;
 			G2.Ent.Seed = Gen.Seed;
 		}
 
@@ -432,11 +432,11 @@ class CProjectile : MonoBehaviour
 
 	void Init()
 	{
-		Game.Ents.Add(Ent);
+		Game.m_ActiveList.Add(Ent);
 
 		//Check if we can get accurate dims using a spheres model
 
-		Collider Co = Ent.Obj.GetComponentInChildren<Collider>();
+		Collider Co = Ent.afp.GetComponentInChildren<Collider>();
 
 		if ( Co != null ) 
 		{
@@ -460,12 +460,12 @@ class CProjectile : MonoBehaviour
 		{
 			// With zero speed the hit is applied at once, so Target must not be null here; a toon
 			// target goes through the toon path, anything else through its gui and collider.
-			if ( Target.Tag == CEntity.T.Toon )
+			if ( Target.afr == CEntity.T.c )
 				Hit(transform.position,null,null,Target as CToon);
 			 else
 				Hit(transform.position,
-				    Target.Gui as CGuiSelectable,
-				    Target.Obj.GetComponentInChildren<Collider>(),null);
+				    Target.afv as CGuiSelectable,
+				    Target.afp.GetComponentInChildren<Collider>(),null);
 
 			// Marking the projectile as exploded stops FixedUpdate from casting or moving it as a
 			// live projectile.
@@ -473,7 +473,7 @@ class CProjectile : MonoBehaviour
 
 			//Modify abilities that has a different starting position
 
-			Game.StartCoroutine(AbDesc.SetInstantHitPos(transform,Target.Obj,Target.GetHeight()));
+			Game.StartCoroutine(AbDesc.SetInstantHitPos(transform,Target.afp,Target.GetHeight()));
 		}
 	}
 
@@ -546,7 +546,7 @@ class CProjectile : MonoBehaviour
 					Shot = Physics.Raycast(
 							Start
 							+ Vector3.Cross(Up,Heading) * Desc.Size,
-							Heading,out C_,l,~(CTrigger.TriggerMask|CProjectile.TriggerMask|CGame.RayMask));
+							Heading,out C_,l,~(CTrigger.TriggerMask|CProjectile.TriggerMask|CGame.ajp));
 
 					if ( Shot ) break;
 
@@ -560,17 +560,17 @@ class CProjectile : MonoBehaviour
 
 			} else Shot = Physics.Raycast(
 					transform.position,
-						Heading,out C_,l,~(CTrigger.TriggerMask|CProjectile.TriggerMask|CGame.RayMask));
+						Heading,out C_,l,~(CTrigger.TriggerMask|CProjectile.TriggerMask|CGame.ajp));
 
 			//Projectiles of a mob pass through other mobs
 
-			if ( Shot && Owner!=null && Owner.Tag == CEntity.T.Mob )
+			if ( Shot && Owner!=null && Owner.afr == CEntity.T.C )
 			{
 				CGuiSelectable G_ = C_.collider!=null?
 					C_.collider.gameObject.GetComponentInParent<CGuiSelectable>():null;
 
 
-				if ( G_ != null && G_.Ancestor!=null && G_.Ancestor.Tag == CEntity.T.Mob ) 
+				if ( G_ != null && G_.Ancestor!=null && G_.Ancestor.afr == CEntity.T.C ) 
 					Shot = false;
 			}
 
@@ -687,7 +687,7 @@ class CProjectile : MonoBehaviour
 
 		//Remove projectile from the game
 
-		Game.Ents.Remove(Ent);
+		Game.m_ActiveList.Remove(Ent);
 
 		//Add sound effect for the explosion
 
@@ -727,7 +727,7 @@ class CProjectile : MonoBehaviour
 		// A negative Coeff means a direct hit at full damage. Otherwise Coeff is the distance as a
 		// fraction of the AoE radius, and damage falls off by Desc.Damage per unit of that
 		// fraction: at half the radius with Damage 1 the creator is asked for 0.5.
-		Coeff = Coeff < 0f ? Ent.Creator.GetDamage(-1) : Ent.Creator.GetDamage(1.0f-Coeff*Desc.Damage) * Desc.BonusDamage;
+		Coeff = Coeff < 0f ? Ent.mGenerator.GetDamage(-1) : Ent.mGenerator.GetDamage(1.0f-Coeff*Desc.Damage) * Desc.BonusDamage;
 
 		// Zero damage skips ApplyDamage, so the ability still runs but with a null combat event.
 		CCombatEvent R = CMath.IsZero(Coeff) ? null : Target.ApplyDamage(Owner,Coeff,Desc.Subtype);
@@ -745,7 +745,7 @@ class CProjectile : MonoBehaviour
 		{
 			//This projectile has no owner, the damage comes from its creator
 
-			if ( Ent.Creator!=null && Ent.Creator.IsDamaging() )
+			if ( Ent.mGenerator!=null && Ent.mGenerator.IsDamaging() )
 			{
 				CMob HitMob = Gui!=null?Gui.Ancestor as CMob:null;
 
@@ -757,13 +757,13 @@ class CProjectile : MonoBehaviour
 
 					//Checking which toons are within the AoE radius
 
-					foreach ( CToon T in G.Party.Toons )
+					foreach ( CToon T in G.ako.bvt )
 					{
 						// The directly hit toon and mob are skipped in the area pass; they take
 						// full damage below instead.
 						if ( T == Toon ) continue;
 
-						Bounds Box = T.Obj.GetComponent<Collider>().bounds;
+						Bounds Box = T.afp.GetComponent<Collider>().bounds;
 
 						float d = Box.SqrDistance(Pos);
 
@@ -805,10 +805,10 @@ class CProjectile : MonoBehaviour
 
 		// The creator's dependent count is released once and the link cleared, so a second hit
 		// cannot decrement it again.
-		if ( Ent.Creator != null )
+		if ( Ent.mGenerator != null )
 		{
-			Ent.Creator.Dependents--;
-			Ent.Creator = null;
+			Ent.mGenerator.Dependents--;
+			Ent.mGenerator = null;
 		}
 	}
 
