@@ -1,0 +1,8 @@
+using System;
+
+/// <summary>
+/// Held by CGame as m_InputState; nothing reads or writes it.
+/// </summary>
+class CInputState
+{
+}

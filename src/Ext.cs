@@ -1,0 +1,7 @@
+// Namespace Ext is only imported (using Ext;); nothing of it is used, it only has to exist.
+namespace Ext
+{
+	internal static class Anchor
+	{
+	}
+}
