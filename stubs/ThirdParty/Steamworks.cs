@@ -23,8 +23,6 @@ namespace Steamworks
 
 		public AppId_t(uint value) { m_AppId = value; }
 
-		public static explicit operator AppId_t(uint value) { return new AppId_t(value); }
-
 		public override string ToString() { return m_AppId.ToString(); }
 	}
 
@@ -52,7 +50,6 @@ namespace Steamworks
 
 	public struct ValidateAuthTicketResponse_t
 	{
-		public CSteamID m_SteamID;
 		public EAuthSessionResponse m_eAuthSessionResponse;
 	}
 

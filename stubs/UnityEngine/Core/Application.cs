@@ -15,8 +15,6 @@ namespace UnityEngine
 		// DontDestroyOnLoad is destroyed, then the scene registered under the name is built.
 		public static void LoadLevel(string name) { Loop.LoadLevel(name); }
 
-		public static string loadedLevelName { get { return s_LoadedLevelName; } }
-
 		// At the end of the current frame: OnApplicationQuit to every script, everything is
 		// destroyed, and Host.Quitting becomes true.
 		public static void Quit() { Loop.Quit(); }
@@ -24,8 +22,6 @@ namespace UnityEngine
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 
 		public static void OpenURL(string url) { }
-
-		public static void CaptureScreenshot(string filename) { CaptureScreenshot(filename, 0); }
 
 		// No picture exists here: a black PNG of the screen size (times superSize).
 		public static void CaptureScreenshot(string filename, int superSize)

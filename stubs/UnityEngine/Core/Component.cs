@@ -26,17 +26,9 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 
-		public Component GetComponent(Type type) { return owner.GetComponent(type); }
-
-		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-
 		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
 
 		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(false); }
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-
-		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{

@@ -99,14 +99,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponents<T>()
-		{
-			var list = new List<T>();
-			foreach (Component c in components)
-				if (c is T) list.Add((T)(object)c);
-			return list.ToArray();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			T[] all = GetComponentsInChildren<T>(false);

@@ -58,13 +58,9 @@ namespace UnityEngine
 			if (routine != null && ReferenceEquals(routine.owner, this)) routine.done = true;
 		}
 
-		public void StopAllCoroutines() { Loop.StopCoroutines(this); }
-
 		// ---- Invoke -----------------------------------------------------------------------------
 
 		public void Invoke(string methodName, float time) { AddInvoke(methodName, time, 0f, false); }
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { AddInvoke(methodName, time, repeatRate, true); }
 
 		void AddInvoke(string methodName, float time, float rate, bool repeat)
 		{
@@ -76,21 +72,6 @@ namespace UnityEngine
 			}
 			Loop.invokes.Add(new Invocation { owner = this, name = methodName, method = m, due = Loop.Now + time, rate = rate, repeat = repeat });
 		}
-
-		public void CancelInvoke() { Loop.CancelInvokes(this, null); }
-
-		public void CancelInvoke(string methodName) { Loop.CancelInvokes(this, methodName); }
-
-		public bool IsInvoking() { return IsInvoking(null); }
-
-		public bool IsInvoking(string methodName)
-		{
-			foreach (Invocation i in Loop.invokes)
-				if (ReferenceEquals(i.owner, this) && !i.cancelled && (methodName == null || i.name == methodName)) return true;
-			return false;
-		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction

@@ -16,8 +16,6 @@ namespace UnityEngine
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-
 		// The same path and type give the same placeholder each time, as an asset would be.
 		public static Object Load(string path, Type systemTypeInstance)
 		{

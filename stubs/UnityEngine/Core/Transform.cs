@@ -1,10 +1,9 @@
 // Stand-in for Unity's Transform (the engine is the game's host, not rebuilt here): the parent/child hierarchy with local and world position, rotation and scale.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public sealed class Transform : Component, IEnumerable
+	public sealed class Transform : Component
 	{
 		internal readonly List<Transform> children = new List<Transform>();
 		Transform parentValue;
@@ -56,15 +55,7 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return localRotationValue.eulerAngles; }
-			set { localRotationValue = Quaternion.Euler(value); }
-		}
-
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
-		public Vector3 right { get { return rotation * new Vector3(1f, 0f, 0f); } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public Vector3 TransformPoint(Vector3 position)
 		{
@@ -90,13 +81,6 @@ namespace UnityEngine
 			position += relativeTo == Space.World ? translation : TransformDirection(translation);
 		}
 
-		public void Rotate(Vector3 eulerAngles, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.Euler(eulerAngles);
-			if (relativeTo == Space.Self) localRotationValue = localRotationValue * q;
-			else rotation = q * rotation;
-		}
-
 		public void LookAt(Vector3 worldPosition)
 		{
 			Vector3 dir = worldPosition - position;
@@ -110,8 +94,6 @@ namespace UnityEngine
 			get { return parentValue; }
 			set { SetParent(value, true); }
 		}
-
-		public void SetParent(Transform parent) { SetParent(parent, true); }
 
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
@@ -162,22 +144,5 @@ namespace UnityEngine
 				return t;
 			}
 		}
-
-		// A child by name, or a path of names separated by '/'.
-		public Transform Find(string name)
-		{
-			Transform t = this;
-			foreach (string part in name.Split('/'))
-			{
-				Transform found = null;
-				foreach (Transform c in t.children)
-					if (c.name == part) { found = c; break; }
-				if (found == null) return null;
-				t = found;
-			}
-			return t;
-		}
-
-		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 	}
 }

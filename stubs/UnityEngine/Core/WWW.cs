@@ -36,13 +36,7 @@ namespace UnityEngine
 			return File.Exists(absolute) || !File.Exists(noSlash) ? absolute : noSlash;
 		}
 
-		public string url { get { return urlValue; } }
-
 		public bool isDone { get { return true; } }
-
-		public string error { get { return errorValue; } }
-
-		public byte[] bytes { get { return data ?? new byte[0]; } }
 
 		public string text { get { return data == null ? "" : Encoding.UTF8.GetString(data); } }
 

@@ -44,12 +44,6 @@ namespace UnityEngine
 
 		public Event() { }
 
-		public Event(Event other)
-		{
-			type = other.type; keyCode = other.keyCode; character = other.character; button = other.button;
-			delta = other.delta; clickCount = other.clickCount; modifiers = other.modifiers; screenMouse = other.screenMouse;
-		}
-
 		// Set while OnGUI runs, null outside it.
 		public static Event current { get; set; }
 
@@ -61,16 +55,10 @@ namespace UnityEngine
 		public int clickCount { get; set; }
 		public EventModifiers modifiers { get; set; }
 
-		// In the coordinates of the GUI code now running: through the inverse of GUI.matrix and inside groups/scroll views.
-		public Vector2 mousePosition { get { return GUIDispatcher.ScreenToLocal(screenMouse); } }
-
 		public bool shift { get { return (modifiers & EventModifiers.Shift) != 0; } }
 		public bool control { get { return (modifiers & EventModifiers.Control) != 0; } }
-		public bool alt { get { return (modifiers & EventModifiers.Alt) != 0; } }
-		public bool command { get { return (modifiers & EventModifiers.Command) != 0; } }
 
 		public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
-		public bool isMouse { get { return type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag; } }
 
 		// Marks the event as handled; Layout and Repaint cannot be used.
 		public void Use()

@@ -36,7 +36,6 @@ namespace UnityEngine
 		}
 
 		static GUIContent Content(string text) { return new GUIContent(text); }
-		static GUIContent Content(Texture image) { return new GUIContent(image); }
 
 		static void Draw(string kind, Rect r, GUIContent c, GUIStyle s, bool? on)
 		{
@@ -50,14 +49,10 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { Label(position, Content(text), skin.label); }
 		public static void Label(Rect position, string text, GUIStyle style) { Label(position, Content(text), style); }
-		public static void Label(Rect position, Texture image) { Label(position, Content(image), skin.label); }
-		public static void Label(Rect position, GUIContent content) { Label(position, content, skin.label); }
 		public static void Label(Rect position, GUIContent content, GUIStyle style) { Draw("Label", position, content, style ?? skin.label, null); }
 
 		public static void Box(Rect position, string text) { Box(position, Content(text), skin.box); }
 		public static void Box(Rect position, string text, GUIStyle style) { Box(position, Content(text), style); }
-		public static void Box(Rect position, Texture image) { Box(position, Content(image), skin.box); }
-		public static void Box(Rect position, GUIContent content) { Box(position, content, skin.box); }
 		public static void Box(Rect position, GUIContent content, GUIStyle style) { Draw("Box", position, content, style ?? skin.box, null); }
 
 		// --- textures ---
@@ -90,10 +85,6 @@ namespace UnityEngine
 		// --- buttons and toggles ---
 
 		public static bool Button(Rect position, string text) { return Button(position, Content(text), skin.button); }
-		public static bool Button(Rect position, string text, GUIStyle style) { return Button(position, Content(text), style); }
-		public static bool Button(Rect position, Texture image) { return Button(position, Content(image), skin.button); }
-		public static bool Button(Rect position, Texture image, GUIStyle style) { return Button(position, Content(image), style); }
-		public static bool Button(Rect position, GUIContent content) { return Button(position, content, skin.button); }
 		public static bool Button(Rect position, GUIContent content, GUIStyle style)
 		{
 			int id = GUIUtility.GetControlID(FocusType.Native);
@@ -102,26 +93,7 @@ namespace UnityEngine
 			return clicked;
 		}
 
-		public static bool RepeatButton(Rect position, string text) { return RepeatButton(position, Content(text), skin.button); }
-		public static bool RepeatButton(Rect position, string text, GUIStyle style) { return RepeatButton(position, Content(text), style); }
-		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style)
-		{
-			int id = GUIUtility.GetControlID(FocusType.Native);
-			Event e = Event.current;
-			if (e == null) return false;
-			bool pressed = e.type == EventType.MouseDown && enabled && GUIDispatcher.MouseIn(position);
-			Click(id, position);
-			if (e.type == EventType.Repaint) {
-				Draw("RepeatButton", position, content, style ?? skin.button, null);
-				return GUIUtility.hotControl == id && GUIDispatcher.MouseIn(position);
-			}
-			return pressed;
-		}
-
 		public static bool Toggle(Rect position, bool value, string text) { return Toggle(position, value, Content(text), skin.toggle); }
-		public static bool Toggle(Rect position, bool value, string text, GUIStyle style) { return Toggle(position, value, Content(text), style); }
-		public static bool Toggle(Rect position, bool value, Texture image) { return Toggle(position, value, Content(image), skin.toggle); }
-		public static bool Toggle(Rect position, bool value, GUIContent content) { return Toggle(position, value, content, skin.toggle); }
 		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style)
 		{
 			int id = GUIUtility.GetControlID(FocusType.Native);
@@ -170,14 +142,6 @@ namespace UnityEngine
 		public static string TextField(Rect position, string text, int maxLength) { return EditText("TextField", position, text, maxLength, skin.textField, false, '\0'); }
 		public static string TextField(Rect position, string text, GUIStyle style) { return EditText("TextField", position, text, -1, style, false, '\0'); }
 		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return EditText("TextField", position, text, maxLength, style, false, '\0'); }
-
-		public static string TextArea(Rect position, string text) { return EditText("TextArea", position, text, -1, skin.textArea, true, '\0'); }
-		public static string TextArea(Rect position, string text, int maxLength) { return EditText("TextArea", position, text, maxLength, skin.textArea, true, '\0'); }
-		public static string TextArea(Rect position, string text, GUIStyle style) { return EditText("TextArea", position, text, -1, style, true, '\0'); }
-
-		public static string PasswordField(Rect position, string password, char maskChar) { return EditText("PasswordField", position, password, -1, skin.textField, false, maskChar); }
-		public static string PasswordField(Rect position, string password, char maskChar, int maxLength) { return EditText("PasswordField", position, password, maxLength, skin.textField, false, maskChar); }
-		public static string PasswordField(Rect position, string password, char maskChar, GUIStyle style) { return EditText("PasswordField", position, password, -1, style, false, maskChar); }
 
 		// A click focuses the field (GUIUtility.keyboardControl); while focused it takes typed characters, Backspace,
 		// Delete, the arrows, Home and End. Return and other keys are left for the game to see.
@@ -241,17 +205,7 @@ namespace UnityEngine
 			return Slider(position, value, leftValue, rightValue, true, "HorizontalSlider");
 		}
 
-		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb)
-		{
-			return Slider(position, value, leftValue, rightValue, true, "HorizontalSlider");
-		}
-
 		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue)
-		{
-			return Slider(position, value, topValue, bottomValue, false, "VerticalSlider");
-		}
-
-		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue, GUIStyle slider, GUIStyle thumb)
 		{
 			return Slider(position, value, topValue, bottomValue, false, "VerticalSlider");
 		}
@@ -298,9 +252,6 @@ namespace UnityEngine
 
 		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return Grid("SelectionGrid", position, selected, texts, xCount, skin.button); }
 		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) { return Grid("SelectionGrid", position, selected, texts, xCount, style); }
-
-		public static int Toolbar(Rect position, int selected, string[] texts) { return Grid("Toolbar", position, selected, texts, texts == null ? 1 : texts.Length, skin.button); }
-		public static int Toolbar(Rect position, int selected, string[] texts, GUIStyle style) { return Grid("Toolbar", position, selected, texts, texts == null ? 1 : texts.Length, style); }
 
 		// Cells fill the rect in rows of xCount, spaced by the style's margins; a click (press and release on a cell) selects it.
 		static int Grid(string kind, Rect r, int selected, string[] texts, int xCount, GUIStyle style)

@@ -116,12 +116,6 @@ namespace UnityEngine
 
 		static Clip Top { get { return clips.Count > 0 ? clips[clips.Count - 1] : null; } }
 
-		internal static Vector2 ScreenToLocal(Vector2 screen)
-		{
-			Vector2 u = GUI.matrix.inverse.MultiplyPoint3x4(screen);
-			return u - Offset;
-		}
-
 		internal static Rect ToScreen(Rect local)
 		{
 			Vector2 o = Offset;

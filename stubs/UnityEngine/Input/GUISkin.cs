@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public class GUISkin : ScriptableObject
 	{
-		public Font font { get; set; }
 		public GUIStyle box { get; set; }
 		public GUIStyle label { get; set; }
 		public GUIStyle textField { get; set; }

@@ -17,7 +17,6 @@ namespace UnityEngine
 	public class Font : Object
 	{
 		public Font() { }
-		public Font(string name) { this.name = name; }
 	}
 
 	public class RectOffset
@@ -51,12 +50,7 @@ namespace UnityEngine
 
 		public GUIContent() : this(string.Empty, null, string.Empty) { }
 		public GUIContent(string text) : this(text, null, string.Empty) { }
-		public GUIContent(Texture image) : this(string.Empty, image, string.Empty) { }
-		public GUIContent(string text, Texture image) : this(text, image, string.Empty) { }
-		public GUIContent(string text, string tooltip) : this(text, null, tooltip) { }
-		public GUIContent(Texture image, string tooltip) : this(string.Empty, image, tooltip) { }
 		public GUIContent(string text, Texture image, string tooltip) { this.text = text; this.image = image; this.tooltip = tooltip; }
-		public GUIContent(GUIContent src) : this(src.text, src.image, src.tooltip) { }
 	}
 
 	public class GUIStyle
@@ -174,15 +168,6 @@ namespace UnityEngine
 				}
 			}
 			return lines * LineHeight + padding.vertical;
-		}
-
-		public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth)
-		{
-			maxWidth = CalcSize(content).x;
-			if (!wordWrap || fixedWidth > 0f) { minWidth = maxWidth; return; }
-			int longest = 0;
-			foreach (string word in Plain(content).Split(' ', '\n')) longest = Math.Max(longest, word.Length);
-			minWidth = longest * CharWidth + padding.horizontal;
 		}
 
 		public override string ToString() { return "GUIStyle '" + name + "'"; }

@@ -24,11 +24,5 @@ namespace UnityEngine
 			Vector3 p = pivotPoint + GUIDispatcher.Offset;
 			GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
 		}
-
-		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
-		{
-			Vector3 p = pivotPoint + GUIDispatcher.Offset;
-			GUI.matrix = Matrix4x4.TRS(p, Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
-		}
 	}
 }

@@ -49,7 +49,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
-		public static bool anyKey { get { return !resetThisFrame && held.Count > 0; } }
 		public static bool anyKeyDown { get { return !resetThisFrame && down.Count > 0; } }
 
 		// Pixels, bottom-left origin.

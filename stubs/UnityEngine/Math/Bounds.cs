@@ -26,8 +26,6 @@ namespace UnityEngine
 
 		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
 
-		public void Encapsulate(Bounds bounds) { Encapsulate(bounds.min); Encapsulate(bounds.max); }
-
 		// Edges count as inside.
 		public bool Contains(Vector3 point)
 		{
@@ -50,29 +48,6 @@ namespace UnityEngine
 		{
 			Vector3 aLo = min, aHi = max, bLo = bounds.min, bHi = bounds.max;
 			return aLo.x <= bHi.x && aHi.x >= bLo.x && aLo.y <= bHi.y && aHi.y >= bLo.y && aLo.z <= bHi.z && aHi.z >= bLo.z;
-		}
-
-		// Slab test. distance is where the ray enters the box along ray.direction (negative when the
-		// origin is already inside); false when the line misses the box or the box is behind the origin.
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			double tMin = double.NegativeInfinity, tMax = double.PositiveInfinity;
-			Vector3 lo = min, hi = max, o = ray.origin, d = ray.direction;
-			for (int i = 0; i < 3; i++) {
-				if (Math.Abs(d[i]) < 1e-9f) {
-					if (o[i] < lo[i] || o[i] > hi[i]) { distance = 0f; return false; }
-					continue;
-				}
-				double t1 = (lo[i] - o[i]) / (double)d[i];
-				double t2 = (hi[i] - o[i]) / (double)d[i];
-				if (t1 > t2) { double t = t1; t1 = t2; t2 = t; }
-				tMin = Math.Max(tMin, t1);
-				tMax = Math.Min(tMax, t2);
-				if (tMin > tMax) { distance = 0f; return false; }
-			}
-			if (tMax < 0.0) { distance = 0f; return false; }
-			distance = (float)tMin;
-			return true;
 		}
 
 		public static bool operator ==(Bounds a, Bounds b) { return a.m_Center == b.m_Center && a.m_Extents == b.m_Extents; }

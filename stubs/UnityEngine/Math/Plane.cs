@@ -13,9 +13,6 @@ namespace UnityEngine
 			m_Distance = -Vector3.Dot(m_Normal, inPoint);
 		}
 
-		public Vector3 normal { get { return m_Normal; } }
-		public float distance { get { return m_Distance; } }
-
 		// Signed: positive on the side the normal points to.
 		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
 

@@ -51,7 +51,6 @@ namespace UnityEngine
 		bool stateEnabled;
 		float stateTime, stateSpeed = 1f, stateWeight;
 		WrapMode stateWrap;
-		int stateLayer;
 		AnimationBlendMode stateBlend = AnimationBlendMode.Blend;
 
 		// When the state last started playing (an enabled state plays), in game time.
@@ -87,7 +86,6 @@ namespace UnityEngine
 		public float speed { get { return stateSpeed; } set { stateSpeed = value; } }
 		public float weight { get { return stateWeight; } set { stateWeight = value; } }
 		public WrapMode wrapMode { get { return stateWrap; } set { stateWrap = value; } }
-		public int layer { get { return stateLayer; } set { stateLayer = value; } }
 		public AnimationBlendMode blendMode { get { return stateBlend; } set { stateBlend = value; } }
 
 		bool Loops { get { return stateWrap == WrapMode.Loop || stateWrap == WrapMode.PingPong || stateWrap == WrapMode.ClampForever; } }

@@ -46,17 +46,9 @@ namespace UnityEngine
 		}
 
 		public int fullPathHash { get { return fullPath; } }
-		public int shortNameHash { get { return shortName; } }
-		public int nameHash { get { return fullPath; } }
 		public float normalizedTime { get { return normalized; } }
 		public float length { get { return stateLength; } }
 		public bool loop { get { return looping; } }
-
-		public bool IsName(string name)
-		{
-			int h = Animator.StringToHash(name);
-			return h == fullPath || h == shortName;
-		}
 	}
 
 	public class Animator : Behaviour
@@ -80,7 +72,6 @@ namespace UnityEngine
 
 		Dictionary<int, float> floats = new Dictionary<int, float>();
 		Dictionary<int, bool> bools = new Dictionary<int, bool>();
-		Dictionary<int, int> ints = new Dictionary<int, int>();
 		Dictionary<int, Layer> layers = new Dictionary<int, Layer>();
 		RuntimeAnimatorController controller;
 		Avatar animatorAvatar;
@@ -123,28 +114,16 @@ namespace UnityEngine
 		public RuntimeAnimatorController runtimeAnimatorController { get { return controller; } set { controller = value; } }
 		public Avatar avatar { get { return animatorAvatar; } set { animatorAvatar = value; } }
 		public bool applyRootMotion { get { return rootMotion; } set { rootMotion = value; } }
-		public float speed { get { return animatorSpeed; } set { animatorSpeed = value; } }
 
 		public int layerCount { get { return controller != null ? LayerNames.Length : 0; } }
 
 		// ---- parameters ----
 
-		public void SetFloat(string name, float value) { floats[StringToHash(name)] = value; }
 		public void SetFloat(int id, float value) { floats[id] = value; }
 		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { float v; return floats.TryGetValue(id, out v) ? v : 0f; }
 
-		public void SetBool(string name, bool value) { bools[StringToHash(name)] = value; }
 		public void SetBool(int id, bool value) { bools[id] = value; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-		public bool GetBool(int id) { bool v; return bools.TryGetValue(id, out v) && v; }
-
-		public void SetInteger(string name, int value) { ints[StringToHash(name)] = value; }
-		public void SetInteger(int id, int value) { ints[id] = value; }
-
-		// No transitions read the trigger: it stays set.
-		public void SetTrigger(string name) { bools[StringToHash(name)] = true; }
-		public void SetTrigger(int id) { bools[id] = true; }
 
 		// ---- layers and states ----
 

@@ -63,27 +63,16 @@ namespace UnityEngine
 		}
 
 		public float length { get { return seconds; } }
-		public int frequency { get { return 44100; } }
-		public int channels { get { return 2; } }
-		public int samples { get { return (int)(seconds * frequency); } }
 		public AudioDataLoadState loadState { get { return state; } }
-
-		public bool LoadAudioData()
-		{
-			if (state == AudioDataLoadState.Unloaded) state = AudioDataLoadState.Loaded;
-			return state != AudioDataLoadState.Failed;
-		}
 	}
 
 	public sealed class AudioListener : Behaviour
 	{
 		static float masterVolume = 1f;
-		static bool paused;
 
 		public AudioListener() { }
 
 		public static float volume { get { return masterVolume; } set { masterVolume = value; } }
-		public static bool pause { get { return paused; } set { paused = value; } }
 	}
 
 	// Playing runs on Time.time: a source plays from its start position until its clip's length has
@@ -92,7 +81,7 @@ namespace UnityEngine
 	{
 		AudioClip source;
 		float sourceVolume = 1f, sourcePitch = 1f, blend;
-		bool looping, muted;
+		bool looping;
 		int sourcePriority = 128;
 
 		bool started, paused;
@@ -107,9 +96,7 @@ namespace UnityEngine
 		}
 
 		public float volume { get { return sourceVolume; } set { sourceVolume = Math.Min(1f, Math.Max(0f, value)); } }
-		public float pitch { get { return sourcePitch; } set { sourcePitch = value; } }
 		public bool loop { get { return looping; } set { looping = value; } }
-		public bool mute { get { return muted; } set { muted = value; } }
 		public int priority { get { return sourcePriority; } set { sourcePriority = value; } }
 		public float spatialBlend { get { return blend; } set { blend = Math.Min(1f, Math.Max(0f, value)); } }
 

@@ -21,20 +21,8 @@ namespace UnityEngine
 		Rect viewport = new Rect(0f, 0f, 1f, 1f);
 		bool customProjection;
 		Matrix4x4 projection;
-		RenderTexture target;
 
 		public Camera() { }
-
-		// The first enabled camera in the scene.
-		public static Camera main
-		{
-			get
-			{
-				foreach (Camera c in Object.FindAllLive<Camera>())
-					if (c.enabled) return c;
-				return null;
-			}
-		}
 
 		public float fieldOfView { get { return fov; } set { fov = value; } }
 		public float nearClipPlane { get { return near; } set { near = value; } }
@@ -42,15 +30,12 @@ namespace UnityEngine
 		public int cullingMask { get { return mask; } set { mask = value; } }
 		public Color backgroundColor { get { return background; } set { background = value; } }
 		public RenderingPath renderingPath { get { return path; } set { path = value; } }
-		public RenderTexture targetTexture { get { return target; } set { target = value; } }
 
 		// Whatever path is asked for is taken to be supported.
 		public RenderingPath actualRenderingPath
 		{
 			get { return path == RenderingPath.UsePlayerSettings ? RenderingPath.Forward : path; }
 		}
-
-		public Rect rect { get { return viewport; } set { viewport = value; } }
 
 		public Rect pixelRect
 		{
@@ -77,8 +62,6 @@ namespace UnityEngine
 		}
 
 		public Matrix4x4 worldToCameraMatrix { get { return cameraToWorldMatrix.inverse; } }
-
-		public void Render() { }
 
 		// Screen pixels from the bottom left; z is the distance in front of the camera.
 		public Vector3 WorldToScreenPoint(Vector3 position)
@@ -109,12 +92,6 @@ namespace UnityEngine
 		{
 			Vector3 o = ScreenToWorldPoint(new Vector3(position.x, position.y, near));
 			return new Ray(o, o - transform.position);
-		}
-
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			Rect r = pixelRect;
-			return ScreenPointToRay(new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, 0f));
 		}
 	}
 }

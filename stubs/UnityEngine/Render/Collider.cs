@@ -132,7 +132,6 @@ namespace UnityEngine
 
 		public SphereCollider() { }
 
-		public Vector3 center { get { return sphereCenter; } set { sphereCenter = value; } }
 		public float radius { get { return sphereRadius; } set { sphereRadius = value; } }
 
 		internal Vector3 WorldCenter { get { return LocalToWorld.MultiplyPoint3x4(sphereCenter); } }
@@ -175,7 +174,6 @@ namespace UnityEngine
 	{
 		Vector3 linearVelocity, spin;
 		bool kinematic, gravity = true;
-		float bodyMass = 1f, bodyDrag;
 
 		public Rigidbody() { }
 
@@ -187,8 +185,6 @@ namespace UnityEngine
 		public Vector3 angularVelocity { get { return spin; } set { spin = value; } }
 		public bool isKinematic { get { return kinematic; } set { kinematic = value; } }
 		public bool useGravity { get { return gravity; } set { gravity = value; } }
-		public float mass { get { return bodyMass; } set { bodyMass = value; } }
-		public float drag { get { return bodyDrag; } set { bodyDrag = value; } }
 
 		// A body with no motion is at rest, as the engine's would be once settled.
 		public bool IsSleeping() { return linearVelocity == Vector3.zero && spin == Vector3.zero; }

@@ -57,12 +57,6 @@ namespace UnityEngine
 		public Shader shader { get { return materialShader; } set { materialShader = value; } }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
-		public bool HasProperty(string propertyName)
-		{
-			return floats.ContainsKey(propertyName) || colors.ContainsKey(propertyName) || textures.ContainsKey(propertyName);
-		}
 
 		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 		public float GetFloat(string propertyName) { float v; return floats.TryGetValue(propertyName, out v) ? v : 0f; }

@@ -18,10 +18,7 @@ namespace UnityEngine
 
 		public Vector3 point { get { return hitPoint; } }
 		public Vector3 normal { get { return hitNormal; } }
-		public float distance { get { return hitDistance; } }
 		public Collider collider { get { return hitCollider; } }
-		public Transform transform { get { return hitCollider != null ? hitCollider.transform : null; } }
-		public Rigidbody rigidbody { get { return hitCollider != null ? hitCollider.attachedRigidbody : null; } }
 	}
 
 	public struct ContactPoint
@@ -31,7 +28,6 @@ namespace UnityEngine
 		internal ContactPoint(Vector3 point, Vector3 normal) { contactPoint = point; contactNormal = normal; }
 
 		public Vector3 point { get { return contactPoint; } }
-		public Vector3 normal { get { return contactNormal; } }
 	}
 
 	public class Collision
@@ -45,9 +41,6 @@ namespace UnityEngine
 			this.other = other; this.points = points; velocity = relativeVelocity;
 		}
 
-		public Collider collider { get { return other; } }
-		public GameObject gameObject { get { return other != null ? other.gameObject : null; } }
-		public Transform transform { get { return other != null ? other.transform : null; } }
 		public ContactPoint[] contacts { get { return points; } }
 		public Vector3 relativeVelocity { get { return velocity; } }
 	}
@@ -60,21 +53,9 @@ namespace UnityEngine
 		// ---- Queries ----------------------------------------------------------------------------
 		// Triggers are hit too (queriesHitTriggers is on by default); nearest hit first.
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Cast(origin, direction, 0f, out hit, maxDistance, layerMask);
-		}
-
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			return Cast(origin, direction, 0f, out hitInfo, maxDistance, layerMask);
-		}
-
-		public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Cast(ray.origin, ray.direction, 0f, out hit, maxDistance, layerMask);
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
