@@ -43,6 +43,7 @@ class CAbilityDesc
   internal float m_FxHeightRatio, m_FxLerp;
   internal float m_FxDelay, m_Latency;
   internal int m_MaxStack;
+  internal int m_RefreshThreshold;  // Refresh count below which a refreshed dot carries its override time (CGame.StartDot)
   internal int m_Index; //Index in the ability database
   internal int m_Recursion;
   internal string m_Name, m_Icon, m_IconOverlay, m_Fx, m_Family, m_Tag;
@@ -69,6 +70,65 @@ class CAbilityDesc
   internal bool m_TargetMana { get { return Is(CastFlags.TargetMana); } }
   internal bool m_Friendly { get { return Is(CastFlags.Friendly); } }
   internal bool m_OnBeingHit { get { return Is(CastFlags.OnBeingHit); } }
+
+  // The other names of the members above (the loader and several files use them), in declaration order.
+  internal float yl { get { return m_BaseRange; } set { m_BaseRange = value; } }
+  internal float ym { get { return m_Range; } set { m_Range = value; } }
+  internal float yn { get { return m_RandomDamage; } set { m_RandomDamage = value; } }
+  internal float yo { get { return m_DamageRand; } set { m_DamageRand = value; } }
+  internal float yp { get { return m_ChannelEnd; } set { m_ChannelEnd = value; } }
+  internal float yq { get { return m_RepeatSpacing; } set { m_RepeatSpacing = value; } }
+  internal float yr { get { return m_AoeRange; } set { m_AoeRange = value; } }
+  internal float E { get { return m_TickTime; } set { m_TickTime = value; } }
+  internal float e { get { return m_FxHeightRatio; } set { m_FxHeightRatio = value; } }
+  internal float F { get { return m_FxLerp; } set { m_FxLerp = value; } }
+  internal float f { get { return m_FxDelay; } set { m_FxDelay = value; } }
+  internal int ys { get { return m_MaxStack; } set { m_MaxStack = value; } }
+  internal int yt { get { return m_Index; } set { m_Index = value; } }
+  internal string yv { get { return m_Name; } set { m_Name = value; } }
+  internal string yw { get { return m_Icon; } set { m_Icon = value; } }
+  internal string yx { get { return m_IconOverlay; } set { m_IconOverlay = value; } }
+  internal string yy { get { return m_Fx; } set { m_Fx = value; } }
+  internal string yz { get { return m_Family; } set { m_Family = value; } }
+  internal string za { get { return m_Tag; } set { m_Tag = value; } }
+  internal CProjectileDesc zb { get { return m_Projectile; } set { m_Projectile = value; } }
+  internal CInterpreter.F zc { get { return m_Damage; } set { m_Damage = value; } }
+  internal CInterpreter.F zd { get { return m_Speed; } set { m_Speed = value; } }
+  internal CInterpreter.F ze { get { return m_CoolDown; } set { m_CoolDown = value; } }
+  internal CInterpreter.F zf { get { return m_GlobalCoolDown; } set { m_GlobalCoolDown = value; } }
+  internal CInterpreter.F zg { get { return m_ManaCost; } set { m_ManaCost = value; } }
+  internal CInterpreter.F zh { get { return m_DotDamage; } set { m_DotDamage = value; } }
+  internal CInterpreter.F zi { get { return m_DotDamageEnd; } set { m_DotDamageEnd = value; } }
+  internal CInterpreter.F zk { get { return m_DotNbTick; } set { m_DotNbTick = value; } }
+  internal B.j zl { get { return m_DamageType; } set { m_DamageType = value; } }
+  internal Texture2D zm { get { return m_IconTexture; } set { m_IconTexture = value; } }
+  internal Texture2D zn { get { return m_OverlayTexture; } set { m_OverlayTexture = value; } }
+  internal bool zo { get { return m_WeaponDependant; } set { m_WeaponDependant = value; } }
+  internal bool zp { get { return m_WeaponSpeed; } set { m_WeaponSpeed = value; } }
+  internal bool zq { get { return m_AtCursor; } set { m_AtCursor = value; } }
+  internal bool zr { get { return m_DestroyProjectile; } set { m_DestroyProjectile = value; } }
+  internal bool zs { get { return m_Channeled; } set { m_Channeled = value; } }
+  internal bool zt { get { return m_IgnoreChangeCD; } set { m_IgnoreChangeCD = value; } }
+  internal bool zu { get { return m_FreeFx; } set { m_FreeFx = value; } }
+  internal bool zv { get { return m_KeepFx; } set { m_KeepFx = value; } }
+  internal bool zw { get { return m_TopAggro; } set { m_TopAggro = value; } }
+  internal B.p aaa { get { return m_CriticalMode; } set { m_CriticalMode = value; } }
+  internal EffectDesc[] aaf { get { return m_Effects; } set { m_Effects = value; } }
+  // The names CDot.cs and CDotList.cs use for the same members.
+  internal float m_Ceiling { get { return m_TickTime; } }
+  internal CInterpreter.F m_Heal { get { return m_DotDamage; } }
+  internal CInterpreter.F m_Effect { get { return m_DotDamageEnd; } }
+  internal float m_RandomRange { get { return m_DamageRand; } }
+  internal B.j m_School { get { return m_DamageType; } }
+  internal bool m_SpawnFx { get { return m_KeepFx; } }
+  internal static GameObject k_LastFx { get { return m_LastFx; } set { m_LastFx = value; } }
+  // The names TOClient.cs (CProjectile) uses for the same members.
+  internal int Seq { get { return m_Index; } }
+  internal string Name { get { return m_Name; } }
+  internal float MinRange { get { return m_BaseRange; } }
+  internal bool AllowPointSelect { get { return m_AtCursor; } }
+  internal float d;  // AoE half-angle in radians ("AoEang")
+  internal float G;  // Hp ratio under which the AI uses the ability ("AiHp%")
 
   internal static FamilyType GetFamilyType(string Family)
   {
@@ -288,7 +348,7 @@ class CAbilityDesc
       if (m_Damage != null || m_DotDamage != null)
       {
         Sb += "\n";
-        Sb += string.Format(CMenuSys.GetText("AbDamageType"), CMenuSys.GetText("Dmg" + CGameDb.B[(int)m_DamageType]));
+        Sb += string.Format(CMenuSys.GetText("AbDamageType"), CMenuSys.GetText("Dmg" + CGameDb.DamageTypeNames[(int)m_DamageType]));
       }
     }
     TempStr = null;
@@ -362,7 +422,7 @@ class CAbilityDesc
       Variables["ParentDmg"] = ParentDmg;
 
       if (m_Projectile != null)
-        OldDamage *= m_Projectile.D;
+        OldDamage *= m_Projectile.BonusDamage;
 
       // Placeholders: {0} hit, {1} dot total, {2} duration, {3} end damage, {4} max stack,
       // {5}/{9}/{10} effect texts, {6} raw damage, {7}/{8} colour tags, {11}-{13} raw effect
@@ -898,19 +958,19 @@ class CAbilityDesc
             if (Points.A.Match(Toon, Ability, ToonWeapon, DamageType, Target, Ce))
             {
               Points.A.SetVar(Toon);
-              if (Points.A.cfk != 0)
+              if (Points.A.Duration != 0)
               {
-                // A talent with a cooldown (cfk) is skipped until its next-ready time ckj;
-                // otherwise ckj is pushed ahead by cfk.
+                // A talent with a cooldown (Duration) is skipped until its next-ready time ckj;
+                // otherwise ckj is pushed ahead by Duration.
                 if (Points.ckj > CGame.Get().ale)
                   continue;
-                Points.ckj = CGame.Get().ale + Points.A.cfk;
+                Points.ckj = CGame.Get().ale + Points.A.Duration;
               }
 
               CAncestor NewTarget = null;
-              for (int i = 0; i < Points.A.cfi.Length; i++)
+              for (int i = 0; i < Points.A.Apply.Length; i++)
               {
-                CAbilityDesc Abi = Points.A.cfi[i];
+                CAbilityDesc Abi = Points.A.Apply[i];
                 // While nested (m_Depth > 0), a talent never re-casts the ability that triggered
                 // it, so a self-triggering talent cannot loop.
                 if (Abi == Ability && m_Depth > 0)
@@ -919,9 +979,9 @@ class CAbilityDesc
                 // time until it returns null. Without a target it runs once.
                 while (true)
                 {
-                  if (Target != null || Points.A.cfm == B.Q.g || Points.A.cfm == B.Q.d || Points.A.cfm == B.Q.a || Points.A.cfm == B.Q.E)
+                  if (Target != null || Points.A.AbilityTaget == B.Q.g || Points.A.AbilityTaget == B.Q.d || Points.A.AbilityTaget == B.Q.a || Points.A.AbilityTaget == B.Q.E)
                   {
-                    NewTarget = Abi.GetNewTarget(Points.A.cfm, Points.A.cfn, Toon, Target, NewTarget);
+                    NewTarget = Abi.GetNewTarget(Points.A.AbilityTaget, Points.A.AbilityTagetLevel, Toon, Target, NewTarget);
                     if (NewTarget == null)
                       break;
                   }
@@ -1093,7 +1153,7 @@ class CAbilityDesc
         if (CAncestor.abv == 0) return null;
         return CAncestor.abw[CGame.GetRand(Mathf.Min(CAncestor.abv, CAncestor.abw.Length))];
       case B.Q.E:
-        CDot Dot = CGame.Get().FindAbilityCarrier(CGame.ajd.ara[Num], Attacker);
+        CDot Dot = CGame.Get().FindAbilityCarrier(CGame.ajd.Abilities[Num], Attacker);
         if (Dot != null)
           return Dot.aep;
         return Attacker;
@@ -1733,8 +1793,8 @@ class CAbilityDesc
                 // Limited jumps restart the dot's timing at the new target.
                 if (m_Effects[i].m_Params[0].m_Value > 0)
                 {
-                  Dot.a = CGame.Get().ale;
-                  Dot.aer = Dot.a + Dot.aeq.m_TickTime * Dot.aew;
+                  Dot.m_Time = CGame.Get().ale;
+                  Dot.m_Ceiling = Dot.m_Time + Dot.m_Ability.m_TickTime * Dot.m_Haste;
                   Dot.aes = 0;
                 }
                 CDotList DotList = CGame.Get().GetDotList(Dot.aep);
@@ -1763,12 +1823,12 @@ class CAbilityDesc
                   if (m_Effects[i].m_Type == EffectType.ResetDot)
                   {
                     double Time = CGame.Get().ale;
-                    float TempIAmDead = (float)(Time - Dot2.a);
+                    float TempIAmDead = (float)(Time - Dot2.m_Time);
                     // ResetDot moves the start time forward by a fraction of the elapsed time; a
                     // formula of 1 gives a full restart. The tick count is then derived again.
                     TempIAmDead *= (1 - Attacker.Eval(m_Effects[i].m_Formula));
-                    Dot2.a += TempIAmDead;
-                    Dot2.aes = (int)((Time - Dot2.a) / (Dot2.aeq.m_TickTime * Dot2.aew));
+                    Dot2.m_Time += TempIAmDead;
+                    Dot2.m_Tick = (int)((Time - Dot2.m_Time) / (Dot2.m_Ability.m_TickTime * Dot2.m_Haste));
                   }
                   else
                     Dot2.aet = Mathf.RoundToInt(m_Effects[i].ApplyModifier(Dot2.aet, Dot2.aet, Attacker.GetVariables()));
@@ -1830,7 +1890,7 @@ class CAbilityDesc
     }
     for (int j = 0; j < Effect.m_Params.Length; j++)
     {
-      CAbilityDesc Abi = CGame.ajd.ara[Effect.m_Params[j].m_Value];
+      CAbilityDesc Abi = CGame.ajd.Abilities[Effect.m_Params[j].m_Value];
       // Skips abilities already two levels deep in ApplyAllEffects, so chains of AlsoDo effects
       // that trigger each other stop.
       if (Abi.m_Recursion >= 2)
@@ -1895,6 +1955,15 @@ class CAbilityDesc
     internal bool m_Friendly;
     internal CTalentDesc.v m_Phase;
     internal Param[] m_Params;
+    // The other names of these members, as the callers use them.
+    internal EffectType A { get { return m_Type; } set { m_Type = value; } }
+    internal CInterpreter.F aau { get { return m_Formula; } set { m_Formula = value; } }
+    internal bool aav { get { return m_Absolute; } set { m_Absolute = value; } }
+    internal bool a { get { return m_Friendly; } set { m_Friendly = value; } }
+    internal CTalentDesc.v aaw { get { return m_Phase; } set { m_Phase = value; } }
+    internal EffectType m_Kind { get { return m_Type; } }
+    internal CInterpreter.F m_ManaTick { get { return m_Formula; } }
+    internal Param[] m_Modifiers { get { return m_Params; } }
 
     internal bool IsPercent()
     {
@@ -2069,7 +2138,7 @@ class CAbilityDesc
                     k++;
                     if (k < Words.Length - 1)
                     {
-                      m_Params[j].m_Members[k] = CToo.GetIndex(Words[k + 1], CTalentDesc.A, "Cast Phase mode", Context, 0);
+                      m_Params[j].m_Members[k] = CToo.GetIndex(Words[k + 1], CTalentDesc.PhaseNames, "Cast Phase mode", Context, 0);
                       k++;
                       if (k < Words.Length - 1)
                         m_Params[j].m_Members[k] = GameDb.GetAbility(Words[k + 1], Context, false, true).m_Index;
@@ -2204,7 +2273,7 @@ class CAbilityDesc
           if (!ForTip && i < Members.Length - 2 && (int)Phase == Members[i + 1])
           {
             int Level = Attacker != null ? ((CEntity)Attacker).B : 0;
-            CAbilityDesc Abi = CGame.ajd.ara[Members[i + 2]];
+            CAbilityDesc Abi = CGame.ajd.Abilities[Members[i + 2]];
             Abi.Do(Attacker, Target, Ce, null, Level, true);
           }
           i += 2;
@@ -2228,6 +2297,7 @@ class CAbilityDesc
       internal int m_Value;
       internal string m_FamilyName;
       internal int[] m_Members;
+      internal int m_Attribute { get { return m_Value; } }  // the name CDot.cs uses (an attribute index)
 
       internal void SetFamilyName(string Name)
       {
@@ -2333,6 +2403,26 @@ class CAbilityDesc
     AddCharge = 536870912,
     NoDotHaste = 1073741824,
     PartyCD = -2147483648,
+  }
+  /// <summary>
+  /// The other names of CastFlags members (letters in declaration order from None: A = None,
+  /// a = CantInterrupt, B = CantMove ... Q = PartyCD), as the callers use them.
+  /// </summary>
+  internal static class r
+  {
+    internal const CastFlags a = CastFlags.CantInterrupt, B = CastFlags.CantMove, b = CastFlags.CantStop, e = CastFlags.InBack;
+    internal const CastFlags E = CastFlags.NoQueue, F = CastFlags.StaticTarget, f = CastFlags.SelfTarget, G = CastFlags.Friendly;
+    internal const CastFlags H = CastFlags.OffHand, i = CastFlags.TargetFriendly, J = CastFlags.OnDead, K = CastFlags.TrueDeath;
+    internal const CastFlags k = CastFlags.HideEvent, l = CastFlags.CastSound, m = CastFlags.OutsideCombat, N = CastFlags.NoSelfTarget;
+    internal const CastFlags n = CastFlags.WhenStunned, P = CastFlags.AddCharge;
+  }
+  /// <summary>
+  /// The other names of EffectType members (letters in declaration order from Ability: A = Ability,
+  /// a = Family, B = Attribute, b = Stun ...), as the callers use them.
+  /// </summary>
+  internal static class R
+  {
+    internal const EffectType B = EffectType.Attribute, b = EffectType.Stun;
   }
   internal enum DeflectTarget
   {

@@ -11,6 +11,7 @@ internal class CChainElement
 	/// The other name of a, the next element.
 	/// </summary>
 	internal CChainElement m_NextLink { get { return a; } set { a = value; } }
+	internal CChainElement m_Next { get { return a; } set { a = value; } }	// the name CDot.cs and CDotList.cs use
 
 	/// <summary>
 	/// Links this element right after Prev, outside any list.

@@ -25,6 +25,8 @@ internal class CChainList : IEnumerable
 		acv++;
 	}
 
+	internal void AddFirst(CChainElement Element) { Add(Element); }
+
 	/// <summary>
 	/// Moves every element of Other to the end of this list; Other is left empty.
 	/// </summary>
@@ -80,6 +82,11 @@ internal class CChainList : IEnumerable
 			A = Element.a;
 		Element.Remove();
 		acv--;
+	}
+
+	internal void Remove(int Index)
+	{
+		Remove(Get(Index));
 	}
 
 	internal void Clear()

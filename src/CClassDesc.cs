@@ -103,6 +103,14 @@ class CClassDesc
 		throw new NotImplementedException();
 	}
 
+	/// <summary>
+	/// This class's (or race's) formula for the base value of Att (CRaceDesc.GetTip evaluates it for a toon).
+	/// </summary>
+	internal CInterpreter.F GetBaseAttribute(global::B.i Att)
+	{
+		throw new NotImplementedException();
+	}
+
 	internal static bool IsInt(global::B.i Att)
 	{
 		throw new NotImplementedException();

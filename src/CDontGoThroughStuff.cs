@@ -104,7 +104,7 @@ public class CDontGoThroughStuff : MonoBehaviour
                 return;
 
             // Check cells.
-            CLevel.CCell newCell = m_Map.GetNewCell(m_Owner.Cell, m_Owner.m_Pos, m_Rigidbody.position, currentHeight, deltaHeight);
+            CLevel.m newCell = m_Map.GetNewCell(m_Owner.Cell, m_Owner.m_Pos, m_Rigidbody.position, currentHeight, deltaHeight);
             // A null cell leaves the current cell and position as they are.
             if (newCell != null)
             {
@@ -117,9 +117,9 @@ public class CDontGoThroughStuff : MonoBehaviour
                     // Staying in the same cell pulls the item a quarter of the way per step toward
                     // the cell centre at mid height between floor and ceiling, and stops it.
                     Vector3 newPos = m_Map.GetPos(m_Owner.m_Pos);
-                    var searchLevel = m_Map.GetLevel(m_Owner.m_Pos.m_Level);                    
-                    newPos.y += newCell.m_FloorHeight + searchLevel.GetRelativeHeight(newCell, CLevel.E.C);
-                    newPos.y += searchLevel.GetRelativeCeilingHeight(newCell, CLevel.E.C) * 0.5f;
+                    var searchLevel = m_Map.GetLevel(m_Owner.m_Pos.bej);                    
+                    newPos.y += newCell.bdt + searchLevel.GetRelativeHeight(newCell, global::b.W.E);
+                    newPos.y += searchLevel.GetRelativeCeilingHeight(newCell, global::b.W.E) * 0.5f;
 
                     // m_LastPosition is set too so the pull isn't measured as a step next frame.
                     m_LastPosition = m_Rigidbody.position = Vector3.Lerp(m_Rigidbody.position, newPos, 0.25f);

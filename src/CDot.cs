@@ -26,6 +26,23 @@ class CDot : CChainElement
     internal Dictionary<string, double> m_Variables;    //List of special variables needed     
     internal GameObject m_Fx;            // Fx bound to the dot if in its list
     internal int m_ParentManaCost;
+    internal double m_SpecialHalfLife;   // Half-life kept when the dot is refreshed (CGame.StartDot)
+    internal int m_DotOverrideTime;      // Override time handed over from CAncestor.m_DotOverrideTime
+    internal int m_GainStack;            // Gained stacks, carried over by AddCharge abilities
+
+    // The other names of these members, as CAbilityDesc and the game files use them. (m_Time has
+    // none here: its other name, a, is taken by the chain link of CChainElement.)
+    internal CEntity aeo { get { return m_Owner; } set { m_Owner = value; } }
+    internal CAncestor aep { get { return m_Target; } set { m_Target = value; } }
+    internal CAbilityDesc aeq { get { return m_Ability; } set { m_Ability = value; } }
+    internal double aer { get { return m_Ceiling; } set { m_Ceiling = value; } }
+    internal int aes { get { return m_Tick; } set { m_Tick = value; } }
+    internal int aet { get { return m_NbTick; } set { m_NbTick = value; } }
+    internal int B { get { return m_NbStack; } set { m_NbStack = value; } }
+    internal float aew { get { return m_Haste; } set { m_Haste = value; } }
+    internal float aex { get { return m_CritChance; } set { m_CritChance = value; } }
+    internal int C { get { return (int)m_Value; } set { m_Value = value; } }  // absorb left, jump count; -1 = dispelled
+    internal Dictionary<string, double> aey { get { return m_Variables; } set { m_Variables = value; } }
 
     // From Save
     internal CDot(CTooFile Fp, CToon Target)
@@ -33,8 +50,8 @@ class CDot : CChainElement
         int IdOwn = Fp.ReadInt();
         int IdTarget = Fp.ReadInt();        
 
-        m_Owner = m_Game.FindEntity(IdOwn, CEntity.T.T);
-        var Ancestor = m_Game.FindEntity(IdTarget, CEntity.T.B);
+        m_Owner = m_Game.FindEntity(IdOwn, CEntity.T.Level);
+        var Ancestor = m_Game.FindEntity(IdTarget, CEntity.T.b);
 
         m_Target = Ancestor as CAncestor;
 
@@ -47,13 +64,13 @@ class CDot : CChainElement
 
         // A saved index that is out of range or names another ability means the table changed, so
         // the ability is looked up by name.
-        if (Index >= CGame.ajd.m_Abilities.Length || Name != CGame.ajd.m_Abilities[Index].m_Name)
+        if (Index >= CGame.ajd.Abilities.Length || Name != CGame.ajd.Abilities[Index].m_Name)
         {
             m_Ability = CGame.ajd.GetAbility(Name, "Loading Dot", false);
         }
         else
         {
-            m_Ability = CGame.ajd.m_Abilities[Index];
+            m_Ability = CGame.ajd.Abilities[Index];
         }
 
         m_Ceiling = Fp.ReadDouble();
@@ -73,7 +90,7 @@ class CDot : CChainElement
         m_Variables = CGame.LoadDic(Fp);
 
         // Hack, set light when the game is opened
-        if (m_Ability.IsEffect(CAbilityDesc.E.m_Darkness) && (m_Target.afr == CEntity.T.P))
+        if (m_Ability.IsEffect(CAbilityDesc.EffectType.Light) && (m_Target.afr == CEntity.T.c))
             m_Game.ako.SetLight(true);
 
         // Fx position and rotation are only present when the flag is set.
@@ -107,7 +124,7 @@ class CDot : CChainElement
     // From Spell
     internal CDot(CEntity Owner, CAncestor Target, CAbilityDesc Ab, double CurrentTime, int NbStack, Dictionary<string, double> Variables = null, float CritChance = 0)
     {
-        if (Owner != null && Owner.afr >= CEntity.T.P)
+        if (Owner != null && Owner.afr >= CEntity.T.b)
         {
             var Ancestor = Owner as CAncestor;
             Ab.GetDotDamage(Ancestor, m_NbStack);
@@ -178,7 +195,7 @@ class CDot : CChainElement
     // Base init for spell
     void BaseInit(CEntity Owner, CAncestor Target, CAbilityDesc Ab, double CurrentTime, int NbStack = 1, float CritChance = 0.0f)
     {
-        if ( Ab.Is(CAbilityDesc.A.m_NoStack))
+        if ( Ab.Is(CAbilityDesc.CastFlags.OnlyOne))
         {
             CDot Found = m_Game.FindAbilityCarrier(Ab, Owner);
             if (Found != null)
@@ -193,15 +210,15 @@ class CDot : CChainElement
         m_Haste = 1.0f;
         m_CritChance = CritChance;
 
-        if ((m_Owner != null) && (m_Owner.afr >= CEntity.T.P))
+        if ((m_Owner != null) && (m_Owner.afr >= CEntity.T.b))
         {
             CAncestor Ancestor = m_Owner as CAncestor;
             m_Attribute = Ancestor.GetAttribute(CToo.COdds.m_MaxDamage);
 
-            if (!Ab.Is(CAbilityDesc.A.m_DotEffect) && ((Ab.m_Effect != null) || (Ab.m_Heal != null)))
+            if (!Ab.Is(CAbilityDesc.CastFlags.NoDotHaste) && ((Ab.m_Effect != null) || (Ab.m_Heal != null)))
                 m_Haste = Ancestor.GetHaste();
 
-            if (Ab.IsEffect(CAbilityDesc.E.m_StopAction) && Target.Interrupt(false))
+            if (Ab.IsEffect(CAbilityDesc.EffectType.Stun) && Target.Interrupt(false))
                 Target.Set(CAncestor.U.m_Wait);
         }
         else
@@ -209,12 +226,12 @@ class CDot : CChainElement
             m_Attribute = 1.5f; //normal
         }
 
-        if ((m_Owner != null) && (m_Owner.afr >= CEntity.T.R))
+        if ((m_Owner != null) && (m_Owner.afr >= CEntity.T.b))
         {
-            m_NbTick = (int)CAbilityDesc.GetInt(CAbilityDesc.P.m_DotTick);
+            m_NbTick = (int)CAbilityDesc.GetInt(global::B.P.b);
             // Haste is scaled so the per-tick period becomes the fixed value Ab.m_Ceiling*m_Haste
             // = configured period.
-            m_Haste *= CAbilityDesc.Get(CAbilityDesc.P.m_DotOkpManaCost) / Ab.m_Ceiling;
+            m_Haste *= CAbilityDesc.Get(global::B.P.B) / Ab.m_Ceiling;
         }
         else
         {
@@ -223,7 +240,7 @@ class CDot : CChainElement
 
         m_Ceiling = CurrentTime + (Ab.m_Ceiling * m_Haste);
 
-        if (Ab.IsEffect(CAbilityDesc.E.m_Darkness) && (Target.afr == CEntity.T.P))
+        if (Ab.IsEffect(CAbilityDesc.EffectType.Light) && (Target.afr == CEntity.T.c))
             m_Game.ako.SetLight(true);
 
         // Takes the fx spawned just before the dot and clears the shared slot.
@@ -232,7 +249,7 @@ class CDot : CChainElement
 
         for ( int i = 0 ; i < Ab.m_Effects.Length; ++i )
         {
-            if (Ab.m_Effects[i].m_Kind == CAbilityDesc.E.m_Parent || Ab.m_Effects[i].m_Kind == CAbilityDesc.E.m_StopAction)
+            if (Ab.m_Effects[i].m_Kind == CAbilityDesc.EffectType.ManaUse || Ab.m_Effects[i].m_Kind == CAbilityDesc.EffectType.Stun)
             {
                 if (Ab.m_Effects[i].m_ManaTick != null)
                 {
@@ -275,7 +292,7 @@ class CDot : CChainElement
     internal CDotList Remove()
     {
         CDotList List;
-        if (m_Target.afr == CEntity.T.P)
+        if (m_Target.afr == CEntity.T.c)
         {
             CToon Toon = m_Target as CToon;
             List = Toon.m_Effects;
@@ -307,7 +324,7 @@ class CDot : CChainElement
         int PreviousMana = 0;
         // Old HP/mana are taken before removal so the change in max can be applied to current
         // values.
-        if (m_Ability.IsEffect(CAbilityDesc.E.m_HitBonus))
+        if (m_Ability.IsEffect(CAbilityDesc.EffectType.Attribute))
         {
             PreviousMaxHP = m_Target.m_MaxHp;
             PreviousMaxMana = m_Target.m_MaxMana;
@@ -320,7 +337,7 @@ class CDot : CChainElement
         // Handle max effect change
         HandleHpManaBonus(PreviousMaxHP, PreviousMaxMana, PreviousHP, PreviousMana);
 
-        if (m_Ability.IsEffect(CAbilityDesc.E.m_StopAction))
+        if (m_Ability.IsEffect(CAbilityDesc.EffectType.Stun))
         {
             CDot Dot = Parent.m_First as CDot;
 
@@ -328,7 +345,7 @@ class CDot : CChainElement
             // target.
             while (Dot != null)
             {
-                if (Dot.m_Target == m_Target && Dot.m_Ability.IsEffect(CAbilityDesc.E.m_StopAction))
+                if (Dot.m_Target == m_Target && Dot.m_Ability.IsEffect(CAbilityDesc.EffectType.Stun))
                     break;
 
                 Dot = Dot.m_Next as CDot;
@@ -353,7 +370,7 @@ class CDot : CChainElement
         }
 
         // Ambient light comes back only when no toon still carries a darkness effect.
-        if (m_Ability.IsEffect(CAbilityDesc.E.m_Darkness) && (m_Target.afr == CEntity.T.P))
+        if (m_Ability.IsEffect(CAbilityDesc.EffectType.Light) && (m_Target.afr == CEntity.T.c))
         {
             bool Found = false;
 
@@ -362,7 +379,7 @@ class CDot : CChainElement
                 CDot Ab = Toon.m_Effects.m_First as CDot;
                 while( Ab != null)
                 {
-                    if ( Ab.m_Ability.IsEffect( CAbilityDesc.E.m_Darkness ) )
+                    if ( Ab.m_Ability.IsEffect( CAbilityDesc.EffectType.Light ) )
                     {
                         Found = true;
                         break;
@@ -404,7 +421,7 @@ class CDot : CChainElement
         if (Dispelled)
         {
             var args = m_Variables;
-            CAbilityDesc.ApplyAllEffects(CTalentDesc.CO.m_CarrierDispelled, m_Owner as CAncestor, m_Ability, m_Target, null, m_Ability.m_School, m_Variables: args);
+            CAbilityDesc.ApplyAllEffects(CTalentDesc.v.f, m_Owner as CAncestor, m_Ability, m_Target, null, m_Ability.m_School, Variables: args);
         }
 
         // True only when the on-end effects ran.
@@ -420,7 +437,7 @@ class CDot : CChainElement
         // Is there a HpManaBonus effect within this ability?
         foreach (var Effect in m_Ability.m_Effects)
         {
-            if (Effect.m_Kind == CAbilityDesc.E.m_HitBonus)
+            if (Effect.m_Kind == CAbilityDesc.EffectType.Attribute)
             {
                 // There is a MaxHp,MaxMana or both modification
                 foreach (var Modifier in Effect.m_Modifiers)

@@ -32,7 +32,7 @@ class CDotList : CChainList
         int PreviousMaxMana = 0;
         int PreviousHP = 0;
         int PreviousMana = 0;
-        if (Dot.m_Ability.IsEffect(CAbilityDesc.E.m_HitBonus))
+        if (Dot.m_Ability.IsEffect(CAbilityDesc.EffectType.Attribute))
         {
             PreviousMaxHP = Dot.m_Target.m_MaxHp;
             PreviousMaxMana = Dot.m_Target.m_MaxMana;
@@ -43,7 +43,7 @@ class CDotList : CChainList
         // Old values are taken before adding so the max change is measured against them.
         AddEnd(Dot);
 
-        if (Dot.m_Target.afr == CEntity.T.P)
+        if (Dot.m_Target.afr == CEntity.T.c)
         {
             (Dot.m_Target as CToon).CalculateAllAttribute();
         }
@@ -65,11 +65,11 @@ class CDotList : CChainList
             {
                 Dot.Finish(false, false);
             }
-            else if (Dot.m_Ability.Is(CAbilityDesc.A.m_DotEffect) && (m_Game.ale - Dot.m_Time) >= Dot.m_Ability.m_Ceiling * Dot.m_Haste * Dot.m_NbTick)
+            else if (Dot.m_Ability.Is(CAbilityDesc.CastFlags.NoDotHaste) && (m_Game.ale - Dot.m_Time) >= Dot.m_Ability.m_Ceiling * Dot.m_Haste * Dot.m_NbTick)
             {
 
                 if (Dot.Finish())
-                    Dot.m_Target.PlaySound(CAbilityDesc.N.m_DotActionEnd, Dot.m_Ability, Dot.m_Target);
+                    Dot.m_Target.PlaySound(B.K.g, Dot.m_Ability, Dot.m_Target);
             }
             else if (Dot.m_Ceiling > m_Game.ale)
             {
@@ -85,8 +85,8 @@ class CDotList : CChainList
 
                 if (Dot.m_Ability.m_Heal != null)
                 {
-                    Combat = m_Game.NewCombatEvent(Dot.m_Owner, Dot.m_Target, Dot.m_Ability, Dot.m_Ability.m_School, null, CAbilityDesc.N.dot);
-                    Combat.m_Axis = CAbilityDesc.N.dot;
+                    Combat = m_Game.NewCombatEvent(Dot.m_Owner, Dot.m_Target, Dot.m_Ability, Dot.m_Ability.m_School, null, B.K.G);
+                    Combat.m_Axis = B.K.G;
 
                     if (Dot.m_Ability.m_Friendly)
                         Combat.DoHealing(Dot.GetDamage(), Dot.m_Attribute, Dot.m_CritChance, -1, Dot);
@@ -95,16 +95,16 @@ class CDotList : CChainList
                 }
                 else
                 {
-                    Dot.m_Ability.ApplyEffects(CTalentDesc.CO.m_DotTick, false, Dot.m_Owner as CAncestor, Dot.m_Target);
+                    Dot.m_Ability.ApplyEffects(CTalentDesc.v.D, false, Dot.m_Owner as CAncestor, Dot.m_Target);
 
                     var args = Dot.m_Variables;
-                    CAbilityDesc.ApplyAllEffects(CTalentDesc.CO.m_DotTick, Dot.m_Owner as CAncestor, Dot.m_Ability, Dot.m_Target, null, CAbilityDesc.CSchool.Dot, m_Variables: args);
+                    CAbilityDesc.ApplyAllEffects(CTalentDesc.v.D, Dot.m_Owner as CAncestor, Dot.m_Ability, Dot.m_Target, null, B.j.e, Variables: args);
 
                     // The last tick adds no threat.
                     if (
                         (Dot.m_Tick < Dot.m_NbTick - 1)
-                        && (Dot.m_Owner != null) && (Dot.m_Owner.afr == CEntity.T.P)
-                        && (Dot.m_Target.afr == CEntity.T.M)
+                        && (Dot.m_Owner != null) && (Dot.m_Owner.afr == CEntity.T.c)
+                        && (Dot.m_Target.afr == CEntity.T.C)
                     )
                     {
                         CToon Toon = Dot.m_Owner as CToon;
@@ -119,7 +119,7 @@ class CDotList : CChainList
                 {
                     // Period is added to m_Ceiling, not to the current time, so late frames don't
                     // push later ticks back.
-                    if ((Dot.m_Tick += 1) >= Dot.m_NbTick && !Dot.m_Ability.Is(CAbilityDesc.A.m_DotEffect))
+                    if ((Dot.m_Tick += 1) >= Dot.m_NbTick && !Dot.m_Ability.Is(CAbilityDesc.CastFlags.NoDotHaste))
                     {
                         OnEnd = Dot.Finish();
                     }
@@ -127,7 +127,7 @@ class CDotList : CChainList
                         Dot.m_Ceiling += Dot.m_Ability.m_Ceiling * Dot.m_Haste;
                 }
 
-                Dot.m_Target.PlaySound((OnEnd ? CAbilityDesc.N.m_DotActionEnd : CAbilityDesc.N.m_DotAction), Dot.m_Ability, Dot.m_Target);
+                Dot.m_Target.PlaySound((OnEnd ? B.K.g : B.K.G), Dot.m_Ability, Dot.m_Target);
             }
 
             Dot = Next;

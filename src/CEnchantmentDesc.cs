@@ -7,13 +7,13 @@ class CEnchantmentDesc : CDictionary
 {
     const float k_WeightOfMaxBonus = 1.5f; // Weight of item with equals 100% of enchant value
 
-    static internal CInterpreter.F[] m_Factors;
-    static internal float[] m_ItemRatio;
-    static internal CInterpreter.F m_ItemLevelFactor;
+    static internal CInterpreter.F[] afa;
+    static internal float[] a;
+    static internal CInterpreter.F afc;
     /// <summary>
     /// Indexed by item slot; entry 11 is also added for two-handed weapons.
     /// </summary>
-    static internal float[] k_BonusWeight = { 6, 12, 0, 15, 6, 0, 9, 0, 6, 9, 20, 9, 13, 13, 0, 10, 100 }; // Expressed in % of bounus value
+    static internal float[] afb = { 6, 12, 0, 15, 6, 0, 9, 0, 6, 9, 20, 9, 13, 13, 0, 10, 100 }; // Expressed in % of bounus value
 
     // Specific naming
     static internal int[] k_SharpNaming = { 0, 1, 2, 3, 4, 4 };
@@ -35,19 +35,19 @@ class CEnchantmentDesc : CDictionary
     /// </summary>
     static internal int[][] m_BonusStatSingle = { k_BonusStatNumbering, k_BonusStatLvNUmbering, k_BonusStatBestVarianceNumbering, k_BonusStatBestVariance2Numbering };
 
-    internal int m_Index;
-    internal string m_Name;
+    internal int afg;
+    internal string afh;
     internal CToo.COdds[] m_Attributes;
     internal CClassDesc.CRole[] m_Roles;
     internal CItemDesc.CSlot[] m_Slots;
-    internal CGearDesc.CKind[] m_GearKind;
+    internal CGearDesc.GearKind[] m_GearKind;
     internal CWeaponDesc.CStat[] m_WeaponKind;
 
-    internal void Load(CTooIni.CSection Section, int Index, CGameDb Db)
+    internal void Load(CTooIni.Section Section, int Index, CGameDb Db)
     {
         // The post-increment has no effect outside this method.
-        m_Index = Index++;
-        m_Name = Section.m_Name;
+        afg = Index++;
+        afh = Section.Name;
 
         string Data = Section.GetString("Att", "Str");
         string[] Subs = Data.Split(new char[] { ',' });
@@ -64,7 +64,7 @@ class CEnchantmentDesc : CDictionary
             m_Roles = new CClassDesc.CRole[Subs.Length];
             for (int i = 0; i < Subs.Length; ++i)
             {
-                m_Roles[i] = CClassDesc.GetRole(Subs[i].Trim(), m_Name);
+                m_Roles[i] = CClassDesc.GetRole(Subs[i].Trim(), afh);
             }
         }
 
@@ -73,12 +73,12 @@ class CEnchantmentDesc : CDictionary
         m_Slots = new CItemDesc.CSlot[Subs.Length];
         for (int i = 0; i < Subs.Length; ++i)
         {
-            m_Slots[i] = CGearDesc.GetSlot(Subs[i].Trim());
+            m_Slots[i] = (CItemDesc.CSlot)CGearDesc.GetSlot(Subs[i].Trim());
         }
 
         Data = Section.GetString("Gear", "All");
         Subs = Data.Split(new char[] { ',' });
-        m_GearKind = new CGearDesc.CKind[Subs.Length];
+        m_GearKind = new CGearDesc.GearKind[Subs.Length];
         for (int i = 0; i < Subs.Length; ++i)
         {
             m_GearKind[i] = CGearDesc.GetKind(Subs[i].Trim());
@@ -96,7 +96,7 @@ class CEnchantmentDesc : CDictionary
 
     internal string GetName()
     {
-        return CMenuSys.GetText("Ench" + m_Name);
+        return CMenuSys.GetText("Ench" + afh);
     }
 
     // Return the bonus of one desc, knowing the number of desc matching (Index) and the current Item.
@@ -107,21 +107,21 @@ class CEnchantmentDesc : CDictionary
         CToo.COdds Attribute = m_Attributes[Index];
         var Lvl = Item.m_ItemLevel;
 
-        float BonusRatio = k_BonusWeight[(int)ItemDesc.m_Slot];
+        float BonusRatio = afb[(int)ItemDesc.m_Slot];
 
         // 2H weapons have more enchant
         if (ItemDesc.m_Slot == CItemDesc.CSlot.Hand && ItemDesc.m_Type == CItemDesc.Z.B
             && ((CWeaponDesc)ItemDesc).m_Hand == CWeaponDesc.E.C)
         {
-            BonusRatio += k_BonusWeight[11];
+            BonusRatio += afb[11];
         }
         // Ring have 50% more enchant
-        else if (ItemDesc.m_Slot == CItemDesc.CSlot.Finger && ItemDesc.m_Type == CItemDesc.Z.D && ((CGearDesc)ItemDesc).m_Kind == CGearDesc.CKind.None)
+        else if (ItemDesc.m_Slot == CItemDesc.CSlot.Finger && ItemDesc.m_Type == CItemDesc.Z.D && ((CGearDesc)ItemDesc).Kind == CGearDesc.GearKind.NoGear)
         {
             BonusRatio *= 1.5f;
         }
 
-        float Value = (CDictionary.Eval(m_Factors[(int)Attribute], Lvl) * BonusRatio * 0.01f * m_ItemRatio[(int)Item.m_Quality] * CDictionary.Eval(m_ItemLevelFactor, Lvl) / m_Attributes.Length);
+        float Value = (CDictionary.Eval(afa[(int)Attribute], Lvl) * BonusRatio * 0.01f * a[(int)Item.m_Quality] * CDictionary.Eval(afc, Lvl) / m_Attributes.Length);
 
         // Unbreakable upgrade for epic enchanted item
         int Upgrade = Item.m_Desc.m_Upgrade;
@@ -165,7 +165,7 @@ class CEnchantmentDesc : CDictionary
         return Ret;
     }
 
-    internal bool Match(CGearDesc.CKind Kind, CItemDesc.CSlot Slot, out bool PerfectMatch)
+    internal bool Match(CGearDesc.GearKind Kind, CItemDesc.CSlot Slot, out bool PerfectMatch)
     {
         // An enchant listing only the all-slot value is a general, not a perfect, fit.
         PerfectMatch = m_Slots.Length > 1 || m_Slots[0] != CItemDesc.CSlot.A;
@@ -183,7 +183,7 @@ class CEnchantmentDesc : CDictionary
 
     internal bool Match(CWeaponDesc.CKind Kind, out bool PerfectMatch)
     {
-        PerfectMatch = m_WeaponKind.Length > 1 || m_WeaponKind[0].m_Kind != CWeaponDesc.CKind.Unknown;
+        PerfectMatch = m_WeaponKind.Length > 1 || (CWeaponDesc.CKind)m_WeaponKind[0].m_Kind != CWeaponDesc.CKind.Unknown;
         return (CClassDesc.IsAllowed(m_WeaponKind, Kind, CWeaponDesc.E.A));
     }
 
@@ -206,6 +206,10 @@ class CEnchantmentDesc : CDictionary
         return false;
     }
 
+    // The party's role (CClassDesc.x) and item quality (CItemDesc.cb) have the same values as CRole and E here.
+    internal bool Match(CClassDesc.x Role) { return Match((CClassDesc.CRole)Role); }
+    internal static CEnchantmentDesc FindMatch(CItemDesc Item, int ItemLevel, CItemDesc.cb Quality, CClassDesc.x Role) { return FindMatch(Item, ItemLevel, (CItemDesc.E)Quality, (CClassDesc.CRole)Role); }
+
     /// <summary>
     /// Picks at random among fitting enchants, preferring perfect fits when any exist; returns null
     /// when none fit.
@@ -224,9 +228,9 @@ class CEnchantmentDesc : CDictionary
             // Count enchant descriptors first
             int RandNumber = i == 1 ? Mathf.FloorToInt(CGame.GetRand(PerfectCount > 0 ? PerfectCount : Count)) : 0;
             // Entries below index 5 are never chosen.
-            for (int ieb = 5; ieb < CGame.ajd.m_Enchantments.Length; ++ieb)
+            for (int ieb = 5; ieb < CGame.ajd.Enchantments.Length; ++ieb)
             {
-                CEnchantmentDesc Ench = CGame.ajd.m_Enchantments[ieb];
+                CEnchantmentDesc Ench = CGame.ajd.Enchantments[ieb];
 
                 if (Ench.m_Attributes == null || Ench.m_Attributes.Length < MinLevelSharp || Ench.m_Attributes.Length > MaxLevelSharp)
                     continue;
@@ -245,7 +249,7 @@ class CEnchantmentDesc : CDictionary
                 {
                     CGearDesc Gd = Item as CGearDesc;
 
-                    if (!Ench.Match(Gd.m_Kind, Gd.m_Slot, out PerfectMatch))
+                    if (!Ench.Match(Gd.Kind, Gd.m_Slot, out PerfectMatch))
                         continue;
                 }
 

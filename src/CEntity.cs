@@ -20,8 +20,17 @@ internal class CEntity : CChainElement
 		// Obstacle
 		Prop = 2,
 
+		// The other name of 2 (CAbilityDesc's dot tooltip takes afr >= B as "an entity that can own a dot")
+		B = 2,
+
 		// Interactible
 		a = 1,
+
+		// Ancestor: FindEntity(Id, b) matches a mob or a toon, and afr >= b means the entity is a CAncestor
+		b = 3,
+
+		// Toon
+		c = 5,
 
 		// Interactible Projectile
 		Grenade = 4,
@@ -50,6 +59,7 @@ internal class CEntity : CChainElement
 	internal CGuiEntity afv;
 	internal int B;
 	internal CLevel.J mGenerator;
+	internal int Seed;				// random seed taken from the generator (projectiles)
 
 	private static bool mAssert = false;
 
@@ -95,7 +105,7 @@ internal class CEntity : CChainElement
 				Fp.WriteBool(Dont != null);
 				if (Dont != null)
 				{
-					Fp.Write(Dont.mMoveDelta);
+					Fp.Write(Dont.m_LastPosition);
 				}
 			}
 		}
@@ -121,7 +131,7 @@ internal class CEntity : CChainElement
 			Num = ++afo;
 		}
 		else
-			A.mItemList.AddFirst(this);
+			A.aqa.AddFirst(this);
 
 		// Obj 3d
 		if (Fp.ReadBool())
@@ -145,7 +155,7 @@ internal class CEntity : CChainElement
 				if (Fp.ReadBool())
 				{
 					CAssert.Check(Dont != null, "Loaded Item should have a CDontGoThroughStuff");
-					Dont.mMoveDelta = Fp.ReadVector3();
+					Dont.m_LastPosition = Fp.ReadVector3();
 				}
 				else
 				{

@@ -29,7 +29,14 @@ internal class CEnv : CChainElement
 		g = 12,
 		H = 13,
 		h = 14,
+		L = 22,	// by the A=0, a=1, ... order; the editor's "no last brush" mark while targeting switches
 	}
+	/// <summary>
+	/// Brush types under the names the editor's asset panel (CMapEditor.2.cs) gives them; same values as p
+	/// (Floor 0, Ceiling 1, Wall 2, Corner 3, Prop 4, Field 5, Mob 6, Item 7, EditCells 8, Dungeon 9). Tile layers
+	/// are the first six. Ground is the wall brush (the only one with wall parts), Complements the cell edit brush.
+	/// </summary>
+	internal static class ELayer { internal const p Border = p.a, Ground = p.B, Deco = p.b, Props = p.C, Goal = p.c, Mobs = p.D, Items = p.E, Complements = p.e, Walls = p.F; }
 	
 	internal const string mNoRandName = @"-NR";
 	internal const string mRetargetName = @"-RR";
@@ -43,6 +50,7 @@ internal class CEnv : CChainElement
 	internal bool[][] mAllCornersInWall;
 	internal int age;
 	internal string mName;
+	internal string sLocalizedTextName { get { return CMenuSys.GetText(mName, true, 0); } }
 	internal bool mUsed;
 	internal CSlope[][] mSlopes;
 	private float[] mCornerWidths;
@@ -149,7 +157,7 @@ internal class CEnv : CChainElement
 			}
 
 			// Random table from the Env section, or from the default Env one
-			CTooIni.c Section = EnvIni.FindSection(mName + "_" + mEnvTypeNames[i], false, false);
+			CTooIni.Section Section = EnvIni.FindSection(mName + "_" + mEnvTypeNames[i], false, false);
 			// Falls back to the default Env's random section, e.g. "Cave_Floor" then "Base_Floor".
 			if (Section == null && DefaultEnv != null)
 			{
@@ -647,7 +655,7 @@ internal class CEnv : CChainElement
 
 	internal class CEnvRandom
 	{
-		internal CEnvRandom(CTooIni.c Section, UnityEngine.Object[] Objs, string[] CleanNames)
+		internal CEnvRandom(CTooIni.Section Section, UnityEngine.Object[] Objs, string[] CleanNames)
 		{
 			if (Section != null)
 			{

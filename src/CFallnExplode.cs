@@ -34,7 +34,7 @@ public class CFallnExplode : MonoBehaviour
 			if (AvoidWalls && Ttl < AvoidDistance)
 			{
 				RaycastHit raycastHit;
-				bool isHit = Physics.SphereCast(transform.position, margin, mBeeDropDir, out raycastHit, Speed, ~(CTrigger.mLayerMask | CProjectile.TriggerMask | CItem.mLayerMask | CMob.mLayerMask));
+				bool isHit = Physics.SphereCast(transform.position, margin, mBeeDropDir, out raycastHit, Speed, ~(CTrigger.mLayerMask | CProjectile.TriggerMask | CItem.mLayerMask | CMob.m_LayerMask));
 
 				// Before AvoidTill only a hit against a surface facing up into the fall stops it
 				// early.

@@ -31,8 +31,8 @@ internal partial class CGame: MonoBehaviour {
 			CInput.Save(ajn);
 
 			ajn.SetValue("Game", "DevMode", aje);
-			// GhostMode is not saved while a dialog runs with cdd set.
-			if(!akq.IsDialogRunning() || !akq.cbg.cdd) {
+			// GhostMode is not saved while a dialog runs with ghostModeSaved set.
+			if(!akq.IsDialogRunning() || !akq.dialog.ghostModeSaved) {
 				ajn.SetValue("Game", "GhostMode", ajf);
 			}
 			ajn.SetValue("Game", "CheckNewVersion", ajj);
@@ -323,7 +323,7 @@ internal partial class CGame: MonoBehaviour {
 		alz = GetMouseOver();
 //#################################################################################################
 		if(CInput.c) {
-			if(akt || (!CGui.IsMouseOnGui() && CInput.b && akq.cbn)) {
+			if(akt || (!CGui.IsMouseOnGui() && CInput.b && akq.mouseLook)) {
 				float K = alc.b*CInput.awt;
 				als.y += Input.GetAxis("Mouse X")*K;
 				// Pitch is clamped to ±85°, so the edge peek in UpdateCamera never reaches a full
@@ -392,7 +392,7 @@ internal partial class CGame: MonoBehaviour {
 		}
 //#################################################################################################
 		if(akq.IsDialogShown()) {
-			if(akq.IsDialogRunning()) akq.cbg.RollCredits(Dt);
+			if(akq.IsDialogRunning()) akq.dialog.RollCredits(Dt);
 		}
 		else {
 			if(!ActivePaused()) ProcessCommand();
@@ -456,8 +456,8 @@ internal partial class CGame: MonoBehaviour {
 
 		if(akq.Looking()) {
 			Quaternion R = akq.GetLook(ali);
-			als.x = akq.D;
-			als.y = akq.d;
+			als.x = akq.lookPitch;
+			als.y = akq.lookYaw;
 			transform.rotation = ako.asu*R;
 			akt = true;
 		}

@@ -142,8 +142,8 @@ internal partial class CGame : MonoBehaviour {
                 if (ako.asr.m_Sloped && (ako.aso.bek & global::b.v.a) != (ako.asr.bdv & global::b.v.a)) {
                     CEnv.CSlope slope = akp.GetLevel(ako.aso.bej).GetSlope(ako.asr);
                     float y = componentInChildren.bounds.extents.y;
-                    if (slope.ags > 0)
-                        y += (0.5f * slope.A / slope.ags);
+                    if (slope.mFlags > 0)
+                        y += (0.5f * slope.mHeight / slope.mFlags);
                     Pos.y = Mathf.Max(Pos.y, y + Mathf.Max(akp.GetExactHeight(ako.aso, componentInChildren.bounds.min), akp.GetExactHeight(ako.aso, componentInChildren.bounds.max)));
                 }
                 componentInChildren.enabled = false;
@@ -172,7 +172,7 @@ internal partial class CGame : MonoBehaviour {
         // Unless the item sits in a holder or the side is of type D, the item is kept inside the
         // 3-unit cell grid with a 0.13 margin from the cell walls.
         if (amj != global::a.Z.B && ako.asr.bdn[(int)ako.aso.bek].GetType() != CLevel.e.F.D) {
-            CLevel.m cell = ako.GetNextReachableCell(ako.aso.bek);
+            CLevel.m cell = ako.GetNextReachableCell(ako.aso.bek, false);
             if (cell == null || cell.bdn[(int)CLevel.GetOppositeWall(ako.aso.bek)].GetType() != CLevel.e.F.D) {
                 Vector3 vector3_1 = componentInChildren.bounds.max - transform.position;
                 Vector3 vector3_2 = componentInChildren.bounds.min - transform.position;
@@ -337,7 +337,7 @@ internal partial class CGame : MonoBehaviour {
         if (this.alz == null)
             CGuiSelectable.ClearSelection();
         if (this.DraggingItem())
-            this.DropDraggedItem(false, (CEntity)null);
+            this.DropDraggedItem(false, (CItem)null);
         else {
             if (CGui.atr)
                 return;
@@ -677,7 +677,7 @@ internal partial class CGame : MonoBehaviour {
         if (Mob.brb.btr != CMobDesc.n.C)
             str1 = str1 + " " + string.Format(CMenuSys.GetText("ItemLevelN"), (object)((CEntity)Mob).B);
         if (Mob.brb.btr != CMobDesc.n.a)
-            str1 = str1 + "\n" + CGui.ColorTag(Mob.brb.GetGenus(), CMobDesc.b[(int)Mob.brb.btr]);
+            str1 = str1 + "\n" + CGui.ColorTag(Mob.brb.GetGenus(), CMobDesc.GenusColors[(int)Mob.brb.btr]);
         string str2 = str1 + "\n" + Mob.abo + "/" + Mob.m_MaxHp;
         if (Mob.abt != CAncestor.t.A) {
             CAbilityDesc cabilityDesc = Mob.brb.bug[(int)Mob.abt].A;

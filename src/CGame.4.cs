@@ -114,26 +114,26 @@ internal partial class CGame : MonoBehaviour
         CGui.DeclareZone(backgroundRect);
 
         // 6 on 6
-        if (CStory.a.cbp > 6)
+        if (CStory.ChatLog.Count > 6)
         {
             itemRect = new Rect(logRect.x - 16, logRect.y, 16, logRect.height);
             // The entry scrollbar only appears with more than six entries. aom is the index of the
             // top visible entry.
-            int newScroll = Mathf.RoundToInt(CGui.VerticalScrollbar(itemRect, aom, 6, 0, CStory.a.cbp, logRect.width, 3));
+            int newScroll = Mathf.RoundToInt(CGui.VerticalScrollbar(itemRect, aom, 6, 0, CStory.ChatLog.Count, logRect.width, 3));
             if (newScroll != aom)
             {
                 aom = newScroll;
                 // The list is singly linked, so the top entry is found again by walking aom steps
                 // from the head on every scroll change.
-                aop = CStory.a.A;
+                aop = CStory.ChatLog.First;
                 for (int i = 0; i < aom; i++)
                 {
-                    aop = aop.cbu;
+                    aop = aop.next;
                 }
             }
             GUI.color = Color.black;
         }
-        else if (CStory.a.cbp == 0)
+        else if (CStory.ChatLog.Count == 0)
         {
             GUI.color = Color.black;
             CGui.SetFontSize(20);
@@ -143,15 +143,15 @@ internal partial class CGame : MonoBehaviour
         // A null top entry, such as at first use, resets to the head and clears the detail scroll.
         if (aop == null)
         {
-            aop = CStory.a.A;
+            aop = CStory.ChatLog.First;
             aon = 0;
         }
 
         // These are working copies. Hovering shows an entry's lines for this frame only, and the
         // stored selection (aoq, aor, aoo) changes only on a click.
-        CStory.a.B selectedLines = aor;
-        CStory.a entry = aop;
-        CStory.a scrollEntry = aoq;
+        CStory.ChatLog.Entry selectedLines = aor;
+        CStory.ChatLog entry = aop;
+        CStory.ChatLog scrollEntry = aoq;
         int lineCount = aoo;
         itemRect = new Rect(logRect.x, logRect.y - 6, entryWidth, entryHeight);
         Color nameColor = CGui.GetColor(0.05f, 0.1f, 0.25f, 1f);
@@ -166,10 +166,10 @@ internal partial class CGame : MonoBehaviour
                 {
                     // Counts the lines of the hovered entry for the scrollbar range. This is an
                     // O(n) walk each frame while hovering.
-                    selectedLines = entry.cbt;
+                    selectedLines = entry.lines;
                     scrollEntry = entry;
                     lineCount = 0;
-                    for (CStory.a.B line = entry.cbt; line != null; line = line.cbw)
+                    for (CStory.ChatLog.Entry line = entry.lines; line != null; line = line.next)
                     {
                         lineCount++;
                     }
@@ -189,7 +189,7 @@ internal partial class CGame : MonoBehaviour
                     else
                     {
                         aoq = entry;
-                        aor = entry.cbt;
+                        aor = entry.lines;
                         aoo = lineCount;
                     }
                     aon = 0;
@@ -199,11 +199,11 @@ internal partial class CGame : MonoBehaviour
             if (Event.current.type == EventType.Repaint)
             {
                 string talkerName;
-                string summary = entry.cbs;
+                string summary = entry.description;
                 Texture2D portrait;
-                // This assumes every entry has at least one line, since cbt is dereferenced
+                // This assumes every entry has at least one line, since lines is dereferenced
                 // without a check.
-                CStory.X.GetTalker(entry.cbt.A, out talkerName, out portrait);
+                CStory.Dialog.GetTalker(entry.lines.talker, out talkerName, out portrait);
 
                 GUI.color = Color.white;
                 if (hovered || entry == aoq)
@@ -249,15 +249,15 @@ internal partial class CGame : MonoBehaviour
                 }
 
                 CGui.SetFontSize(15);
-                // The summary is built once and cached on the entry (cbs), so the costly trimming
+                // The summary is built once and cached on the entry (description), so the costly trimming
                 // loop below does not run every frame.
                 if (summary == null)
                 {
-                    // cbq is a count of seconds. For example 3725 becomes "1:02:05".
-                    int hours = entry.cbq / 3600;
-                    int minutes = (entry.cbq / 60) % 60;
-                    int seconds = entry.cbq % 60;
-                    summary = string.Format("-- {0}:{1}:{2} --\n{3}", hours, minutes.ToString("00"), seconds.ToString("00"), entry.cbt.a);
+                    // time is a count of seconds. For example 3725 becomes "1:02:05".
+                    int hours = entry.time / 3600;
+                    int minutes = (entry.time / 60) % 60;
+                    int seconds = entry.time % 60;
+                    summary = string.Format("-- {0}:{1}:{2} --\n{3}", hours, minutes.ToString("00"), seconds.ToString("00"), entry.lines.text);
                     char[] separators = { ' ', '\n' };
                     // Removes trailing words until the text fits the row height. Each pass cuts at
                     // the last space or newline.
@@ -282,14 +282,14 @@ internal partial class CGame : MonoBehaviour
                             summary = summary.Substring(0, cut);
                         }
                     }
-                    entry.cbs = summary;
+                    entry.description = summary;
                 }
                 Rect textRect = new Rect(itemRect.x + 16 + 96, itemRect.y + 8, textWidth, itemRect.height);
                 GUI.Label(CGui.AutoGetLocal(textRect), summary);
             }
 
             row++;
-            entry = entry.cbu;
+            entry = entry.next;
             itemRect.y += itemRect.height;
         }
 
@@ -300,13 +300,13 @@ internal partial class CGame : MonoBehaviour
             float bottom = logRect.yMax;
 
             bool first = true;
-            CStory.a.B line = selectedLines;
+            CStory.ChatLog.Entry line = selectedLines;
             string talker;
             while (line != null)
             {
-                string text = line.a;
+                string text = line.text;
                 Texture2D icon;
-                CStory.X.GetTalker(line.A, out talker, out icon);
+                CStory.Dialog.GetTalker(line.talker, out talker, out icon);
 
                 CGui.SetFontSize(15);
                 // Each detail row is at least portrait-high (96) plus 16 padding, and taller if
@@ -341,11 +341,11 @@ internal partial class CGame : MonoBehaviour
                         }
                     }
                 }
-                line = line.cbw;
+                line = line.next;
                 itemRect.y += itemRect.height;
             }
         }
-        else if ((Event.current.type == EventType.Repaint) && (CStory.a.cbp > 0))
+        else if ((Event.current.type == EventType.Repaint) && (CStory.ChatLog.Count > 0))
         {
             CGui.SetFontSize(20);
             CGui.Text(CMenuSys.GetText("ClickOnLog"), 30 + logRect.width * 0.5f, logRect.center.y, CGui.S.A, CGui.S.A, false);
@@ -366,10 +366,10 @@ internal partial class CGame : MonoBehaviour
                 aon = newScroll;
                 // The top visible line is found again by walking aon links from the selection's
                 // first line.
-                aor = aoq.cbt;
+                aor = aoq.lines;
                 for (int i = 0; i < aon; i++)
                 {
-                    aor = aor.cbw;
+                    aor = aor.next;
                 }
             }
         }
@@ -756,11 +756,11 @@ internal partial class CGame : MonoBehaviour
                         // filled slot.
                         if ((hovered) && (CInput.B) && (ali > (CGui.aut + 0.5)) && (item != null))
                         {
-                            ala = ((shown == CGui.q.F) ? B.a : B.B);
+                            ala = ((shown == CGui.q.F) ? QuickMenu.a : QuickMenu.B);
                             alx = ako.GetAllMatchingConsumable(item, ref alb);
                         }
                     }
-                    if (((shown == CGui.q.F) && (ala == B.a)) || ((shown == CGui.q.f) && (ala == B.B)))
+                    if (((shown == CGui.q.F) && (ala == QuickMenu.a)) || ((shown == CGui.q.f) && (ala == QuickMenu.B)))
                         menuRect = iconRect;
                     break;
             }
@@ -854,7 +854,7 @@ internal partial class CGame : MonoBehaviour
             iconRect.x += 60;
         }
 
-        if (ala != B.A)
+        if (ala != QuickMenu.A)
         {
             if (alx > 0)
             {
@@ -882,9 +882,9 @@ internal partial class CGame : MonoBehaviour
                         SetToolTip(choice);
                         if (CInput.a)
                         {
-                            if (ala == B.a)
+                            if (ala == QuickMenu.a)
                                 ako.QuickConsumableA = choice;
-                            else if (ala == B.B)
+                            else if (ala == QuickMenu.B)
                                 ako.QuickConsumableB = choice;
                         }
                     }
@@ -896,7 +896,7 @@ internal partial class CGame : MonoBehaviour
             // The pick-list closes when the button is released. The choice was already applied on
             // click.
             if (!CInput.B)
-                ala = B.A;
+                ala = QuickMenu.A;
         }
 
         // Half the icon bar width in scaled units, for callers that lay out around the bar.

@@ -103,9 +103,9 @@ internal partial class CGame : MonoBehaviour
 				CGui.DrawTexture(eliteZone, CGui.q.m, (mob.brb.btr != CMobDesc.n.C) ? CGui.r.k : CGui.r.m);
 			}
 			CGui.DrawTexture(rect, CGui.q.m, CGui.r.A);
-			if (mob.brb.btp != null)
+			if (mob.brb.IconTexture != null)
 			{
-				Graphics.DrawTexture(CGui.AutoGetLocal(portraitZone), mob.brb.btp, CGui.E);
+				Graphics.DrawTexture(CGui.AutoGetLocal(portraitZone), mob.brb.IconTexture, CGui.E);
 			}
 			Texture2D texture = CGui.GetTexture(CGui.q.N, CGui.r.A);
 			// Bar sprites are cut from a 390 by 256 texture; pixel rects are scaled by 0.31 for
@@ -241,7 +241,7 @@ internal partial class CGame : MonoBehaviour
 			if (mob.abt != CAncestor.t.A)
 			{
 				CAbilityDesc ability = mob.brb.bug[(int)mob.abt].A;
-				bool highlighted = (ability.zz & (CAbilityDesc.r.a | CAbilityDesc.r.b)) != 0;
+				bool highlighted = (ability.m_CastMode & (CAbilityDesc.r.a | CAbilityDesc.r.b)) != 0;
 				CGui.r barColor = (!highlighted) ? CGui.r.A : CGui.r.k;
 				float castRatio = (!mob.GotInterrupted()) ? ((!ability.zs) ? mob.GetCastRatioToHit() : mob.GetCastRatio()) : 0f;
 				float barWidth = rect.width - 10f;

@@ -177,20 +177,20 @@ partial class CGame : MonoBehaviour
 
 
 
-			for (int i = 0; i < Spec.cac.Length; i++)
+			for (int i = 0; i < Spec.Abilities.Length; i++)
 			{
 				// Shows an ability as unlocked from the edited points. Dragging it needs points
 				// already applied (line 169).
-				bool UnLock = Spec.cac[i].cau <= anv.cjw.ckm[iS];
-				Graphics.DrawTexture(CGui.AutoGetLocal(Zone), Spec.cac[i].A.zm, UnLock ? CGui.aty : CGui.atz);
+				bool UnLock = Spec.Abilities[i].Point <= anv.cjw.ckm[iS];
+				Graphics.DrawTexture(CGui.AutoGetLocal(Zone), Spec.Abilities[i].Ability.zm, UnLock ? CGui.aty : CGui.atz);
 
 				if (CGui.IsMouseIn(Zone))
 				{
-					bool ToonHave = Spec.cac[i].cau <= anv.cjv.ckm[iS];
+					bool ToonHave = Spec.Abilities[i].Point <= anv.cjv.ckm[iS];
 					if (ToonHave)
-						DraggableAbility(Spec.cac[i].A, Zone);
+						DraggableAbility(Spec.Abilities[i].Ability, Zone);
 
-					CGui.SetToolTip(Spec.cac[i].A.GetToolTip(anv) + "\n\n" + string.Format(CMenuSys.GetText("RequireInTree"), Spec.cac[i].cau, Spec.GetName(anv.cis)));
+					CGui.SetToolTip(Spec.Abilities[i].Ability.GetToolTip(anv) + "\n\n" + string.Format(CMenuSys.GetText("RequireInTree"), Spec.Abilities[i].Point, Spec.GetName(anv.cis)));
 				}
 
 				Zone.y += Zone.height + 15;
@@ -208,26 +208,26 @@ partial class CGame : MonoBehaviour
 			{
 				if (p.cke == Spec)
 				{
-					if (p.A.cao != null)
+					if (p.A.Abilities != null)
 					{
-						// When a talent upgrades abilities (cap), matching entries already in the
+						// When a talent upgrades abilities (ReplacedAbilities), matching entries already in the
 						// buffer are replaced in place instead of appended. Only the first
 						// matching entry is replaced.
-						if(p.A.cap!=null)
+						if(p.A.ReplacedAbilities!=null)
 						{
 							int ia;
 							for(ia = 0; ia < NbAbs; ia++)
 							{
 								int j;
-								for (j = 0; j < p.A.cap.Length; j++)
+								for (j = 0; j < p.A.ReplacedAbilities.Length; j++)
 								{
-									if (aov[ia] == p.A.cap[j])
+									if (aov[ia] == p.A.ReplacedAbilities[j])
 									{
-										aov[ia] = p.A.cao[j];
+										aov[ia] = p.A.Abilities[j];
 										break;
 									}
 								}
-								if(j < p.A.cap.Length)
+								if(j < p.A.ReplacedAbilities.Length)
 									break;
 							}
 							if (ia < NbAbs)
@@ -237,13 +237,13 @@ partial class CGame : MonoBehaviour
 						// Extra abilities past the buffer size are dropped with a warning.
 						if (NbAbs >= aov.Length)
 						{
-							Debug.LogWarning(string.Format("Too much Unlocked Abilities for Spec Tree '{0}' (Max = {1})", Spec.A, aov.Length));
+							Debug.LogWarning(string.Format("Too much Unlocked Abilities for Spec Tree '{0}' (Max = {1})", Spec.Name, aov.Length));
 							break;
 						}
 
-						for (int j = 0; j < p.A.cao.Length; j++)
+						for (int j = 0; j < p.A.Abilities.Length; j++)
 						{
-							aov[NbAbs++] = p.A.cao[j];
+							aov[NbAbs++] = p.A.Abilities[j];
 						}
 					}
 				}
@@ -286,22 +286,22 @@ partial class CGame : MonoBehaviour
 
 			int iPrevious = 0;
 
-			CSpecialization.y TalentWichCannotHaveTheAbove = null;
+			CSpecialization.Talent TalentWichCannotHaveTheAbove = null;
 			Rect CurveZone = Zone;
 			CurveZone.width *= 0.5f;
 			CurveZone.height *= 0.5f;
 			CGui.q CurveTexType = CGui.q.aH;
 
-			for (int iAz = 0; iAz < Spec.cad.Length; iAz++)
+			for (int iAz = 0; iAz < Spec.Talents.Length; iAz++)
 			{
-				CSpecialization.y CurAz = Spec.cad[iAz];
+				CSpecialization.Talent CurAz = Spec.Talents[iAz];
 
 
 				// Talents are expected to be ordered by rank. A new rank starts a new row, and
 				// points counted so far on the previous rows go into NbRankSummary.
-				if(CurAz.car != LastRank)
+				if(CurAz.PointRequired != LastRank)
 				{
-					LastRank = CurAz.car;
+					LastRank = CurAz.PointRequired;
 					Zone.y += Zone.height + 15;
 					Zone.x = _Zone_X;
 
@@ -319,14 +319,14 @@ partial class CGame : MonoBehaviour
 				{
 					int NbVLine = 0;
 					int i;
-					for (i = iAz; i < Spec.cad.Length; i++)
+					for (i = iAz; i < Spec.Talents.Length; i++)
 					{
-						if (Spec.cad[i].can != null)
+						if (Spec.Talents[i].RequiredTalent != null)
 						{
 							int j;
 							for (j = nbPreviousLine; j < iPrevious; j++)
 							{
-								if (Spec.cad[j] == Spec.cad[i].can)
+								if (Spec.Talents[j] == Spec.Talents[i].RequiredTalent)
 								{
 									NbVLine = j - nbPreviousLine - (i - iAz);
 									break;
@@ -336,7 +336,7 @@ partial class CGame : MonoBehaviour
 								break;
 						}
 
-						if (Spec.cad[i].car != LastRank)
+						if (Spec.Talents[i].PointRequired != LastRank)
 						{
 							int remainNbCol = i - iAz;
 							NbVLine = (Spec.caf - remainNbCol) / 2;
@@ -344,7 +344,7 @@ partial class CGame : MonoBehaviour
 						}
 					}
 
-					if (i == Spec.cad.Length)
+					if (i == Spec.Talents.Length)
 					{
 						int remainNbCol = i - iAz;
 						NbVLine = (Spec.caf - remainNbCol) / 2;
@@ -366,7 +366,7 @@ partial class CGame : MonoBehaviour
 						TalentWichCannotHaveTheAbove = null;
 						NbRankSummary++;
 					}
-					else if (CurAz.can == TalentWichCannotHaveTheAbove && rank > 0 && anv.cjw.GetRank(CurAz.can) - 1 < CurAz.b)
+					else if (CurAz.RequiredTalent == TalentWichCannotHaveTheAbove && rank > 0 && anv.cjw.GetRank(CurAz.RequiredTalent) - 1 < CurAz.RequiredRank)
 					{
 						if (TalentWichCannotHaveTheAbove.GetPointRequired(isDual) < nbPointRequired)
 							NbRankSummary++;
@@ -382,25 +382,25 @@ partial class CGame : MonoBehaviour
 				// always blocks it.
 				bool isOk = nbPointRequired >= 0 && nbPointRequired <= NbRankSummary && (anv.cjw.ckl > 0 || rank > 0);
 
-				CSpecialization.y HeritedTalent = null;
-				if (CurAz.can != null)
+				CSpecialization.Talent HeritedTalent = null;
+				if (CurAz.RequiredTalent != null)
 				{
 					// A parent just left on the same row gets a horizontal link. A parent in the
 					// previous row gets a vertical link, and the column shifts under it.
-					if (NbColumn > 0 && CurAz.can == Spec.cad[iAz-1])
+					if (NbColumn > 0 && CurAz.RequiredTalent == Spec.Talents[iAz-1])
 					{
 						CurveZone.x = Zone.x - 15 - 2;
 						CurveZone.y = Zone.y + (Zone.height - CurveZone.height) * 0.5f;
-						HeritedTalent = Spec.cad[iAz - 1];
+						HeritedTalent = Spec.Talents[iAz - 1];
 						CurveTexType = CGui.q.aH;
 					}
 					else if (nbPreviousLine >= 0) // Small curve
 					{
 						for (int i = nbPreviousLine; i < iPrevious; i++)
 						{
-							if (Spec.cad[i] == CurAz.can)
+							if (Spec.Talents[i] == CurAz.RequiredTalent)
 							{
-								HeritedTalent = Spec.cad[i];
+								HeritedTalent = Spec.Talents[i];
 
 								if (NbColumn < i - nbPreviousLine)
 								{
@@ -419,14 +419,14 @@ partial class CGame : MonoBehaviour
 				}
 
 				// Needs the parent talent at rank b or more.
-				if (isOk && CurAz.can != null && anv.cjw.GetRank(CurAz.can) < CurAz.b)
+				if (isOk && CurAz.RequiredTalent != null && anv.cjw.GetRank(CurAz.RequiredTalent) < CurAz.RequiredRank)
 					isOk = false;
 				Graphics.DrawTexture(CGui.AutoGetLocal(Zone), iAz == 0 ? Spec.GetIcon() : CurAz.GetIcon(), isOk ? CGui.aty : CGui.atz);
 
 				NbPointZone.x = Zone.xMax - NbPointZone.width*0.75f;
 				NbPointZone.y = Zone.yMax - NbPointZone.height*0.75f;
 				GUI.Box(CGui.AutoGetLocal(NbPointZone), string.Empty);
-				GUI.color = isOk ? rank == CurAz.B ? CGui.att : Color.green : Color.white;
+				GUI.color = isOk ? rank == CurAz.NbRank ? CGui.att : Color.green : Color.white;
 				NbRankInLine += rank;
 				CGui.Text(CGui.Bold(rank + "/" + CurAz.GetNbRank()), NbPointZone, true, CGui.S.A);
 				GUI.color = Color.white;
@@ -436,7 +436,7 @@ partial class CGame : MonoBehaviour
 				{
 					string tt = CurAz.GetToolTip(anv, Spec, rank, isDual);
 
-					bool CanIMoreForThis = rank < CurAz.B;
+					bool CanIMoreForThis = rank < CurAz.NbRank;
 					// Removal is allowed below the applied rank only while a reroll is pending.
 					bool CanIRemoveForThis = rank > anv.cjv.GetRank(CurAz) || (anv.cjw.ckn && rank > 0);
 
@@ -446,7 +446,7 @@ partial class CGame : MonoBehaviour
 						{
 							if (CInput.UsePressedUp())
 							{
-								anv.cjw.Increase(Spec, CurAz.caq);
+								anv.cjw.Increase(Spec, CurAz.Index);
 							}
 							
 
@@ -488,7 +488,7 @@ partial class CGame : MonoBehaviour
 				if(HeritedTalent != null)
 				{
 					int heritedNbPoint = anv.cjw.GetRank(HeritedTalent);
-					GUI.color = heritedNbPoint < CurAz.b ? Color.grey :  rank > 0 ? Color.yellow : Color.green;
+					GUI.color = heritedNbPoint < CurAz.RequiredRank ? Color.grey :  rank > 0 ? Color.yellow : Color.green;
 					CGui.DrawTexture(CurveZone, CurveTexType, CGui.r.A);
 					GUI.color = Color.white;
 				}
@@ -511,10 +511,10 @@ partial class CGame : MonoBehaviour
 				{
 					doZeLoop = false;
 
-					for(int iAz = 0; iAz < Spec.cad.Length; iAz++)
+					for(int iAz = 0; iAz < Spec.Talents.Length; iAz++)
 					{
-						CSpecialization.y CurAz = Spec.cad[iAz];
-						if(CurAz.can != null && anv.cjw.GetRank(CurAz.can) < CurAz.b)
+						CSpecialization.Talent CurAz = Spec.Talents[iAz];
+						if(CurAz.RequiredTalent != null && anv.cjw.GetRank(CurAz.RequiredTalent) < CurAz.RequiredRank)
 						{
 							while(anv.cjw.GetRank(CurAz) > 0)
 							{

@@ -83,14 +83,14 @@ internal partial class CGame : MonoBehaviour
                         continue;
                     }
                 }
-                else if (group == apa)
+                else if (group == c_md_AttackStyleLogStats)
                 {
                     if (this.anv.GetWeaponDesc(b.c.F).ckx)
                     {
                         continue;
                     }
                 }
-                else if (((group == apc) || (group == apg)) && !hasResource)
+                else if (((group == c_md_FSFLogStats) || (group == c_md_FSCLogStats)) && !hasResource)
                 {
                     continue;
                 }
@@ -464,7 +464,7 @@ internal partial class CGame : MonoBehaviour
         // The total duration is the product of three factors; ratio grows from 0 toward 1, so the
         // cutoff 1 - ratio shrinks the overlay as time passes.
         float duration = Dot.aet * Dot.aeq.E * Dot.aew;
-        float elapsed = (float) (ale - Dot.a);
+        float elapsed = (float) (ale - Dot.m_Time);
         float ratio = elapsed / duration;
         float remaining = duration - elapsed;
         CGui.atw.SetFloat("_Cutoff", 1f - ratio);

@@ -25,8 +25,8 @@ internal partial class CGame : MonoBehaviour {
                 if (debug) {
                     tooltip = tooltip + " - " + string.Format(CMenuSys.GetText("ItemLevelN", true, 0), Item.B);
                 }
-                if (gear.asj != CGearDesc.d.a && gear.asj != CGearDesc.d.c) {
-                    tooltip = tooltip + "\n" + CMenuSys.GetText(c.b.Bf, 0) + ": " + CMenuSys.GetText("Gear" + CGearDesc.asf[(int)gear.asj], true, 0);
+                if (gear.Kind != CGearDesc.GearKind.Cloth && gear.Kind != CGearDesc.GearKind.Other) {
+                    tooltip = tooltip + "\n" + CMenuSys.GetText(c.b.Bf, 0) + ": " + CMenuSys.GetText("Gear" + CGearDesc.KindNames[(int)gear.Kind], true, 0);
                 }
                 int armorRating = gear.GetArmorRating(Item);
                 if (armorRating != 0) {
@@ -151,8 +151,8 @@ internal partial class CGame : MonoBehaviour {
             if (enchantment == null) {
                 continue;
             }
-            for (int j = 0; j < enchantment.afi.Length; j++) {
-                int property = (int)enchantment.afi[j];
+            for (int j = 0; j < enchantment.m_Attributes.Length; j++) {
+                int property = (int)enchantment.m_Attributes[j];
                 // A flag marks that a property is present, so a bonus that sums to zero still
                 // shows up. The zero diff itself is filtered out later.
                 if (!apl[type, property]) {
@@ -205,7 +205,7 @@ internal partial class CGame : MonoBehaviour {
             if (amo != null && toon != amo) {
                 continue;
             }
-            if (subWeapon != null && !toon.IsAllowed(subWeapon.ckw, subWeapon.ckz) || (subGear != null && !toon.cia.IsAllowed(subGear.asj, subGear.ayn))) {
+            if (subWeapon != null && !toon.IsAllowed(subWeapon.ckw, subWeapon.ckz) || (subGear != null && !toon.cia.IsAllowed(subGear.Kind, subGear.ayn))) {
                 continue;
             }
             float y2 = x;
@@ -563,7 +563,7 @@ internal partial class CGame : MonoBehaviour {
             CGui.SetWarning(CMenuSys.GetText("WarnEquipCombat", true, 0));
             return;
         }
-        if ((weapon != null && !Toon.IsAllowed(weapon.ckw, weapon.ckz)) || (gear != null && !Toon.cia.IsAllowed(gear.asj, ToSlot))) {
+        if ((weapon != null && !Toon.IsAllowed(weapon.ckw, weapon.ckz)) || (gear != null && !Toon.cia.IsAllowed(gear.Kind, ToSlot))) {
             CGui.SetWarning(CMenuSys.GetText("GearRestricted", true, 0));
             return;
         }

@@ -40,6 +40,17 @@ partial class CGame : MonoBehaviour
 	private const Single	ANIMATION_TIME	= 45.0f;
 	private const Single	WARNING_TIME	= 1.8000001f;
 
+	// Extra panel (akz): A character sheet and inventory (C and D are the same value), a talent tree, B chat log, b map.
+	internal enum a { A = 0, a = 1, B = 2, b = 3, C = 0, D = 0 }
+	// Quick-consumable pick-list (ala): A none, a slot A, B slot B.
+	internal enum QuickMenu { A = 0, a = 1, B = 2 }
+	// Side of the screen a panel may cover (BindScaleAndGetCenterY): A not, a up to the screen edge, B the whole edge.
+	internal enum G { A = 0, a = 1, B = 2 }
+	// Timed loops (EnterLoop/ExitLoop, c_LoopNames): A game, a AI, B GUI, b init.
+	internal enum D { A = 0, a = 1, B = 2, b = 3 }
+	// Save mode: A overwrite, a keep two backups (-1, -2), B new numbered name if taken.
+	internal enum h { A = 0, a = 1, B = 2 }
+
 	//
 	// SECTION: Class Variables and Methods
 	//
@@ -48,6 +59,8 @@ partial class CGame : MonoBehaviour
 	static internal Boolean		ajh	= false;
 	static internal Boolean		ajj = false;
 	static internal Boolean		ajk	= false;
+	static internal Boolean		ajl	= false;	// the party selection is locked (select-all icon, right click); saved
+	static internal Boolean		Verbose	= false;
 
 	static internal Boolean		aje		= false;
 	static internal Boolean		ajf		= false;
@@ -63,6 +76,7 @@ partial class CGame : MonoBehaviour
 	static internal Int32				m_IgnoreRaycastLayer;
 	static internal Int32				m_ObstructLayerMask;
 	static internal Int32				ajp;
+	static internal Int32				ajq;	// number of dungeons found (CMapEditor.FindAllDungeon)
 
 	static internal String				m_Language = "English";
 
@@ -81,6 +95,7 @@ partial class CGame : MonoBehaviour
 	static private Color		s_Color_RectHurt;
 
 	static internal CIntervalTimer	m_BlinkTimer;
+	static internal CFpsCounter	akd = new CFpsCounter(1.5f);
 	static internal CAverageRate		ake;
 	static internal CMenuManager	akf;
 	static internal Vector3			akj;
@@ -100,13 +115,18 @@ partial class CGame : MonoBehaviour
 	
 	internal CParty		ako;
 	internal CMap		akp;
+	internal CMap		Hov { get { return akp; } }	// TOClient's name for the map (cell and height queries, GetMobs)
 	internal CStory		akq;
 	internal Boolean	m_Initial;
 	internal Boolean	aks;
 	internal Boolean	m_IsBooting;
+	internal Boolean	akt;	// mouse look (right button) active
 	internal Boolean	m_IsLoading;
+	internal Boolean	aku;	// the view turned while right-dragging
 	internal Boolean	m_HidePlayerHud;
+	internal Boolean	akv;	// recenter the cursor
 	internal Boolean	m_SlowedTime;
+	internal Boolean	akw;	// the mouse is over the inventory drop zone
 	internal Boolean	m_ViewSpecialBot;
 	internal Boolean	m_ShowPrimary;
 	internal Boolean	m_ShowDebug;
@@ -117,6 +137,8 @@ partial class CGame : MonoBehaviour
 	internal KeyCode	aky;
 
 	internal CInputState	m_InputState;
+	internal a			akz;	// extra panel shown while k is set
+	internal QuickMenu	ala;	// quick-consumable pick-list: none, slot A, slot B
 	internal CSelection		m_Selection;
 	internal ItemStack[]	alb;
 	internal CCamera		alc;
@@ -131,7 +153,7 @@ partial class CGame : MonoBehaviour
 	internal Double		m_ResumeTime;
 	internal Double		all;
 
-	internal a.z		alm;
+	internal global::a.z		alm;
 	
 	internal float aln;
 	internal float alo;
@@ -145,6 +167,24 @@ partial class CGame : MonoBehaviour
 	internal bool l;
 	internal bool m_ShowSecondary;
 	internal bool m;
+	internal bool i;	// recenter the view vertically
+	internal bool j;	// auto save pending
+	internal bool k;	// the extra panel (akz) is open
+	internal bool K;	// a matching consumable is dragged over a quick slot
+	internal bool M;	// true for one fixed step every 5 s
+	internal bool n;	// a holder was found for the dragged item (FindHolderBase)
+	internal bool O;	// frost fading after unpause
+	internal bool P = true;	// frost effect allowed (story script Frost On/Off)
+	internal bool q;	// the panel overlaps the bottom bar
+	internal bool R;	// the dragged inventory item moved far enough to count as a drag
+	internal bool r;	// a map note edit has just begun
+	internal bool T;	// importing the party only (Load)
+	internal bool m_IsClient = false;
+	internal bool mHeadless;	// no display: objects get no selectables (never set here)
+	internal bool mThumbnail;	// a load that only builds a preview: entities keep fresh Nums (never set here)
+	internal float aiv = 1f;	// head bob: speed factor of the step phase
+	internal float aiw = 0.05f;	// head bob: vertical amplitude
+	internal float aix = 0.03f;	// head bob: sideways amplitude
 
 	internal CCombatEvent[]	alu;
 	internal Int32			alv;
@@ -165,7 +205,7 @@ partial class CGame : MonoBehaviour
 	internal CMob			ami;
 	internal bool			m_ShowPrimaryHp;
 	internal bool			m_ShowPrimaryMana;
-	internal a.Z			amj;
+	internal global::a.Z			amj;
 	internal CGuiClickable	amk;
 	internal float			aml;
 	private StringBuilder	amm;
@@ -180,6 +220,7 @@ partial class CGame : MonoBehaviour
 	internal Int32			amw;
 	internal Int32			m_LastKey;
 	internal Int32			amv;
+	internal Int32			amx;	// level shown in the map panel
 	internal Int32			amy = -1;
 	internal Int32			m_StartFrame;
 	internal float			ana;
@@ -244,9 +285,9 @@ partial class CGame : MonoBehaviour
 	internal Int32	aon;
 	internal Int32	aoo;
 
-	private CStory.a	aop;
-	private CStory.a	aoq;
-	private CStory.a.B	aor;
+	private CStory.ChatLog	aop;
+	private CStory.ChatLog	aoq;
+	private CStory.ChatLog.Entry	aor;
 	private bool		m_Z;
 	private float		aos = 100.0f;
 	private CChainList	aot;
@@ -299,12 +340,12 @@ partial class CGame : MonoBehaviour
 	internal static CStringBuilder	akh	= new CStringBuilder(2048);
 	internal static CLocation aki = new CLocation();
 
-	internal static CGearDesc.Slot[,] ant = new CGearDesc.Slot[,]
+	internal static global::b.c[,] ant = new global::b.c[,]
 	{
-		{ CGearDesc.Slot.a, CGearDesc.Slot.A, CGearDesc.Slot.h },
-        { CGearDesc.Slot.D, CGearDesc.Slot.b, CGearDesc.Slot.C },
-        { CGearDesc.Slot.F, CGearDesc.Slot.E, CGearDesc.Slot.f },
-        { CGearDesc.Slot.G, CGearDesc.Slot.e, CGearDesc.Slot.g }
+		{ global::b.c.a, global::b.c.A, global::b.c.h },
+        { global::b.c.D, global::b.c.b, global::b.c.C },
+        { global::b.c.F, global::b.c.E, global::b.c.f },
+        { global::b.c.G, global::b.c.e, global::b.c.g }
 	};
 
 	private static Single[]		m_TimeInterval = new Single[] { 0.0f, 0.5f, 0.2f, 0.75f,
@@ -320,7 +361,7 @@ partial class CGame : MonoBehaviour
     private static B.i[] c_md_AttackStyleLogStats = new B.i[] {
 		B.i.G, B.i.n, B.i.Q, B.i.r
     };
-    private static B.i[] c_md_FSOLogStats = new B.i[] {
+    private static B.i[] apb = new B.i[] {
 		B.i.g, B.i.O, B.i.r
     };
     private static B.i[] c_md_FSFLogStats = new B.i[] {
@@ -339,7 +380,7 @@ partial class CGame : MonoBehaviour
 		B.i.H, B.i.o, B.i.F, B.i.f
     };
 	private static B.i[][] c_CombatLogStats = new B.i[][] {
-		c_LifeStyleLogStats, c_md_FSSLogStats, c_md_AttackStyleLogStats, c_md_FSOLogStats, c_md_FSCLogStats, c_md_FARMLogStats, c_md_FARSLogStats
+		c_LifeStyleLogStats, c_md_FSSLogStats, c_md_AttackStyleLogStats, apb, c_md_FSCLogStats, c_md_FARMLogStats, c_md_FARSLogStats
 	};
 
 	private static string[] c_md_LifeStyleBarLabels = new string[] {
@@ -417,7 +458,7 @@ partial class CGame : MonoBehaviour
 			// replacement.
 			if ( cd.m_Owner == Owner && cd.m_Target == Target && cd.m_Ability == Ab )
 			{
-				RefreshCount = cd.m_RefreshCount;
+				RefreshCount = cd.m_NbStack;
 				SpecialHalfLife = cd.m_SpecialHalfLife;
 				DotList.Remove( cd );
 				
@@ -487,7 +528,7 @@ partial class CGame : MonoBehaviour
 	{
 		// Whether the switch aims at a switch target is decided from its location string. Only
 		// such switches count against their generator's invocations.
-		var target = CLevel.IsTargettingSwitch(Switch.Source.m_LocStr);
+		var target = CLevel.IsTargettingSwitch(Switch.Source.A);
 		if(ReAdding)
 		{
 			// A re-added switch is one that just fired. It is taken out of the list first, so it
@@ -507,14 +548,14 @@ partial class CGame : MonoBehaviour
 			
 			// Zero activations means unlimited repeats. Otherwise, for example, with 3 activations
 			// the switch stops once its count reaches 3.
-			if(Switch.Counter >= Switch.Source.m_Activations && Switch.Source.m_Activations != 0)
+			if(Switch.Counter >= Switch.Source.a && Switch.Source.a != 0)
 				return;
 		}
 		
 		// When restoring from a save, the stored call time is kept. Otherwise the delay data is in
 		// tenths of a second, so a data time of 15 fires 1.5 s after now.
 		if(!Loading)
-			Switch.Delay = Switch.Source.m_Time * 0.1f + ale;
+			Switch.Delay = Switch.Source.B * 0.1f + ale;
 		
 		if(target && Switch.m_SourceGen != null)
 			Switch.m_SourceGen.m_Invocations++;
@@ -636,10 +677,10 @@ partial class CGame : MonoBehaviour
 	internal void StaticInit()
 	{
 		CGroup.asm = akp;
-		CTooIni.c Section = ajn.FindSection( "NW_Intern", true, false );
-		Section.m_Hidden = true;
+		CTooIni.Section Section = ajn.FindSection( "NW_Intern", true, false );
+		Section.DoNotSave = true;
 		Section = ajn.FindSection( "Intern", true, false );
-		Section.m_Hidden = true;
+		Section.DoNotSave = true;
 
 		ake.Init( 3 );
 		CGui.StaticInit();
@@ -696,7 +737,7 @@ partial class CGame : MonoBehaviour
 		m_BlinkTimer		= new CIntervalTimer( 0.5f );
 		akf		= new CMenuManager();
 
-		Debug.Log( String.Format( "The Fall of the Dungeon Guardians v{0} Build {1} SubBuild {2}", CGameState.gGameVersion, CGameState.m_Build, akf.m_SubBuild ) );
+		Debug.Log( String.Format( "The Fall of the Dungeon Guardians v{0} Build {1} SubBuild {2}", CGameState.gGameVersion, CGameState.m_Build, akf.BuildDate ) );
 
 		s_Color_RectMask = CGui.GetColor( 0.75f, 0, 0, 0.5f );
 		s_Color_RectLive = CGui.GetColor( 0.25f, 0, 0.75f, 0.5f );
@@ -722,7 +763,7 @@ partial class CGame : MonoBehaviour
 		{
 			for ( Int32 Col = 0; Col < Cols; Col++ )
 			{
-				m_PaperDollSlotTextures[Row, Col] = CGui.LoadTexture( "Gui/CharacterSheet/Slot" + CGearDesc.m_SlotNames[(int)ant[Row, Col]], true );
+				m_PaperDollSlotTextures[Row, Col] = CGui.LoadTexture( "Gui/CharacterSheet/Slot" + CGearDesc.SlotNames[(int)ant[Row, Col]], true );
 			}
 		}
 
@@ -755,11 +796,11 @@ partial class CGame : MonoBehaviour
 
 		CDot.m_Game			= this;
 		CDotList.m_Game		= this;
-		CGroup.m_Game		= this;
+		CGroup.asl		= this;
 		CProjectile.Game	= this;
 		CTrigger.m_Game		= this;
-		CStory.m_Game		= this;
-		CMenuManager.m_Game	= this;
+		CStory.Game		= this;
+		CMenuManager.Game	= this;
 		CGuiEntity.m_Game	= this;
 		CLevel.m_Game		= this;
 		CEntity.A		= this;
@@ -847,13 +888,13 @@ partial class CGame : MonoBehaviour
 		anc			= ajn.GetInt( "Difficulty", "Level", 2 );
 		UpdateDifficulty();
 
-		CStory.a.Init();
+		CStory.ChatLog.Init();
 
 		l	= ajn.GetBool( "Gui", "DrawArrows", true );
 		m	= ajn.GetBool( "Gui", "DrawDpsLog", false );
 
 		alw	= -1;
-		alm			= a.z.A;
+		alm			= global::a.z.A;
 		als.x	= 5.0f;
 		// Entity and generator id counters are reset, so ids restart at zero for each scene.
 		CEntity.afo = CLevel.J.m_NextId = 0;
@@ -971,7 +1012,7 @@ partial class CGame : MonoBehaviour
 					foreach ( CToon Toon in ako.bvt )
 						Toon.LoadPortrait();
 
-					alm = a.z.B;
+					alm = global::a.z.B;
 					// A normal start finalizes the map over several frames. The menu scene only
 					// updates the camera at once.
 					if ( Sequential )
@@ -990,7 +1031,7 @@ partial class CGame : MonoBehaviour
 		Debug.Log( String.Format( "GC Memory Used: {0:0.0}MB", CMemory.GetUsedMemory() ) );
 
 		if ( amu != null )
-			amu.m_LastTime = amu.m_StartTime = ali;
+			amu.LastBackupTime = amu.LastLongBackupTime = ali;
 
 		if ( !IsMenu && !aks && CGameState.m_SaveName == null )
 			akp.m_Levels[ako.aso.bej].PlayAmbience();
@@ -1019,18 +1060,18 @@ partial class CGame : MonoBehaviour
 				t.m_Varraw.m_Base += minLevel - 1;
 				t.m_CombatStyles.m_Base = t.m_Varraw.m_Base;
 				
-				for (CGearDesc.Slot gearSlot = CGearDesc.Slot.A; gearSlot < CGearDesc.Slot.I; gearSlot++)
+				for (global::b.c gearSlot = global::b.c.A; gearSlot < global::b.c.I; gearSlot++)
 				{
-					if (!CGearDesc.m_ValidSlot[(Int32)gearSlot])
+					if (!CGearDesc.A[(Int32)gearSlot])
 						continue;
 					
-					CGearDesc.Slot	pdSlot = gearSlot;
+					global::b.c	pdSlot = gearSlot;
 					// Two slots are mapped to their paper-doll counterparts before loot is looked
 					// up. The item is still stored in the original slot.
-					if (gearSlot == CGearDesc.Slot.G)
-						pdSlot = CGearDesc.Slot.g;
-					else if (gearSlot == CGearDesc.Slot.H)
-						pdSlot = CGearDesc.Slot.h;
+					if (gearSlot == global::b.c.G)
+						pdSlot = global::b.c.g;
+					else if (gearSlot == global::b.c.H)
+						pdSlot = global::b.c.h;
 					
 					// Item level is the toon level minus 1 and minus a random amount from
 					// GetRand(3). A slot is left empty when the result is 0 or less.
@@ -1038,8 +1079,8 @@ partial class CGame : MonoBehaviour
 					if (levelMin <= 0)
 						continue;
 					
-					if ( gearSlot == CGearDesc.Slot.f && t.m_Gear[(int)CGearDesc.Slot.F] != null && t.m_Gear[(int)CGearDesc.Slot.F].m_Desc.nameEquip == CItemDesc.Z.B
-					&& t.GetHand(((CWeaponDesc)(t.m_Gear[(int)CGearDesc.Slot.F].m_Desc)).hand) == CWeaponDesc.ce.C) // don't give second weapon to twohander
+					if ( gearSlot == global::b.c.f && t.m_Gear[(int)global::b.c.F] != null && t.m_Gear[(int)global::b.c.F].m_Desc.nameEquip == CItemDesc.Z.B
+					&& t.GetHand(((CWeaponDesc)(t.m_Gear[(int)global::b.c.F].m_Desc)).hand) == CWeaponDesc.ce.C) // don't give second weapon to twohander
 						continue;
 					
 					CItemDesc.cb rarity = CItemDesc.cb.B;
@@ -1060,7 +1101,7 @@ partial class CGame : MonoBehaviour
 						
 						loot.m_special = rarity;
 						if (enchDesc != null)
-							loot.m_EnchantNum = enchDesc.m_num;
+							loot.m_EnchantNum = enchDesc.afg;
 						else
 							loot.m_EnchantNum = 0;
 						
@@ -1095,7 +1136,7 @@ partial class CGame : MonoBehaviour
 		// the next scene.
 		if (ActivePaused())
 		{
-			SetActivePause(a.z.A, false, true);
+			SetActivePause(global::a.z.A, false, true);
 			anq.enabled = false;
 		}
 

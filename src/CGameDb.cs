@@ -74,18 +74,18 @@ class CGameDb
 		return B.j.A;
 	}
 
-	internal CMobDesc[] Mobs;
+	internal CMobDesc[] aqz;
 	internal CAbilityDesc[] Abilities;
 	internal CClassDesc[] Classes;
 	internal CRaceDesc[] Races;
 	internal CEnchantmentDesc[] Enchantments;
 	internal CTalentDesc[] TalentParts;
-	internal CItemDesc[][] Items;
+	internal CItemDesc[][] arf;
 	internal UnityEngine.Object[] FieldEffects;
 	internal GameObject SelectedMarker;
 	internal GameObject UnderMouseMarker;
 	internal CChainList EditorCharacters; // Ed Characters
-	internal CChainList UserCharacters; // User Made Ones
+	internal CChainList ark; // User Made Ones
 	internal bool UserCharactersDirty;
 
 	internal	CInterpreter.F BaseDps;	// Base DPS
@@ -104,9 +104,9 @@ class CGameDb
 
 		// Items has seven type slots. Slot 6 holds a single built-in item with the name "TR" and
 		// ayb set to 1.
-		Items = new CItemDesc[7][]; 
-		Items[ 6] = new CItemDesc[1];
-		CItemDesc d = Items[ 6][ 0] = new CItemDesc();
+		arf = new CItemDesc[7][]; 
+		arf[ 6] = new CItemDesc[1];
+		CItemDesc d = arf[ 6][ 0] = new CItemDesc();
 		d.axt = CItemDesc.Z.d;
 		d.axu = "TR";
 		d.ayb = 1f;
@@ -118,9 +118,9 @@ class CGameDb
 		CAssert.Check( CClassDesc.adc.Length == 74);
 		CAssert.Check( CClassDesc.ade.Length == 37);
 		CAssert.Check( CClassDesc.adf.Length == 74);
-		CAssert.Check( CTalentDesc.C.Length == 16);
+		CAssert.Check( CTalentDesc.AttackResultNames.Length == 16);
 		CAssert.Check( HitResultNames.Length == 16);
-		CMobDesc.bsd = CGame.ajn.GetBool( "Dev", "MobCube");
+		CMobDesc.DebugBasicMob = CGame.ajn.GetBool( "Dev", "MobCube");
 
 		FieldEffects = Resources.LoadAll( "Models/FieldEffect", typeof( GameObject));
 		// The markers are instantiated once, hidden, and kept across scene loads.
@@ -189,50 +189,50 @@ class CGameDb
 		int j = 0;
 		CTooIni projfile = new CTooIni( "Ini/Projectiles.ini", true);
 		CProjectileDesc[] projectiles = new CProjectileDesc[ projfile.GetNbSection()];
-		Items[ 5] = projectiles;
-		foreach( CTooIni.c ToCatch in projfile.A)
+		arf[ 5] = projectiles;
+		foreach( CTooIni.Section ToCatch in projfile.Sections)
 		{
 			projectiles[ j] = new CProjectileDesc();
 			CProjectileDesc Projectile = projectiles[ j];
 			Projectile.Load( ToCatch, j++, this, 0f, false);
-			Projectile.A = GetDamage( ToCatch.GetString( "DmgType", "Physical"), null);
+			Projectile.Subtype = GetDamage( ToCatch.GetString( "DmgType", "Physical"), null);
 			Projectile.bya = ToCatch.GetString( "DftDmg", "BaseDps");
-			Projectile.a = ToCatch.GetString( "Explosion", Projectile.axz + "Explosion");
+			Projectile.ExplodePrefabName = ToCatch.GetString( "Explosion", Projectile.axz + "Explosion");
 			Projectile.byb = ToCatch.GetFloat( "MaxDist", 100f);
 			// The floor of 0.01 keeps speed (and the radius below) above zero.
-			Projectile.byc = Mathf.Max( 0.01f, ToCatch.GetFloat(  "ProjSpd", 10f));
+			Projectile.Speed = Mathf.Max( 0.01f, ToCatch.GetFloat(  "ProjSpd", 10f));
 			Projectile.byd = ToCatch.GetBool( "UseGrav");
-			Projectile.bye = ToCatch.GetBool( "Homing");
-			if( Projectile.bye)
+			Projectile.tracking = ToCatch.GetBool( "Homing");
+			if( Projectile.tracking)
 			{
 				// The per-frame HomeRate is raised to the 60th power, treating the ini value as a
 				// per-frame rate at 60 frames per second.
-				Projectile.d = Mathf.Pow( ToCatch.GetFloat( "HomeRate"), 60f);
-				Projectile.E = ToCatch.GetFloat( "RandAng");
+				Projectile.mix = Mathf.Pow( ToCatch.GetFloat( "HomeRate"), 60f);
+				Projectile.RndSpread = ToCatch.GetFloat( "RandAng");
 			}
-			Projectile.B = ToCatch.GetFloat( "MaxTime", 10f);
-			Projectile.b = Mathf.Max( 0.01f, ToCatch.GetFloat( "Radius", 0.1f));
-			Projectile.C = ToCatch.GetFloat( "AoE");
-			Projectile.c = ToCatch.GetFloat( "AoeDistX");
-			Projectile.D = ToCatch.GetFloat( "AoeDmgX", 1f);
+			Projectile.Dissipate = ToCatch.GetFloat( "MaxTime", 10f);
+			Projectile.Size = Mathf.Max( 0.01f, ToCatch.GetFloat( "Radius", 0.1f));
+			Projectile.AoeRadius = ToCatch.GetFloat( "AoE");
+			Projectile.Damage = ToCatch.GetFloat( "AoeDistX");
+			Projectile.BonusDamage = ToCatch.GetFloat( "AoeDmgX", 1f);
 		}
 
-		CAbilityDesc.yh = new float[ 3][,];
-		for( int i = 0; i < CAbilityDesc.yh.Length; i++)
+		CAbilityDesc.m_Values = new float[ 3][,];
+		for( int i = 0; i < CAbilityDesc.m_Values.Length; i++)
 		{
-			CAbilityDesc.yh[ i] = new float[ 18,2];
+			CAbilityDesc.m_Values[ i] = new float[ 18,2];
 		}
-		CAbilityDesc.yj = new CAbilityDesc[ CAbilityDesc.yh.Length];
+		CAbilityDesc.m_History = new CAbilityDesc[ CAbilityDesc.m_Values.Length];
 
 		j = 0;
 		CTooIni abilityfile = new CTooIni( "Ini/Abilities.ini", true);
 		Abilities = new CAbilityDesc[ abilityfile.GetNbSection()];
-		foreach( CTooIni.c ToCatch in abilityfile.A)
+		foreach( CTooIni.Section ToCatch in abilityfile.Sections)
 		{
 			Abilities[ j] = new CAbilityDesc();
 			CAbilityDesc Ability = Abilities[ j];
 			Ability.yt = j++;
-			Ability.yv = ToCatch.A;
+			Ability.yv = ToCatch.Name;
 			Ability.yw = ToCatch.GetString( "Ico", Ability.yv);
 			Ability.yx = ToCatch.GetString( "State");
 			Ability.yz = ToCatch.GetString( "Family", "");
@@ -267,21 +267,21 @@ class CGameDb
 			Ability.zu = ToCatch.GetBool( "FxWorld");
 			Ability.zv = ToCatch.GetBool( "FxLoop");
 			Ability.zg = CInterpreter.EvalTree( ToCatch.GetString( "Mana"));
-			Ability.zj = CInterpreter.EvalTree( ToCatch.GetString( "ThreatX", Ability.get_m_Friendly() ? "0.5" : "1.0"));
-			Ability.zz = CAbilityDesc.GetCastMode( ToCatch.GetString( "CastMode"));
+			Ability.m_Threat = CInterpreter.EvalTree( ToCatch.GetString( "ThreatX", Ability.m_Friendly ? "0.5" : "1.0"));
+			Ability.m_CastMode = CAbilityDesc.GetCastMode( ToCatch.GetString( "CastMode"));
 			
 			Ability.F = ToCatch.GetFloat( "FxCloser", Ability.zb != null || Ability.Is(CAbilityDesc.r.f)? 0f : 0.75f);
 			
 			float df = Ability.Is(CAbilityDesc.r.G)? ( Ability.IsDamaging()? 0.6f : 1f) : 0f;
 			Ability.G = ToCatch.GetFloat( "AiHp%", df);
 
-			Ability.zx = (CAbilityDesc.S)CToo.GetIndex( ToCatch.GetString( "FxOrigin"), CAbilityDesc.D, "FxWorld", Ability.yv,
+			Ability.m_FxLink = (CAbilityDesc.FxLink)CToo.GetIndex( ToCatch.GetString( "FxOrigin"), CAbilityDesc.FxLinkNames, "FxWorld", Ability.m_Name,
 				(Ability.zb != null)? 1 : 0);
 
 			string Cond = ToCatch.GetString( "WeaponKd");
 			if( Cond != null)
 			{
-				CClassDesc.SetWeaponRequirement( BaseSysIni.GetString( "WeaponRequirement", Cond, Cond), ref Ability.aae, "Ability " + Ability.yv);
+				CClassDesc.SetWeaponRequirement( BaseSysIni.GetString( "WeaponRequirement", Cond, Cond), ref Ability.m_Weapons, "Ability " + Ability.m_Name);
 			}
 
 			Ability.E = ToCatch.GetFloat( "TickSpd");
@@ -334,17 +334,17 @@ class CGameDb
 
 		// Every effect table must have one entry per effect (33), and the member-name table needs
 		// 18 entries.
-		CAssert.Check( CAbilityDesc.yc.Length == 33, "Forgot to Give Name to new effect?");
-		CAssert.Check( CAbilityDesc.yb.Length == 33, "Forgot to tell if new effect needs target?");
-		CAssert.Check( CAbilityDesc.a.Length == 33, "Forgot to tell if new effect uses Ability Members ?");
-		CAssert.Check( CAbilityDesc.B.Length == 33, "Forgot to tell if new effect is float ?");
-		CAssert.Check( CAbilityDesc.b.Length == 33, "Forgot to tell if for new effect ZeroIs100percent ?");
-		CAssert.Check( CAbilityDesc.ye.Length == 18, "Forgot to Give Name to new effect's ability member?");
+		CAssert.Check( CAbilityDesc.EffectNames.Length == 33, "Forgot to Give Name to new effect?");
+		CAssert.Check( CAbilityDesc.EffectNeedTarget.Length == 33, "Forgot to tell if new effect needs target?");
+		CAssert.Check( CAbilityDesc.EffectUseMembers.Length == 33, "Forgot to tell if new effect uses Ability Members ?");
+		CAssert.Check( CAbilityDesc.EffectTwoDigits.Length == 33, "Forgot to tell if new effect is float ?");
+		CAssert.Check( CAbilityDesc.EffectShowDelta.Length == 33, "Forgot to tell if for new effect ZeroIs100percent ?");
+		CAssert.Check( CAbilityDesc.MemberNames.Length == 18, "Forgot to Give Name to new effect's ability member?");
 
 		// This second pass over Abilities.ini runs only after every ability exists. Effects and
 		// Apply/ChainHit/ApplyEnd entries can therefore name abilities declared later in the file.
 		j = 0;
-		foreach( CTooIni.c ToCatch in abilityfile.A)
+		foreach( CTooIni.Section ToCatch in abilityfile.Sections)
 		{
 			CAbilityDesc Ability = Abilities[ j++];
 
@@ -374,9 +374,9 @@ class CGameDb
 
 				// These defaults must be set before the EffectOn/EffectFr/EffectTf lists below,
 				// which overwrite them per index. A "." token keeps the default.
-				Ability.aaf[ i].aaw = (CTalentDesc.v)(Ability.get_m_OnBeingHit()? 4 : 0);
-				Ability.aaf[ i].a = Ability.get_m_Friendly();
-				Ability.aaf[ i].B = Ability.Is(CAbilityDesc.r.i);
+				Ability.m_Effects[ i].m_Phase = (CTalentDesc.v)(Ability.m_OnBeingHit? 4 : 0);
+				Ability.m_Effects[ i].m_Friendly = Ability.m_Friendly;
+				Ability.m_Effects[ i].m_Negate = Ability.Is(CAbilityDesc.CastFlags.TargetFriendly);
 			}
 
 			string values = ToCatch.GetString( "EffectOn");		
@@ -391,7 +391,7 @@ class CGameDb
 						Debug.LogError(string.Format( "Too much EffectOH speficied ({0}, for only {1} Effect defined, for Ability {2})", tokens.Length, Ability.aaf.Length, Ability.yv));
 						break;
 					}
-					if(tokens[ i] != ".") Ability.aaf[ i].aaw = (CTalentDesc.v)CToo.GetIndex( tokens[i], CTalentDesc.A, "Phase mode", Ability.yv, 0);
+					if(tokens[ i] != ".") Ability.aaf[ i].aaw = (CTalentDesc.v)CToo.GetIndex( tokens[i], CTalentDesc.PhaseNames, "Phase mode", Ability.yv, 0);
 				}
 			}
 			values = ToCatch.GetString( "EffectFr");
@@ -420,7 +420,7 @@ class CGameDb
 						Debug.LogError(string.Format( "Too much EffectTf speficied ({0}, for only {1} Effect defined, for Ability {2})", tokens.Length, Ability.aaf.Length, Ability.yv));
 						break;
 					}
-					if(tokens[ i] != ".") Ability.aaf[ i].B = (tokens[ i] !=  "0"); 
+					if(tokens[ i] != ".") Ability.m_Effects[ i].m_Negate = (tokens[ i] !=  "0"); 
 				}
 			}
 
@@ -428,10 +428,10 @@ class CGameDb
 			if( v != null)
 			{
 				var tt = CToo.GetToken( v, ',');
-				Ability.aab = new CAbilityDesc.t[ tt.Length];
+				Ability.m_OnHit = new CAbilityDesc.AbilityTarget[ tt.Length];
 				for( int i = 0; i < tt.Length; i++)
 				{
-					Ability.aab[ i] = new CAbilityDesc.t( tt[ i], this, Ability.yv);
+					Ability.m_OnHit[ i] = new CAbilityDesc.AbilityTarget( tt[ i], this, Ability.m_Name);
 				}
 			}
 
@@ -439,10 +439,10 @@ class CGameDb
 			if( v != null)
 			{
 				var tt = CToo.GetToken( v, ',');
-				Ability.aad = new CAbilityDesc.t[ tt.Length];
+				Ability.m_OnHitTaken = new CAbilityDesc.AbilityTarget[ tt.Length];
 				for( int i = 0; i < tt.Length; i++)
 				{
-					Ability.aad[ i] = new CAbilityDesc.t( tt[ i], this, Ability.yv);
+					Ability.m_OnHitTaken[ i] = new CAbilityDesc.AbilityTarget( tt[ i], this, Ability.m_Name);
 				}
 			}
 			
@@ -450,10 +450,10 @@ class CGameDb
 			if( v != null)
 			{
 				var tt = CToo.GetToken( v, ',');
-				Ability.aac = new CAbilityDesc.t[ tt.Length];
+				Ability.m_OnEnd = new CAbilityDesc.AbilityTarget[ tt.Length];
 				for( int i = 0; i < tt.Length; i++)
 				{
-					Ability.aac[ i] = new CAbilityDesc.t( tt[ i], this, Ability.yv);
+					Ability.m_OnEnd[ i] = new CAbilityDesc.AbilityTarget( tt[ i], this, Ability.m_Name);
 				}
 			}
 		}
@@ -481,16 +481,16 @@ class CGameDb
 		int Boss = 0, Elite = 0;
 		j = 0;
 		CTooIni mobfile = new CTooIni( "Ini/Mobs.ini", true);
-		Mobs = new CMobDesc[ mobfile.GetNbSection()];
-		foreach( CTooIni.c ToCatch in mobfile.A)
+		aqz = new CMobDesc[ mobfile.GetNbSection()];
+		foreach( CTooIni.Section ToCatch in mobfile.Sections)
 		{
-			Mobs[ j] = new CMobDesc();
-			CMobDesc Mob = Mobs[ j];
-			Mob.bsl = ToCatch.A;
+			aqz[ j] = new CMobDesc();
+			CMobDesc Mob = aqz[ j];
+			Mob.bsl = ToCatch.Name;
 			Mob.bsp = j++;
-			Mob.bsn = ToCatch.GetString("Model",Mob.bsl);
+			Mob.Model = ToCatch.GetString("Model",Mob.bsl);
 			Mob.bsm = ToCatch.GetString("OldName", "");
-			Mob.e = ToCatch.GetString("Ico", Mob.bsn);
+			Mob.IconName = ToCatch.GetString("Ico", Mob.Model);
 			Mob.bso = ToCatch.GetString( "Skin");
 			Mob.btq = CMobDesc.GetFamily( ToCatch.GetString( "Family", "Humanoid"), null);
 			Mob.btr = CMobDesc.GetGenus( ToCatch.GetString( "Genus"), null);
@@ -506,15 +506,15 @@ class CGameDb
 			Mob.bss = Mathf.Clamp( ToCatch.GetInt( "MaxPerW", 2), 1, 3);
 			Mob.bst = Mathf.Clamp( ToCatch.GetInt( "MaxPerD", 2), 1, 3);
 			Mob.btu = ToCatch.GetBool( "Fly");
-			Mob.bts = ToCatch.GetBool( "Sloping", CMobDesc.bsc[ ( int) Mob.btq]);
-			Mob.bti = CInterpreter.EvalTree( ToCatch.GetString( "XP", "BaseXP"));
+			Mob.bts = ToCatch.GetBool( "Sloping", CMobDesc.FamilyFlags[ ( int) Mob.btq]);
+			Mob.XpFormula = CInterpreter.EvalTree( ToCatch.GetString( "XP", "BaseXP"));
 			Mob.bta = ToCatch.GetFloat( "FleeHP", 0);
 			Mob.bsu = ToCatch.GetInt( "AggroDst", 2);
 			// Stored as the cosine of the aggro angle: 60 degrees gives 0.5.
 			Mob.btb = Mathf.Cos( ToCatch.GetFloat( "AggroAng", 60) * Mathf.Deg2Rad);
-			Mob.c = ToCatch.GetString( "Anim", Mob.bsn);
-			Mob.D = ToCatch.GetString( "RootAnim");
-			Mob.d = ToCatch.GetString( "SpawnFx", "MobSpawn");
+			Mob.AnimListName = ToCatch.GetString( "Anim", Mob.Model);
+			Mob.AnimListOverrideName = ToCatch.GetString( "RootAnim");
+			Mob.FxName = ToCatch.GetString( "SpawnFx", "MobSpawn");
 			Mob.btc = ToCatch.GetFloat( "FxHeight", 0.5f);
 			Mob.btx = ToCatch.GetBool( "AwayWall");
 			Mob.bty = ToCatch.GetBool( "CanKill", true);
@@ -537,7 +537,7 @@ class CGameDb
 				bool First = true;
 				string[] tokens = Ability.Split(',');
 				
-				Mob.bug = new CMobDesc.o[tokens.Length];
+				Mob.bug = new CMobDesc.MobAbility[tokens.Length];
 				for( int i = 0; i < tokens.Length; i++)
 				{
 					string[] szParams = tokens[ i].Trim().Split(' ');
@@ -569,7 +569,7 @@ class CGameDb
 					}
 
 					if(ability.NeedMana())Mob.btv = true;
-					if( !ability.get_m_Friendly())
+					if( !ability.m_Friendly)
 					{
 						if( !First)
 						{
@@ -631,7 +631,7 @@ class CGameDb
 				}
 			
 		}
-		Debug.Log( string.Format( "Got {0} Mobs, including {1} Bosses & {2} Elites",Mobs.Length, Boss, Elite));
+		Debug.Log( string.Format( "Got {0} Mobs, including {1} Bosses & {2} Elites",aqz.Length, Boss, Elite));
 
 		j = 0;
 		CTooIni enchantfile = new CTooIni( "Ini/Enchantments.ini", true);
@@ -651,7 +651,7 @@ class CGameDb
 		}
 		// RANDOM ENCHANTMENT
 
-		foreach( CTooIni.c ToCatch in enchantfile.A)
+		foreach( CTooIni.Section ToCatch in enchantfile.Sections)
 		{
 			Enchantments[ j] = new CEnchantmentDesc();
 			CEnchantmentDesc Enchantment = Enchantments[ j];
@@ -661,10 +661,10 @@ class CGameDb
 		j = 0;
 		CTooIni weaponfile = new CTooIni( "Ini/Weapons.ini", true);
 		CWeaponDesc[] weapons = new CWeaponDesc[ weaponfile.GetNbSection()];
-		Items[ 1] = weapons;
+		arf[ 1] = weapons;
 		// The default two-hand scale sits two thirds of the way from B[0] to B[4].
 		float s2r = Mathf.Lerp( CWeaponDesc.B[ 0], CWeaponDesc.B[ 4], 0.667f);
-		foreach( CTooIni.c ToCatch in weaponfile.A)
+		foreach( CTooIni.Section ToCatch in weaponfile.Sections)
 		{
 			weapons[ j] = new CWeaponDesc();
 			CWeaponDesc Weapon = weapons[ j];
@@ -699,8 +699,8 @@ class CGameDb
 		j = 0;
 		CTooIni keyfile = new CTooIni( "Ini/Keys.ini", true);
 		CKeyDesc[] keys = new CKeyDesc[ keyfile.GetNbSection()];
-		Items[ 4] = keys;
-		foreach( CTooIni.c ToCatch in keyfile.A)
+		arf[ 4] = keys;
+		foreach( CTooIni.Section ToCatch in keyfile.Sections)
 		{
 			keys[ j] = new CKeyDesc();
 			CKeyDesc Key = keys[ j];
@@ -711,8 +711,8 @@ class CGameDb
 		j = 0;
 		CTooIni genericfile = new CTooIni( "Ini/Generic.ini", true);
 		CItemDesc[] generics = new CItemDesc[ genericfile.GetNbSection()];
-		Items[ 0] = generics;
-		foreach( CTooIni.c ToCatch in genericfile.A)
+		arf[ 0] = generics;
+		foreach( CTooIni.Section ToCatch in genericfile.Sections)
 		{
 			generics[ j] = new CItemDesc();
 			CItemDesc Item = generics[ j];
@@ -722,7 +722,7 @@ class CGameDb
 		j = 0;
 		// Projectile abilities are resolved only now because projectiles load before
 		// Abilities.ini. Abilities themselves reference projectiles through ProjType.
-		foreach( CTooIni.c ToCatch in projfile.A)
+		foreach( CTooIni.Section ToCatch in projfile.Sections)
 		{
 			CProjectileDesc s = projectiles[ j++];
 			string ability = ToCatch.GetString( "Ability");
@@ -735,22 +735,22 @@ class CGameDb
 		j = 0;
 		CTooIni gearfile = new CTooIni( "Ini/Gear.ini", true);
 		CGearDesc[] Equipement = new CGearDesc[ gearfile.GetNbSection()];
-		Items[ 2] = Equipement;
-		foreach( CTooIni.c ToCatch in gearfile.A)
+		arf[ 2] = Equipement;
+		foreach( CTooIni.Section ToCatch in gearfile.Sections)
 		{
 			Equipement[ j] = new CGearDesc();
 			CGearDesc Gear = Equipement[ j];
 			Gear.ayn = CGearDesc.GetSlot( ToCatch.GetString( "Slot", ""));
-			Gear.asj = Gear.GetMyKind( ToCatch.GetString( "Kind"));
+			Gear.Kind = Gear.GetMyKind( ToCatch.GetString( "Kind"));
 			// Gear coefficients are 100-based; for example, 80 times 50 times 0.01 gives 40.
-			Gear.Load( ToCatch, j++, this, CGearDesc.asi[ ( int)Gear.ayn] * CGearDesc.B[ ( int)Gear.asj] * 0.01f, true); // gear coef is 100 based...
+			Gear.Load( ToCatch, j++, this, CGearDesc.SlotArmorShare[ ( int)Gear.ayn] * CGearDesc.KindArmorPercent[ ( int)Gear.Kind] * 0.01f, true); // gear coef is 100 based...
 		}
 
 		j = 0;
 		CTooIni consoFile = new CTooIni( "Ini/Consumable.ini", true);
 		CConsumableDesc[] consumables = new CConsumableDesc[ consoFile.GetNbSection()];
-		Items[3] = consumables;
-		foreach( CTooIni.c ToCatch in consoFile.A)
+		arf[3] = consumables;
+		foreach( CTooIni.Section ToCatch in consoFile.Sections)
 		{
 			consumables[ j] = new CConsumableDesc();
 			CConsumableDesc Conso = consumables[ j];
@@ -761,7 +761,7 @@ class CGameDb
 		j = 0;
 		CTooIni talentfile = new CTooIni( "Ini/TalentParts.ini", true);
 		TalentParts = new CTalentDesc[ talentfile.GetNbSection()];
-		foreach( CTooIni.c ToCatch in talentfile.A)
+		foreach( CTooIni.Section ToCatch in talentfile.Sections)
 		{
 			TalentParts[ j] = new CTalentDesc();
 			CTalentDesc Talent = TalentParts[ j];
@@ -771,7 +771,7 @@ class CGameDb
 		j = 0;
 		CTooIni classfile = new CTooIni( "Ini/Classes.ini", true);
 		Classes = new CClassDesc[ classfile.GetNbSection()];
-		foreach( CTooIni.c ToCatch in classfile.A)
+		foreach( CTooIni.Section ToCatch in classfile.Sections)
 		{
 			Classes[ j] = new CClassDesc();
 			CClassDesc Class = Classes[ j];
@@ -782,22 +782,22 @@ class CGameDb
 
 		CTooIni racefile = new CTooIni( "Ini/Races.ini", true);
 		Races = new CRaceDesc[ racefile.GetNbSection()];
-		foreach( CTooIni.c ToCatch in racefile.A)
+		foreach( CTooIni.Section ToCatch in racefile.Sections)
 		{
-			// Races are stored at the section's B index rather than in file order, so each B must
+			// Races are stored at the section's Index rather than in file order, so each Index must
 			// be unique and below the section count.
-			j = ToCatch.B;
+			j = ToCatch.Index;
 			Races[ j] = new CRaceDesc();
 			CRaceDesc Race = Races[ j];
-			Race.A = ToCatch.GetBool( "Male", true);
-			Race.a = ToCatch.GetBool( "Female", true);
+			Race.Male = ToCatch.GetBool( "Male", true);
+			Race.Female = ToCatch.GetBool( "Female", true);
 			Race.C = true;
 			Race.Load( ToCatch, j, this);
 		}
 
 		CTooIni charfile = new CTooIni( "Ini/Characters.ini", true);
 		EditorCharacters = new CChainList();
-		UserCharacters = new CChainList();
+		ark = new CChainList();
 
 		// Pass 0 reads the editor characters from resources. Pass 1 reads the user-made
 		// "Characters.ini" opened with the flag false, and fills UserCharacters.
@@ -805,9 +805,9 @@ class CGameDb
 		{
 			CCharacter lastElement = null;
 
-			CChainList clist = i == 0? EditorCharacters : UserCharacters;
+			CChainList clist = i == 0? EditorCharacters : ark;
 
-			foreach( CTooIni.c ToCatch in charfile.A)
+			foreach( CTooIni.Section ToCatch in charfile.Sections)
 			{
 				CCharacter Mec = new CCharacter();
 
@@ -818,9 +818,9 @@ class CGameDb
 				lastElement = Mec ;
 
 				// The names of the first four editor character sections are copied into CToon.chy.
-				if(i == 0 && ToCatch.B < 4)CToon.chy[ToCatch.B] = ToCatch.A;
+				if(i == 0 && ToCatch.Index < 4)CToon.chy[ToCatch.Index] = ToCatch.Name;
 
-				Mec.A = ToCatch.A;
+				Mec.A = ToCatch.Name;
 				Mec.acw = GetRace( ToCatch.GetString( "Race", "Human"), null);
 				Mec.acy = ToCatch.GetBool( "Female");
 				Mec.a = ToCatch.GetString( "Portrait", Mec.A);
@@ -844,9 +844,9 @@ class CGameDb
 		BaseSysIni = null;
 
 		int ill = 0;
-		for( int i = 0; i < Items.Length; i++)
+		for( int i = 0; i < arf.Length; i++)
 		{
-			ill += Items[ i].Length; // count Item	
+			ill += arf[ i].Length; // count Item	
 		}
 		Debug.Log( string.Format( "Got {0} Abilities, {1} TalentParts, {2} Enchantments, {3} Items", Abilities.Length, TalentParts.Length, Enchantments.Length, ill));
 	}
@@ -873,7 +873,7 @@ class CGameDb
 	{
 		for( int i = 0; i < TalentParts.Length; i++)
 		{
-			if( TalentParts[ i].cem == Name)
+			if( TalentParts[ i]._talentDesc_text_ == Name)
 			{
 				return TalentParts[ i];
 			}
@@ -885,11 +885,11 @@ class CGameDb
 
 	internal	CMobDesc GetMob( string Name)
 	{
-		for( int i = 0; i < Mobs.Length; i++)
+		for( int i = 0; i < aqz.Length; i++)
 		{
-			if( Mobs[ i].bsl == Name || Mobs[ i].bsm == Name)
+			if( aqz[ i].bsl == Name || aqz[ i].bsm == Name)
 			{
-				return Mobs[ i];
+				return aqz[ i];
 			}
 		}
 
@@ -927,7 +927,7 @@ class CGameDb
 
 	internal	CItemDesc GetItem( CItemDesc.Z Type, string Name, string Context = "\0\0", bool ReturnNull = false)
 	{
-		CItemDesc[] Sac = Items[ ( int)Type];
+		CItemDesc[] Sac = arf[ ( int)Type];
 		for( int i = 0; i < Sac.Length; i++)
 		{
 			if( Sac[ i].axu == Name)
@@ -1010,7 +1010,7 @@ class CGameDb
 
 	internal CCharacter GetCharacter( string Name, bool UserMade = false)
 	{
-		var T = UserMade? UserCharacters : EditorCharacters;
+		var T = UserMade? ark : EditorCharacters;
 		CCharacter character = T.A as CCharacter;
 
 		while( character != null)
@@ -1033,10 +1033,10 @@ class CGameDb
 			// marks the list dirty again.
 			UserCharactersDirty = false;
 			CStringBuilder SB = CGame.akg;
-			SB.set_Length(0);
+			SB.Length = 0;
 			string nl = "\r\n";
 
-			CCharacter Mec = UserCharacters.A as CCharacter;
+			CCharacter Mec = ark.A as CCharacter;
 			while(Mec != null)
 			{
 				// A blank line separates sections; it is skipped for the element whose A link is
@@ -1050,7 +1050,7 @@ class CGameDb
 				if(Mec.a != Mec.A) SB +=  CToo.FillTab( "Portrait", 8) + "=\t" + Mec.a + nl;
 				if(Mec.acx != null) SB +=  CToo.FillTab( "PortRace", 8) + "=\t" + Mec.acx.adg + nl;
 				SB +=  CToo.FillTab( "Class", 8) + "=\t" + Mec.acz.adg + nl;
-				SB +=  CToo.FillTab( "Spec", 8) + "=\t" + Mec.ada.A + nl;
+				SB +=  CToo.FillTab( "Spec", 8) + "=\t" + Mec.ada.Name + nl;
 				if(Mec.B!=null) SB +=  CToo.FillTab( "Voice", 8) + "=\t" + Mec.B + nl;
 				Mec = ( CCharacter)(( CChainElement)Mec).a;
 			}

@@ -20,4 +20,15 @@ public class CGameState : MonoBehaviour {
 	[HideInInspector] internal static bool   gMenuAlreadyLoaded = false;
 	[HideInInspector] internal static bool   gSaveGameReload = false;
 	[HideInInspector] internal static bool   gDebugDontLoadSaveGames = false;
+	internal static string B;					// dungeon to play ("Dungeon","Name")
+	internal static int    arv = -1;			// level to start at, -1: the dungeon's own start ("Dungeon","StartLevel")
+	internal static int    arx;					// build date as yyyymmdd
+	internal static bool   arz;					// the game was started from the map editor (StartFromEditor)
+	internal static bool   asa;					// the key back to the map editor is allowed
+	internal static bool   asb;					// a reload after the party died
+	internal static int    m_Build;
+	internal static bool   m_LanguageUnset;		// no language chosen yet in the ini
+	internal static bool   m_LoadFromEditor;	// the map editor loads dungeon B on start
+	internal static string m_SaveName;			// save to load on start ("": the last one, null: none)
+	internal static string m_SaveData;			// second save, loaded instead when it is more recent
 }

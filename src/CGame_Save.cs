@@ -81,7 +81,7 @@ partial class CGame : MonoBehaviour
 				break;
 			case EChunk.Projectiles: SaveProjectile(Fp); break;
 			case EChunk.Entity: (Obj as CEntity).Save(Fp); break;
-			case EChunk.History: CStory.a.SaveAll(Fp); break;
+			case EChunk.History: CStory.ChatLog.SaveAll(Fp); break;
 			case EChunk.GeneralParameters: anb.Save(Fp); break;
 			case EChunk.Animation: CPropAnim.Save(Obj as Animation, Fp); break;
 			case EChunk.XMob: (Obj as CMob.Mecanim).WriteChunk(Fp); break;
@@ -131,9 +131,9 @@ partial class CGame : MonoBehaviour
 
 	void SaveEnchantName(CTooFile Fp)
 	{
-		Fp.WriteShort((short)ajd.ard.Length);
-		for (int i = 0; i < ajd.ard.Length; i++)
-			Fp.WriteString(ajd.ard[i].afh);
+		Fp.WriteShort((short)ajd.Enchantments.Length);
+		for (int i = 0; i < ajd.Enchantments.Length; i++)
+			Fp.WriteString(ajd.Enchantments[i].afh);
 	}
 
 	void Save(CTooFile Fp)
@@ -177,7 +177,7 @@ partial class CGame : MonoBehaviour
 		// order.
 		Fp.WriteBool(akq.IsDialogRunning());
 		if (akq.IsDialogRunning())
-			Fp.WriteString(akq.cbg.ccr);
+			Fp.WriteString(akq.dialog.dialogName);
 
 		Fp.WriteBool(ajl);
 
@@ -440,9 +440,9 @@ partial class CGame : MonoBehaviour
 					break;
 				case EChunk.Projectiles: LoadProjectile(Fp); break;
 
-				case EChunk.History: CStory.a.LoadAll(Fp); break;
+				case EChunk.History: CStory.ChatLog.LoadAll(Fp); break;
 				case EChunk.GeneralParameters: anb.Load(Fp); UpdateDifficulty(); break;
-				case EChunk.Animation: CPropAnim.Load(Obj as Animation, Fp, (Parent as CMob).brb.GetClipName(CMobDesc.O.I)); break;
+				case EChunk.Animation: CPropAnim.Load(Obj as Animation, Fp, (Parent as CMob).brb.GetClipName(CMobDesc.AnimType.Die)); break;
 				case EChunk.XMob: 
 					CMob Xmob = Obj as CMob;
 					(Xmob.AnimCtrl as CMob.Mecanim).LoadChunk(Fp, Xmob);
@@ -586,7 +586,7 @@ partial class CGame : MonoBehaviour
 		for (int i = 0; i < Size; i++)
 		{
 			string EnchantName = Fp.ReadString();
-			if (EnchantName != ajd.ard[i].afh)
+			if (EnchantName != ajd.Enchantments[i].afh)
 			{
 				CEnchantmentDesc Desc = ajd.GetEnchantment(EnchantName);
 				aqd[i] = Desc.afg;
@@ -658,7 +658,7 @@ partial class CGame : MonoBehaviour
 			int Opt = Fp.ReadByte();
 			if (IsFlag(Opt, ECombatEventFlag.Entity)) Ev.A = FindEntity(Fp.ReadInt(), CEntity.T.Level, false);
 			if (IsFlag(Opt, ECombatEventFlag.Ancestor)) Ev.adv = FindEntity(Fp.ReadInt(), CEntity.T.b, false) as CAncestor;
-			if (IsFlag(Opt, ECombatEventFlag.Desc)) Ev.adw = ajd.ara[Fp.ReadInt()];
+			if (IsFlag(Opt, ECombatEventFlag.Desc)) Ev.adw = ajd.Abilities[Fp.ReadInt()];
 			if (IsFlag(Opt, ECombatEventFlag.Item))
 			{
 				int Type = Fp.ReadByte();
@@ -861,6 +861,7 @@ partial class CGame : MonoBehaviour
 		internal bool FlagA;
 		internal bool FlagB;
 		internal bool FlagC;
+		internal CLevel.J m_SourceGen;	// generator whose invocations count this switch (none is set in the code)
 
 		internal CDelayedSwitch() { }
 		internal CDelayedSwitch(CSwitchLocation Source, CSwitchTarget Target, CLocation Location, global::b.v LocationType, bool FlagA, bool FlagB, bool FlagC, global::C.P Action) {

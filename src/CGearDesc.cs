@@ -5,13 +5,13 @@ internal class CGearDesc : CItemDesc {
 		  /// <summary>
 		  /// Entries are indexed by slot number, in the same order as SlotNames.
 		  /// </summary>
-		  internal static bool[] SlotAvailable = new bool[]{true, true, false, true, true,	false, true, false, true, true,		true,		true, true, true, false, true, false, true};
-						  static  int[] KindArmorPercent = new int[]{0, 25, 40, 66, 100, 100};
+		  internal static bool[] A = new bool[]{true, true, false, true, true,	false, true, false, true, true,		true,		true, true, true, false, true, false, true};
+						  internal static  int[] KindArmorPercent = new int[]{0, 25, 40, 66, 100, 100};
 		  internal static  int[] SlotArmorShare = new int[]{	 9,    0,    0,    27,    2,     0,    12,    0,   10,    8,		0,		  32,    0,    0,    0,    0,    0};
 
 		internal static string[] KindNames = new string[]{"Apparel", "Cloth", "Leather", "Mail", "Plate", "Other", "All", "Weapon" };																	   
 		internal static string[] SlotNames = new string[]{"Head", "Neck", "Shoulder", "Chest", "Back", "Wrist", "Hands", "Waist", "Legs", "Boots", "MainHand", "OffHand", "Ring", "Ring", "Trinket", "Trinket", "AltWeapon", "All"};
-		internal static b.c[] AltSlot = new b.c[]{b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.g, b.c.J, b.c.h, b.c.J, b.c.J, b.c.J };// Who could do this Gear in the given Slot instead
+		internal static b.c[] ash = new b.c[]{b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.J, b.c.g, b.c.J, b.c.h, b.c.J, b.c.J, b.c.J };// Who could do this Gear in the given Slot instead
 		internal static float[] SpeedChange = new float[]{1.5f, 1, 2, 12, 0.5f, 1, 2.5f, 2, 5, 2.5f, 1, 5, 0.5f, 0.5f, 1, 1, 0};// Speed changes
 
 		internal static int[] StandardMaxPercent = new int[]{10, 20, 50, 75, 100, 100};// Standard max in Percent
@@ -50,6 +50,7 @@ internal class CGearDesc : CItemDesc {
 			return gGenericIcons[ (int)Kind ][ (int)ayn ][ (int)Quality ];
 		}
 		internal static string GetName(b.c Slot) { return CMenuSys.GetText("Slot"+SlotNames[ (int)Slot ]); }
+		internal string GetSlotName() { return GetName(ayn); }
 
 		internal int GetArmorRating(CItem Item) {
 			// Adding 500 before dividing rounds to the nearest whole number. Example: at level 10
@@ -90,9 +91,9 @@ internal class CGearDesc : CItemDesc {
 		}
 	
 		internal override bool CanWield(b.c Slot, CToon Toon = null, bool WieldFirsltyInThatSlot = false) {
-							 // A slot fits if it is this item's own slot, or if its AltSlot entry
+							 // A slot fits if it is this item's own slot, or if its ash entry
 							 // names this item's slot.
-							 return Slot == ayn ||		AltSlot[(int)Slot] == ayn;
+							 return Slot == ayn ||		ash[(int)Slot] == ayn;
 		}
 
 		internal CGearDesc() {

@@ -234,7 +234,7 @@ class CGroup : CChainElement
 				CLevel.e.F WallType = FromCell.bdn[(int)WallDir].GetType();
 				BorderDeltaHeight = MyHeight = GetExactHeight(FromLevel, FromCell, ast.y, WallDir, 1f);
 
-				if (CLevel.IsDoor(WallType, true))				{ if (!FreeToIgnore3DWalls && (FromCell.bdn[(int)WallDir].bay.GetState() == global::b.B.A)) Reachable = c.K.E; }
+				if (CLevel.IsDoor(WallType, true))				{ if (!FreeToIgnore3DWalls && (FromCell.bdn[(int)WallDir].bay.GetState() == global::b.X.A)) Reachable = c.K.E; }
 				else if (WallType == CLevel.e.F.B)				GoalLevel = FromCell.GetNextLevel(WallDir);
 				else if (FromCell.bdn[(int)WallDir].IsFlag(CLevel.e.F.E))
 				{ if (!ForAttack && !FreeToIgnore3DWalls) Reachable = c.K.a; }
@@ -303,7 +303,7 @@ class CGroup : CChainElement
 			{ Reachable = c.K.c; return null; }
 
 		CLevel.e.F NgbWallType = ngb.bdn[(int)OppositeWallDir].GetType();
-		if (CLevel.IsDoor(NgbWallType, true))		{ if (!FreeToIgnore3DWalls && (ngb.bdn[(int)OppositeWallDir].bay.GetState() == global::b.B.A)) { Reachable = c.K.E;  return null; } }
+		if (CLevel.IsDoor(NgbWallType, true))		{ if (!FreeToIgnore3DWalls && (ngb.bdn[(int)OppositeWallDir].bay.GetState() == global::b.X.A)) { Reachable = c.K.E;  return null; } }
 		else
 		{
 			if (ngb.bdn[(int)OppositeWallDir].IsFlag(CLevel.e.F.E))		{ if ((!ForAttack) && (!FreeToIgnore3DWalls)) { Reachable = c.K.a; return null; } }

@@ -155,7 +155,7 @@ class CGui : MonoBehaviour
 		throw new NotImplementedException();
 	}
 
-	internal static global::c.b GetWaitingDot()
+	internal static string GetWaitingDot()
 	{
 		throw new NotImplementedException();
 	}
@@ -171,7 +171,7 @@ class CGui : MonoBehaviour
 		throw new NotImplementedException();
 	}
 
-	internal static Rect AutoGet(Vector2 Pos)
+	internal static Vector2 AutoGet(Vector2 Pos)
 	{
 		throw new NotImplementedException();
 	}
@@ -181,7 +181,7 @@ class CGui : MonoBehaviour
 		throw new NotImplementedException();
 	}
 
-	internal static Rect AutoGetLocal(Vector2 Pos)
+	internal static Vector2 AutoGetLocal(Vector2 Pos)
 	{
 		throw new NotImplementedException();
 	}

@@ -157,4 +157,12 @@ class CItemDesc
 	{
 		throw new NotImplementedException();
 	}
+
+	/// <summary>
+	/// The item type named Name (one of the type names axp); an unknown name is reported and gives A.
+	/// </summary>
+	internal static Z GetType(string Name, string Context)
+	{
+		return (Z)CToo.GetIndex(Name, axp, "ItemType", Context, 0);
+	}
 }

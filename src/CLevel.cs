@@ -616,11 +616,11 @@ internal class CLevel
 	{
 		internal int a;
 		internal global::b.X bbb;       // initial state
-		internal float bbc;             // switch position index
+		internal int bbc;               // switch position index
 		internal CLevel.C bbd;
 
 		internal global::b.X InitialState { get { return bbb; } set { bbb = value; } }
-		internal float SwitchPositionIndex { get { return bbc; } set { bbc = value; } }
+		internal int SwitchPositionIndex { get { return bbc; } set { bbc = value; } }
 
 		internal void Anim(global::b.X State, bool ClosedWhenTriggered)
 		{
@@ -849,6 +849,7 @@ internal class CLevel
 		internal int d;                 // level of what is generated
 		internal int F;                 // mob or item number
 		internal int LevelNumOut;       // generated things still alive
+		internal int m_Invocations;      // delayed switches still pending from this generator
 		internal bool m_AtLocationFix;
 		internal bool m_AutoActivation;
 		internal bool m_CanFall;
@@ -863,7 +864,7 @@ internal class CLevel
 		internal CMobGroup.e m_MobGroupType;
 		internal int m_MobSpeedNum;
 		internal bool m_OnlyIfNoMobs;
-		internal float m_PassageType;
+		internal global::b.v m_PassageType { get { return bbm; } set { bbm = value; } }	// the editor reads it as the field's direction
 		internal int m_PathToMobGroup;
 		internal short m_RandomSubId;
 		internal int m_SpeedOverLevel;
@@ -875,7 +876,7 @@ internal class CLevel
 		internal int m_Level { get { return d; } set { d = value; } }
 		internal int m_Num { get { return F; } set { F = value; } }
 		internal double m_NextInvokeTime { get { return bbn; } set { bbn = value; } }
-		internal global::b.v m_StartDirection { get { return bbm; } set { bbm = value; } }
+		internal CLevel.J.j m_StartDirection { get { return bca; } set { bca = value; } }	// the editor switches on it as the kind (item or mob)
 
 		internal void Activate()
 		{

@@ -179,7 +179,7 @@ class CLoot : CChainElement
 {
   internal CItemDesc A;
   internal int Level;
-  internal CItemDesc.EQuality Quality;  // For special nArmor.
+  internal CItemDesc.cb Quality;  // For special nArmor.
   internal short SubId;  // For scroll & ide, this is essence level.
 
   internal CLoot(CTooFile Fp)
@@ -188,13 +188,13 @@ class CLoot : CChainElement
     int Id = Fp.ReadShort();
     // The saved id goes through aiIDToConstId before indexing its group's description table, so
     // both tables must hold that group and id.
-    A = CGame.ajd.adIDToDesc[ItemGroup][CGame.Get().aqc[ItemGroup][Id]];
+    A = CGame.ajd.arf[ItemGroup][CGame.Get().aqc[ItemGroup][Id]];
     Level = Fp.ReadShort();
-    Quality = (CItemDesc.EQuality)Fp.ReadByte();
+    Quality = (CItemDesc.cb)Fp.ReadByte();
     SubId = (short)Fp.ReadShort();
   }
 
-  internal CLoot(CItemDesc Desc, int Level, CItemDesc.EQuality Quality, short SubId)
+  internal CLoot(CItemDesc Desc, int Level, CItemDesc.cb Quality, short SubId)
   {
     this.A = Desc;
     this.Level = Level;

@@ -275,7 +275,7 @@ internal class CMap : MonoBehaviour
 		this.m_Name = Name;
 		this.m_FileName = Name;
 		this.OpenDungeonIni(Name);
-		if (this.m_Ini.A == null || this.m_Ini.A.Count == 0)
+		if (this.m_Ini.Sections == null || this.m_Ini.Sections.Count == 0)
 		{
 			this.m_NbLevel = 1;
 			this.m_Levels = new CLevel[this.m_NbLevel];
@@ -636,7 +636,7 @@ internal class CMap : MonoBehaviour
 				sourceType = v.c;
 			}
 			// Bit-mask B lists triggerer kinds that must not fire this target.
-			if (switchTarget != null && (switchTarget.B & (int)Triggerer) == 0 && CMap.Triggering(switchTarget, Loc, Turning))
+			if (switchTarget != null && (switchTarget.Op & (int)Triggerer) == 0 && CMap.Triggering(switchTarget, Loc, Turning))
 			{
 				if (switchable != null)
 				{
@@ -654,7 +654,7 @@ internal class CMap : MonoBehaviour
 					}
 					else
 					{
-						if (Triggerer != P.B && (switchTarget.B & 4) == 0)
+						if (Triggerer != P.B && (switchTarget.Op & 4) == 0)
 						{
 							CPlateTrigger plateTrigger = cell.bdm.bau.GetComponentInChildren<CPlateTrigger>();
 							if (plateTrigger != null && plateTrigger.Count > 0)
@@ -662,11 +662,11 @@ internal class CMap : MonoBehaviour
 								continue;
 							}
 						}
-						if (Triggerer != P.A && (switchTarget.B & 1) == 0 && this.m_Game.ako.IsOn(cell))
+						if (Triggerer != P.A && (switchTarget.Op & 1) == 0 && this.m_Game.ako.IsOn(cell))
 						{
 							continue;
 						}
-						if (Triggerer != P.a && (switchTarget.B & 2) == 0 && cell.IsMobThere())
+						if (Triggerer != P.a && (switchTarget.Op & 2) == 0 && cell.IsMobThere())
 						{
 							continue;
 						}
@@ -694,7 +694,7 @@ internal class CMap : MonoBehaviour
 	/// </summary>
 	internal C.o Clicked(CSwitchTarget SwitchTarget, CLocation SwitchLoc, v SourceType, bool SwitchTogglable, bool Activated, P Triggerer)
 	{
-		bool checkConstraint = SwitchTarget.a == 0;
+		bool checkConstraint = SwitchTarget.CondFlags == 0;
 		// Results combine by taking the lowest enum value (see GetNewClickedResult), so the
 		// strongest outcome among the targets wins. C.o.b is the "no effect" start value.
 		C.o result = C.o.b;
@@ -733,14 +733,14 @@ internal class CMap : MonoBehaviour
 		{
 			return C.o.b;
 		}
-		// One-shot constraints. cef records that the constraint has fired. Whether a target acts
+		// One-shot constraints. Passable records that the constraint has fired. Whether a target acts
 		// on activation or deactivation depends on cee.
 		if (CheckConstraint)
 		{
 			switch (TargetLoc.cee)
 			{
 			case x.b:
-				if (TargetLoc.cef)
+				if (TargetLoc.Passable)
 				{
 					return C.o.b;
 				}
@@ -751,7 +751,7 @@ internal class CMap : MonoBehaviour
 				{
 					return C.o.b;
 				}
-				if (TargetLoc.cee == x.C && TargetLoc.cef)
+				if (TargetLoc.cee == x.C && TargetLoc.Passable)
 				{
 					return C.o.b;
 				}
@@ -762,13 +762,13 @@ internal class CMap : MonoBehaviour
 				{
 					return C.o.b;
 				}
-				if (TargetLoc.cee == x.c && TargetLoc.cef)
+				if (TargetLoc.cee == x.c && TargetLoc.Passable)
 				{
 					return C.o.b;
 				}
 				break;
 			}
-			TargetLoc.cef = true;
+			TargetLoc.Passable = true;
 		}
 		CLevel targetLevel;
 		CLevel.m cell = this.GetCell(TargetLoc, out targetLevel);
@@ -785,7 +785,7 @@ internal class CMap : MonoBehaviour
 			if (CanEnqueueDelayed)
 			{
 				CSwitchTarget targetSwitch = cell.GetSwitchTarget(TargetLoc.bek);
-				if (targetSwitch == null || targetSwitch.a <= 0 || !CLevel.IsRepeatableSwitch(TargetLoc.A))
+				if (targetSwitch == null || targetSwitch.CondFlags <= 0 || !CLevel.IsRepeatableSwitch(TargetLoc.A))
 				{
 					this.m_Game.AddDelayedSwitch(TargetLoc, SwitchTarget, SourceLoc, SourceType, SwitchTogglable, Activated, Inverted, Triggerer);
 					result = C.o.B;
@@ -855,7 +855,7 @@ internal class CMap : MonoBehaviour
 		{
 			CSwitchTarget switchTarget = cell.GetSwitchTarget(TargetLoc.bek);
 			bool cancelAll = TargetLoc.A == w.f;
-			if (switchTarget != null && (cancelAll || switchTarget.a > 0))
+			if (switchTarget != null && (cancelAll || switchTarget.CondFlags > 0))
 			{
 				CGame.CDelayedSwitch delayed = this.m_Game.m_SwitchList.A as CGame.CDelayedSwitch;
 				while (delayed != null)
@@ -869,7 +869,7 @@ internal class CMap : MonoBehaviour
 							this.m_Game.m_SwitchList.Remove(delayed);
 							if (repeatable)
 							{
-								switchTarget.a--;
+								switchTarget.CondFlags--;
 							}
 							result = C.o.B;
 						}
@@ -965,7 +965,7 @@ internal class CMap : MonoBehaviour
 					}
 					case w.I:
 					{
-						CAbilityDesc abilityDesc = CGame.ajd.ara[TargetLoc.ced];
+						CAbilityDesc abilityDesc = CGame.ajd.Abilities[TargetLoc.ced];
 						CMob mob = mobGroup.bun.A as CMob;
 						while (mob != null)
 						{
@@ -2637,9 +2637,13 @@ internal class CMap : MonoBehaviour
 
 	internal int m_LastSavedLevel;
 
+	internal int ZoneCur;	// play zone of the current cells (CLevel.m.Zone); CLocation.InZone compares against it
+
 	private CMap.ReachableCell[] m_CellsInSphere;
 
 	internal float m_MobSqrDistance;
+
+	internal float sqrDist { get { return m_MobSqrDistance; } }	// TOClient's name for it
 
 	internal uint m_PreviousFrame;
 

@@ -10,7 +10,7 @@ partial class CMapEditor : MonoBehaviour
 
     void OnGUI()
     {
-	    if(!s_Main.bReady || bhu.m_Levels == null) return;
+	    if(!Game.aks || bhu.m_Levels == null) return;
 
 	    bool b_CancelRightClick = false;
 
@@ -26,7 +26,7 @@ partial class CMapEditor : MonoBehaviour
             {
                 CGui.Text("(" + Mathf.RoundToInt(CGui.mouse_browsing.angle_p % 360f) + " ; " + Mathf.RoundToInt(CGui.mouse_browsing.angle_t % 360f) + ") - " + CGame.ake.Get().ToString("f1") + " Fps", 5, 5, CGui.EAlign.Left, CGui.EAlign.Left, true, false);
             }
-            s_Main.Watermark.OnGui(new Vector2(5.0f, 768.0f - 5.0f), 1.0f, 0f);
+            Game.akq.OnGui(new Vector2(5.0f, 768.0f - 5.0f), 1.0f, 0f);
 
 		    // A middle-button press leaves orbit mode. The rest of this block restores the editor
 		    // camera and light, and sets m_bSomethingChanged so the grid size is recomputed for
@@ -36,13 +36,13 @@ partial class CMapEditor : MonoBehaviour
                 CGui.atf.StopOrbiting();
                 SetPanel();
                 m_bSomethingChanged = true;
-                s_EdLight.enabled = true;
+                PanelTexture.enabled = true;
                 m_bEditorCamSet = true;
                 SetEdLight(false);
-			    s_Main.EdCam.farClipPlane = 200;
+			    Game.ald.farClipPlane = 200;
 			    // The offscreen preview camera is turned back on only when no confirm menu is
 			    // open, because GuiStatus != 0 disables it below.
-			    if(GuiStatus == 0) s_EditorCamGui.enabled = true;
+			    if(bkc == 0) s_EditorCamGui.enabled = true;
             }
 		    return;
 	    }
@@ -131,13 +131,13 @@ partial class CMapEditor : MonoBehaviour
 	    if(m_bSomethingChanged)
 	    {
 		    m_bSomethingChanged = false;
-		    Vector3 v = CGui.ScreenToWorldPoint( new Vector3(CGui.leftsafety,768.0f,m_EdCamNearClip) );
+		    Vector3 v = CGui.ScreenToWorldPoint( new Vector3(CGui.leftsafety,768.0f,CamHeight) );
 		    Vector3 w = v;
 		    w.x += 3; w.z += 3;
 		    w = CGui.WorldToScreenPoint(w);
-		    m_LeftOffsetForArrows = w.x - CGui.leftsafety;
-		    m_BottomOffsetForArrows = 768 - w.y;
-		    v = CGui.ScreenToWorldPoint(new Vector3(1024 - m_RightSafety - CGui.leftsafety, 0, m_EdCamNearClip));
+		    bjq = w.x - CGui.leftsafety;
+		    bjr = 768 - w.y;
+		    v = CGui.ScreenToWorldPoint(new Vector3(1024 - PanelWidth - CGui.leftsafety, 0, CamHeight));
             m_GridWidth = Mathf.FloorToInt( (v.z - CurEdLevel.GetStartZ()) / 3);
             m_GridHeight = Mathf.FloorToInt( (v.x - CurEdLevel.GetStartX()) / 3) - 1;
     		// m_pz and m_px are taken from the unclamped visible grid size. The width and height
@@ -160,9 +160,9 @@ partial class CMapEditor : MonoBehaviour
             Rect Area = new Rect( m_Area.width * 0.05f, 5, m_Area.width * 0.9f, 20);
 	        // The preview zoom of the layer being left is stored before any button can switch
 	        // layer. Case 0 below then restores the zoom saved for the newly chosen layer.
-	        m_GuiItemDistance[(int)m_Type] = m_UpdateOffscreenCameraAlone_Gui.fDistance;
+	        CamHeights[(int)m_Type] = EditorCCamera.B;
 
-	        if(GuiStatus != 0)
+	        if(bkc != 0)
 	        {
                 GuiConfirmMenu(Area, CurEdLevel);
 		        CGui.EndGroup();
@@ -223,7 +223,7 @@ partial class CMapEditor : MonoBehaviour
 				                if(m_Type == CEnv.ELayer.Items)
 				                {
 					                MaxValue = 25;
-					                buttonstring = CMenuSys.GetText(Global.TEXTS.VISIBLE) + ": " + Value;
+					                buttonstring = CMenuSys.GetText(global::c.b.BE) + ": " + Value;
 					                bZero = true;
 					                SubInc = C+1;
 					                // SubInc is the extra value offered by the arrow button, here
@@ -237,7 +237,7 @@ partial class CMapEditor : MonoBehaviour
 					                // Auto. The quantity cap is the mob footprint. For example, a
 					                // 2×2 mob allows up to 4.
 					                CMobDesc pMob = CGame.ajd.aqz[m_Selection[(int)m_Type][(int)m_CurAssetPack[(int)m_Type]] - 1];
-					                MaxValue = pMob.bWidth * pMob.bHeight;
+					                MaxValue = pMob.bss * pMob.bst;
 					                buttonstring = CMenuSys.GetText(global::c.b.z) + ": " + Value;
 				                }
 				                else
@@ -278,7 +278,7 @@ partial class CMapEditor : MonoBehaviour
 				                else
 				                {
 					                Value = bjo.age;
-					                MaxValue = CMap.sEnvList.Length - 1;
+					                MaxValue = CMap.s_Envs.Length - 1;
 					                buttonstring = bjo.sLocalizedTextName;
 				                }
 				                break;
@@ -289,15 +289,15 @@ partial class CMapEditor : MonoBehaviour
 				                {
 					                if(m_ItemType == CItemDesc.EType.Trap)
 					                {
-						                Value = m_SubItemNum;
+						                Value = ItemToon;
 						                SubValue = 0;
 						                MaxValue = 3;
-						                buttonstring = CMenuSys.GetText(Global.TEXTS.COLOR) + ": " + (Value+1);
+						                buttonstring = CMenuSys.GetText(global::c.b.aa) + ": " + (Value+1);
 						                bZero = true;
 					                }
 					                else
 					                {
-						                Value = m_SubItemId;
+						                Value = blr;
 						                MaxValue = 127;
 						                buttonstring = CMenuSys.GetText(global::c.b.aV) + ": " + Value;
 						                bZero = true;
@@ -316,7 +316,7 @@ partial class CMapEditor : MonoBehaviour
 			                case 4:
 				                if(m_ItemType != CItemDesc.EType.Weapon)
 				                {
-					                Value = m_OriginalItemNum;
+					                Value = NextSlotIndex;
 					                MaxValue = m_itemtype.Length-1;
 					                buttonstring = m_itemtype[Value];
 					                Array = m_itemtype;
@@ -351,18 +351,18 @@ partial class CMapEditor : MonoBehaviour
 				                break;
 
 			                case 6:
-				                Value = (int)item_useattr;
+				                Value = (int)bly;
 				                MaxValue = m_itemuseattr.Length-1;
 				                buttonstring = m_itemuseattr[Value];
 				                Array = m_itemuseattr;
 				                break;
 
 			                default:
-				                buttonstring = CMenuSys.GetText(Global.TEXTS.MENU_EDITOR0);
+				                buttonstring = CMenuSys.GetText(global::c.b.A);
 				                break;
 	                    }
 
-	                    int val = CGui.ArrowButton(buttonstring, ref Area, Value, SubValue, MaxValue, 25, bZero, SubInc, Array, ref m_ButtonHasBeenReleased[i]);
+	                    int val = CGui.ArrowButton(buttonstring, ref Area, Value, SubValue, MaxValue, 25, bZero, SubInc, Array, ref LayerVisible[i]);
 	                    // Any change made through an arrow button sets m_menu to Modified.
 	                    if(val != Value) { Value = val; m_menu = EMenu.Modified; }
 
@@ -370,11 +370,11 @@ partial class CMapEditor : MonoBehaviour
 	                    switch(i)
 	                    {
 			                case 0:
-				                m_TypeNeeded = (CEnv.ELayer)Value;
+				                m_TypeNeeded = (CEnv.p)Value;
 				                // Each layer keeps its own preview distance, indexed by the layer
 				                // value. The index must stay within m_GuiItemDistance, which
 				                // MaxValue 9 is expected to respect.
-				                m_UpdateOffscreenCameraAlone_Gui.fDistance = m_GuiItemDistance[Value];
+				                EditorCCamera.B = CamHeights[Value];
 				                break;
 
 			                case 2:
@@ -402,7 +402,7 @@ partial class CMapEditor : MonoBehaviour
 									// pack. Trap colours set the asset pack through GetItemSubId
 									// instead.
 									b_AllowedNumber = false;
-					                if(m_ItemType == CItemDesc.EType.Trap) { m_SubItemNum = Value; m_AssetPackNeeded = (EAssetPack)GetItemSubId(); }
+					                if(m_ItemType == CItemDesc.EType.Trap) { ItemToon = Value; m_AssetPackNeeded = (EAssetPack)GetItemSubId(); }
 					                else
 					                {
 										// -1 means automatic. When no sub id is set yet and an
@@ -410,7 +410,7 @@ partial class CMapEditor : MonoBehaviour
 										// level is used. In every other case it falls back to 0.
 										if(Value == -1)
 										{
-											if(m_SubItemId == 0 && m_ItemNum >= 0)
+											if(blr == 0 && m_ItemNum >= 0)
 											{
 												CItemDesc pItemDesc = CGame.ajd.arf[(int)m_ItemType][m_ItemNum];
 												Value = CurEdLevel.FindFirstAvailableSubId(pItemDesc, m_ItemLevel);
@@ -420,7 +420,7 @@ partial class CMapEditor : MonoBehaviour
 
 					                    // Values up to 127 fit the sbyte cast. That is why
 					                    // MaxValue for this button is 127.
-					                    m_SubItemId = (sbyte)Value;
+					                    blr = (sbyte)Value;
 					                }
 				                }
 				                if(b_AllowedNumber) m_AssetPackNeeded = (EAssetPack)Value;
@@ -429,23 +429,23 @@ partial class CMapEditor : MonoBehaviour
 			                case 4:
 				                if(m_ItemType != CItemDesc.EType.Weapon)
 				                {
-					                m_OriginalItemNum = Value;
+					                NextSlotIndex = Value;
 					                if(m_ItemType == CItemDesc.EType.Trap)
 					                {
-						                m_SubOriginalItemNum = m_OriginalItemNum;
+						                ItemSlotIndex = NextSlotIndex;
 						                m_AssetPackNeeded = (EAssetPack)GetItemSubId();
 					                }
 				                }
-				                else m_OnHandWeaponSlot = (CWeaponDesc.EHandSlot)Value;
+				                else m_OnHandWeaponSlot = (CWeaponDesc.ce)Value;
 				                break;
 
 			                case 5:
-				                if(m_ItemType != CItemDesc.EType.Weapon) m_GearPartNeeded = (CGearDesc.EPart)Value;
-				                else m_ssubtype = (CWeaponDesc.ESlotNum)Value;
+				                if(m_ItemType != CItemDesc.EType.Weapon) m_GearPartNeeded = (CGearDesc.GearKind)Value;
+				                else m_ssubtype = (CWeaponDesc.cf)Value;
 				                break;
 
 			                case 6:
-				                item_useattr = (CItemDesc.EUseAttr)Value;
+				                bly = (CItemDesc.cb)Value;
 				                break;
 	                    }
 	                }
@@ -455,7 +455,7 @@ partial class CMapEditor : MonoBehaviour
 	                Rect r = new Rect();
 	                if((int)m_Type < TILE_LAYER_COUNT)
 		                {
-			                int len = env.mpTc[(int)m_Type].Length;
+			                int len = env.mAllObjs[(int)m_Type].Length;
 			                // The list holds one entry more than the assets, for None or Random. A
 			                // start index of -1 adds an Auto entry in front. For example, 4 assets
 			                // with start_n = -1 give 6 rows: Auto, None/Random, and the 4 assets.
@@ -498,11 +498,11 @@ partial class CMapEditor : MonoBehaviour
 						                // Row 0 shows None only when this layer and pack allow an
 						                // empty cell and there is no Auto row. Otherwise row 0
 						                // shows Random.
-						                val_to_copy = CMenuSys.GetText(none && start_n == 0 ? Global.TEXTS.NONE : Global.TEXTS.RANDOM);
+						                val_to_copy = CMenuSys.GetText(none && start_n == 0 ? "None" : "Random");
 					                }
 						                else
 					                {
-						                val_to_copy = env.mpTc[(int)m_Type][n-1].name;
+						                val_to_copy = env.mAllObjs[(int)m_Type][n-1].name;
 					                }
 
 					                m_tmpcomplements[local_n++] = val_to_copy;
@@ -530,7 +530,7 @@ partial class CMapEditor : MonoBehaviour
 				                // asset to preview. Asset rows start at 1, hence the -1.
 				                if(Selection > 0)
 				                {
-					                Item = env.mpTc[(int)m_Type][Selection-1];
+					                Item = env.mAllObjs[(int)m_Type][Selection-1];
 				                }
 		                }
 		                else if(m_Type == CEnv.ELayer.Mobs)
@@ -581,7 +581,7 @@ partial class CMapEditor : MonoBehaviour
 									CMobDesc pMobDesc = CGame.ajd.aqz[n1 - 1];
 									// When the quantity option is in use, choosing another mob
 									// resets the quantity to that mob's full footprint.
-									if(m_CurEditedItemComponentHA[(int)m_Type] != 0) m_ExtraAssetSpawn = (EExtraSpawn)(pMobDesc.bWidth * pMobDesc.bHeight);
+									if(m_CurEditedItemComponentHA[(int)m_Type] != 0) m_ExtraAssetSpawn = (EExtraSpawn)(pMobDesc.bss * pMobDesc.bst);
 								}
 							}
 		                }
@@ -592,10 +592,10 @@ partial class CMapEditor : MonoBehaviour
 
 				                // Each filter is active only when it is set to something other
 				                // than its catch-all value: OnHand, All, Primary or SubPartHolder.
-				                bool bHasItemSlot = m_ItemType == CItemDesc.EType.Gear && !(m_ItemSlot == Defs.SLOT.OnHand);
-				                bool bHasGearPart = m_ItemType == CItemDesc.EType.Gear && !(m_GearPart == CGearDesc.EPart.All);
-				                bool bHasWeaponSlot = m_ItemType == CItemDesc.EType.Weapon && !(m_OnHandWeaponSlot == CWeaponDesc.EHandSlot.Primary);
-				                bool bHasWeaponSlot2 = m_ItemType == CItemDesc.EType.Weapon && !(m_ssubtype == CWeaponDesc.ESlotNum.SubPartHolder);
+				                bool bHasItemSlot = m_ItemType == CItemDesc.EType.Gear && !(m_ItemSlot == b.c.J);
+				                bool bHasGearPart = m_ItemType == CItemDesc.EType.Gear && !(m_GearPart == CGearDesc.GearKind.All);
+				                bool bHasWeaponSlot = m_ItemType == CItemDesc.EType.Weapon && !(m_OnHandWeaponSlot == CWeaponDesc.ce.c);
+				                bool bHasWeaponSlot2 = m_ItemType == CItemDesc.EType.Weapon && !(m_ssubtype == CWeaponDesc.cf.f);
 
 				                Area = new Rect( m_Area.width * 0.05f, Area.y + 5, m_Area.width * 0.9f, 200 );
 				                r = new Rect( m_Area.width * 0.025f, Area.y - 2.5f, m_Area.width * 0.95f, Area.height +2.5f );
@@ -622,8 +622,8 @@ partial class CMapEditor : MonoBehaviour
 								        for(int n = 1; n <= db.Length; n++)
 								        {
 									        CGearDesc pGear = db[n-1] as CGearDesc;
-									        if(bHasItemSlot && pGear.slot != m_ItemSlot) continue;
-									        if(bHasGearPart && pGear.part != m_GearPart) continue;
+									        if(bHasItemSlot && pGear.ayn != m_ItemSlot) continue;
+									        if(bHasGearPart && pGear.Kind != m_GearPart) continue;
 									        len++;
 								        }
 							        }
@@ -633,8 +633,8 @@ partial class CMapEditor : MonoBehaviour
 						                for(int n = 1; n <= db.Length; n++)
 						                {
 							                CWeaponDesc pWeapon = db[n-1] as CWeaponDesc;
-							                if(bHasWeaponSlot && pWeapon.slotPos != m_OnHandWeaponSlot) continue;
-							                if(bHasWeaponSlot2 && pWeapon.slotNum != m_ssubtype) continue;
+							                if(bHasWeaponSlot && pWeapon.ckz != m_OnHandWeaponSlot) continue;
+							                if(bHasWeaponSlot2 && pWeapon.ckw != m_ssubtype) continue;
 							                len++;
 						                }
 					                }
@@ -654,12 +654,12 @@ partial class CMapEditor : MonoBehaviour
 						                if(m_ItemType == CItemDesc.EType.Gear)
 						                {
 							                CGearDesc pGear = db[n-1] as CGearDesc;
-							                if((bHasItemSlot && pGear.slot != m_ItemSlot) || (bHasGearPart && pGear.part != m_GearPart)) continue;
+							                if((bHasItemSlot && pGear.ayn != m_ItemSlot) || (bHasGearPart && pGear.Kind != m_GearPart)) continue;
 						                }
 						                else if(m_ItemType == CItemDesc.EType.Weapon)
 						                {
 							                CWeaponDesc pWeapon = db[n-1] as CWeaponDesc;
-							                if((bHasWeaponSlot && pWeapon.slotPos != m_OnHandWeaponSlot) || (bHasWeaponSlot2 && pWeapon.slotNum != m_ssubtype)) continue;
+							                if((bHasWeaponSlot && pWeapon.ckz != m_OnHandWeaponSlot) || (bHasWeaponSlot2 && pWeapon.ckw != m_ssubtype)) continue;
 						                }
 
 						                // m_AllowedItems maps a visible row to its database
@@ -795,7 +795,7 @@ partial class CMapEditor : MonoBehaviour
 						                Animation pGui_anim = m_EditorGuiItem.GetComponentInChildren<Animation>();
 						                if(pGui_anim != null) pFakeMob.PlayAnimDirect(pGui_anim, CMobDesc.AnimType.Idle);
 					                }
-					                else animator.Play(CMobDesc.szAnim[0],0);
+					                else animator.Play(CMobDesc.AnimNames[0],0);
 				                break;
 
 				                case CEnv.ELayer.Items:
@@ -817,7 +817,7 @@ partial class CMapEditor : MonoBehaviour
 										x = Mathf.Max(x, (r2.bounds.center.magnitude * 1.5f + r2.bounds.size.magnitude) * 90f / s_EditorCamGui.fieldOfView);
 								}
 
-								m_UpdateOffscreenCameraAlone_Gui.fDistance = x + 0.3f;
+								EditorCCamera.B = x + 0.3f;
 							}
 		                }
 	                }
@@ -834,7 +834,7 @@ partial class CMapEditor : MonoBehaviour
 		                Area.x += m_Area.x;
 		                Area.y += m_Area.y;
 		                if(Area.Contains(CGui.mouse_pos_in_screen) && CInput.bStartOrbiting)
-			                m_UpdateOffscreenCameraAlone_Gui.StartOrbiting(Vector3.zero, 0);
+			                EditorCCamera.StartOrbiting(Vector3.zero, 0);
 	                }
 	                else s_EditorCamGui.enabled = false;
             }
@@ -903,7 +903,7 @@ partial class CMapEditor : MonoBehaviour
 		            if(!bUpdateNeeded || m_Type == CEnv.ELayer.Items)
 		            {
                         m_CurEditedItemComponentHA[(int)m_Type] = m_ExtraAssetSpawn;
-                        m_SubOriginalItemNum = m_OriginalItemNum;
+                        ItemSlotIndex = NextSlotIndex;
 				        if(m_Type == CEnv.ELayer.Items)
 				        {
 					        if(m_ItemType == CItemDesc.EType.Trap) CopyRandomSubId((short)m_AssetPackNeeded);
@@ -915,8 +915,8 @@ partial class CMapEditor : MonoBehaviour
 
 		        // This is a one-frame handoff. The values requested during the GUI pass are
 		        // applied, then ResetNextValues clears the requests.
-		        m_PreviewStage = m_PreviewStageNeeded;
-		        m_PreviewDirection = m_GlobalDirection;
+		        bjs = blf;
+		        BrushParam = NextBrushParam;
 		        ResetNextValues();
         }
 
@@ -937,7 +937,7 @@ partial class CMapEditor : MonoBehaviour
 	    CGui.sdef.box.alignment = OldAlign;
 	    CGui.SetToolTip((CEntity)null);
 
-	    s_Main.Watermark.OnGui(new Vector2(5.0f, 768.0f - 5.0f), 1.0f, 0f);
+	    Game.akq.OnGui(new Vector2(5.0f, 768.0f - 5.0f), 1.0f, 0f);
 
 	    if(bnu.Length > 0)
 	    {
@@ -954,14 +954,14 @@ partial class CMapEditor : MonoBehaviour
     {
 	    Area.y += 5;
 	    // Levels are stored from 0 and shown from 1.
-	    SetCurrentLevel( ArrowBarButton( ref Area, CMenuSys.GetText(Global.TEXTS.LEVEL) + " " + (C+1).ToString(), C, 0, bhu.m_NbLevel - 1), false);
+	    SetCurrentLevel( ArrowBarButton( ref Area, CMenuSys.GetText(global::c.b.ab) + " " + (C+1).ToString(), C, 0, bhu.m_NbLevel - 1), false);
 	    Area.y += 5;
 	    // When the other level shown equals the current level, the button shows Auto instead of a
 	    // number.
 	    SetSeeOtherLevel( ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aC) + ": " + (SeeLevel == C ? CMenuSys.GetText(global::c.b.a) : (SeeLevel+1).ToString()), SeeLevel, 0, bhu.m_NbLevel - 1, C));
     }
 
-    string[] ETc2String(Global.TEXTS[] Tc)
+    string[] ETc2String(global::c.b[] Tc)
     {
 	    // The output array has the same length and order as the input, one localized string for
 	    // each entry.
@@ -972,5 +972,11 @@ partial class CMapEditor : MonoBehaviour
 	    }
 
 	    return Array;
+    }
+
+    // The extra tool panel under the asset list (another issue writes it).
+    void GuiExtraTool(ref Rect Area, Rect Panel, CLevel Level, CEnv Env)
+    {
+        throw new System.NotImplementedException();
     }
 }

@@ -88,15 +88,15 @@ internal partial class CMapEditor : global::UnityEngine.MonoBehaviour
         if (global::CMapEditor.bkx == null)
         {
             global::CTooIni cTooIni = new global::CTooIni("Ini/Dungeons.ini", true);
-            global::CTooIni.c section = cTooIni.FindSection("Built-In", false, false);
+            global::CTooIni.Section section = cTooIni.FindSection("Built-In", false, false);
             if (section != null)
             {
                 global::CMapEditor.bkx = new string[
-                  (int)section.chl];
-                for (global::CTooIni.C entry = section.chm; entry != null; entry = (global::CTooIni.C)
+                  (int)section.EntryCount];
+                for (global::CTooIni.Entry entry = section.FirstEntry; entry != null; entry = (global::CTooIni.Entry)
                   ((global::CChainElement)entry).a)
                 {
-                    string[] token = global::CToo.GetToken(entry.a, ' ');
+                    string[] token = global::CToo.GetToken(entry.Value, ' ');
                     global::CMapEditor.bkx[i++] = token[0];
                     // Entries tagged "[Dev]" are listed but not counted as playable.
                     if (token.Length <= 1 || token[1] != "[Dev]")
@@ -183,7 +183,7 @@ internal partial class CMapEditor : global::UnityEngine.MonoBehaviour
           (
             Level.azk == null ?
               "-" + global::CMenuSys.GetText(global::c.b.bw, 0) + "-" :
-              Level.azk.A,
+              Level.azk.Name,
             Area,
             Level.F,
             -1,
@@ -213,7 +213,7 @@ internal partial class CMapEditor : global::UnityEngine.MonoBehaviour
     private string GetSelectedItemDesc()
     {
         global::CItemDesc[] array = global::CGame.ajd.arf[(int)this.m_ItemType];
-        string text = "[" + CMapEditor.bij[(int)this.m_ItemType] + "] ";
+        string text = "[" + CMapEditor.ItemTexts[(int)this.m_ItemType] + "] ";
         // A negative item number means any item, shown as "*".
         if (this.m_ItemNum < 0)
         {

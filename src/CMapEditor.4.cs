@@ -426,7 +426,7 @@ internal partial class CMapEditor : MonoBehaviour
 									// switches when the field is of type H.B.
 									bool targettingSwitch = (this.G != 5 || this.bji.bds.bbj == CLevel.g.H.B) && CLevel.IsTargettingSwitch(this.bmq);
 									bool teleporter = false;
-									bool targettingMob = !targettingSwitch && this.IsTargettingMob(this.bmq);
+									bool targettingMob = !targettingSwitch && IsTargettingMob(this.bmq);
 									// The zones run 0 to 6 for ordinary switches (four sides,
 									// centre and 5, 6) and 0 to 7 for teleporters. Teleporters use
 									// 4 to 7 as destination options, which is why some of these
@@ -558,7 +558,7 @@ internal partial class CMapEditor : MonoBehaviour
 																this.bkg = ((switchLoc.b & 4) == 0);
 																this.bkf = ((switchLoc.b & 2) == 0);
 															}
-															if (this.IsTargettingMob(this.bmq))
+															if (IsTargettingMob(this.bmq))
 															{
 																this.bkh = ((switchLoc.b & 16) != 0);
 																switch (this.bmq)
@@ -573,7 +573,7 @@ internal partial class CMapEditor : MonoBehaviour
 																	}
 																	break;
 																case global::b.w.I:
-																	this.bnk = CGame.ajd.ara[switchLoc.ced].yv;
+																	this.bnk = CGame.ajd.Abilities[switchLoc.ced].yv;
 																	break;
 																}
 															}
@@ -605,7 +605,7 @@ internal partial class CMapEditor : MonoBehaviour
 																newLoc.b |= 4;
 															}
 														}
-														if (this.IsTargettingMob(this.bmq) && this.bkh)
+														if (IsTargettingMob(this.bmq) && this.bkh)
 														{
 															newLoc.b |= 16;
 														}
@@ -690,7 +690,7 @@ internal partial class CMapEditor : MonoBehaviour
 														{
 															this.bnu += "\n";
 														}
-														this.bnu += this.SwitchModeToName(switchLoc.A);
+														this.bnu += SwitchModeToName(switchLoc.A);
 														// Only modes up to 5 carry an add value in the
 														// tooltip.
 														if ((int)switchLoc.A <= 5)
@@ -699,7 +699,7 @@ internal partial class CMapEditor : MonoBehaviour
 														}
 														if (switchLoc.cee != 0)
 														{
-															this.bnu += "\n" + this.biq[(int)switchLoc.cee];
+															this.bnu += "\n" + LightTexts[(int)switchLoc.cee];
 														}
 														// Modes that need values show one or two parameters.
 														// Modes that need none, but repeat, show a repeat
@@ -710,21 +710,21 @@ internal partial class CMapEditor : MonoBehaviour
 															switch (switchLoc.A)
 															{
 															case global::b.w.G:
-																this.bnu += "\n" + CMenuSys.GetText(this.bie[switchLoc.ced], 0);
+																this.bnu += "\n" + CMenuSys.GetText(MobTextIds[switchLoc.ced], 0);
 																if (switchLoc.ced == 2)
 																{
 																	CPath path = level.GetPath(switchLoc.a);
-																	this.bnu += " -> " + this.GetPathName(path);
+																	this.bnu += " -> " + GetPathName(path);
 																}
 																break;
 															case global::b.w.h:
 															{
 																CPath targetPath = level.GetPath(switchLoc.ced);
-																this.bnu += " -> " + this.GetPathName(targetPath);
+																this.bnu += " -> " + GetPathName(targetPath);
 																break;
 															}
 															case global::b.w.I:
-																this.bnu += "-> " + CGame.ajd.ara[switchLoc.ced];
+																this.bnu += "-> " + CGame.ajd.Abilities[switchLoc.ced];
 																break;
 															default:
 																this.bnu += "\n" + CMenuSys.GetText(global::c.b.aj, 0) + " = " + switchLoc.ced;
@@ -921,7 +921,7 @@ internal partial class CMapEditor : MonoBehaviour
 																		propNum = cell.bdn[wall].bax.bas.bat;
 																	}
 																	this.SetAssetSelectionNum(propEnv, propNum, CEnv.p.f);
-																	this.bkm = (cell.bdn[wall].baz != null && cell.bdn[wall].baz.cei != CItemDesc.Z.A);
+																	this.bkm = (cell.bdn[wall].baz != null && cell.bdn[wall].baz.triggItemTp != CItemDesc.Z.A);
 																	if (this.bkm)
 																	{
 																		this.CopySettings(cell.bdn[wall].baz);
@@ -930,22 +930,22 @@ internal partial class CMapEditor : MonoBehaviour
 																if (cell.bdn[wall].IsTriggeredByItem(false))
 																{
 																	CSwitchTarget trigger = cell.bdn[wall].baz;
-																	this.bkj = ((trigger.B & 8) != 0);
-																	this.m_ItemType = trigger.cei;
-																	this.m_ItemNum = (trigger.b < 0) ? -1 : trigger.b;
-																	this.ae = trigger.C;
-																	if (trigger.c != -1)
+																	this.bkj = ((trigger.Op & 8) != 0);
+																	this.m_ItemType = trigger.triggItemTp;
+																	this.m_ItemNum = (trigger.triggKind < 0) ? -1 : trigger.triggKind;
+																	this.ae = trigger.Hold;
+																	if (trigger.triggItemIndex != -1)
 																	{
-																		this.m_ItemLevel = trigger.c;
+																		this.m_ItemLevel = trigger.triggItemIndex;
 																		this.bkk = false;
 																	}
 																	else
 																	{
 																		this.bkk = true;
 																	}
-																	if (trigger.cej != -1)
+																	if (trigger.triggSubId != -1)
 																	{
-																		this.blr = trigger.cej;
+																		this.blr = trigger.triggSubId;
 																		this.bkl = false;
 																	}
 																	else
@@ -1255,7 +1255,7 @@ internal partial class CMapEditor : MonoBehaviour
 											for (int fieldDir = 0; fieldDir <= 4; fieldDir++)
 											{
 												Rect fieldRect = this.ScaleRectForWall(cellRect, (global::b.v)fieldDir, 0.3f);
-												if (this.Contains(cellRect.center, fieldRect, (Vector2)CGui.aur, (global::b.v)fieldDir))
+												if (Contains(cellRect.center, fieldRect, (Vector2)CGui.aur, (global::b.v)fieldDir))
 												{
 													if (this.Assign(row, col, fieldDir, true) && this.biv == CEnv.p.c)
 													{
@@ -1417,7 +1417,7 @@ internal partial class CMapEditor : MonoBehaviour
 										for (int mobDir = 0; mobDir < 4; mobDir++)
 										{
 											Rect mobRect = this.ScaleRectForWall(cellRect, (global::b.v)mobDir, wallScale);
-											if (this.Contains(cellRect.center, mobRect, (Vector2)CGui.aur, (global::b.v)mobDir))
+											if (Contains(cellRect.center, mobRect, (Vector2)CGui.aur, (global::b.v)mobDir))
 											{
 												if (this.Assign(row, col, mobDir, true) && this.biv == CEnv.p.D && !this.CopySetting())
 												{
@@ -1673,10 +1673,10 @@ internal partial class CMapEditor : MonoBehaviour
 														totalXp += tipMob.GetXp();
 													}
 												}
-												this.bnu += "\n" + CMenuSys.GetText(this.bie[(int)cell.bdz.bup], 0);
+												this.bnu += "\n" + CMenuSys.GetText(MobTextIds[(int)cell.bdz.bup], 0);
 												if (cell.bdz.bup == CMobGroup.e.B)
 												{
-													this.bnu += " -> " + this.GetPathName(cell.bdz.bvd);
+													this.bnu += " -> " + GetPathName(cell.bdz.bvd);
 												}
 												this.bnu += "\n" + CMenuSys.GetText(global::c.b.bV, 0) + ": " + this.GetRoamDistValue(cell.bdz.b, false);
 												this.bnu += "\n" + CMenuSys.GetText(global::c.b.bv, 0) + ": " + this.GetRoamDistValue(cell.bdz.C, true);
@@ -2061,7 +2061,7 @@ internal partial class CMapEditor : MonoBehaviour
 																}
 																int randomLevel;
 																global::b.c randomKind;
-																this.UnpackRandomSubId(holderItem.GetExtendedSubId(), out randomLevel, out randomKind);
+																UnpackRandomSubId(holderItem.GetExtendedSubId(), out randomLevel, out randomKind);
 																if (randomLevel == this.blt)
 																{
 																	GUI.color = Color.red;
@@ -2332,9 +2332,9 @@ internal partial class CMapEditor : MonoBehaviour
 					{
 						this.t = 0;
 					}
-					// The counter bfl is incremented once per paste so that the source and
+					// The frame counter m_Frame is incremented once per paste so that the source and
 					// destination cells can be stamped with the same mark.
-					bhu.bfl++;
+					bhu.m_Frame++;
 				}
 				for (int pasteIndex = 0; pasteIndex < this.bme.Length; pasteIndex++)
 				{
@@ -2362,7 +2362,7 @@ internal partial class CMapEditor : MonoBehaviour
 								}
 								if (this.bml)
 								{
-									this.bme[pasteIndex].bog.bea = bhu.bfl;
+									this.bme[pasteIndex].bog.bea = bhu.m_Frame;
 								}
 							}
 						}
@@ -2380,7 +2380,7 @@ internal partial class CMapEditor : MonoBehaviour
 								// Source cells are stamped after all pasting is done. In move
 								// mode, selection entries whose bea still equals the stamp are
 								// moved to their new location and all others are unselected.
-								sourceCell.bea = bhu.bfl;
+								sourceCell.bea = bhu.m_Frame;
 							}
 						}
 					}
@@ -2393,7 +2393,7 @@ internal partial class CMapEditor : MonoBehaviour
 						{
 							if (this.bme[movedIndex].Selected())
 							{
-								if (this.bme[movedIndex].bog.bea == bhu.bfl)
+								if (this.bme[movedIndex].bog.bea == bhu.m_Frame)
 								{
 									int newRow = this.bme[movedIndex].boh.a + rowShift;
 									int newCol = this.bme[movedIndex].boh.B + colShift;

@@ -202,34 +202,34 @@ internal partial class CMapEditor : MonoBehaviour
 				{
 					// The first
 					FirstCopy = false;
-					aD = Location.Level;
-					aC = aB = Location.Row;
-					ac = ab = Location.Col;
+					aD = Location.bej;
+					aC = aB = Location.a;
+					ac = ab = Location.B;
 				}
 				else
 				{
-					if (aB > Location.Row)
-						aB = Location.Row;
-					else if (aC < Location.Row)
-						aC = Location.Row;
+					if (aB > Location.a)
+						aB = Location.a;
+					else if (aC < Location.a)
+						aC = Location.a;
 
-					if (ab > Location.Col)
-						ab = Location.Col;
-					else if (ac < Location.Col)
-						ac = Location.Col;
+					if (ab > Location.B)
+						ab = Location.B;
+					else if (ac < Location.B)
+						ac = Location.B;
 				}
 
 				// Erase the source of cut
 				if (Cut)
 				{
-					int Level = Location.Level, Row, Col;
+					int Level = Location.bej, Row, Col;
 					CLevel LevelData = bhu.GetLevel(Level);
 
 					// Selection locations are stored with the level shift added; subtracting it
 					// gives grid indices, and cells outside the grid are skipped instead of
 					// erased.
-					if ((Row = Location.Row - LevelData.m_RowShift) >= 0 && Row < LevelData.nbRows &&
-						(Col = Location.Col - LevelData.m_ColShift) >= 0 && Col < LevelData.nbCols)
+					if ((Row = Location.a - LevelData.m_RowShift) >= 0 && Row < LevelData.nbRows &&
+						(Col = Location.B - LevelData.m_ColShift) >= 0 && Col < LevelData.nbCols)
 					{
 						LevelData.SetCell(Row, Col, CEnv.p.A, bjo.age, 0, 0, global::b.Y.a);
 					}
@@ -266,8 +266,8 @@ internal partial class CMapEditor : MonoBehaviour
 				{
 					// undo
 					CLocation Location = bme[i].boh;
-					CLevel Level = bhu.GetLevel(Location.Level);
-					AddUndo(Level, Location.Row - Level.m_RowShift, Location.Col - Level.m_ColShift, Cell);
+					CLevel Level = bhu.GetLevel(Location.bej);
+					AddUndo(Level, Location.a - Level.m_RowShift, Location.B - Level.m_ColShift, Cell);
 
 					// height
 					if (Ceiling)
@@ -297,8 +297,8 @@ internal partial class CMapEditor : MonoBehaviour
 				if (Cell != null)
 				{
 					CLocation Location = bme[i].boh;
-					CLevel Level = bhu.GetLevel(Location.Level);
-					Level.SetCell(Location.Row - Level.m_RowShift, Location.Col - Level.m_ColShift,
+					CLevel Level = bhu.GetLevel(Location.bej);
+					Level.SetCell(Location.a - Level.m_RowShift, Location.B - Level.m_ColShift,
 						CEnv.p.A, Cell.Tile.EnvNum, (int)Cell.TileOrientation == 0 ? 0 : Cell.Tile.AssetNum + 1,
 						0, global::b.Y.B);
 				}
@@ -333,7 +333,7 @@ internal partial class CMapEditor : MonoBehaviour
 	private string GetEnvTip(int EnvNum, char End = ' ')
 	{
 		// Environment 0 gets no theme prefix.
-		return EnvNum == 0 ? string.Empty : "[" + bhu.GetEnv(EnvNum).m_Theme + "]" + End;
+		return EnvNum == 0 ? string.Empty : "[" + bhu.GetEnv(EnvNum).mName + "]" + End;
 	}
 
 	// Get cell description for cell setting or filtering tips
@@ -381,9 +381,9 @@ internal partial class CMapEditor : MonoBehaviour
 
 		foreach (CSwitchLocation Target in SwitchTarget)
 		{
-			if (Target.Level == O &&
-				Target.Row == o && Target.Col == P &&
-				(int) Target.m_SideWall == p)
+			if (Target.bej == O &&
+				((CLocation)Target).a == o && ((CLocation)Target).B == P &&
+				(int) Target.bek == p)
 			{
 				return true;
 			}
@@ -413,10 +413,10 @@ internal partial class CMapEditor : MonoBehaviour
 			case CLevel.g.H.B:
 				CLevel.I Trap = (CLevel.I) Field;
 				// The tip for triggering wall specification has already been removed because it is removed when the Switch is set with the CellTile.
-				Tip += "\n" + CMenuSys.GetText(global::c.b.aq) + ": " + GetTriggerWall(Trap.m_Switch.TriggerWall);
+				Tip += "\n" + CMenuSys.GetText(global::c.b.aq) + ": " + GetTriggerWall(Trap.m_Switch.ceh);
 				Tip += "\n" + CMenuSys.GetText(Trap.RemoteTrigger ? "TriggerRemote" : "TriggerNoRemote");
 				if (Trap.m_Switch != null &&
-					Trap.m_Switch.Type != CItemDesc.Z.A) // Trap has Switch set
+					Trap.m_Switch.triggItemTp != CItemDesc.Z.A) // Trap has Switch set
 				{
 					Tip += "\n" + Trap.m_Switch.GetTriggeringItemTip();
 				}
@@ -510,10 +510,10 @@ internal partial class CMapEditor : MonoBehaviour
 			case CLevel.g.H.B:
 			{
 				CLevel.I Trap = (CLevel.I) Cell.Field;
-				J = (int) Trap.m_Switch.TriggerWall;
+				J = (int) Trap.m_Switch.ceh;
 				if (Trap.m_Switch != null)
 				{
-					if (Trap.m_Switch.Type != CItemDesc.Z.A)
+					if (Trap.m_Switch.triggItemTp != CItemDesc.Z.A)
 					{
 						// Switch settings
 						bkn = true;
@@ -602,7 +602,7 @@ internal partial class CMapEditor : MonoBehaviour
 				CLevel.k Abi = (CLevel.k) Cell.Field;
 				af = Abi.m_Duration;
 				bnj = Abi.m_Ability;
-				aG = CGame.Get().GetFieldEffectContentIndex(Abi.m_Level);
+				aG = CGame.ajd.GetFieldEffectContentIndex(Abi.m_Level);
 				bnc = (Abi.m_Object & global::C.P.A) == 0;
 				bnd = (Abi.m_Object & global::C.P.a) == 0;
 				break;
@@ -624,9 +624,9 @@ internal partial class CMapEditor : MonoBehaviour
 					CLevel.l ElevationLift = (CLevel.l) Cell.Field;
 					bno = ElevationLift.m_WalkSpeed;
 					ag = ElevationLift.m_Elevations == null ? 0 : ElevationLift.m_Elevations.Length;
-					// bnp must hold at least as many entries as the lift has elevations.
+					// ScriptParams must hold at least as many entries as the lift has elevations.
 					for (int i = 0; i < ag; i++)
-						bnp[i] = ElevationLift.m_Elevations[i].ToString();
+						ScriptParams[i] = ElevationLift.m_Elevations[i].ToString();
 				}
 				break;
 			}
@@ -639,17 +639,17 @@ internal partial class CMapEditor : MonoBehaviour
 
 	private void CopySettings(CSwitchTarget SwitchTarget)
 	{
-		m_ItemType = SwitchTarget.Type;
+		m_ItemType = SwitchTarget.triggItemTp;
 		// A switch of type A is a field condition with no item, so only the type is copied.
-		if (SwitchTarget.Type != CItemDesc.Z.A) // Item is a switch
+		if (SwitchTarget.triggItemTp != CItemDesc.Z.A) // Item is a switch
 		{
 			// deposit
-			m_ItemNum = SwitchTarget.m_ItemNum;
-			ae = SwitchTarget.SwitchPositionIndex;
+			m_ItemNum = SwitchTarget.triggKind;
+			ae = SwitchTarget.Hold;
 
 			// item
-			m_ItemLevel = SwitchTarget.m_ItemLevel;
-			blr = SwitchTarget.m_ItemUsage;
+			m_ItemLevel = SwitchTarget.triggItemIndex;
+			blr = SwitchTarget.triggSubId;
 		}
 	}
 	#endregion

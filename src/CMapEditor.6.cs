@@ -251,7 +251,7 @@ internal partial class CMapEditor : MonoBehaviour
         {
           if ((int) current.afs == this.J)
           {
-            string str = "x- [" + CMapEditor.bij[(int) current.axi.axt] + "] " + CMenuSys.GetText(current.axi.axu);
+            string str = "x- [" + CMapEditor.ItemTexts[(int) current.axi.axt] + "] " + CMenuSys.GetText(current.axi.axu);
             // Long names are cut to 26 characters plus "...", which fits the 28-character width.
             if (str.Length > 28)
               str = str.Substring(0, 26) + "...";
@@ -278,7 +278,7 @@ internal partial class CMapEditor : MonoBehaviour
         Area.y += Area.height + 15f;
         foreach (CLoot current in this.bkv.brm)
         {
-          string str = "x- [" + CMapEditor.bij[(int) current.A.axt] + "] " + CMenuSys.GetText(current.A.axu);
+          string str = "x- [" + CMapEditor.ItemTexts[(int) current.A.axt] + "] " + CMenuSys.GetText(current.A.axu);
           if (str.Length > 28)
             str = str.Substring(0, 26) + "...";
           if (CGui.Button(Area, str))
@@ -423,14 +423,14 @@ internal partial class CMapEditor : MonoBehaviour
           if (CGui.Button(Area, global::c.b.B))
           {
             // An empty name gets a default name based on the path's 1-based index.
-            if (Level.azk.A.Length == 0)
-              Level.azk.A = "Path" + (Level.F + 1).ToString("000");
+            if (Level.azk.Name.Length == 0)
+              Level.azk.Name = "Path" + (Level.F + 1).ToString("000");
             Level.CheckPathName(Level.azk);
             this.bkc = CMapEditor.X.A;
             Level.azq = true;
           }
           Area.y += Area.height + 5f;
-          Level.azk.A = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), Level.azk.A));
+          Level.azk.Name = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), Level.azk.Name));
           Area.y += Area.height + 5f;
           this.s = CGui.ArrowBarButton(ref Area, this.s >= 0 ? CMenuSys.GetText(global::c.b.by) + ": " + (object) this.s + CMenuSys.GetText(global::c.b.aL) : CMenuSys.GetText(global::c.b.bZ) + ": " + (object) -this.s, this.s, -Level.azk.bxe.acv, 60, true, 0);
           // The remove button shows only when a real point is selected, not the trailing add
@@ -763,17 +763,17 @@ internal partial class CMapEditor : MonoBehaviour
 
   internal void SetTargetItem(CSwitchTarget SwitchTarget, bool HandleMultiple = true)
   {
-    SwitchTarget.B = this.bkj ? CMapEditor.w.g : CMapEditor.w.a;
-    SwitchTarget.cei = this.m_ItemType;
-    SwitchTarget.b = this.m_ItemNum < 0 ? -1 : this.m_ItemNum;
-    SwitchTarget.C = !HandleMultiple ? 1 : Mathf.Max(1, this.ae);
-    SwitchTarget.c = this.bkk ? -1 : this.m_ItemLevel;
-    SwitchTarget.cej = this.bkl ? (sbyte) -1 : (sbyte) this.blr;
+    SwitchTarget.Op = this.bkj ? 13 : 1; // the values of w.g and w.a
+    SwitchTarget.triggItemTp = this.m_ItemType;
+    SwitchTarget.triggKind = this.m_ItemNum < 0 ? -1 : this.m_ItemNum;
+    SwitchTarget.Hold = !HandleMultiple ? 1 : Mathf.Max(1, this.ae);
+    SwitchTarget.triggItemIndex = this.bkk ? -1 : this.m_ItemLevel;
+    SwitchTarget.triggSubId = this.bkl ? (sbyte) -1 : (sbyte) this.blr;
   }
 
   internal void ClearTargetItem(CSwitchTarget SwitchTarget)
   {
-    SwitchTarget.cei = CItemDesc.Z.A;
+    SwitchTarget.triggItemTp = CItemDesc.Z.A;
   }
 
   private void SetFakeItem()

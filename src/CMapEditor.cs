@@ -5,21 +5,21 @@ internal partial class CMapEditor : MonoBehaviour {
 	const float AssetRowHeight=25f;
 	const string DefaultMobHP="MobHP * 0.25";
 	const float DefaultMobHPRatio=0.25f;
-	public Camera EditorCamera;
+	public Camera s_EditorCamGui;
 	public GUITexture PanelTexture;
 	internal static CMap bhu;
 	internal static CGame Game;
 	internal int C, SeeLevel, TargetLevel;
-	internal static c.b[] ViewTextIds={c.b.J, c.b.j, c.b.K, c.b.k}, LevelTextIds={c.b.L}, CellTextIds={
+	internal static c.b[] m_desc={c.b.J, c.b.j, c.b.K, c.b.k}, LevelTextIds={c.b.L}, CellTextIds={
 		c.b.l, c.b.M, c.b.m, c.b.N, c.b.n, c.b.O, c.b.o, c.b.P,
 		c.b.p, c.b.Q, c.b.q, c.b.R, c.b.r, c.b.S, c.b.s, c.b.T, c.b.t, c.b.U
-	}, PathTextIds={c.b.Y, c.b.y, c.b.Z}, BrushTextIds={
+	}, m_desccomplements={c.b.Y, c.b.y, c.b.Z}, BrushTextIds={
 		c.b.Bt, c.b.BU, c.b.Bu, c.b.BV, c.b.Bv, 
 		c.b.BX, c.b.BW, c.b.Bw, c.b.Bx, c.b.BY
 	}, LightTextIds={c.b.V, c.b.v, c.b.W, c.b.w, c.b.X, c.b.x};
 	internal static c.b[] MobTextIds={c.b.bR, c.b.br, c.b.bS, c.b.bs, c.b.bT, c.b.bt, c.b.bU}, ItemTextIds={
 		c.b.CA, c.b.Ca, c.b.CB, c.b.Cb, c.b.CC, c.b.Cc, c.b.CD
-	}, BrushAltTextIds={c.b.Bw, c.b.BW}, TriggerTextIds={c.b.Bz, c.b.bA, c.b.ba}, DoorTextIds={c.b.bB, c.b.bb};
+	}, BrushAltTextIds={c.b.Bw, c.b.BW}, TriggerTextIds={c.b.Bz, c.b.bA, c.b.ba}, sel_WallGround={c.b.bB, c.b.bb};
 	internal b.W[] biu={b.W.d, b.W.A, b.W.a, b.W.D, b.W.E, b.W.B, b.W.c, b.W.C, b.W.b};
 	internal static string[] BrushPopupTexts=null, ItemPopupTexts=null;
 	static int[] GoldValues={3000, 150, 1800, 100, 600, 50, 300, 10, 50, 5, 0, 1};
@@ -27,9 +27,10 @@ internal partial class CMapEditor : MonoBehaviour {
 	internal static string[] bil, GearTexts, MobTexts, SoundTexts, MusicTexts, LightTexts, WeaponNames;
 	internal static b.c[] Slots;
 	internal static int[] SlotIndex;
-	CEnv.p biv, bix, PrevBrushType;
+	CEnv.p biv, bix, m_PrevType;
 	internal v[] biy;
-	v LastBrushSubType;
+	v m_PrevValue;
+	int m_PrevLevel;	// item type the filtered item list of the panel was built for
 	internal V[] bja;
 	internal int[] BrushModes;
 	internal int[][] SelectedAssets;
@@ -40,45 +41,50 @@ internal partial class CMapEditor : MonoBehaviour {
 	int EditStep;
 	int HoverRow, HoverCol, HoverLevel;
 	CLevel.m CopiedCell;
-	string[] PopupTexts;
-	int[] PopupValues;
-	Vector2[] AssetScroll;
+	string[] m_tmpcomplements;
+	int[] m_AllowedItems;
+	Vector2[] m_Scroll;
 	Vector2 bjm, bjn;
-	internal CEnv bjo, OtherEnv;
+	internal CEnv bjo, m_PrevEnv;
 	float LastClickTime, LastKeyTime;
 	internal int SelStartRow, SelStartCol, SelEndRow, SelEndCol, DragRow, DragCol, m_pz, m_px, CopyRow;
 	internal int UndoLast, UndoFirst, UndoTop;
 	internal int PasteRow, PasteCol, CopyRows, CopyCols, MobRow, MobCol;
 	internal CMobGroup.e bjs;
-	Vector3 DragStart, DragEnd;
+	Vector3 m_CellWhenPressed, DragEnd;
+	Vector2 m_MouseScreenPosWhenPressed;	// mouse at the middle-button press (Vector2: Vector2 - Vector3 is ambiguous)
 	internal bool m_bSomethingChanged, PopupOpen, ShowGrid, ShowPaths, ShowLights;
+	internal bool m_bEditorCamSet, m_bMovingCameraWithMiddleMouseButton, m_bEditorGuiItemEffects;	// a middle-button pan moved the view; panning; the preview has something visible
 	internal CCamera EditorCCamera;
 	X bkc;
+	internal enum EMenu { Modified, Locked }	// panel state: 0 shows the asset panel (an arrow change keeps it there); Locked hides Undo/Redo
+	EMenu m_menu;
 	internal bool ShowMobs, ShowItems, ShowTriggers, ShowSounds, ShowDoors, ShowDecals, ShowWater, ShowFog, ShowMinimap, ShowStats, ShowHelp;
 	int MenuRow, MenuCol, PickRow, PickCol;
 	CPath.Z bkt;
 	Rect m_Area;
 	CMob bkv;
 	internal double LastBackupTime, LastLongBackupTime;
+	internal bool m_AutoViewDistance = true;	// "Editor","AutoViewDistance" (set by CGame.StaticInit)
 	KeyCode PendingKey;
 	CEnv.p NextBrushType;
 	V blc;
 	v NextBrushSubType;
 	int NextSlotIndex;
-	CGearDesc.d NextGear;
+	CGearDesc.GearKind m_GearPartNeeded;
 	int t;
 	int NextBrushParam;
 	CMobGroup.e blf;
-	internal CLevel.J.j TriggerData;
-	internal int LastAssignedRow, LastAssignedCol, LastAssignedLevel;
+	internal CLevel.J.j blg;
+	internal int o, P, O, p;
 	internal bool ItemIdentified, ItemCursed, ItemUnique;
-	internal short ItemSubId;
+	internal short blr;
 	int ItemSlotIndex, ItemToon;
-	b.c CurSlot;
-	CGearDesc.d CurGear, LastGear;
+	b.c m_PrevItemSlot;
+	CGearDesc.GearKind m_GearPart, m_PrevGearPart;
 	CItem blx;
-	CWeaponDesc.cf WeaponType;
-	CWeaponDesc.ce WeaponClass;
+	CWeaponDesc.cf m_PrevSsubtype2;
+	CWeaponDesc.ce m_PrevOnHandWeaponSlot;
 	x[] UndoBuffer, bme;
 	int PopupX, PopupY, PopupW, PopupH, PopupSel, PopupHover, PopupId;
 	bool ShiftDown, CtrlDown, AltDown, MouseDown;
@@ -86,14 +92,14 @@ internal partial class CMapEditor : MonoBehaviour {
 	Z Border;
 	float PanX, PanY;
 	internal int BrushParam, BrushParam2, BrushParam3;
-	internal b.x LightType;
+	internal b.x bmr;
 	internal float CamHeightOffset, LastCamHeightOffset;
 	internal bool ShowCeilingLights;
 	internal float TrapTimer;
 	internal bool TrapActive;
 	internal CStringBuilder bnv, bnu;
-	Object LoadedAsset;
-	GameObject PreviewObject;
+	Object m_OldItem;
+	GameObject m_EditorGuiItem;
 	float LastFarDecrease, LastFarIncrease;
 	bool MiddleDown, MiddleUp, MiddleHeld;
 	int StatMobs, StatItems, StatGold, StatXP, StatTraps;
@@ -102,19 +108,19 @@ internal partial class CMapEditor : MonoBehaviour {
 	int StatLevel, StatRow, StatCol;
 	internal int d=-1, E=-1;
 	public float CamHeight=50, ZoomSpeed=50;
-	internal int CopyLevel=-2, PasteLevel=-2;
+	internal int N=-2, n=-2;
 	float PanelWidth=204.8f;
 	internal bool ShowCeiling=true, ShowWalls=true, ShowFloor=true, ShowObjects=true, ShowOther=true;
 	internal float MobRadius=5;
 	internal string MobHPFormula=DefaultMobHP;
 	internal int MobChance=100;
 	internal int ItemCount=1;
-	internal CItemDesc.cb ItemDescType=CItemDesc.cb.a;
-	CWeaponDesc.cf NextWeaponType=CWeaponDesc.cf.f;
-	CWeaponDesc.ce NextWeaponClass=CWeaponDesc.ce.c;
+	internal CItemDesc.cb bly=CItemDesc.cb.a;
+	CWeaponDesc.cf m_ssubtype=CWeaponDesc.cf.f;
+	CWeaponDesc.ce m_OnHandWeaponSlot=CWeaponDesc.ce.c;
 	int ItemQuantity=1, ItemStack=1;
 	int GoldMin=30, GoldMax=30;
-	internal b.w DoorType=b.w.b;
+	internal b.w bmq=b.w.b;
 	internal int DoorKey=1, DoorLink=-1;
 	internal b.v AmbientSound=b.v.C, StepSound=b.v.C, EventSound=b.v.C;
 	internal float CamHeightStep=3;
@@ -132,6 +138,43 @@ internal partial class CMapEditor : MonoBehaviour {
 	internal bool AmbientOn=true;
 	internal bool AutoFarClip=true;
 	int StatSel=-1;
+	internal static string[] bkw, bkx;	// dungeon names: the full list (built-in first, then user maps) and the cached built-in ones
+	internal static string[] bio, bip;	// names for the path picker and for the selected path's points
+	internal static int[] bod;	// delay slider table, pairs of (threshold, step) in tenths of a second; its values are not in src
+	internal static c.b[] bia;	// switch mode names from mode 5 on (SwitchModeToName); its values are not in src
+	internal float bjq, bjr;	// grid cell width and height on the 1024x768 screen
+	internal int H, h;	// last visible row and column of the grid
+	internal int j, aJ;	// selected asset number in the grid pass; cells holding the selected monster
+	internal GameObject bnw;	// selected wall asset
+	internal int s, S;	// increment of a new path point; selected point of the path
+	internal CLevel.m bji;	// cell whose switch targets are edited (SetOverMode)
+	internal int bjh, f, G, g;	// its row, column, side and level
+	internal bool bjz, bjw;	// wait for button up before the next Assign; level was just changed
+	internal int U, ad, aE, aF;	// switch target values: ced read by copy, ced of a new target, a, delay B
+	internal bool bke, bkf, bkg, bkh;	// target flags: bits 1, 2, 4 clear; bit 16 (follows the monster)
+	internal string bnk;	// ability name of an ApplyAbility target
+	internal bool bmi, bkp, bkr, bks;	// drag selects or unselects; loot mode; monsters can fall; pasting
+	internal bool bkm, bki, bkj, bkk, bkl;	// item switch settings: item set, triggering, bit 8, any level, any sub id
+	internal int ae;	// switch position index / number of items held
+	internal global::b.v bms, bmt;	// copied cell sides (bdv, bdw)
+	internal float bmv, bmx;	// copied floor and room heights
+	internal bool bmj, bmk, bml, bmy;	// cells copied; cut; move on paste; undo already pushed
+	internal int aA, aa, aB, ab, aC, ac, aD;	// selection count and level; copied rows aB..aC, columns ab..ac, level aD
+	internal int blt, aj, aL, aK, ak;	// toon for targeted random items, last value and level shown, counts
+	internal string[] boe;	// targeted random text per slot
+	internal bool[] bof;	// slots that the paper doll uses
+	internal int Y, bmg, bmf, bmh;	// resize bounds, 1-based: first row, last row, first column, last column
+	internal int R, r, L;	// pending level shift in rows and columns; level height before the change
+	internal bool bkd;	// level move or height change waiting for confirmation
+	internal int I, i, J;	// row, column and side of the last Assign
+	internal int D, af, ag, aG;	// env of the level; level or duration; elevation count; effect content index
+	internal int q, Q, ah, ai, aH, aI;	// XP and group counts above and up to the monster level
+	internal float bmo, bmp, bnm, bnn;	// floor and ceiling height offsets; lift heights
+	internal bool bna, bnb, bkn, bnh, blo, blp, blq;	// copied field settings
+	internal bool bnc, bnd, bne, bnf, bng;	// copied field: party, monsters, items affected
+	internal string bni, bnl, bno;	// copied field name, path, lift speed
+	internal int blh, bli, blj, blk, bll, blm, bln;	// copied generator settings
+	internal CStringBuilder bnj;	// copied ability of an ability field
 	internal int m_NbMob {
 		get {
 			return (int)bja[6];
@@ -183,12 +226,32 @@ internal partial class CMapEditor : MonoBehaviour {
 			ItemSlotIndex=SlotIndex[(int)value];
 		}
 	}
+	// The names the asset panel (CMapEditor.2.cs) gives to the brush state above.
+	internal CEnv.p m_Type { get { return biv; } set { biv=value; } }
+	internal CEnv.p m_TypeNeeded { get { return NextBrushType; } set { NextBrushType=value; } }
+	internal int[][] m_Selection { get { return SelectedAssets; } }
+	internal v[] m_CurAssetPack { get { return biy; } }
+	internal v m_AssetPackNeeded { get { return NextBrushSubType; } set { NextBrushSubType=value; } }
+	internal int[] m_CurEditedItemLevelsHA { get { return BrushModes; } }
+	internal int m_LevelNeeded { get { return t; } set { t=value; } }
+	internal V[] m_CurEditedItemComponentHA { get { return bja; } }
+	internal V m_ExtraAssetSpawn { get { return blc; } set { blc=value; } }
+	internal int m_GridWidth { get { return H; } set { H=value; } }
+	internal int m_GridHeight { get { return h; } set { h=value; } }
+	internal static string[] m_ddtext { get { return ItemTexts; } }
+	internal static string[] ItemTypeName { get { return ItemTexts; } }
+	internal static string[] m_itemslot { get { return GearTexts; } }
+	internal static string[] m_ssubtypetext { get { return WeaponNames; } }
+	internal static string[] m_itemuseattr { get { return ItemNames; } }
+	internal static string[] m_itemtype { get { return bil; } }
+	// The mouse is on the map view, not over the panel (a middle-button pan measures cells on the ground).
+	bool m_bMouseOnGround { get { return !m_Area.Contains(CGui.aur); } }
 	/// <summary>
 	/// For item type Z.d the sub id is packed as toon in bits 0-1 and slot in bits 2 and up. For
 	/// example, toon 2 and slot 5 give 2 + 5*4 = 22.
 	/// </summary>
 	internal short GetItemSubId() {
-		if(m_ItemType!=CItemDesc.Z.d) return ItemSubId;
+		if(m_ItemType!=CItemDesc.Z.d) return blr;
 		return (short) (ItemToon+(((int)m_ItemSlot)<<2));
 	}
 	/// <summary>
@@ -205,7 +268,7 @@ internal partial class CMapEditor : MonoBehaviour {
 			UnpackRandomSubId(SubId, out ItemToon, out TempSlot);
 			m_ItemSlot=TempSlot;
 		}
-		else ItemSubId=(sbyte) SubId;
+		else blr=(sbyte) SubId;
 	}
 	z m_CellEditMode {
 		get {
@@ -214,13 +277,13 @@ internal partial class CMapEditor : MonoBehaviour {
 	}
 	void Start() {
 		bhu=GetComponent<CMap>();
-		EditorCCamera=EditorCamera.GetComponent<CCamera>();
+		EditorCCamera=s_EditorCamGui.GetComponent<CCamera>();
 		Game=GetComponent<CGame>();
 		m_bSomethingChanged=true;
 		bja=new V[10];
 		biy=new v[10];
 		SelectedAssets=new int[10][];
-		AssetScroll=new Vector2[10];
+		m_Scroll=new Vector2[10];
 		
 		BrushTexts=new string[BrushTextIds.Length];
 		ItemTexts=new string[ItemTextIds.Length];
@@ -249,7 +312,7 @@ internal partial class CMapEditor : MonoBehaviour {
 
 		for(int i=0; i<BrushTexts.Length; i++) BrushTexts[i]=CMenuSys.GetText(BrushTextIds[i], 0);
 		for(int i=0; i<ItemTextIds.Length; i++) ItemTexts[i]=CMenuSys.GetText(ItemTextIds[i], 0);
-		for(int i=0; i<GearTexts.Length; i++) GearTexts[i]=CMenuSys.GetText("Gear"+CGearDesc.asf[i], true, 0);
+		for(int i=0; i<GearTexts.Length; i++) GearTexts[i]=CMenuSys.GetText("Gear"+CGearDesc.KindNames[i], true, 0);
 		for(int i=0; i<ItemNames.Length; i++) ItemNames[i]=CItemDesc.GetName((CItemDesc.cb) i);
 		for(int i=0; i<WeaponNames.Length; i++) WeaponNames[i]=CWeaponDesc.GetName((CWeaponDesc.cf) i);
 		for(int i=0; i<MobTexts.Length; i++) MobTexts[i]=CMenuSys.GetText(MobTextIds[i], 0);
@@ -284,7 +347,7 @@ internal partial class CMapEditor : MonoBehaviour {
 		SelectedAssets[0][0]=1;
 
 		bjo=CMap.s_Envs[0];
-		PopupTexts=null;
+		m_tmpcomplements=null;
 		PopupOpen=false;
 		bjg=w.A;
 		bkc=X.A;
@@ -292,7 +355,7 @@ internal partial class CMapEditor : MonoBehaviour {
 		bnv=new CStringBuilder();
 		bnu=new CStringBuilder();
 		m_ItemSlot=b.c.J;
-		CurGear=CGearDesc.d.D;
+		m_GearPart=CGearDesc.GearKind.All;
 		blx=new CItem();
 		m_NbMob=1;
 		m_MobLevel=1;
@@ -400,7 +463,7 @@ internal partial class CMapEditor : MonoBehaviour {
 			if(m_ItemType==CItemDesc.Z.d) NextBrushSubType=(v)GetItemSubId();
 		}
 		else NextBrushSubType=biy[(int)biv];
-		NextGear=CurGear;
+		m_GearPartNeeded=m_GearPart;
 		blf=bjs;
 		NextBrushParam=BrushParam;
 	}
@@ -620,14 +683,14 @@ internal partial class CMapEditor : MonoBehaviour {
 		if(EnvNum!=bjo.age && EnvNum>=0) bjo=bhu.GetEnv(EnvNum);
 		if(NeedAutoAndNone(BrushType, biy[(int)BrushType])) Asset++;
 		SelectedAssets[(int)BrushType][(int)biy[(int)BrushType]]=Asset=Asset+1;
-		AssetScroll[(int)BrushType].y=Mathf.Clamp(AssetScroll[(int)BrushType].y, CGui.GetH((Asset-VisibleAssetCount+AssetScrollMargin)*AssetRowHeight), CGui.GetH(Asset*AssetRowHeight));
+		m_Scroll[(int)BrushType].y=Mathf.Clamp(m_Scroll[(int)BrushType].y, CGui.GetH((Asset-VisibleAssetCount+AssetScrollMargin)*AssetRowHeight), CGui.GetH(Asset*AssetRowHeight));
 	}
 	void StartOrbiting(int Row, int Col) {
 		if(EditorCCamera.acd) return;
 		
 		CGui.atf.StartOrbiting(bhu.m_Levels[C].GetExactCellPos(Row, Col), 1.5f);
 		PanelTexture.enabled=false;
-		EditorCamera.enabled=false;
+		s_EditorCamGui.enabled=false;
 		SetEdLight(true);
 	}
 	void ForceReSetCam() {

@@ -522,10 +522,10 @@ internal class CMenuManager {
 			MainButton.y += MainButton.height;
 
 			// Ghost Mode
-			if (!Game.akq.IsDialogRunning() || !Game.akq.cbg.cdd) {
+			if (!Game.akq.IsDialogRunning() || !Game.akq.dialog.ghostModeSaved) {
 				CGame.ajf = CGui.ToggleGT(MainButton, CGame.ajf, "GhostMode");
 			} else {
-				Game.akq.cbg.cdc = CGui.Toggle(MainButton, Game.akq.cbg.cdc, CMenuSys.GetText("GhostMode", true), (string)null);
+				Game.akq.dialog.savedGhostMode = CGui.Toggle(MainButton, Game.akq.dialog.savedGhostMode, CMenuSys.GetText("GhostMode", true), (string)null);
 			}
 			MainButton.y += MainButton.height;
 		}
@@ -598,7 +598,7 @@ internal class CMenuManager {
 		Title(null, c.b.Cg, 80);
 
 		// Display properties
-		CTooIni.c Video = CGame.ajn.FindSection("Video", true, false);
+		CTooIni.Section Video = CGame.ajn.FindSection("Video", true, false);
 
 		// Bg
 		AddBg(Line1);
@@ -1865,7 +1865,7 @@ internal class CMenuManager {
 	}
 
 	private void CalculateNbMatchingMember() {
-		CChainList Liste = ShowUserMembers ? CGame.ajd.ark : CGame.ajd.arj;
+		CChainList Liste = ShowUserMembers ? CGame.ajd.ark : CGame.ajd.EditorCharacters;
 		if (!ShowAllMembers) {
 			NbMatchingMember = 0;
 			CCharacter Current = Liste.A as CCharacter;
@@ -1919,7 +1919,7 @@ internal class CMenuManager {
 
 		GUI.Box(CGui.AutoGetLocal(BgRectWithBorder), string.Empty, CGui.ath);
 
-		CChainList Liste = ShowUserMembers ? CGame.ajd.ark : CGame.ajd.arj;
+		CChainList Liste = ShowUserMembers ? CGame.ajd.ark : CGame.ajd.EditorCharacters;
 		if (NbMatchingMember == 0) {
 			// Empty
 			GUI.color = Color.black;
@@ -1987,7 +1987,7 @@ internal class CMenuManager {
 	private void DeleteChar() {
 		CGame.ajd.ark.Remove(SelectedCharacter);
 		CalculateNbMatchingMember();
-		CGame.ajd.arl = true;
+		CGame.ajd.UserCharactersDirty = true;
 	}
 
 	private void CreateCharacter() {
@@ -2054,7 +2054,7 @@ internal class CMenuManager {
 			string Desc = GetLabel(Pass, i);
 			if (Pass == CreationPass.Name && i == 0) {
 				CGui.DrawTexture(Select, CGui.q.aP, CGui.r.A);
-				Rec
+				Rect Rec
 = CGui.AddBorder(Select, -60f, 40f, 40f);
 				if (TextFieldStyle == null) {
 					TextFieldStyle = CGui.atb.GetStyle("TextFieldCreateChar");
@@ -2069,7 +2069,7 @@ internal class CMenuManager {
 				if (Pass == CreationPass.Portrait) {
 					bool MouseIn = CGui.IsMouseIn(Select);
 					int FacePortrait = GetRacePortaitFromIndex(i, out CurrentRace);
-					Graphics.DrawTexture(CGui.AutoGetLocal(Select), CurrentRace.byk[NewCharacter.GetGenderIndex()][FacePortrait], CGui.d);
+					Graphics.DrawTexture(CGui.AutoGetLocal(Select), CurrentRace.Portraits[NewCharacter.GetGenderIndex()][FacePortrait], CGui.d);
 					if (CGui.IsMouseIn(Select)) {
 						CGui.DrawTexture(Select, CGui.q.p, CGui.r.A);
 					}
@@ -2089,7 +2089,7 @@ internal class CMenuManager {
 				if (Clicked) {
 					switch (Pass) {
 						case CreationPass.Race:
-							NewCharacter.acw = CGame.ajd.arc[i];
+							NewCharacter.acw = CGame.ajd.Races[i];
 							LastHoveredVoice = -1;
 							break;
 						case CreationPass.Gender:
@@ -2101,14 +2101,14 @@ internal class CMenuManager {
 							}
 							break;
 						case CreationPass.Class:
-							NewCharacter.acz = CGame.ajd.arb[i];
+							NewCharacter.acz = CGame.ajd.Classes[i];
 							break;
 						case CreationPass.Specialization:
 							NewCharacter.ada = NewCharacter.acz.adq[i];
 							break;
 						case CreationPass.Portrait:
 							int NewFacePortrait = GetRacePortaitFromIndex(i, out CurrentRace);
-							NewCharacter.adb = CurrentRace.byk[NewCharacter.GetGenderIndex()][NewFacePortrait];
+							NewCharacter.adb = CurrentRace.Portraits[NewCharacter.GetGenderIndex()][NewFacePortrait];
 							NewCharacter.a = NewCharacter.adb.name;
 							if (CurrentRace != NewCharacter.acw) {
 								NewCharacter.acx = CurrentRace;
@@ -2142,7 +2142,7 @@ internal class CMenuManager {
 						} else {
 							CGame.ajd.ark.Add(new CCharacter(NewCharacter));
 						}
-						CGame.ajd.arl = true;
+						CGame.ajd.UserCharactersDirty = true;
 
 						ShowUserMembers = true;
 						if (!Matching(NewCharacter.ada)) {
@@ -2169,10 +2169,10 @@ internal class CMenuManager {
 					} else {
 						if (++CreationStep == CreationPass.Gender) {
 							// Race with a single gender
-							if (!NewCharacter.acw.a) {
+							if (!NewCharacter.acw.Female) {
 								NewCharacter.acy = false;
 								CreationStep++;
-							} else if (!NewCharacter.acw.A) {
+							} else if (!NewCharacter.acw.Male) {
 								NewCharacter.acy = true;
 								CreationStep++;
 							}
@@ -2191,8 +2191,8 @@ internal class CMenuManager {
 
 			if (Pass == CreationPass.Class) {
 				bool Compatible = false;
-				for (int t = 0; t < CGame.ajd.arb[i].adq.Length; t++) {
-					if (CClassDesc.GetRoot(CGame.ajd.arb[i].adq[t].cab) == RoleClasses[SelectedRole]) {
+				for (int t = 0; t < CGame.ajd.Classes[i].adq.Length; t++) {
+					if (CClassDesc.GetRoot(CGame.ajd.Classes[i].adq[t].cab) == RoleClasses[SelectedRole]) {
 						Compatible = true;
 						break;
 					}
@@ -2250,25 +2250,25 @@ internal class CMenuManager {
 	private int GetNbButton(CreationPass Pass) {
 		switch (Pass) {
 		case CreationPass.Race:
-			return CGame.ajd.arc.Length;
+			return CGame.ajd.Races.Length;
 
 		case CreationPass.Gender:
 			return 2;
 
 		case CreationPass.Class:
-			return CGame.ajd.arb.Length;
+			return CGame.ajd.Classes.Length;
 
 		case CreationPass.Specialization:
 			return NewCharacter.acz.adq.Length;
 
 		case CreationPass.Portrait:
 			int NbFace = 0;
-			for (int i = 0; i < CGame.ajd.arc.Length; i++) {
-				CRaceDesc Race = CGame.ajd.arc[i];
-				if (Race.byk == null || Race.byk[NewCharacter.GetGenderIndex()] == null) {
+			for (int i = 0; i < CGame.ajd.Races.Length; i++) {
+				CRaceDesc Race = CGame.ajd.Races[i];
+				if (Race.Portraits == null || Race.Portraits[NewCharacter.GetGenderIndex()] == null) {
 					Race.LoadAllPortrait(NewCharacter.acy);
 				}
-				NbFace += Race.byk[NewCharacter.GetGenderIndex()].Length;
+				NbFace += Race.Portraits[NewCharacter.GetGenderIndex()].Length;
 			}
 			return NbFace;
 
@@ -2283,7 +2283,7 @@ internal class CMenuManager {
 	private string GetLabel(CreationPass Pass, int n) {
 		switch (Pass) {
 			case CreationPass.Race:
-				return CGame.ajd.arc[n].GetName(false);
+				return CGame.ajd.Races[n].GetName(false);
 
 			case CreationPass.Gender:
 				return CMenuSys.GetText("SexGender", true, n > 0);
@@ -2298,7 +2298,7 @@ internal class CMenuManager {
 				return CMenuSys.GetText("Ok", true);
 
 			case CreationPass.Class:
-				return CGame.ajd.arb[n].GetName(NewCharacter.acy);
+				return CGame.ajd.Classes[n].GetName(NewCharacter.acy);
 
 			case CreationPass.Specialization:
 				return NewCharacter.acz.adq[n].GetName(NewCharacter.acy);
@@ -2306,7 +2306,7 @@ internal class CMenuManager {
 			case CreationPass.Portrait:
 				CRaceDesc CurrentRace;
 				int FacePortrait = GetRacePortaitFromIndex(n, out CurrentRace);
-				return CurrentRace.byk[NewCharacter.GetGenderIndex()][FacePortrait].name;
+				return CurrentRace.Portraits[NewCharacter.GetGenderIndex()][FacePortrait].name;
 
 			case CreationPass.Voice:
 				if (n > 0) {
@@ -2319,9 +2319,9 @@ internal class CMenuManager {
 
 	private int GetRacePortaitFromIndex(int n, out CRaceDesc PortraitRace) {
 
-		for (int i = 0; i < CGame.ajd.arc.Length; i++) {
-			CRaceDesc Race = CGame.ajd.arc[i];
-			int NbPortrait = Race.byk[NewCharacter.GetGenderIndex()].Length;
+		for (int i = 0; i < CGame.ajd.Races.Length; i++) {
+			CRaceDesc Race = CGame.ajd.Races[i];
+			int NbPortrait = Race.Portraits[NewCharacter.GetGenderIndex()].Length;
 
 			if (n < NbPortrait) {
 				PortraitRace = Race;
@@ -2338,10 +2338,10 @@ internal class CMenuManager {
 	private string GetTip(CreationPass Pass, int n) {
 		switch (Pass) {
 		case CreationPass.Race:
-			return CGame.ajd.arc[n].GetDescription() + "\n" + CGame.ajd.arc[n].GetTip(Game.ako.bvt[0], NewCharacter.acy, true);
+			return CGame.ajd.Races[n].GetDescription() + "\n" + CGame.ajd.Races[n].GetTip(Game.ako.bvt[0], NewCharacter.acy, true);
 
 		case CreationPass.Class:
-			return CGame.ajd.arb[n].GetDescription();
+			return CGame.ajd.Classes[n].GetDescription();
 
 		case CreationPass.Specialization:
 			CSpecialization Spec = NewCharacter.acz.adq[n];

@@ -24,7 +24,7 @@ internal class CMob : CAncestor
     internal float C;
     internal float WaitBeforeMove;                          // Delay before the mob moves
     internal CMob.IMobAnimator AnimCtrl;                    // Cached reference to the mob's animator
-    internal CMobDesc.O CurAnim;                            // Current animation
+    internal CMobDesc.AnimType CurAnim;                            // Current animation
     internal CChainList brm;                           // Chain list of loot items to drop when this mob dies
 
     // ----------------------------------------------------------------------------------------------
@@ -68,6 +68,8 @@ internal class CMob : CAncestor
 
     // Layer of the renderers affected by the dying shader
     internal static int DyingLayer = 0;
+    internal static int m_Layer;                 // Mob layer
+    internal static int m_LayerMask;             // Layer mask of the mob layer
 
     // ----------------------------------------------------------------------------------------------
     /// <summary> Get the current time of the current animation </summary>
@@ -80,7 +82,7 @@ internal class CMob : CAncestor
     // ----------------------------------------------------------------------------------------------
     /// <summary> Request a different built-in animation and wrap-mode. Set the current time if Time > 0 </summary>
     // ----------------------------------------------------------------------------------------------
-    internal void PlayAnim(CMobDesc.O Anim, float Time = 0f)
+    internal void PlayAnim(CMobDesc.AnimType Anim, float Time = 0f)
     {
         // Looping clips are only suppressed when the cell has flag b and not C. CurAnim is still
         // updated, so the state stays consistent if the clip is replayed later.
@@ -92,7 +94,7 @@ internal class CMob : CAncestor
     // ----------------------------------------------------------------------------------------------
     /// <summary> Play immediately an animation </summary>
     // ----------------------------------------------------------------------------------------------
-    internal void PlayAnimDirect(CMobDesc.O Anim, float NormalizedTime = float.NegativeInfinity)
+    internal void PlayAnimDirect(CMobDesc.AnimType Anim, float NormalizedTime = float.NegativeInfinity)
     {
         AnimCtrl.PlayDirect(Anim, this, NormalizedTime);
         CurAnim = Anim;
@@ -101,7 +103,7 @@ internal class CMob : CAncestor
     // ----------------------------------------------------------------------------------------------
     /// <summary> Is the animation "Anim" considered playing for the mob? </summary>
     // ----------------------------------------------------------------------------------------------
-    internal bool IsAnimPlaying(CMobDesc.O Anim, bool ExcludeFadingOut = false)
+    internal bool IsAnimPlaying(CMobDesc.AnimType Anim, bool ExcludeFadingOut = false)
     {
         return AnimCtrl.IsPlaying(Anim, this, ExcludeFadingOut);
     }
@@ -111,8 +113,8 @@ internal class CMob : CAncestor
     // ----------------------------------------------------------------------------------------------
     internal bool IsMoving()
     {
-        // Relies on the walking and running clips being contiguous in CMobDesc.O from a to d.
-        return CurAnim >= CMobDesc.O.a && CurAnim <= CMobDesc.O.d;
+        // Relies on the walking and running clips being contiguous in CMobDesc.AnimType from Run to TurnRight.
+        return CurAnim >= CMobDesc.AnimType.Run && CurAnim <= CMobDesc.AnimType.TurnRight;
     }
 
     // New convenient names
@@ -172,7 +174,7 @@ internal class CMob : CAncestor
         Fp.WriteFloat(Rotation);
         Fp.WriteFloat(FlyHeight);
         Fp.WriteFloat(GoalFlyHeight);
-        // Stored as a byte, so CMobDesc.O must stay under 256 values.
+        // Stored as a byte, so CMobDesc.AnimType must stay under 256 values.
         Fp.WriteByte((byte)CurAnim);
 
         Fp.WriteBool(AnimCtrl != null);
@@ -233,7 +235,7 @@ internal class CMob : CAncestor
         Rotation = Fp.ReadFloat();
         FlyHeight = Fp.ReadFloat();
         GoalFlyHeight = Fp.ReadFloat();
-        CurAnim = (CMobDesc.O)Fp.ReadByte();
+        CurAnim = (CMobDesc.AnimType)Fp.ReadByte();
 
         // The animator reports how many clips it restored, or 0 when none were saved.
         int LegAnim;
@@ -260,8 +262,8 @@ internal class CMob : CAncestor
 
         // If nothing restored the death clip, a dead mob jumps to its end (normalized 1) and a
         // living one replays it.
-        if (LegAnim == 0 && CurAnim == CMobDesc.O.I)
-        { if (IsDead) PlayAnimDirect(CMobDesc.O.I, 1f); else PlayAnim(CMobDesc.O.I); }
+        if (LegAnim == 0 && CurAnim == CMobDesc.AnimType.Die)
+        { if (IsDead) PlayAnimDirect(CMobDesc.AnimType.Die, 1f); else PlayAnim(CMobDesc.AnimType.Die); }
 
         if (IsDead)
             Dead();
@@ -303,7 +305,7 @@ internal class CMob : CAncestor
         abo = m_MaxHp;
         abp = m_MaxMana;
         // Hidden groups (state c, which IsVisible reports as not visible) start on clip J.
-        CurAnim = MobGroup.buo == CMobGroup.e.c ? CMobDesc.O.J : CMobDesc.O.A;
+        CurAnim = MobGroup.buo == CMobGroup.e.c ? CMobDesc.AnimType.Sleep : CMobDesc.AnimType.Idle;
     }
 
     private void ArraysInit()
@@ -472,7 +474,7 @@ internal class CMob : CAncestor
     {
         bool Flag = base.Interrupt(NoAnim);
         if (Flag && !NoAnim)
-            PlayAnim(CMobDesc.O.H);
+            PlayAnim(CMobDesc.AnimType.Hit);
         return Flag;
     }
 
@@ -498,7 +500,7 @@ internal class CMob : CAncestor
         CDot Dot = Dots.A as CDot;
         while (Dot != null)
         {
-            CAbilityDesc.u[] Mods = Dot.aeq.aaf;
+            CAbilityDesc.EffectDesc[] Mods = Dot.aeq.m_Effects;
             for (int m = 0; m < Mods.Length; m++)
                 if (Dot.aep == this && Mods[m].A == CAbilityDesc.R.B && Mods[m].Match((int)Att))
                 {
@@ -641,7 +643,7 @@ internal class CMob : CAncestor
                 // Hurt plays unless a cast is pending and within btf + 0.5 of abr, so it does not
                 // cut the charge-up clip.
                 if (abt == CAncestor.t.A || Is(CAncestor.U.A) || (CEntity.A.ale < abr - brb.btf[brb.bug[(int)abt].buh] - 0.5))
-                    PlayAnim(CMobDesc.O.H);
+                    PlayAnim(CMobDesc.AnimType.Hit);
                 PlaySound("Hurt");
             }
         }
@@ -701,7 +703,7 @@ internal class CMob : CAncestor
         // A marks "dying, not yet Dead". Dead then moves it to a.
         m_DeathFxCreation = global::a.V.A;
         if (PlayDieAnim)
-            PlayAnim(CMobDesc.O.I);
+            PlayAnim(CMobDesc.AnimType.Die);
 
         if (HasLoot())
         {
@@ -748,7 +750,7 @@ internal class CMob : CAncestor
             // AllMat.
             AllMat[i] = Rend[i].materials;
             Material[] Mat = Rend[i].materials;
-            CAssert.Check(Rend[i].gameObject != CGame.ajd.ari.gameObject, string.Empty);
+            CAssert.Check(Rend[i].gameObject != CGame.ajd.UnderMouseMarker, string.Empty);
 
             for (int m = 0; m < Mat.Length; m++)
             {
@@ -1103,6 +1105,22 @@ internal class CMob : CAncestor
         return Ret;
     }
 
+    // Combat and casting steps used by Hit and Process, and the cast bar state that CGame draws.
+    internal double m_InterruptedTime;                      // Game time the current cast was interrupted
+    internal bool GotInterrupted() { throw new System.NotImplementedException(); }
+    internal float GetCastRatio() { throw new System.NotImplementedException(); }
+    internal float GetCastRatioToHit() { throw new System.NotImplementedException(); }
+    internal void ApplyOnHitOrFireEffects(CAbilityDesc Ab, CAncestor Target, CCombatEvent FromCe) { throw new System.NotImplementedException(); }
+    internal B.K FriendlyAbility(CAbilityDesc Ab, CAncestor Target) { throw new System.NotImplementedException(); }
+    internal Vector3 GetTargetPos(CAbilityDesc Ab, CAncestor Caster) { throw new System.NotImplementedException(); }
+    internal B.K RangedFire(CAbilityDesc Ab, CAncestor Target, CCombatEvent FromCe) { throw new System.NotImplementedException(); }
+    internal B.K MeleeHit(CAbilityDesc Ab, CAncestor Target, CCombatEvent FromCe) { throw new System.NotImplementedException(); }
+    internal void ChainHit(CAbilityDesc Ab, CAncestor Target) { throw new System.NotImplementedException(); }
+    internal bool IsTargetVisible(CAncestor Target, float CellDist, bool Local) { throw new System.NotImplementedException(); }
+    internal bool Channel(CAbilityDesc Ab, CAncestor.t AbilityNum, CAncestor Target) { throw new System.NotImplementedException(); }
+    internal double GetChannelTickTime(CAbilityDesc Ab, int Tick) { throw new System.NotImplementedException(); }
+    internal Vector3 GetDeltaPos(CAncestor Target) { throw new System.NotImplementedException(); }
+
     // ----------------------------------------------------------------------------------------------
     /// <summary> Hit a target, use CT_ to check for current ability being used </summary>
     // ----------------------------------------------------------------------------------------------
@@ -1242,8 +1260,8 @@ internal class CMob : CAncestor
             Rotation = Mathf.MoveTowards(Rotation, GoalRotation, 1f);
             if (MobGroup.asv == global::c.j.F && CMath.Same(Rotation, GoalRotation))
             {
-                if (CurAnim == CMobDesc.O.D || CurAnim == CMobDesc.O.d)
-                    PlayAnim(Aggressor != null ? CMobDesc.O.E : CMobDesc.O.A);
+                if (CurAnim == CMobDesc.AnimType.TurnLeft || CurAnim == CMobDesc.AnimType.TurnRight)
+                    PlayAnim(Aggressor != null ? CMobDesc.AnimType.IdleBattle : CMobDesc.AnimType.Idle);
             }
             DirChange = true;
         }
@@ -1308,9 +1326,9 @@ internal class CMob : CAncestor
                             int ChargeN = brb.bug[(int)abt].buh;
                             // Charge clips follow O.e consecutively and are indexed by buh. With
                             // ChargeN 0 no priming clip plays here.
-                            if (ChargeN > 0 && !IsAnimPlaying(CMobDesc.O.e + ChargeN))
+                            if (ChargeN > 0 && !IsAnimPlaying(CMobDesc.AnimType.Cast + ChargeN))
                             {
-                                PlayAnim(CMobDesc.O.e + ChargeN);
+                                PlayAnim(CMobDesc.AnimType.Cast + ChargeN);
                                 AbilitySpawnFx(global::B.L.B, abr);
                             }
                         }
@@ -1335,7 +1353,7 @@ internal class CMob : CAncestor
                 {
                     // Only abilities without a charge clip return to the E animation on cancel.
                     if (brb.bug[(int)abt].buh == 0)
-                        PlayAnim(CMobDesc.O.E);
+                        PlayAnim(CMobDesc.AnimType.IdleBattle);
                     abt = CAncestor.t.A;
                     Clear(CAncestor.U.A);
                 }
@@ -1347,7 +1365,7 @@ internal class CMob : CAncestor
         if (Aggressor != null && abt == CAncestor.t.A && CEntity.A.ale > abq)
         {
             // In mode f the mob casts only while C is non-negative or the combat idle is playing.
-            if (MobGroup.asv != global::c.j.f || ((CGroup)MobGroup).Progress >= 0f || IsAnimPlaying(CMobDesc.O.E))
+            if (MobGroup.asv != global::c.j.f || ((CGroup)MobGroup).Progress >= 0f || IsAnimPlaying(CMobDesc.AnimType.IdleBattle))
             {
                 bool Visible = false;
                 bool LosVis = false;
@@ -1508,12 +1526,12 @@ internal class CMob : CAncestor
                     // for at least some part of a second
                     if (!Ab.zq && (abr - CEntity.A.ale >= brb.btf[ChargeN] + 0.4f))
                     {
-                        PlayAnim(CMobDesc.O.e);
+                        PlayAnim(CMobDesc.AnimType.Cast);
                         if (!Ab.Is(CAbilityDesc.r.l) && ChargeN == 0)
                             PlaySound("Grunt", true, CSoundEngine.GRUNT_RATE);
                     }
                     else if (!IsMoving())
-                        CurAnim = CMobDesc.O.E;
+                        CurAnim = CMobDesc.AnimType.IdleBattle;
                     AbilitySpawnFx(global::B.L.a, abr);
                     break;
                 }
@@ -1532,17 +1550,17 @@ internal class CMob : CAncestor
             // The charge clip starts btf[ChargeN] before abr. If it starts more than 0.05 late, it
             // jumps ahead by the lateness scaled by bth[ChargeN + 10]. For example, with btf 1 and
             // 0.5 remaining, the clip starts at 0.5 × bth.
-            if (CEntity.A.ale >= abr - brb.btf[ChargeN] && CurAnim != CMobDesc.O.e + ChargeN)
+            if (CEntity.A.ale >= abr - brb.btf[ChargeN] && CurAnim != CMobDesc.AnimType.Cast + ChargeN)
             {
                 float AnimTime = float.NegativeInfinity;
                 if (abr - CEntity.A.ale <= brb.btf[ChargeN] - 0.05f)
-                    AnimTime = (brb.btf[ChargeN] - (float)(abr - CEntity.A.ale)) * brb.bth[ChargeN + 10];
+                    AnimTime = (brb.btf[ChargeN] - (float)(abr - CEntity.A.ale)) * brb.ClipSpeeds[ChargeN + 10];
 
                 // A grunt plays on entering the charge clip, except when coming from clip e on a
                 // cast of 3 or less.
-                if (CurAnim != CMobDesc.O.e || Eval(Ab.zd) * Ab.yp > 3f)
+                if (CurAnim != CMobDesc.AnimType.Cast || Eval(Ab.zd) * Ab.yp > 3f)
                     PlaySound("Grunt", true, CSoundEngine.GRUNT_RATE);
-                PlayAnim(CMobDesc.O.e + ChargeN, AnimTime);
+                PlayAnim(CMobDesc.AnimType.Cast + ChargeN, AnimTime);
             }
             AbilitySpawnFx(global::B.L.B, abr);
         }
@@ -1574,10 +1592,10 @@ internal class CMob : CAncestor
     {
         // Uses taunt clip i when the descriptor has slot 17 or the avatar is humanoid. Legacy
         // animators are never humanoid.
-        if (brb.buc[17] == null && !AnimCtrl.IsHuman())
-            PlayAnim(CMobDesc.O.E);
+        if (brb.ClipNames[17] == null && !AnimCtrl.IsHuman())
+            PlayAnim(CMobDesc.AnimType.IdleBattle);
         else
-            PlayAnim(CMobDesc.O.i);
+            PlayAnim(CMobDesc.AnimType.Taunt);
         PlaySound("Taunt");
     }
 
@@ -1611,16 +1629,16 @@ internal class CMob : CAncestor
 
             // Outside death, hidden groups (state c) keep clip J, and others queue the combat idle
             // E when they have a target or bvb, or A otherwise.
-            if (Mob.CurAnim != CMobDesc.O.I)
+            if (Mob.CurAnim != CMobDesc.AnimType.Die)
             {
                 if (Mob.MobGroup.buo == CMobGroup.e.c)
                 {
-                    if (!Anim.IsPlaying(Mob.brb.GetClipName(CMobDesc.O.J)))
-                        Mob.brb.PlayAnimDirect(Anim, CMobDesc.O.J);
+                    if (!Anim.IsPlaying(Mob.brb.GetClipName(CMobDesc.AnimType.Sleep)))
+                        Mob.brb.PlayAnimDirect(Anim, CMobDesc.AnimType.Sleep);
                 }
                 else
                 {
-                    CMobDesc.O IdleAnim = Mob.Aggressor != null || Mob.MobGroup.bvb != null ? CMobDesc.O.E : CMobDesc.O.A;
+                    CMobDesc.AnimType IdleAnim = Mob.Aggressor != null || Mob.MobGroup.bvb != null ? CMobDesc.AnimType.IdleBattle : CMobDesc.AnimType.Idle;
                     if (!Anim.IsPlaying(Mob.brb.GetClipName(IdleAnim)))
                         Mob.brb.EnqueueAnim(Anim, IdleAnim, 0.3f);
                 }
@@ -1633,7 +1651,7 @@ internal class CMob : CAncestor
         {
         }
 
-        public void Play(CMobDesc.O Clip, CMob Mob, float Time = 0f)
+        public void Play(CMobDesc.AnimType Clip, CMob Mob, float Time = 0f)
         {
             if (Anim == null)
             {
@@ -1647,15 +1665,15 @@ internal class CMob : CAncestor
             if (!CEntity.A.aks)
             {
                 if (Name == null || Anim[Name].wrapMode != WrapMode.Loop)
-                    if (Clip != CMobDesc.O.I && Clip != CMobDesc.O.E && Clip != CMobDesc.O.A)
+                    if (Clip != CMobDesc.AnimType.Die && Clip != CMobDesc.AnimType.IdleBattle && Clip != CMobDesc.AnimType.Idle)
                     {
-                        CMobDesc.O IdleAnim = Clip == CMobDesc.O.K ? CMobDesc.O.J : Mob.Aggressor != null || Mob.MobGroup.bvb != null ? CMobDesc.O.E : CMobDesc.O.A;
+                        CMobDesc.AnimType IdleAnim = Clip == CMobDesc.AnimType.Hide ? CMobDesc.AnimType.Sleep : Mob.Aggressor != null || Mob.MobGroup.bvb != null ? CMobDesc.AnimType.IdleBattle : CMobDesc.AnimType.Idle;
                         Mob.brb.EnqueueAnim(Anim, IdleAnim, Mathf.Min(0.3f, Name != null ? Anim[Name].length * 0.45f : 0.3f));
                     }
             }
         }
 
-        public void PlayDirect(CMobDesc.O Clip, CMob Mob, float NormalizedTime = float.NegativeInfinity)
+        public void PlayDirect(CMobDesc.AnimType Clip, CMob Mob, float NormalizedTime = float.NegativeInfinity)
         {
             string Name = Mob.brb.PlayAnimDirect(Anim, Clip);
             // A NormalizedTime of 0 or less leaves the clip's start time alone.
@@ -1668,7 +1686,7 @@ internal class CMob : CAncestor
             return Anim.isPlaying;
         }
 
-        public bool IsPlaying(CMobDesc.O Clip, CMob Mob, bool ExcludeFadingOut = false)
+        public bool IsPlaying(CMobDesc.AnimType Clip, CMob Mob, bool ExcludeFadingOut = false)
         {
             // With ExcludeFadingOut, Once clips and clips other than CurAnim never count as
             // playing.
@@ -1719,7 +1737,7 @@ internal class CMob : CAncestor
         public void SetAnimValue(CMob Mob)
         {
             for (int i = 0; i < 21; i++)
-                Ani.SetFloat(CMobDesc.bsf[i], Mob.brb.bth[i]);
+                Ani.SetFloat(CMobDesc.AnimSpeedParams[i], Mob.brb.ClipSpeeds[i]);
         }
 
         public void Save(CTooFile Fp)
@@ -1782,19 +1800,19 @@ internal class CMob : CAncestor
                     Ani.SetLayerWeight(iLayer, AnimWeight);
                     if (AnimWeight > 0)
                     {
-                        if (Mob.CurAnim == CMobDesc.O.I && i != (int)CMobDesc.O.I)
+                        if (Mob.CurAnim == CMobDesc.AnimType.Die && i != (int)CMobDesc.AnimType.Die)
                         {
                             if (iLayer == 0)
-                                Ani.Play(CMobDesc.bse[(int)CMobDesc.O.I]);		// We want the spin to stop after complete turn
+                                Ani.Play(CMobDesc.BaseClipNames[(int)CMobDesc.AnimType.Die]);		// We want the spin to stop after complete turn
                         }
                         else
-                            Ani.Play(CMobDesc.bse[i], iLayer, Time + 1f / 60f);
+                            Ani.Play(CMobDesc.BaseClipNames[i], iLayer, Time + 1f / 60f);
                     }
                     break;
                 }
             // The combat flag is only set while the object is active.
             if (iLayer == 0 && Mob.afp.gameObject.activeInHierarchy)
-                Ani.SetBool(CMobDesc.bsi, Mob.Aggressor != null || Mob.MobGroup != null && Mob.MobGroup.bvb != null);
+                Ani.SetBool(CMobDesc.InBattleParam, Mob.Aggressor != null || Mob.MobGroup != null && Mob.MobGroup.bvb != null);
 
             // Fix weird glitch where mob's animator doesn't play the first frame.
             for (int i = 0; i < 3; i++)
@@ -1815,7 +1833,7 @@ internal class CMob : CAncestor
             return 1;
         }
 
-        public void Play(CMobDesc.O Clip, CMob Mob, float Time = 0f)
+        public void Play(CMobDesc.AnimType Clip, CMob Mob, float Time = 0f)
         {
             AnimatorStateInfo Asi = Ani.GetCurrentAnimatorStateInfo(0);
 
@@ -1839,10 +1857,10 @@ internal class CMob : CAncestor
                 TargetWeight = 0f;
 
             // Crossfade normally
-            Ani.CrossFade(CMobDesc.bse[(int)Clip], HalfFade, 0, Time / Mob.brb.btg[(int)Clip]);
+            Ani.CrossFade(CMobDesc.BaseClipNames[(int)Clip], HalfFade, 0, Time / Mob.brb.ClipLengths[(int)Clip]);
 
             if (Mob.afp.gameObject.activeInHierarchy)
-                Ani.SetBool(CMobDesc.bsi, Mob.Aggressor != null || Mob.MobGroup.bvb != null);
+                Ani.SetBool(CMobDesc.InBattleParam, Mob.Aggressor != null || Mob.MobGroup.bvb != null);
         }
 
         public void Process()
@@ -1864,9 +1882,9 @@ internal class CMob : CAncestor
             TargetWeight = 0f;
         }
 
-        public void PlayDirect(CMobDesc.O Clip, CMob Mob, float NormalizedTime = float.NegativeInfinity)
+        public void PlayDirect(CMobDesc.AnimType Clip, CMob Mob, float NormalizedTime = float.NegativeInfinity)
         {
-            Ani.Play(CMobDesc.bse[(int)Clip], 0, NormalizedTime);
+            Ani.Play(CMobDesc.BaseClipNames[(int)Clip], 0, NormalizedTime);
         }
 
         public bool IsPlaying()
@@ -1880,7 +1898,7 @@ internal class CMob : CAncestor
             return Asi.fullPathHash != 0;
         }
 
-        public bool IsPlaying(CMobDesc.O Clip, CMob Mob, bool ExcludeFadingOut = false)
+        public bool IsPlaying(CMobDesc.AnimType Clip, CMob Mob, bool ExcludeFadingOut = false)
         {
             // Also use transition if enabled
             if (!ExcludeFadingOut)
@@ -1941,10 +1959,10 @@ internal class CMob : CAncestor
         void Save(CTooFile Fp);
         int Load(CTooFile Fp, CMob Mob);
         void Process();
-        void Play(CMobDesc.O Clip, CMob Mob, float Time = 0f);
-        void PlayDirect(CMobDesc.O Clip, CMob Mob, float NormalizedTime = float.NegativeInfinity);
+        void Play(CMobDesc.AnimType Clip, CMob Mob, float Time = 0f);
+        void PlayDirect(CMobDesc.AnimType Clip, CMob Mob, float NormalizedTime = float.NegativeInfinity);
         bool IsPlaying();
-        bool IsPlaying(CMobDesc.O Clip, CMob Mob, bool ExcludeFadingOut = false);
+        bool IsPlaying(CMobDesc.AnimType Clip, CMob Mob, bool ExcludeFadingOut = false);
         void GetState(CMob Mob, out float Time, out float Length);
         void ClearLegState();
         bool IsHuman();

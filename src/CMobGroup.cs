@@ -381,7 +381,7 @@ internal class CMobGroup : CGroup
 			{
 				Set(CGroup.L.D);
 
-				if (lcMob.brb.btm == null || lcMob.brb.btm.K == null)
+				if (lcMob.brb.AnimList == null || lcMob.brb.AnimList.K == null)
 				{
 					Clear(CGroup.L.F);
 				}
@@ -451,7 +451,7 @@ internal class CMobGroup : CGroup
 		bup = (buo = BaseBehavior);
 		asv = global::c.j.A;
 		base.GroupHeight = 2.0f;
-		bvk = (short) CGroup.asm.C;
+		bvk = (short) CGroup.asm.m_Version;
 
 		bvc = new CSwitchTarget[3];
 		SetLocation(bul, false, 0, false);
@@ -663,9 +663,9 @@ internal class CMobGroup : CGroup
 				CMob lcMob2 = bun.A as CMob;
 				while (lcMob2 != null)
 				{
-					if (!lcMob2.IsAnimPlaying(CMobDesc.O.a, true))
+					if (!lcMob2.IsAnimPlaying(CMobDesc.AnimType.Run, true))
 					{
-						lcMob2.PlayAnim(CMobDesc.O.a, 0.0f);
+						lcMob2.PlayAnim(CMobDesc.AnimType.Run, 0.0f);
 					}
 					lcMob2 = ((CChainElement) lcMob2).a as CMob;
 				}
@@ -2029,7 +2029,7 @@ internal class CMobGroup : CGroup
 				// Turn if needed.
 				if (asv == global::c.j.F)
 				{
-					lcMob7.PlayAnim((lcMob7.Rotation > 0.0f) ? CMobDesc.O.D : CMobDesc.O.d, 0.0f);
+					lcMob7.PlayAnim((lcMob7.Rotation > 0.0f) ? CMobDesc.AnimType.TurnLeft : CMobDesc.AnimType.TurnRight, 0.0f);
 				}
 			}
 			else
@@ -2154,7 +2154,7 @@ internal class CMobGroup : CGroup
 					CMob lcWakingMob = bun.A as CMob;
 					while (lcWakingMob != null)
 					{
-						if (!lcWakingMob.IsAnimPlaying(CMobDesc.O.A, false) && !lcWakingMob.IsAnimPlaying(CMobDesc.O.E, false))
+						if (!lcWakingMob.IsAnimPlaying(CMobDesc.AnimType.Idle, false) && !lcWakingMob.IsAnimPlaying(CMobDesc.AnimType.IdleBattle, false))
 						{
 							lcWakingWait = false;
 							break;
@@ -2571,9 +2571,9 @@ internal class CMobGroup : CGroup
 							lcCombatEvent.DoDamage(Mathf.CeilToInt(lcFallFactor * lcPosMob.GetAttribute(global::B.i.c)), 2.0f, 0.0f, -1.0f, null);
 						}
 						lcPosMob.C = 0.0f;
-						if (lcPosMob.IsAnimPlaying(CMobDesc.O.h, false))
+						if (lcPosMob.IsAnimPlaying(CMobDesc.AnimType.Fall, false))
 						{
-							lcPosMob.PlayAnim(CMobDesc.O.E, 0.0f);
+							lcPosMob.PlayAnim(CMobDesc.AnimType.IdleBattle, 0.0f);
 						}
 					}
 					else
@@ -2581,9 +2581,9 @@ internal class CMobGroup : CGroup
 						Set(CGroup.L.B);	// Keep loop.
 						if (lcMobPos.y - lcHeight > 1.5f || lcStairsCliff)
 						{
-							if (!lcPosMob.IsAnimPlaying(CMobDesc.O.h, false))
+							if (!lcPosMob.IsAnimPlaying(CMobDesc.AnimType.Fall, false))
 							{
-								lcPosMob.PlayAnim(CMobDesc.O.h, 0.0f);
+								lcPosMob.PlayAnim(CMobDesc.AnimType.Fall, 0.0f);
 							}
 						}
 					}
@@ -2720,7 +2720,7 @@ internal class CMobGroup : CGroup
 			if (lcMob7.abt != CAncestor.t.A)
 			{
 				CAbilityDesc lcAbility = lcMob7.brb.bug[(int) lcMob7.abt].A;
-				if ((lcAbility.zz & CAbilityDesc.r.B) != 0 && !lcMob7.Is(CAncestor.U.A))
+				if ((lcAbility.m_CastMode & CAbilityDesc.r.B) != 0 && !lcMob7.Is(CAncestor.U.A))
 				{
 					lcIsIdle = false;
 				}
@@ -2913,11 +2913,11 @@ internal class CMobGroup : CGroup
 	{
 		// Positive A is a wait in seconds; negative A jumps to index -A - 1. For example, -1 jumps
 		// to point 0.
-		if (bve.A >= 0)
+		if (bve.Inc >= 0)
 		{
-			if (bve.A > 0)
+			if (bve.Inc > 0)
 			{
-				bvh = asl.ale + bve.A;
+				bvh = asl.ale + bve.Inc;
 			}
 
 			// Next index, back to 0 if needed.
@@ -2933,7 +2933,7 @@ internal class CMobGroup : CGroup
 		else
 		{
 			// Jump to index.
-			bvf = -bve.A - 1;
+			bvf = -bve.Inc - 1;
 		}
 		bve = bvd.bxe.Get(bvf) as CPath.Z;
 	}
@@ -3049,7 +3049,7 @@ internal class CMobGroup : CGroup
 		CMob lcMob = bun.A as CMob;
 		while (lcMob != null)
 		{
-			lcMob.PlayAnim(CMobDesc.O.j, 0.0f);
+			lcMob.PlayAnim(CMobDesc.AnimType.GetUp, 0.0f);
 			lcMob.PlaySound("Taunt", true, 1.0f);
 			lcMob = ((CChainElement) lcMob).a as CMob;
 		}
@@ -3103,7 +3103,7 @@ internal class CMobGroup : CGroup
 					{
 						SetBehavior(e.c);
 						bup = e.c;
-						PlayAnim(CMobDesc.O.K, false);
+						PlayAnim(CMobDesc.AnimType.Hide, false);
 						return;
 					}
 				}
@@ -3509,7 +3509,7 @@ internal class CMobGroup : CGroup
 
 		aso.bek = CLevel.Turn(aso.bek, Delta);
 		
-		CMobDesc.O lcMobAnim = (Delta < 0) ? CMobDesc.O.D : CMobDesc.O.d;
+		CMobDesc.AnimType lcMobAnim = (Delta < 0) ? CMobDesc.AnimType.TurnLeft : CMobDesc.AnimType.TurnRight;
 
 		CMob lcMob = bun.A as CMob;
 		while (lcMob != null)
@@ -3879,7 +3879,7 @@ internal class CMobGroup : CGroup
         aso.a = Row;
         aso.B = Col;
         aso.bej = Level.aza;
-		CMobDesc.O lcMobAnim = (Command == global::c.j.C) ? CMobDesc.O.C : (Command == global::c.j.B) ? CMobDesc.O.c : ((Roaming) ? CMobDesc.O.B : CMobDesc.O.a);
+		CMobDesc.AnimType lcMobAnim = (Command == global::c.j.C) ? CMobDesc.AnimType.Left : (Command == global::c.j.B) ? CMobDesc.AnimType.Right : ((Roaming) ? CMobDesc.AnimType.Walk : CMobDesc.AnimType.Run);
 		CMob lcMob = bun.A as CMob;
 		while (lcMob != null)
 		{
@@ -3906,7 +3906,7 @@ internal class CMobGroup : CGroup
 		}
 	}
 
-	internal void PlayAnim(CMobDesc.O Anim, bool OnlyReplaceLoopAnim = false)
+	internal void PlayAnim(CMobDesc.AnimType Anim, bool OnlyReplaceLoopAnim = false)
 	{
 		CMob lcMob = bun.A as CMob;
 		while (lcMob != null)
@@ -3925,7 +3925,7 @@ internal class CMobGroup : CGroup
 
 	internal void Idle()
 	{
-		PlayAnim((bvb != null) ? CMobDesc.O.E : CMobDesc.O.A, true);
+		PlayAnim((bvb != null) ? CMobDesc.AnimType.IdleBattle : CMobDesc.AnimType.Idle, true);
 	}
 
 	internal CMob GetMobByHealth(int Num, CMob Exclude, bool SortByLostHealth = false)

@@ -621,9 +621,9 @@ internal class CParty : CGroup
 		// keeps referring to the same character.
 		if (CGroup.asl.akq.IsDialogRunning())
 		{
-			int variableIndex = CStory.X.cch["C"];
+			int variableIndex = CStory.Dialog.Talkers["C"];
 			UpdateToonNum(i, j, ref variableIndex);
-			CGroup.asl.akq.cbg.UpdateVariable(variableIndex);
+			CGroup.asl.akq.dialog.UpdateVariable(variableIndex);
 			CGroup.asl.akq.UpdateIni();
 		}
 	}
@@ -812,7 +812,7 @@ internal class CParty : CGroup
 				"Got Random Loot for Toon #",
 				toon.cij,
 				" on Slot",
-				CGearDesc.asg[(int)NeededSlot],
+				CGearDesc.SlotNames[(int)NeededSlot],
 				" !"
 			}));
 			return;
@@ -822,7 +822,7 @@ internal class CParty : CGroup
 			"Couldn't find Random Loot for Toon #",
 			toon.cij,
 			" on ",
-			CGearDesc.asg[(int)NeededSlot],
+			CGearDesc.SlotNames[(int)NeededSlot],
 			" Slot !"
 		}));
 		CAssert.Check(false, "No Loot?!");
@@ -982,15 +982,15 @@ internal class CParty : CGroup
 						else
 						{
 							CGearDesc cGearDesc2 = cItemDesc as CGearDesc;
-							if (cGearDesc2.ayn != c || !Toon.cia.IsAllowed(cGearDesc2.asj, c))
+							if (cGearDesc2.ayn != c || !Toon.cia.IsAllowed(cGearDesc2.Kind, c))
 							{
 								continue;
 							}
-							if (cGearDesc2.asj != CGearDesc.d.c && cGearDesc2.asj != Toon.cia.adp && cGearDesc2.asj != CGearDesc.d.a)
+							if (cGearDesc2.Kind != CGearDesc.GearKind.Other && cGearDesc2.Kind != Toon.cia.adp && cGearDesc2.Kind != CGearDesc.GearKind.Cloth)
 							{
 								continue;
 							}
-							if (c == global::b.c.f && Toon.cia.adm && cGearDesc2.asj != CGearDesc.d.c)
+							if (c == global::b.c.f && Toon.cia.adm && cGearDesc2.Kind != CGearDesc.GearKind.Other)
 							{
 								continue;
 							}
@@ -1970,7 +1970,7 @@ internal class CParty : CGroup
 	internal bool AddToInventory(CItem Item, bool Notify = true)
 	{
 		int inventoryStackIndex = GetInventoryStackIndex(Item);
-		if (Item.axj == CItemDesc.cb.c && Item.axi.axt == CItemDesc.Z.b && Item.axi.ayn == global::b.c.e && (Item.axi as CGearDesc).asj == CGearDesc.d.a)
+		if (Item.axj == CItemDesc.cb.c && Item.axi.axt == CItemDesc.Z.b && Item.axi.ayn == global::b.c.e && (Item.axi as CGearDesc).Kind == CGearDesc.GearKind.Cloth)
 		{
 			CAchievements.UnlockAchievement(global::B.l.f);
 		}
@@ -2255,7 +2255,7 @@ internal class CParty : CGroup
 		{
 			num += Mathf.Sqrt((float)(bvt[i].GetAttribute(global::B.i.A) + bvt[i].GetBaseAttribute(global::B.i.A)));
 		}
-		return num * CGame.ajd.ars;
+		return num * CGame.ajd.MaxWeightX;
 	}
 	/// <summary>
 	/// Num &gt; 0 picks the Num-th highest value, Num &lt; 0 the |Num|-th lowest, both clamped to

@@ -9,6 +9,7 @@ using UnityEngine;
 class CSoundEngine
 {
     internal static float  AMBIENCE_RATE      = 0.4f;
+    internal static float  m_AmbienceScale    = 1.0f;	// "Audio","AmbienceScale" (read by CGame.StaticInit)
     internal static float  GRUNT_RATE         = 0.9f;
     /// <summary>
     /// Indexes into this table are what SPEAKER_MODE, SPEAKER_MODE_MAX and the "SpeakerMode" config
@@ -547,7 +548,7 @@ class CSoundEngine
             // return early.
             PlayTrack(GetTrack().ClipName, Force:true, Track: TRACK_CHANNEL_INDEX);
 
-            CLevel.CNode    Node    = CGame.Get().SLICE.LEVEL.NODES as CLevel.CNode;
+            CLevel.CNode    Node    = CGame.Get().akp.m_VisibleCells.A as CLevel.CNode;
             while (Node != null) 
             {
                 Node.Display(true, false);
@@ -770,7 +771,7 @@ class CSoundEngine
             sound.CanPause                                  = CanPause;
             sound.Replace                                   = Replace;
 
-            if (BoundToObj != null && BoundToObj.Type == CBoundObj.T.Sound && BoundToObj.Entity.EDAT == CEntity.DAT.SoldierBody)
+            if (false)  // the soldier-body partial blend belongs to another game: this one has no such entity
             {
                     // Partial 3D blend for soldier body sounds.
                     sound.ASource.spatialBlend              = 0.65f;        // Soldier sound should not be 3D based on picth difference of original recording.
@@ -868,7 +869,7 @@ class CSoundEngine
             for (;;)
             {
                 Name                    = ObjName + ClipName;
-                CTooIni.CSection    Section = CONFIG.FindSection(ObjName, false, false);
+                CTooIni.Section    Section = CONFIG.FindSection(ObjName, false, false);
                 if (Section != null)
                 {
                     Name                        = Section.GetString(ClipName, Name);

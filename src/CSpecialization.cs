@@ -97,11 +97,11 @@ class CSpecialization
 								else result += "{Err: '" + tokens[2] + "' isn't a number (from Talent '" + Name + "')}";
 							}
 
-							if (Parts.Length > 0 && Parts[0].cfj.Length > scalerIndex)
+							if (Parts.Length > 0 && Parts[0].Scale.Length > scalerIndex)
 							{
 								// Example: scaler 0.3 at Rank 1 of 3 gives RoundToInt(0.1*100) =
 								// 10%. Only Parts[0] is used.
-								int percent = Mathf.RoundToInt(Parts[0].cfj[scalerIndex] * Mathf.Min(Rank, nbRank) / nbRank * 100);
+								int percent = Mathf.RoundToInt(Parts[0].Scale[scalerIndex] * Mathf.Min(Rank, nbRank) / nbRank * 100);
 								if (tokens.Length > 1 && tokens[1] == "B") result += CGui.ColorTag(percent + "%", false);
 								else result += CGui.ColorTag(percent + "%", true);
 							}
@@ -114,7 +114,7 @@ class CSpecialization
 								int partIndex;
 								for (partIndex = 0; partIndex < Parts.Length; partIndex++)
 								{
-									if (Parts[partIndex].cem == tokens[1]) break;
+									if (Parts[partIndex]._talentDesc_text_ == tokens[1]) break;
 								}
 								if (partIndex < Parts.Length)
 								{
@@ -124,28 +124,28 @@ class CSpecialization
 										{
 											if (tokens.Length > 3)
 											{
-												CTalentDesc.w condition = (CTalentDesc.w)CToo.GetIndex(tokens[3], CTalentDesc.B, "Condition mode", Name);
+												CTalentDesc.CondKind condition = (CTalentDesc.CondKind)CToo.GetIndex(tokens[3], CTalentDesc.ConditionNames, "Condition mode", Name);
 												CInterpreter.F expr = null;
 												switch (condition)
 												{
 													default:
 														result += "{Err: Condition '" + tokens[3] + "' not supported (from '" + tag + "' in Talent '" + Name + "')}"; break;
-													case CTalentDesc.w.b:
-														expr = Parts[partIndex].cfc; break;
-													case CTalentDesc.w.C:
-														expr = Parts[partIndex].cfd; break;
-													case CTalentDesc.w.c:
-														expr = Parts[partIndex].cfe; break;
+													case CTalentDesc.CondKind.HpRatio:
+														expr = Parts[partIndex].NumHpCompare; break;
+													case CTalentDesc.CondKind.ManaRatio:
+														expr = Parts[partIndex].NumMpCompare; break;
+													case CTalentDesc.CondKind.Random:
+														expr = Parts[partIndex].NumRandCompare; break;
 												}
-												if (expr != null) result += CGui.ColorTag(Mathf.RoundToInt(Mathf.Abs(Toon.Eval(expr)) * 100) + "%", Parts[partIndex].cfi[0].m_Friendly/*any*/);
+												if (expr != null) result += CGui.ColorTag(Mathf.RoundToInt(Mathf.Abs(Toon.Eval(expr)) * 100) + "%", Parts[partIndex].Apply[0].m_Friendly/*any*/);
 											}
 											else result += "{Err: No Condition Specified after '" + tag + "' in Talent '" + Name + "')}";
 										}
 										else if (tokens[2] == "Var")
 										{
-											if (Parts[partIndex].cfo != null)
+											if (Parts[partIndex].SetVarName != null)
 											{
-												float value = Toon.Eval(Parts[partIndex].cfp);
+												float value = Toon.Eval(Parts[partIndex].SetVarTree);
 												bool good = (tokens.Length < 4 || tokens[3] == "G");
 												bool percentMode = (tokens.Length > 4 && tokens[4] == "%");
 												string shown;
@@ -178,8 +178,8 @@ class CSpecialization
 							int partIndex;
 							for (partIndex = 0; partIndex < Parts.Length; partIndex++)
 							{
-								if (partName != null && partName != Parts[partIndex].cem) continue;
-								CAbilityDesc[] abilities = Parts[partIndex].cfi;
+								if (partName != null && partName != Parts[partIndex]._talentDesc_text_) continue;
+								CAbilityDesc[] abilities = Parts[partIndex].Apply;
 								int abIndex;
 								for (abIndex = 0; abIndex < abilities.Length; abIndex++)
 								{
@@ -189,7 +189,7 @@ class CSpecialization
 										// Scales the rank fraction by this part's scaler for the
 										// matched ability, e.g. scaler 0.5 at Rank 1 of 2 gives
 										// 0.25. The index assumes cfj lines up with cfi.
-										Toon.SetVar("TalentX", Parts[partIndex].cfj[abIndex] * Mathf.Min(Rank, nbRank) / nbRank);
+										Toon.SetVar("TalentX", Parts[partIndex].Scale[abIndex] * Mathf.Min(Rank, nbRank) / nbRank);
 										Toon.SetVar("NbStack", 1);
 
 										bool handled = false;
@@ -408,14 +408,14 @@ class CSpecialization
 
 	internal string Name;
 	internal string Alias;
-	internal CClassDesc.x Kind;
+	internal CClassDesc.x cab;
 
 	internal SpecAbility[] Abilities;
 	internal Talent[] Talents;
 
 	internal bool UseMana;
 
-	internal int MaxTalentsPerTier;
+	internal int caf;
 	internal int Index;
 
 	internal B.q[] WeaponTypes;
@@ -431,10 +431,10 @@ class CSpecialization
         CTooIni ini = new CTooIni(path + "Abilities", !Class.C);
 
         Abilities = new SpecAbility[ini.GetNbSection()];
-        foreach (CTooIni.c sec in ini.A)
+        foreach (CTooIni.Section sec in ini.Sections)
         {
-            int ind = sec.B;
-            Abilities[ind].Ability = Db.GetAbility(sec.A, null, false, true);
+            int ind = sec.Index;
+            Abilities[ind].Ability = Db.GetAbility(sec.Name, null, false, true);
             Abilities[ind].Point = sec.GetInt("Point", 1);
 			UseMana |= Abilities[ind].Ability.NeedMana();
         }
@@ -443,14 +443,14 @@ class CSpecialization
         int nbt = ini.GetNbSection();
 
         Talents = new Talent[nbt];
-        foreach (CTooIni.c sec in ini.A)
+        foreach (CTooIni.Section sec in ini.Sections)
         {
-            int ind = sec.B;
+            int ind = sec.Index;
             Talent Item;
             Talents[ind] = Item = new Talent();
 
             Item.Index = ind;
-            Item.Name = sec.A;
+            Item.Name = sec.Name;
             Item.IconName = sec.GetString("Ico", Item.Name);
             Item.PointRequired = sec.GetInt("Point", 0);
 
@@ -475,7 +475,7 @@ class CSpecialization
                     if (tok.Length > 1)
                     {
                         if (int.TryParse(tok[1], out Item.PartRanks[i])) Item.NbRank = Mathf.Max(Item.NbRank, Item.PartRanks[i]);
-                        else Debug.LogWarning(CToo.AddContext("Incorrect NbRank Number '" + tok[1] + "' for Talent Part '" + Item.Parts[i].cem, ctxt));
+                        else Debug.LogWarning(CToo.AddContext("Incorrect NbRank Number '" + tok[1] + "' for Talent Part '" + Item.Parts[i]._talentDesc_text_, ctxt));
                     }
                 }
             }
@@ -510,12 +510,12 @@ class CSpecialization
 
         // Requirements are resolved in a second pass so a talent can require one defined later in
         // the file.
-        foreach (CTooIni.c sec in ini.A)
+        foreach (CTooIni.Section sec in ini.Sections)
         {
             string value = sec.GetString("Require", null);
             if (value != null)
             {
-                Talent Item = Talents[sec.B];
+                Talent Item = Talents[sec.Index];
                 string ctxt = "Talent '" + Item.Name + "' of " + ini.chi;
                 string[] req = CToo.GetToken(value, ' ');
                 Item.RequiredTalent = GetTalent(req[0], ctxt);
@@ -533,7 +533,7 @@ class CSpecialization
         // The tier width is at least 2.
         int rank = 0;
         int count = 0;
-        MaxTalentsPerTier = 2;
+        caf = 2;
         for (int i = 0; i < Talents.Length; i++)
         {
             if (Talents[i].PointRequired != rank)
@@ -542,7 +542,7 @@ class CSpecialization
                 count = 1;
             }
             else count++;
-            MaxTalentsPerTier = Mathf.Max(MaxTalentsPerTier, count);
+            caf = Mathf.Max(caf, count);
         }
     }
 

@@ -39,6 +39,8 @@ using UnityEngine;
 		private int lastNotification = -1;
 		internal double lookEnd = -1;
 		internal bool mouseLook = true;
+		internal TopTier m_TopTier;                     //!< Timing of the top talent tier (reset by CGame.Uninit)
+		internal struct TopTier { internal double m_CastTime; internal double m_RefreshTime; }
 
 		internal CStory() {
 			notifications = new Notification[NotificationCount];
@@ -58,28 +60,28 @@ using UnityEngine;
 			// Publishes toon and party data as ini sections T1..Tn, Party and Arg so dialog
 			// expressions and Format tags can read them.
 			CParty party = Game.ako;
-			CTooIni.c section;
+			CTooIni.Section section;
 			for(int i = 0; i < party.bvt.Length; i++) {
 				CToon toon = party.bvt[i];
 				// Sections are numbered by the toon's own index plus one, not by its position in
 				// the party array.
 				string sectionName = "T" + (toon.cik + 1).ToString();
 				section = ini.FindSection(sectionName, true, true);
-				section.a = true;
+				section.DoNotSave = true;
 				section.SetValue("Name", toon.cio, ini);
 				section.SetValue("Role", "Role" + CClassDesc.a[(int)toon.GetRole()], ini);
 				section.SetValue("Class", "Class" + toon.cia.adg, ini);
 				CSpecialization spec = toon.cjv.GetMainSpecialization();
-				section.SetValue("Spec", spec != null ? spec.A : "<None>", ini);
+				section.SetValue("Spec", spec != null ? spec.Name : "<None>", ini);
 				section.SetValue("Female", toon.cis, ini);
 			}
 			section = ini.FindSection("Party", true, true);
-			section.a = true;
+			section.DoNotSave = true;
 			section.SetValue("Pc", (double)(party.MainToon + 1), ini);
 			CSpecialization tankSpec = party.GetBaseToon(0).cjv.GetMainSpecialization();
-			section.SetValue("TankSpec", tankSpec != null ? tankSpec.A : "<None>", ini);
+			section.SetValue("TankSpec", tankSpec != null ? tankSpec.Name : "<None>", ini);
 			section = ini.FindSection("Arg", true, true);
-			section.a = true;
+			section.DoNotSave = true;
 			section.SetValue("0", (double)dialogArg, ini);
 			// Written every time so scripts can test the Game:Trial value.
 			ini.SetValue("Game", "Trial", CToo.cfx);
@@ -783,11 +785,11 @@ using UnityEngine;
 				fadeMode = FadeMode.None;
 				playerChanged = false;
 
-				player.acz = CGame.ajd.arb[0];
+				player.acz = CGame.ajd.Classes[0];
 				player.acy = false;
 				player.A = "NoName";
 				player.a = null;
-				player.acw = CGame.ajd.arc[0];
+				player.acw = CGame.ajd.Races[0];
 				player.ada = player.acz.adq[0];
 
 				// caller location
@@ -971,7 +973,7 @@ using UnityEngine;
 						CTooIni ini = story.ini;
 						bool condition;
 						float leftValue, rightValue;
-						CTooIni.C entry;
+						CTooIni.Entry entry;
 						string[] trackParams;
 						bool loop;
 						string[] soundParams;
@@ -1351,7 +1353,7 @@ using UnityEngine;
 								if(ReferenceEquals(toonRace, race) && toon.cip == player.a) {
 									toon.cis = !toon.cis;
 									toonRace.LoadAllPortrait(toon.cis);
-									toon.cip = (toonRace.byk[toon.cis ? 1 : 0][0] as UnityEngine.Object).name;
+									toon.cip = (toonRace.Portraits[toon.cis ? 1 : 0][0] as UnityEngine.Object).name;
 									toon.LoadPortrait();
 									for(nameIndex = 0; nameIndex < 2; ++nameIndex) {
 										toon.cio = CMenuSys.GetText("CharName" + (nameIndex+1).ToString("00"), true, toon.cis);
@@ -1373,7 +1375,7 @@ using UnityEngine;
 						case Command.AutoSelectPlayerIcon:
 							playerChanged = true;
 							player.acw.LoadAllPortrait(player.acy);
-							player.a = (player.acw.byk[player.GetGenderIndex()][0] as UnityEngine.Object).name;
+							player.a = (player.acw.Portraits[player.GetGenderIndex()][0] as UnityEngine.Object).name;
 							break;
 							
 						case Command.TeleportParty:
@@ -1675,8 +1677,8 @@ using UnityEngine;
 				AudioSource source = target.GetComponent<AudioSource>();
 				if(source!=null) {
 					CFxFadeAudio fadeAudio = obj.AddComponent<CFxFadeAudio>();
-					fadeAudio.B = delay;
-					fadeAudio.b = duration;
+					fadeAudio.HoldTime = delay;
+					fadeAudio.FadeOutTime = duration;
 				}
 				ParticleSystem particles = target.GetComponent<ParticleSystem>();
 				if(particles != null) {
@@ -1689,8 +1691,8 @@ using UnityEngine;
 				Light light = target.GetComponent<Light>();
 				if(light != null) {
 					CFxFadeLight fadeLight = obj.AddComponent<CFxFadeLight>();
-					fadeLight.B = delay;
-					fadeLight.b = duration;
+					fadeLight.HoldTime = delay;
+					fadeLight.FadeOutTime = duration;
 				}
 				CLightAnim anim = target.GetComponent<CLightAnim>();
 				if(anim != null) {

@@ -34,7 +34,7 @@ class CStringBuilder {
 
 		CMapEditor.UnpackRandomSubId(SubId, out Phase,out NewHand);
 		StrBld.Append("\n"+ CMenuSys.GetText(c.b.aa,0) +" "+ (Phase + 1));
-		StrBld.Append("\n"+ CMenuSys.GetText(c.b.BF,0) +": "+ CMapEditor.BaseIdName[CMapEditor.BaseIdToName[(int)NewHand]]);
+		StrBld.Append("\n"+ CMenuSys.GetText(c.b.BF,0) +": "+ CMapEditor.bil[CMapEditor.SlotIndex[(int)NewHand]]);
 	 }
 	else {
 	  // A plain item with SubId 0 and normal quality adds nothing here, so a lone level is printed
@@ -83,7 +83,7 @@ public static CStringBuilder operator+(CStringBuilder Sb, char c)
 // support the item to be pushed on the stack
 public static CStringBuilder operator+(CStringBuilder Sb, CItem Item)
   {
-  Sb += "["+ CMapEditor.ItemTypeName[(int)Item.axi.axt] +"] "+ CMenuSys.GetText(Item.axi.axu,true,0); // get the Name of the item
+  Sb += "["+ CMapEditor.ItemTexts[(int)Item.axi.axt] +"] "+ CMenuSys.GetText(Item.axi.axu,true,0); // get the Name of the item
   // The tip is appended only when there is something to show, so a plain item gets no trailing
   // space.
   if ((Item.B != 0) || (Item.axl != 0) || (Item.axi.axt == CItemDesc.Z.d)
@@ -98,7 +98,7 @@ public static CStringBuilder operator+(CStringBuilder Sb, CItem Item)
 //-----------------------------------------------------------------------------------
 public static CStringBuilder operator+(CStringBuilder Sb, CLoot Loot)
   {
-  Sb += "["+ CMapEditor.ItemTypeName[(int)Loot.A.axt] +"] "+ CMenuSys.GetText(Loot.A.axu,true,0); // get the Name of the item
+  Sb += "["+ CMapEditor.ItemTexts[(int)Loot.A.axt] +"] "+ CMenuSys.GetText(Loot.A.axu,true,0); // get the Name of the item
   if ((Loot.Level != 0) || (Loot.SubId != 0) || (Loot.A.axt == CItemDesc.Z.d)
 	 || (Loot.Quality != CItemDesc.cb.a)) /*E_NORMAL*/
 	 {

@@ -5,48 +5,48 @@ using UnityEngine;
 // switch location
 
 class CSwitchLocation : CLocation {
-	internal b.w		Mode;
-	internal int		MapPosIndex;
-	internal int		Val;
-	internal int		Val2;
-	internal int		Val3;
-	internal b.x		Tgt;
+	internal global::b.w		A;
+	internal int		ced;
+	internal int		a;
+	internal int		B;
+	internal int		b;
+	internal global::b.x		cee;
 	internal bool		Passable;
 	//
 	internal int		TapCount;
 //----------------------------------------------------------------------------------------
 	internal CSwitchLocation(CTooFile Fp) : base(Fp) {
-		Mode = (b.w) Fp.ReadByte();
-		MapPosIndex = Fp.ReadInt();
-		Val = Fp.ReadInt();
-		Val2 = Fp.ReadInt();
-		Val3 = Fp.ReadInt();
-		Tgt = (b.x) Fp.ReadByte();
+		A = (global::b.w) Fp.ReadByte();
+		ced = Fp.ReadInt();
+		a = Fp.ReadInt();
+		B = Fp.ReadInt();
+		b = Fp.ReadInt();
+		cee = (global::b.x) Fp.ReadByte();
 		Passable = Fp.ReadBool();
 		TapCount = Fp.ReadShort();
 		}
 //-------------------------------------------------------- CSwitchLocation
 	internal CSwitchLocation() {
-		Mode = b.w.b;
+		A = global::b.w.b;
 	}
 
 	internal CSwitchLocation(CSwitchLocation Loc) {
 		Set(Loc);
 		}
 
-	internal CSwitchLocation(int Level, int Row, int Col, b.v Wall, bool Relative)
+	internal CSwitchLocation(int Level, int Row, int Col, global::b.v Wall, bool Relative)
 				: base (Level, Row, Col, Wall, Relative) {
-		Mode = b.w.b;
+		A = global::b.w.b;
 		}
 //-------------------------------------------------------- Save
 	internal void Save(CTooFile Fp) {
 		base.Save(Fp);
-		Fp.WriteByte((byte)Mode);
-		Fp.WriteInt(MapPosIndex);
-		Fp.WriteInt(Val);
-		Fp.WriteInt(Val2);
-		Fp.WriteInt(Val3);
-		Fp.WriteByte((byte)Tgt);
+		Fp.WriteByte((byte)A);
+		Fp.WriteInt(ced);
+		Fp.WriteInt(a);
+		Fp.WriteInt(B);
+		Fp.WriteInt(b);
+		Fp.WriteByte((byte)cee);
 		Fp.WriteBool(Passable);
 		// TapCount is stored as a short, so values outside the short range do not survive a save
 		// and reload.
@@ -67,18 +67,18 @@ class CSwitchLocation : CLocation {
 //-------------------------------------------------------- Set
 	internal void Set(CSwitchLocation Loc) {
 		base.Set(Loc);
-		Mode = Loc.Mode;
-		MapPosIndex = Loc.MapPosIndex;
-		Val = Loc.Val;
-		Val2 = Loc.Val2;
-		Val3 = Loc.Val3;
-		Tgt = Loc.Tgt;
+		A = Loc.A;
+		ced = Loc.ced;
+		a = Loc.a;
+		B = Loc.B;
+		b = Loc.b;
+		cee = Loc.cee;
 		Passable = Loc.Passable;
 		TapCount = Loc.TapCount;
 		}
 //-------------------------------------------------------- ToString
 	public override String ToString() {
-		return base.ToString() +" - "+ CMapEditor.SwitchModeToName(Mode);
+		return base.ToString() +" - "+ CMapEditor.SwitchModeToName(A);
 		}
 };
 
@@ -88,13 +88,13 @@ class CSwitchLocation : CLocation {
 class CSwitchTarget : CChainList {
 	internal Int32		Op;
 	internal int		CondFlags;
-	internal b.v		Face = b.v.C;		// Optional switch direction
+	internal b.v		ceh = b.v.C;		// Optional switch direction
 	internal CItemDesc.Z	triggItemTp = CItemDesc.Z.A;// Optional item type need to trigger the switch (Mouse1)
 	internal int		triggKind;				// E_SW_KND_BLADE etc
 	internal int		Hold;
 	internal int		triggItemIndex;
 	internal sbyte		triggSubId;				// Optional item substatus need to trigger the switch
-	internal bool		Triggered;
+	internal bool		cek;
 	internal const int	_ANY_SW_KND_ = -1;
 	internal const sbyte	_ANY_SW_ID_ = -1;
 //---------------------------------------------------------------------- CSwitchTarget
@@ -103,7 +103,7 @@ class CSwitchTarget : CChainList {
 		// CondFlags starts at zero after a load.
 		Fp.ReadShort();
 		Op = Fp.ReadShort();
-		Face = (b.v) Fp.ReadByte();
+		ceh = (b.v) Fp.ReadByte();
 		// The byte is cast through sbyte so a stored -1 (written as 255) comes back negative
 		// instead of as 255.
 		triggItemTp = (CItemDesc.Z)(sbyte)Fp.ReadByte();
@@ -115,7 +115,7 @@ class CSwitchTarget : CChainList {
 		// The file stores the kind as an index into the per-type index table; it is replaced by
 		// the unique index that IsTriggering compares against axw.
 		if ((triggItemTp != CItemDesc.Z.A) && (triggKind != _ANY_SW_KND_))
-			triggKind = CGame.ajd.ItemArray[(int)triggItemTp][CGame.Get().aqc[(int)triggItemTp][triggKind]].axw; // real index -> unique index
+			triggKind = CGame.ajd.arf[(int)triggItemTp][CGame.Get().aqc[(int)triggItemTp][triggKind]].axw; // real index -> unique index
 
         int NbLoc = Fp.ReadShort();
 		for (int L = 0; L < NbLoc; L++) {
@@ -143,7 +143,7 @@ class CSwitchTarget : CChainList {
 		// misread.
 		Fp.WriteShort((short)CondFlags);
 		Fp.WriteShort((short)Op);
-		Fp.WriteByte((byte)Face);
+		Fp.WriteByte((byte)ceh);
 		Fp.WriteByte((byte)triggItemTp);
 		Fp.WriteShort((short)triggKind);
 		Fp.WriteShort((short)Hold);
@@ -174,7 +174,7 @@ class CSwitchTarget : CChainList {
 		for (int L = 0; L < NbLoc; L++) {
 			if (Loc != null) {
 				Loc.LoadDynamic(Fp);
-				Loc = Loc.a as CSwitchLocation;
+				Loc = ((CChainElement)Loc).a as CSwitchLocation;
 				}
 			else {
 				CSwitchLocation.SkipLoadDynamic(Fp);
@@ -218,10 +218,10 @@ class CSwitchTarget : CChainList {
 		// Weapons compare by weapon kind rather than unique index, so variants of one kind all
 		// count.
 		if (triggItemTp == CItemDesc.Z.B) {// to avoid comparing a Mace with a Mace1
-			return ((Item.axi as CWeaponDesc).ckw == (CGame.ajd.ItemArray[(int)triggItemTp][triggKind] as CWeaponDesc).ckw);
+			return ((Item.axi as CWeaponDesc).ckw == (CGame.ajd.arf[(int)triggItemTp][triggKind] as CWeaponDesc).ckw);
 			}
 		if (triggItemTp == CItemDesc.Z.b) {// to avoid comparing a Shield with a Shield1
-			return ((Item.axi as CGearDesc).ayn == (CGame.ajd.ItemArray[(int)triggItemTp][triggKind] as CGearDesc).ayn);
+			return ((Item.axi as CGearDesc).ayn == (CGame.ajd.arf[(int)triggItemTp][triggKind] as CGearDesc).ayn);
 			}
 		return (Item.axi.axw == triggKind);
 		}
@@ -229,7 +229,7 @@ class CSwitchTarget : CChainList {
 	// Projectile pushed on this switch target -> switch to Off
 	internal bool IsTriggering(CProjectile Proj) {// not relevant when destroyed
 		// A destroyed projectile never triggers, even when no item is required.
-		if (Proj.Destroyed) return false;
+		if (Proj.Exploded) return false;
 
 		if (triggItemTp == CItemDesc.Z.A)
 		  return true;
@@ -245,7 +245,7 @@ class CSwitchTarget : CChainList {
 	  if (triggItemTp == CItemDesc.Z.A)
 		return String.Empty;
 
-	  CItemDesc[] list = CGame.ajd.ItemArray[(int)triggItemTp];
+	  CItemDesc[] list = CGame.ajd.arf[(int)triggItemTp];
 
 	  String Str = CMenuSys.GetText(c.b.aQ,0)+" "+ Hold +"X\n"+ "["+ CMapEditor.ItemTypeName[(int)triggItemTp] +"] ";
 
@@ -320,9 +320,9 @@ class CSwitchTarget : CChainList {
 internal class CTalentDesc
 {
 	/// <summary>
-	/// AfterDamagedAlias shares the value 0xE with AfterDamaged.
+	/// AfterDamagedAlias shares the value 0xE with H (AfterDamaged in PhaseNames).
 	/// </summary>
-	internal enum PhaseKind { Always, OnCast, OnHitOrFire, OnHitSuccess, OnBeingHit, OnCritical, OnDot, OnDotCritical, OnDotEnd, OnKill, OnDie, OnDispel, OnDamaging, OnAoeOutcome, AfterDamaged, OnBeingCriticallyHit, Reserved16, Reserved17, AfterDamagedAlias=0xE }
+	internal enum v { A, a, B, b, C, c, D, d, E, e, F, f, G, g, H, h, I, i, AfterDamagedAlias=0xE }
 	[Flags] internal enum OfFlags { Ability=1, AbilityFamily=2, Weapon=4, DamageType=8, ItemType=0x10, Healing=0x20, Damaging=0x40, Friendly=0x80, Aggressive=0x100, AttackResult=0x200, Any=0
 	 }
 	[Flags] internal enum CondKind { None=0, OtherAbilityActive=1, FamilyActive=2, HpRatio=3, ManaRatio=4, Random=5, Wield=6, Boolean=7, Count=8
@@ -343,14 +343,14 @@ internal class CTalentDesc
 		 , "Immune", "Aoe", "Healing", "Deflected", "Dot", "DotEnd", "Absorbed", "Absorbing"
 	 };
 	/// <summary>
-	/// Indexed by PhaseKind and has two more entries than PhaseNames.
+	/// Indexed by v and has two more entries than PhaseNames.
 	/// </summary>
-	internal static bool[]	PhaseFlags={ false, false, false, false, true, false, false, false
+	internal static bool[]	cel={ false, false, false, false, true, false, false, false
 		 , false, false, true, false, true, false, true, true, false, false
 	 };
 	internal string _talentDesc_text_;
 	internal int		_index_;
-	internal PhaseKind		_phases_;
+	internal v		_phases_;
 	// Set of Conditions: Ability, AbilityFamily, Weapon, DamageType, ItemType, Healing, Damaging, Friendly, Aggressive, AttackResult
 	internal OfFlags		_conditions_;		// Flag array, Condition name : listed below the talent
 	/// <summary>
@@ -360,7 +360,7 @@ internal class CTalentDesc
 	// ANY of Targetted ability,  Ability family, Weapon, Damage type
 	internal CAbilityDesc[]	Abilities;
 	internal string[]	FamilyName;
-	internal CAbilityDesc.U[]	Families;
+	internal CAbilityDesc.FamilyType[]	Families;
 	internal CWeaponDesc.cf[]	Weapons;
 	internal CWeaponDesc.ce[]	Hands;
 	internal B.j[]	DamageTypes;
@@ -396,13 +396,13 @@ internal class CTalentDesc
         return _talentDesc_text_;
         }
     //-------------------------------------------------------- CTalentDesc::Load
-    internal void Load(CTooIni.c Section, int Index, CGameDb Db) {
-        _talentDesc_text_ = Section.A;// k_Name
+    internal void Load(CTooIni.Section Section, int Index, CGameDb Db) {
+        _talentDesc_text_ = Section.Name;// k_Name
         _index_ = Index;
 
         string ErrContext = "Talent Part '"+ _talentDesc_text_ +"'";
         // An unknown or missing phase falls back to Always.
-        _phases_ = (PhaseKind)CToo.GetIndex(Section.GetString("Phase", PhaseNames[(int)PhaseKind.Always]), PhaseNames, "Phase mode", ErrContext, (int)PhaseKind.Always);
+        _phases_ = (v)CToo.GetIndex(Section.GetString("Phase", PhaseNames[(int)v.A]), PhaseNames, "Phase mode", ErrContext, (int)v.A);
 
         string DescOf = Section.GetString("Of", "Any");
         String[] NameArray = CToo.GetToken(DescOf, ',');
@@ -429,7 +429,7 @@ internal class CTalentDesc
                 break;
             case OfFlags.AbilityFamily:
                 FamilyName = new string[NbEntries];
-                Families = new CAbilityDesc.U[NbEntries];
+                Families = new CAbilityDesc.FamilyType[NbEntries];
                 break;
             case OfFlags.Weapon:
                 Weapons = new CWeaponDesc.cf[NbEntries];
@@ -581,14 +581,14 @@ internal class CTalentDesc
         OnGear = Section.GetBool("OnGear");
 
         String[] AbilityTarget = CToo.GetToken(Section.GetString("Target", String.Empty), ' ');
-        AbilityTaget = (AbilityTarget[0].Length == 0) ? 0 : (B.Q)CToo.GetIndex(AbilityTarget[0], CAbilityDesc.GetTargetName, "TargetMember", ErrContext);
+        AbilityTaget = (AbilityTarget[0].Length == 0) ? 0 : (B.Q)CToo.GetIndex(AbilityTarget[0], CAbilityDesc.TargetNames, "TargetMember", ErrContext);
         // Target kinds from F upward need a numeric level as the second token.
         if (AbilityTaget >= B.Q.F) {
             if (AbilityTarget.Length >= 2) {
                 if (!Int32.TryParse(AbilityTarget[1], out AbilityTagetLevel))
                     Debug.LogWarning(CToo.AddContext("Incorrect Target Number '"+ AbilityTarget[1], ErrContext));
             } else {
-                Debug.LogWarning(CToo.AddContext("Target '"+ CAbilityDesc.GetTargetName[(int)AbilityTaget] +"' needs Number", ErrContext));
+                Debug.LogWarning(CToo.AddContext("Target '"+ CAbilityDesc.TargetNames[(int)AbilityTaget] +"' needs Number", ErrContext));
             }
         }
 
@@ -600,7 +600,7 @@ internal class CTalentDesc
       }
 	//-------------------------------------------------------- CTalentDesc::Is
 	// _phases_ is a single flag. 
-    internal bool Is(PhaseKind Phase) {
+    internal bool Is(v Phase) {
          return _phases_ == Phase;
       }
 	//-------------------------------------------------------- CTalentDesc::Is
@@ -791,11 +791,11 @@ internal class CTalentDesc
                          if (gear.axi.axt == CItemDesc.Z.b) {
                             CGearDesc descr = (CGearDesc)gear.axi;
                             if (WeaponTrigg == CWeaponDesc.cf.G) {
-                               if (descr.asj != CGearDesc.d.c)
+                               if (descr.Kind != CGearDesc.GearKind.Other)
                                   Matches = false;
                                }
                             else {
-                               if (descr.asj != 0)
+                               if (descr.Kind != 0)
                                   Matches = false;
                                }
                             }
@@ -807,7 +807,7 @@ internal class CTalentDesc
                          // The right-hand slot is checked first, then the left; either holding the
                          // weapon kind passes.
                          for (; is_<2; is_++) {// RH or LH slot
-                            b.c		slot_ = (is_ == 0) ? b.c.k : b.c.l;
+                            b.c		slot_ = (is_ == 0) ? b.c.F : b.c.f;
                             CItem	weapon=Attacker.GetWeapon(slot_);
                             if (weapon.axi.axt == CItemDesc.Z.B && ((CWeaponDesc)weapon.axi).ckw == WeaponTrigg)
                                 break;
@@ -838,7 +838,7 @@ internal class CTalentDesc
         // A.
         if (Hand == CWeaponDesc.ce.b) {// pretend it is dual handed if the arm are free
             if (Toon != null) {
-                if (Toon.cih[(int)b.c.l] == null || Toon.GetHand(CWeaponDesc.ce.b) == CWeaponDesc.ce.B)//max arms could be disabled
+                if (Toon.cih[(int)b.c.f] == null || Toon.GetHand(CWeaponDesc.ce.b) == CWeaponDesc.ce.B)//max arms could be disabled
                     Hand = CWeaponDesc.ce.C;// free is in the right hand if max == 1
                 else
                     Hand = CWeaponDesc.ce.A;
@@ -860,7 +860,7 @@ internal class CTalentDesc
             // Either hand slot with a matching weapon satisfies the Weapon condition; empty slots
             // are skipped.
             for (; R<2; R++) {// RH or LH slot
-                b.c		slot_ = (R == 0) ? b.c.k : b.c.l;
+                b.c		slot_ = (R == 0) ? b.c.F : b.c.f;
                 CWeaponDesc		Weapon = Toon.GetWeaponDesc(slot_);
                 if (Weapon == null)
                     continue;

@@ -52,7 +52,7 @@ public class CTeleportTrigger : CTrigger
             {
                 // Collision is switched off across the cell change and restored below.
                 CGuiItem.SetColliding(body, false, false);
-                stuff.aem.SetCell(targetCell, target);
+                stuff.m_Owner.SetCell(targetCell, target);
             }
             if (target.bek == b.v.c)
             {
@@ -137,7 +137,7 @@ public class CTeleportTrigger : CTrigger
             }
             if (stuff != null)
             {
-                stuff.aek = body.position;
+                stuff.m_LastPosition = body.position;
             }
         }
     }

@@ -106,6 +106,9 @@ public class CTooIni {
         internal bool GetBool (string EntryName, bool Default) {
             return this.GetInt(EntryName, Default ? 1 : 0) != 0;
         }
+        internal string GetString (string EntryName) { return GetString(EntryName, (string)null); }
+        internal bool GetBool (string EntryName) { return GetBool(EntryName, false); }
+        internal float GetFloat (string EntryName) { return GetFloat(EntryName, 0f); }
         /// <summary>
         /// An unparsable string gives 0 here, not Default. Default is used only when the entry is
         /// absent.
@@ -233,7 +236,7 @@ public class CTooIni {
             this.Value = null;
         }
     }
-    internal string fileName;
+    internal string chi;
     internal CChainList Sections;
     private CTooIni.Section[] sectionPool;
     private CTooIni.Entry[] entryPool;
@@ -244,7 +247,7 @@ public class CTooIni {
     private string text;
     private int textSize;
     private CTooIni fallbackIni;
-    internal string selfName = "Self";
+    internal string chj = "Self";
     /// <summary>
     /// Pools for runtime additions start empty, so SetValue on a missing key fails until SetExtend
     /// is called.
@@ -595,7 +598,7 @@ public class CTooIni {
         CAssert.Check (FileName != null, "");
         CTooTextFile textFile = CTooFile.OpenText (FileName);
         // The name is stored before Uninit so that Save can default to it.
-        this.fileName = string.Copy (FileName);
+        this.chi = string.Copy (FileName);
         this.Uninit ();
         bool result;
         if (textFile == null) {
@@ -621,7 +624,7 @@ public class CTooIni {
     }
     internal bool Save (string FileName = null) {
         if (FileName == null) {
-            FileName = this.fileName;
+            FileName = this.chi;
         }
         // The file is written to "<name>-new" and then renamed over the target. A failed write
         // therefore never leaves a half-written target.
@@ -844,6 +847,7 @@ public class CTooIni {
     internal bool GetBool (string SectionName, string EntryName, bool Default) {
         return this.GetInt(SectionName, EntryName, Default ? 1 : 0) != 0;
     }
+    internal bool GetBool (string SectionName, string EntryName) { return GetBool(SectionName, EntryName, false); }
     internal int GetInt (string SectionName, string EntryName, int Default) {
         CTooIni.Entry entry = this.FindEntry(SectionName, EntryName, false);
         int result;
@@ -1060,9 +1064,9 @@ public class CTooIni {
         string[] names = Str.Split (new char[] {
             '.'
         });
-        // A leading "Self" is replaced by selfName.
+        // A leading "Self" is replaced by chj.
         if (names [0] == "Self") {
-            names [0] = this.selfName;
+            names [0] = this.chj;
         }
         return names;
     }

@@ -11,6 +11,7 @@ public class CTrigger : MonoBehaviour
 	internal static bool Disabled;
 
 	internal static CMap ckp { get { return m_Map; } set { m_Map = value; } }
+	internal static CMap ToEvent { get { return m_Map; } }
 	internal static CGame ckr { get { return m_Game; } set { m_Game = value; } }
 	internal static int A { get { return m_Layer; } set { m_Layer = value; } }
 	internal static int Layer { get { return m_Layer; } set { m_Layer = value; } }

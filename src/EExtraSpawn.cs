@@ -1,4 +1,2 @@
-// Extra asset spawned with an edited item; the editor stores it as a number.
-internal enum EExtraSpawn
-{
-}
+// Extra asset spawned with an edited item (the asset panel's name for the brush value): CMapEditor.V.
+global using EExtraSpawn = CMapEditor.V;

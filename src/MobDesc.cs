@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using M = CMath;
 using I = CInterpreter; using G = CGame;
-using B = CBaseDesc; using T = CToo; using C = CClassDesc;
+using T = CToo;
 
 
 public class CMobAnimList : MonoBehaviour
@@ -58,12 +58,12 @@ class CMobDesc : CDictionary
 	
 	internal static bool DebugBasicMob;	// Flag for debug Basic Mob
 	internal static int[] AnimTriggers, AnimSpeedParams;	// Animator hashes
-	internal static int[][] AnimStates;	// Animator state hashes per layer
+	internal static int[][] bsg;	// Animator state hashes per layer
 	internal static int InBattleParam;	// Animator param InBattle
 	internal static float[] BaseAttackHitTimes;	// Attack hit times for basic mob
 	
 	
-	static string[] AnimNames = new string[] {"Idle","Run","Walk","Back","Left","Right","TurnLeft","TurnRight","IdleBattle","Cast","Attack","Attack2","Attack3","Attack4","Hit","Fall","Die","Taunt","Sleep","GetUp","Hide"};
+	internal static string[] AnimNames = new string[] {"Idle","Run","Walk","Back","Left","Right","TurnLeft","TurnRight","IdleBattle","Cast","Attack","Attack2","Attack3","Attack4","Hit","Fall","Die","Taunt","Sleep","GetUp","Hide"};
 	
 	/// <summary>
 	/// The entry at each AnimType index is the animation whose clip is borrowed when this one is
@@ -76,21 +76,21 @@ class CMobDesc : CDictionary
 	/// <summary>
 	/// Indexed by AnimType and must keep AnimType.Count entries in the same order as AnimNames.
 	/// </summary>
-	internal static WrapMode[] AnimWrapModes = new WrapMode[] {WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop,		// walk
+	internal static WrapMode[] bsb = new WrapMode[] {WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop, WrapMode.Loop,		// walk
 		WrapMode.Loop, WrapMode.Loop, WrapMode.Once, WrapMode.Once, WrapMode.Once, WrapMode.Once, WrapMode.Once, WrapMode.Loop, WrapMode.Once, WrapMode.Once,		// attack
 		WrapMode.Loop, WrapMode.Once, WrapMode.Once};
-	internal static string[] FamilyNames = new string[] {"Critter","Humanoid","Undead","Beast","Unknown","Elemental","Mechanical","Demon","Dragonkin","Giant"};
+	internal static string[] a = new string[] {"Critter","Humanoid","Undead","Beast","Unknown","Elemental","Mechanical","Demon","Dragonkin","Giant"};
 	internal static string[] GenusNames = new string[] {"Common","Elite","Rare","RareElite","Boss"};
 	internal static bool[] FamilyFlags = new bool[] {true,false,false,true,false,false,false,false,true,false};
 	internal static string[] GenusColors = new string[] {"ffffff","dd00dd","0000dd","7700dd","ffff11"};
 	
 	internal static string[] BaseClipNames;
-	internal static Texture2D[] Icons;
-	internal static Material[] Materials;
+	internal static Texture2D[] bsj;
+	internal static Material[] bsk;
 	
 	
 	internal enum FamilyType { Critter, Humanoid, Undead, Beast, Unknown, Elemental, Mechanical, Demon, Dragonkin, Giant, Count }
-	internal enum GenusType { Common, Elite, Rare, RareElite, Boss }
+	internal enum n { A, a, B, b, C }
 	/// <summary>
 	/// AnimListCount aliases Left, so it has the same value as Left. Count has to stay right after
 	/// the last real animation, because every per-animation array is sized from it.
@@ -101,15 +101,15 @@ class CMobDesc : CDictionary
 		
 
 	public override string ToString()
-	{ return Id; }
+	{ return bsl; }
 
-	internal string Id, Text1, Model, Text2, AnimListName, AnimListOverrideName, FxName, Text3, IconName;
+	internal string bsl, bsm, Model, bso, AnimListName, AnimListOverrideName, FxName, E, IconName;
 		
-	internal int Value1, Value2, Value3, XpScale1, XpScale2, Value4;
+	internal int bsp, bsq, bsr, bss, bst, bsu;
 	
-	internal float Factor1, Factor2, Factor3, Factor4, Height, Factor5;
-	internal float Factor6, FxHeight, Factor7, Factor8;
-	internal float[] AttackHitTimes, ClipLengths, ClipSpeeds;
+	internal float bsv, bsw, bsx, bsy, bsz, bta;
+	internal float btb, btc, btd, bte;
+	internal float[] btf, ClipLengths, ClipSpeeds;
 	
 	internal I.F XpFormula;
 
@@ -120,30 +120,30 @@ class CMobDesc : CDictionary
 	internal Texture2D IconTexture;
 
 	
-	internal FamilyType Family;
-	internal GenusType Genus;
-	internal bool Flag1, Flag2, Flag3, Flag4, Flag5, Flag6, Flag7, Flag8, Flag9;
+	internal FamilyType btq;
+	internal n btr;
+	internal bool bts, btt, btu, btv, btw, btx, bty, btz, bua;
 	
-	internal bool Flag10, Flag11;
+	internal bool F, f;
 		
 
 	
-	internal B.m Kind;
+	internal B.m bub;
 	internal string[] ClipNames;
-	internal I.F[] Attributes;
+	internal I.F[] bud;
 	internal UnityEngine.Object FxPrefab;
 	
-	internal float OffsetY;
-	internal MobAbility[] Abilities;
+	internal float buf;	// sound level ("SoundLvl")
+	internal MobAbility[] bug;
 	
 	internal struct MobAbility
-	{ internal CAbilityDesc Desc;
-		internal int AttackIndex;
-		internal float Weight;
-		internal float Cooldown;
+	{ internal CAbilityDesc A;
+		internal int buh;
+		internal float bui;
+		internal float a;
 		
-		internal AnimType GetAttack() { return (AnimType)((int)AnimType.Attack + AttackIndex); }
-		internal float GetCooldown( CMob Mob ) { return Cooldown >= 0 ? Cooldown : Desc.GetCoolDown(Mob); }
+		internal AnimType GetAttack() { return (AnimType)((int)AnimType.Attack + buh); }
+		internal float GetCooldown( CMob Mob ) { return a >= 0 ? a : A.GetCoolDown(Mob); }
 	}
 	
 
@@ -171,8 +171,8 @@ class CMobDesc : CDictionary
 			// Init once
 			if (AnimTriggers == null) {
 				AnimTriggers = new int[AnimNames.Length];
-				AnimStates = new int[2][]; AnimStates[0] = new int[AnimNames.Length]; AnimStates[1] = new int[AnimNames.Length];
-				for (int i=0; i<AnimNames.Length; i++) { AnimTriggers[i] = Animator.StringToHash(AnimNames[i]); AnimStates[0][i] = Animator.StringToHash("Base."+AnimNames[i]); AnimStates[1][i] = Animator.StringToHash("Legs."+AnimNames[i]); }
+				bsg = new int[2][]; bsg[0] = new int[AnimNames.Length]; bsg[1] = new int[AnimNames.Length];
+				for (int i=0; i<AnimNames.Length; i++) { AnimTriggers[i] = Animator.StringToHash(AnimNames[i]); bsg[0][i] = Animator.StringToHash("Base."+AnimNames[i]); bsg[1][i] = Animator.StringToHash("Legs."+AnimNames[i]); }
 				InBattleParam = Animator.StringToHash("InBattle");
 				AnimSpeedParams = new int[(int)AnimType.Count];
 				for (int i=0; i<(int)AnimType.Count; i++) AnimSpeedParams[i] = Animator.StringToHash("Speed"+AnimNames[i]);
@@ -284,7 +284,7 @@ class CMobDesc : CDictionary
 			int[] Ids = null;
 			ClipNames = new string[(int)AnimType.Count];
 			if (AnimList != null) {
-				AttackHitTimes = new float[5];
+				btf = new float[5];
 				if (AnimatorComp != null) {
 					Ids = new int[(int)AnimType.Count];
 					for (int i=0; i<(int)AnimType.Count; i++) Ids[i] = i;
@@ -306,7 +306,7 @@ class CMobDesc : CDictionary
 						if (AnimatorComp != null) AnimatorOverride[BaseClipNames[i]] = Clip;
 						if (i >= 10 && i < 14) { // prepare ratio for hit
 							int j = i - 10;
-							AttackHitTimes[j+1] = Clip.length * Li.GetAttackRatioToHit(j) / Speed;
+							btf[j+1] = Clip.length * Li.GetAttackRatioToHit(j) / Speed;
 						}
 						ClipLengths[i] = Clip.length;
 						ClipSpeeds[i] = Speed;
@@ -339,9 +339,9 @@ class CMobDesc : CDictionary
 				}
 			}
 			else {
-				if (AnimatorComp == null) Debug.LogError(string.Format("Didn't find AnimList for Mob {0}", Id));
+				if (AnimatorComp == null) Debug.LogError(string.Format("Didn't find AnimList for Mob {0}", bsl));
 				// The array is shared with the static base times rather than copied.
-				AttackHitTimes = BaseAttackHitTimes;
+				btf = BaseAttackHitTimes;
 			}
 			
 			BoxCollider[] _Cols = Obj.GetComponentsInChildren<BoxCollider>();
@@ -349,8 +349,8 @@ class CMobDesc : CDictionary
 				// Height is the highest top edge over all box colliders in world scale. It only
 				// grows, and it is computed once per type because it sits inside the ClipNames
 				// block.
-				Height = Mathf.Max(Height, (_Col.center.y + _Col.size.y*0.5f) * _Col.transform.lossyScale.y);
-				if (!_Col.isTrigger) Debug.LogError(string.Format("Mob {0} has a collider which is not a Trigger !", Id));
+				bsz = Mathf.Max(bsz, (_Col.center.y + _Col.size.y*0.5f) * _Col.transform.lossyScale.y);
+				if (!_Col.isTrigger) Debug.LogError(string.Format("Mob {0} has a collider which is not a Trigger !", bsl));
 			}
 		}
 		
@@ -362,18 +362,18 @@ class CMobDesc : CDictionary
 				if (Clip != null) {
 					AnimationComp.AddClip(Clip, ClipNames[i]);
 					AnimationComp[ClipNames[i]].speed = Speed;
-					AnimationComp[ClipNames[i]].wrapMode = AnimWrapModes[i];
+					AnimationComp[ClipNames[i]].wrapMode = bsb[i];
 				}
 			}
 			else for (int i=0; i<(int)AnimType.Count; i++) {
 				AnimationState _A = AnimationComp[ClipNames[i]];
 				if (_A == null) continue;
 				AnimationClip Clip = _A.clip;
-				if (Clip != null) Clip.wrapMode = AnimWrapModes[i];
+				if (Clip != null) Clip.wrapMode = bsb[i];
 			}
 			
 			string Name = PlayAnim(AnimationComp, AnimType.Idle);
-			if (AnimationComp[Name] == null) Debug.LogError(string.Format("Mob '{0}' doesn't have an idle anim ?!", Id));
+			if (AnimationComp[Name] == null) Debug.LogError(string.Format("Mob '{0}' doesn't have an idle anim ?!", bsl));
 			else AnimationComp[Name].normalizedTime = G.GetRand(0.25f);
 		}
 		
@@ -387,12 +387,12 @@ class CMobDesc : CDictionary
 	internal void SpawnFx( Vector3 Pos, GameObject Parent = null )
 	{	if (FxName != null) {
 			if (FxPrefab == null) FxPrefab = Resources.Load("Models/Fx/"+FxName, typeof(GameObject));
-			if (FxPrefab != null) { Pos.y += Height * FxHeight;
+			if (FxPrefab != null) { Pos.y += bsz * btc;
 				GameObject Obj = UnityEngine.Object.Instantiate(FxPrefab, Pos, Quaternion.identity) as GameObject;
 				if (Parent != null) Obj.transform.parent = Parent.transform;
 				G.DestroyPS(Obj);
 			}
-			else Debug.LogWarning(string.Format("SpawnFx '{0}' for Mob '{1}' not found", FxName, Id));
+			else Debug.LogWarning(string.Format("SpawnFx '{0}' for Mob '{1}' not found", FxName, bsl));
 		}
 	}
 
@@ -428,28 +428,29 @@ class CMobDesc : CDictionary
 	}
 	
 	internal static FamilyType GetFamily( string Name, string Context = "\0\0" )
-	{ return (FamilyType)T.GetIndex( Name, FamilyNames, "Family", Context, 4);	}
+	{ return (FamilyType)T.GetIndex( Name, a, "Family", Context, 4);	}
 
-	internal static GenusType GetGenus( string Name, string Context = "\0\0" )
-	{ return (GenusType)T.GetIndex( Name, GenusNames, "Genus", Context, 0);	}
+	internal static n GetGenus( string Name, string Context = "\0\0" )
+	{ return (n)T.GetIndex( Name, GenusNames, "Genus", Context, 0);	}
 
 	internal static string GetAnimName( AnimType Anim )
 	{ return AnimNames[(int)Anim]; }
 	
 	
-	internal string GetNameCode() { return "Mob"+Id; }
+	internal string GetNameCode() { return "Mob"+bsl; }
+	internal string sLocalizedTextName { get { return CMenuSys.GetText(bsl, true, 0); } }
 	internal string GetName() { return CMenuSys.GetText(GetNameCode()); }
 	
-	internal string GetFamilyCode() { return "Fam"+FamilyNames[(int)Family]; }
+	internal string GetFamilyCode() { return "Fam"+a[(int)btq]; }
 	internal string GetFamily() { return CMenuSys.GetText(GetFamilyCode()); }
 
-	internal string GetGenusCode() { return "Gen"+GenusNames[(int)Genus]; }
+	internal string GetGenusCode() { return "Gen"+GenusNames[(int)btr]; }
 	internal string GetGenus() { return CMenuSys.GetText(GetGenusCode()); }
 	
 	
 	internal int GetXp( int Level )
-	{	if (Genus == GenusType.Boss) return Mathf.CeilToInt(CDictionary.Eval(XpFormula,Level) / (XpScale1 * XpScale2));
-		return Mathf.CeilToInt(CDictionary.Eval(XpFormula,Level) * 1.1f / Mathf.Pow(XpScale1 * XpScale2,1.1f));
+	{	if (btr == n.C) return Mathf.CeilToInt(CDictionary.Eval(XpFormula,Level) / (bss * bst));
+		return Mathf.CeilToInt(CDictionary.Eval(XpFormula,Level) * 1.1f / Mathf.Pow(bss * bst,1.1f));
 	}
 	
 	
@@ -457,16 +458,16 @@ class CMobDesc : CDictionary
 	{	// If it's defaults, replace.
 		// This is a reference comparison: it only replaces an attribute that is still the shared
 		// default object, so the shared default is never wrapped in place.
-		if (Attributes[(int)Att] == Db.arq[2,(int)Att]) {
+		if (bud[(int)Att] == Db.Attributes[2,(int)Att]) {
 			// A default that does not use Base is left unchanged, and no scale is added.
-			if (!Attributes[(int)Att].ContainVariable(Base)) return;
-			Attributes[(int)Att] = I.EvalTree( Db.art.GetString("MobAttributes", C.GetName(Att), null) );
+			if (!bud[(int)Att].ContainVariable(Base)) return;
+			bud[(int)Att] = I.EvalTree( Db.BaseSysIni.GetString("MobAttributes", CClassDesc.GetName(Att), null) );
 			// The lookup is mob attributes first, then base attributes, then the class default.
-			if (Attributes[(int)Att] == null) { Attributes[(int)Att] = I.EvalTree( Db.art.GetString("BaseAttributes", C.GetName(Att), null) );
-				if (Attributes[(int)Att] == null) Attributes[(int)Att] = C.GetAttributeDefault(Att);
+			if (bud[(int)Att] == null) { bud[(int)Att] = I.EvalTree( Db.BaseSysIni.GetString("BaseAttributes", CClassDesc.GetName(Att), null) );
+				if (bud[(int)Att] == null) bud[(int)Att] = CClassDesc.GetAttributeDefault(Att);
 			}
 		}
-		AddScale( ref Attributes[(int)Att], Base, Scale);
+		AddScale( ref bud[(int)Att], Base, Scale);
 	}
 
 	/// <summary>

@@ -205,6 +205,10 @@ class CProjectile : MonoBehaviour
 
 	internal bool AutoAttack;
 	internal bool Exploded;
+	// The thrown item, as switch targets test it (CSwitchTarget.IsTriggering).
+	internal CItemDesc Itm { get { return Weapon.axi; } }
+	internal CItem initItmId { get { return Weapon; } }
+	internal sbyte SubId { get { return Weapon.GetSubId(); } }
 
 
 	internal void Save(CTooFile Fp)
@@ -263,7 +267,7 @@ class CProjectile : MonoBehaviour
 			Seq = Num;
 			Num = 0;
 
-			ED = CGame.ajd.Descs[5][Seq] as CProjectileDesc;
+			ED = CGame.ajd.arf[5][Seq] as CProjectileDesc;
 
 		} else
 		{
@@ -279,11 +283,11 @@ class CProjectile : MonoBehaviour
 
 			// The ordinal is used only when it is in range and its name still matches; otherwise
 			// the desc is looked up by name.
-			if ( Seq>=CGame.ajd.Descs[5].Length || n!=CGame.ajd.Descs[5][Seq].Name )
+			if ( Seq>=CGame.ajd.arf[5].Length || n!=CGame.ajd.arf[5][Seq].Name )
 			{
 				ED = CGame.ajd.GetProjectile(n,false);
 
-			} else ED = CGame.ajd.Descs[5][Seq] as CProjectileDesc;
+			} else ED = CGame.ajd.arf[5][Seq] as CProjectileDesc;
 		}
 
 		//Access everything in order
@@ -370,7 +374,7 @@ class CProjectile : MonoBehaviour
 
 		CProjectile G2 = G.AddComponent<CProjectile>();
 		G2.Ent = new CEntity();
-		G2.Ent.afr = CEntity.T.Effect;
+		G2.Ent.afr = CEntity.T.Projectile;
 		G2.Ent.afp = G.transform;
 		
 		G2.Desc = Desc;
@@ -832,6 +836,11 @@ class CProjectileDesc : CItemDesc
 	internal bool					Flat;
 	internal bool					tracking;
 	internal UnityEngine.Object		ExplodePrefab;
+	internal string					bya;	// default damage formula name ("DftDmg")
+	internal float					byb;	// maximum distance ("MaxDist")
+	internal bool					byd;	// uses gravity ("UseGrav")
+	internal float					Scale = 1f;	// model scale (no ini key)
+	internal CAbilityDesc			Ab;		// ability the projectile carries when the caller passes none
 
 	internal CProjectileDesc()
 	{
