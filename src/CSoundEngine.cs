@@ -771,15 +771,7 @@ class CSoundEngine
             sound.CanPause                                  = CanPause;
             sound.Replace                                   = Replace;
 
-            if (false)  // the soldier-body partial blend belongs to another game: this one has no such entity
-            {
-                    // Partial 3D blend for soldier body sounds.
-                    sound.ASource.spatialBlend              = 0.65f;        // Soldier sound should not be 3D based on picth difference of original recording.
-            }
-            else
-            {
-                sound.ASource.spatialBlend                  = BoundToObj != null || Pos != Vector3.zero ? 1.0f : 0;
-            }
+            sound.ASource.spatialBlend                  = BoundToObj != null || Pos != Vector3.zero ? 1.0f : 0;
 
             // CHANNEL_USED changes only when the channel moves between bound and unbound.
             if ( null == BoundToObj ^ null == sound.BoundToObj.Ent)
