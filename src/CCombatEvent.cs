@@ -75,17 +75,22 @@ class CCombatEvent
 		SetPosition();
 
 		bool TargetMana = adw != null && adw.m_TargetMana;
-		return adv.ApplyDamage(A, adw, aea, 1f, TargetMana, Dot == null, Dot != null);
+		float ThreatScale = adw != null && adw.m_Threat != null ? adw.m_Threat.GetValue() : 1f;
+		return adv.ApplyDamage(A, adw, aea, ThreatScale, TargetMana, Dot == null, Dot != null);
 	}
 
 	/// <summary>
 	/// Rolls the critical heal like DoDamage and gives the healed amount back to the target's
 	/// health (or mana for mana abilities), up to its maximum. The result becomes Healing unless
-	/// the event already has a result other than Normal.
+	/// the event already has a result other than Normal. Only an ability for the dead heals a dead
+	/// target, which brings a toon back to the party. A toon's healing counts in its statistics
+	/// and angers the mobs fighting the party.
 	/// </summary>
 	internal void DoHealing(float Heal, float CritScale, float CritChance, int Crit = -1, CDot Dot = null)
 	{
-		if (adv == null || adv.IsDead()) return;
+		if (adv == null) return;
+		bool WasDead = adv.IsDead();
+		if (WasDead && (adw == null || !adw.Is(CAbilityDesc.CastFlags.OnDead))) return;
 
 		aee = Crit < 0 ? CGame.GetRand() < CritChance : Crit > 0;
 		if (aee) Heal *= CritScale;
@@ -97,6 +102,15 @@ class CCombatEvent
 			adv.abp = Mathf.Min(adv.m_MaxMana, adv.abp + aea);
 		else
 			adv.abo = Mathf.Min(adv.m_MaxHp, adv.abo + aea);
+
+		if (WasDead && !adv.IsDead() && adv is CToon)
+			CGame.Get().ako.NbAlive++;
+		CToon Healer = A as CToon;
+		if (Healer != null && adv.afr == CEntity.T.c && aea > 0)
+		{
+			Healer.Increase(CToon.h.a, aea);
+			Healer.ThreatFromHealing(aea, adw != null && adw.m_Threat != null ? adw.m_Threat.GetValue() : 0.5f);
+		}
 	}
 
 	/// <summary>

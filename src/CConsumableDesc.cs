@@ -7,15 +7,23 @@ using System.Collections.Generic;
 class CConsumableDesc : CItemDesc
 {
 	/// <summary>
-	/// Kind: the two quick-consumable kinds (A and a, e.g. health and mana), others after them.
+	/// Kind, named by KindNames: the two quick-consumable kinds (A health and a mana), others after
+	/// them.
 	/// </summary>
-	internal enum ca { A = 0, a = 1 }
+	internal enum ca { A = 0, a = 1, B = 2 }
+
+	internal static string[] KindNames = { "Health", "Mana", "Other" };
 
 	internal ca aei;					// Kind
 
+	internal CConsumableDesc()
+	{
+		axt = Z.C;
+	}
+
 	internal static ca GetKind(string Name, string Context = "\0\0")
 	{
-		throw new NotImplementedException();
+		return (ca)CToo.GetIndex(Name, KindNames, "Consumable Kind", Context, (int)ca.B);
 	}
 
 	/// <summary>
@@ -23,6 +31,6 @@ class CConsumableDesc : CItemDesc
 	/// </summary>
 	internal Dictionary<string, double> SetVariable(int Level, int NbStack)
 	{
-		throw new NotImplementedException();
+		return ayk.GetDotVariable(Level, NbStack, Level);
 	}
 }

@@ -713,7 +713,7 @@ internal partial class CGame : MonoBehaviour {
         Rect rect = new Rect(Pos.x, Pos.y, 180f, 120f);
         CGui.DeclareZone(rect);
         rect.width = rect.height = 60f;
-        for (CGui.q index = CGui.q.a; index <= CGui.q.I; ++index) {
+        for (CGui.q index = CGui.q.a; index <= CGui.q.D; ++index) {
             bool flag = rect.Contains(CGui.avj);
             bool zoneActive = this.ako.asv == CParty.bvr[(int)index];
             // Every arrow is drawn as disabled while an item is dragged.

@@ -22,8 +22,21 @@ class CGuiClickable : CGuiEntity
 	// The clickable that actually acts, when this one forwards to it.
 	internal CGuiClickable avv;
 
+	// The click works the switch (that of avv when this one forwards to it).
+	internal override void OnMouseDown()
+	{
+		m_Game.akp.Clicked(avv != null ? avv : this);
+	}
+
+	// The item lying in this wall's holder: an item of the cell whose place is twice the wall's
+	// side (CGame.FindHolderBase); null if none.
 	internal CGuiEntity GetAttachedItem()
 	{
-		throw new NotImplementedException();
+		for (CItem Item = avw.bdp != null ? avw.bdp.A as CItem : null; Item != null; Item = ((CChainElement)Item).a as CItem) {
+			if ((int)Item.afs == (int)avt.bek * 2) {
+				return Item.afv;
+			}
+		}
+		return null;
 	}
 }

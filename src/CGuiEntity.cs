@@ -4,6 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Mouse interaction on a 3D object of the dungeon: the link back to its entity. CGuiSelectable
 /// (mobs), CGuiItem (items on the floor) and CGuiClickable (wall switches) derive from it.
+/// CGame.GetMouseOver replays OnMouseOver, OnMouseDown and OnMouseExit on the object its ray hits
+/// when the left button goes down.
 /// </summary>
 class CGuiEntity : MonoBehaviour
 {
@@ -31,16 +33,18 @@ class CGuiEntity : MonoBehaviour
 
 	internal virtual void OnMouseOver()
 	{
-		throw new NotImplementedException();
+		A = this;
 	}
 
+	// A click on the object; what it does is the kind's own (select, grab, switch).
 	internal virtual void OnMouseDown()
 	{
-		throw new NotImplementedException();
 	}
 
 	internal virtual void OnMouseExit()
 	{
-		throw new NotImplementedException();
+		if (A == this) {
+			A = null;
+		}
 	}
 }

@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// An item lying in the dungeon: it can be grabbed and dragged with the mouse.
+/// An item lying in the dungeon: it can be grabbed and dragged with the mouse. CGame.DragItem
+/// moves the dragged one each fixed step and calls OnMouseUp when the button is released.
 /// </summary>
 class CGuiItem : CGuiEntity
 {
@@ -12,28 +13,78 @@ class CGuiItem : CGuiEntity
 	// Releasing the button drops the dragged item.
 	internal static bool awd;
 
+	// The body's colliders on or off (and with p2 its physics: kinematic when off).
 	internal static void SetColliding(Rigidbody Body, bool On, bool p2)
 	{
-		throw new NotImplementedException();
+		foreach (Collider Col in Body.GetComponentsInChildren<Collider>()) {
+			Col.enabled = On;
+		}
+		if (p2) {
+			Body.isKinematic = !On;
+		}
 	}
 
+	// It can be picked up when no other item is being dragged.
 	internal bool Grabbable()
 	{
-		throw new NotImplementedException();
+		return A == null;
 	}
 
+	// Taken from a wall's holder: the holder's switch is released as if the item left it.
 	internal void UnclickHolder()
 	{
-		throw new NotImplementedException();
+		CItem Item = avz as CItem;
+		if ((int)Item.axo.bek >= 4) {
+			return;
+		}
+		CLevel.e Wall = Item.Cell.bdn[(int)Item.axo.bek];
+		if (Wall.bax.bar == CLevel.c.D.C && Wall.baz != null && Wall.baz.IsTriggering(Item)) {
+			m_Game.akp.Clicked(Wall.baz, Item.axo, Item.axo.bek, true, false, C.P.B);
+		}
 	}
 
+	// It follows the mouse from now on, its collider off; with p0 the release drops it (a drag
+	// begun in the inventory), else it is held while the button is.
 	internal void StartDragging(bool p0)
 	{
-		throw new NotImplementedException();
+		A = this;
+		awc = gameObject;
+		awd = p0;
+		awc.GetComponentInChildren<Collider>().enabled = false;
 	}
 
+	// A click on it grabs it.
+	internal override void OnMouseDown()
+	{
+		if (Grabbable()) {
+			UnclickHolder();
+			StartDragging(false);
+		}
+	}
+
+	// The drag ends: into the inventory over its drop zone, into the holder the mouse is on
+	// (its switch works), or it falls where it is.
 	internal void OnMouseUp()
 	{
-		throw new NotImplementedException();
+		if (A != this) {
+			return;
+		}
+		A = null;
+		awc.GetComponentInChildren<Collider>().enabled = true;
+		awc = null;
+		CItem Item = avz as CItem;
+		if (m_Game.DropToInventory(Item)) {
+			return;
+		}
+		CGuiClickable Holder = m_Game.amk;
+		if (Holder == null) {
+			Item.SetGravity();
+			return;
+		}
+		Item.afs = (global::b.W)((int)Holder.avt.bek * 2);
+		CLevel.e Wall = Holder.avw.bdn[(int)Holder.avt.bek];
+		if (Wall.baz.IsTriggering(Item)) {
+			m_Game.akp.Clicked(Wall.baz, Holder.avt, Holder.avt.bek, true, true, C.P.B);
+		}
 	}
 }

@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A mob (or other entity) that the mouse can select; the selection is drawn with an outline shader.
+/// A mob (or other entity) that the mouse can select; the selection is drawn with an outline shader
+/// and the Models/Selected marker set on it.
 /// </summary>
 class CGuiSelectable : CGuiEntity
 {
@@ -11,6 +12,15 @@ class CGuiSelectable : CGuiEntity
 	internal static Shader m_SelectShader;
 	internal static Shader m_SelectShaderTransparent;
 	internal static Shader m_SelectShaderCutOut;
+
+	// The outline of the selected target.
+	static readonly Color SelectColor = new Color(1f, 0.25f, 0.1f, 1f);
+	// The marker on the selected one.
+	static GameObject m_Indicator;
+
+	// Each renderer's own shader while an outline is shown.
+	Renderer[] m_Renderers;
+	Shader[] m_Shaders;
 
 	// The selection under the name CEntity.cs uses.
 	internal static CGuiSelectable sSelected {
@@ -26,31 +36,88 @@ class CGuiSelectable : CGuiEntity
 
 	internal static void ClearSelection()
 	{
-		throw new NotImplementedException();
+		if (A == null) {
+			return;
+		}
+		CGuiSelectable Old = A;
+		A = null;
+		Old.RestoreColor();
+		Old.DetachIndicator(true);
 	}
 
+	// A click selects it.
+	internal override void OnMouseDown()
+	{
+		Select();
+	}
+
+	// The player picks it as the target.
 	internal void Select()
 	{
-		throw new NotImplementedException();
+		SetSelection();
 	}
 
+	// It becomes the selection: outlined, with the marker.
 	internal void SetSelection()
 	{
-		throw new NotImplementedException();
+		if (A == this) {
+			return;
+		}
+		ClearSelection();
+		A = this;
+		SetColor(SelectColor);
+		if (m_Indicator == null) {
+			m_Indicator = Instantiate(Resources.Load("Models/Selected", typeof(GameObject))) as GameObject;
+		}
+		m_Indicator.SetActive(true);
+		m_Indicator.transform.parent = transform;
+		m_Indicator.transform.localPosition = Vector3.zero;
 	}
 
+	// Its renderers get the outline shader (the transparent or cut-out one for such materials) in the colour.
 	internal void SetColor(Color Col)
 	{
-		throw new NotImplementedException();
+		if (m_Renderers == null) {
+			m_Renderers = GetComponentsInChildren<Renderer>();
+			m_Shaders = new Shader[m_Renderers.Length];
+			for (int i = 0; i < m_Renderers.Length; i++) {
+				m_Shaders[i] = m_Renderers[i].material.shader;
+			}
+		}
+		for (int i = 0; i < m_Renderers.Length; i++) {
+			string Name = m_Shaders[i] != null ? m_Shaders[i].name : string.Empty;
+			Material Mat = m_Renderers[i].material;
+			Mat.shader = Name.Contains("Transparent") ? m_SelectShaderTransparent : (Name.Contains("Cutout") || Name.Contains("CutOut") ? m_SelectShaderCutOut : m_SelectShader);
+			Mat.SetColor("_OutlineColor", Col);
+		}
 	}
 
+	// Back to the outline of the selection if it is the selected one, else to its own shaders.
 	internal void RestoreColor()
 	{
-		throw new NotImplementedException();
+		if (A == this) {
+			SetColor(SelectColor);
+			return;
+		}
+		if (m_Renderers == null) {
+			return;
+		}
+		for (int i = 0; i < m_Renderers.Length; i++) {
+			m_Renderers[i].material.shader = m_Shaders[i];
+		}
+		m_Renderers = null;
+		m_Shaders = null;
 	}
 
+	// Takes the marker off it (before it goes away), hidden if p0.
 	internal void DetachIndicator(bool p0)
 	{
-		throw new NotImplementedException();
+		if (m_Indicator == null || m_Indicator.transform.parent != transform) {
+			return;
+		}
+		m_Indicator.transform.parent = null;
+		if (p0) {
+			m_Indicator.SetActive(false);
+		}
 	}
 }

@@ -32,50 +32,120 @@ class CItem : CEntity
 
 	internal CItem()
 	{
+		afr = CEntity.T.a;
+		axo = new CLocation();
 	}
 
+	/// <summary>
+	/// A copy of an item without its 3D object (an item taken off a stack).
+	/// </summary>
 	internal CItem(CItem Src)
 	{
-		throw new NotImplementedException();
+		afr = CEntity.T.a;
+		axi = Src.axi;
+		B = Src.B;
+		axj = Src.axj;
+		axl = Src.axl;
+		axm = Src.axm;
+		afs = Src.afs;
+		aft = Src.aft;
+		axo = new CLocation(Src.axo);
 	}
 
 	internal CItem(CItemDesc Desc, int Level, CItemDesc.cb Quality, short SubId, int MapLevel, int Row, int Col, CLevel.m Cell, global::b.W Corner)
 	{
-		throw new NotImplementedException();
-	}
-
-	internal CItem(CItemDesc Desc, int Level, CItemDesc.cb Quality, short SubId, int MapLevel, int Row, int Col, CLevel.m Cell, CItemDesc.AffixTable Affixes)
-	{
-		throw new NotImplementedException();
-	}
-
-	internal static CItem New(CItemDesc Desc, int Level, CItemDesc.cb Quality, short SubId, int MapLevel, int Row, int Col, CLevel.m Cell, global::b.W Corner)
-	{
-		throw new NotImplementedException();
-	}
-
-	internal void Init(CItemDesc Desc, int Level, CItemDesc.cb Quality, short SubId, int MapLevel, int Row, int Col, CLevel.m Cell, global::b.W Corner)
-	{
-		throw new NotImplementedException();
+		Init(Desc, Level, Quality, SubId, MapLevel, Row, Col, Cell, Corner);
 	}
 
 	/// <summary>
-	/// The object of the wall that holds items put on it (a table, an altar...), null when the
-	/// wall has none.
+	/// An item made for a toon's gear (no cell): the affix table only tells it apart from the
+	/// corner of an item of the map.
+	/// </summary>
+	internal CItem(CItemDesc Desc, int Level, CItemDesc.cb Quality, short SubId, int MapLevel, int Row, int Col, CLevel.m Cell, CItemDesc.AffixTable Affixes)
+	{
+		Init(Desc, Level, Quality, SubId, MapLevel, Row, Col, Cell, global::b.W.e);
+	}
+
+	/// <summary>
+	/// A new item lying in a cell (loot).
+	/// </summary>
+	internal static CItem New(CItemDesc Desc, int Level, CItemDesc.cb Quality, short SubId, int MapLevel, int Row, int Col, CLevel.m Cell, global::b.W Corner)
+	{
+		CItem Item = new CItem(Desc, Level, Quality, SubId, MapLevel, Row, Col, Cell, Corner);
+		if (Cell != null)
+			Cell.Add(Item);
+		return Item;
+	}
+
+	/// <summary>
+	/// Makes the item Desc of Level and Quality (SubId: the sub id in its lower byte, the
+	/// enchantment in its upper byte) at a place of the map: in Cell at Corner, with its 3D object,
+	/// when a cell is given.
+	/// </summary>
+	internal void Init(CItemDesc Desc, int Level, CItemDesc.cb Quality, short SubId, int MapLevel, int Row, int Col, CLevel.m Cell, global::b.W Corner)
+	{
+		afr = CEntity.T.a;
+		axi = Desc;
+		B = Level;
+		axj = Quality;
+		axl = (sbyte)(SubId & 0xff);
+		axm = (SubId >> 8) & 0xff;
+		afs = Corner;
+		axo = new CLocation(MapLevel, Row, Col, (int)Corner < 8 ? (global::b.v)((int)Corner / 2) : global::b.v.C);
+		afu = (int)Corner < 8 ? CLevel.GetDir(Corner) * 2.87f * 0.25f : Vector3.zero;
+		this.Cell = Cell;
+		if (Cell != null)
+			Create3dObj(Cell);
+	}
+
+	/// <summary>
+	/// The item's object in Cell, on the item layer, picked up with the mouse through its CGuiItem.
+	/// </summary>
+	void Create3dObj(CLevel.m Cell)
+	{
+		UnityEngine.Object Model = axi.GetObj();
+		if (Model == null)
+			return;
+		GameObject Obj = UnityEngine.Object.Instantiate(Model) as GameObject;
+		foreach (Transform Child in Obj.GetComponentsInChildren<Transform>())
+			Child.gameObject.layer = m_Layer;
+		afp = Obj.transform;
+		CGuiItem Gui = Obj.AddComponent<CGuiItem>();
+		Gui.avz = this;
+		Gui.avy = CGuiEntity.s.B;
+		afv = Gui;
+		if (Cell.mGuiCell != null && Cell.mGuiCell.mBaseObj != null)
+			SetCell(Cell);
+		afp.localPosition = afu;
+		afp.localRotation = CLevel.GetRotation(axo.bek);
+	}
+
+	/// <summary>
+	/// The object of the wall that holds items put on it (a table, an altar...): the "Base" child
+	/// of the wall decoration's object; null when the wall has none.
 	/// </summary>
 	internal static GameObject GetBase(ref CLevel.e Wall)
 	{
-		throw new NotImplementedException();
+		if (Wall == null || Wall.bax == null || Wall.bax.bas == null || Wall.bax.bas.bau == null)
+			return null;
+		return CGame.FindInChildren(Wall.bax.bas.bau, "Base");
 	}
 
+	/// <summary>
+	/// The item's name, followed by its enchantment's.
+	/// </summary>
 	internal string GetName()
 	{
-		throw new NotImplementedException();
+		string Name = CMenuSys.GetText(axi.loca != null ? axi.loca : axi.axu, true, 0);
+		CEnchantmentDesc Ench = GetEnchantment();
+		if (Ench != null)
+			Name += " " + Ench.GetName();
+		return Name;
 	}
 
 	internal Texture GetIcon()
 	{
-		throw new NotImplementedException();
+		return axi.GetIcon(axj);
 	}
 
 	internal sbyte GetSubId()
@@ -88,23 +158,89 @@ class CItem : CEntity
 		return (short)(axl + (axm << 8));
 	}
 
+	/// <summary>
+	/// The item's own enchantment, else its description's; none for the first (reserved)
+	/// enchantment.
+	/// </summary>
 	internal CEnchantmentDesc GetEnchantment()
 	{
-		throw new NotImplementedException();
+		CEnchantmentDesc Ench = axm != 0 && axm < CGame.ajd.Enchantments.Length ? CGame.ajd.Enchantments[axm] : axi.aym;
+		return Ench != null && Ench.afg != 0 ? Ench : null;
 	}
 
+	/// <summary>
+	/// Used on a toon (a consumable or other item with an ability), rather than worn.
+	/// </summary>
 	internal bool Usable()
 	{
-		throw new NotImplementedException();
+		return axi.ayk != null && (axi.axt == CItemDesc.Z.C || axi.axt == CItemDesc.Z.a);
 	}
 
+	/// <summary>
+	/// The item falls: its body is moved by physics.
+	/// </summary>
 	internal void SetGravity()
 	{
-		throw new NotImplementedException();
+		if (afp == null)
+			return;
+		Rigidbody Body = afp.GetComponentInChildren<Rigidbody>();
+		if (Body != null)
+		{
+			Body.isKinematic = false;
+			Body.useGravity = true;
+		}
 	}
 
-	internal void SetPosition(Vector3 Pos, bool Local = false)
+	/// <summary>
+	/// Places the item at Pos in its cell; Floating keeps it there (loot floating above a corpse)
+	/// instead of leaving it to physics.
+	/// </summary>
+	internal void SetPosition(Vector3 Pos, bool Floating = false)
 	{
-		throw new NotImplementedException();
+		afu = Pos;
+		if (afp == null)
+			return;
+		afp.localPosition = Pos;
+		if (Floating)
+		{
+			Rigidbody Body = afp.GetComponentInChildren<Rigidbody>();
+			if (Body != null)
+				Body.isKinematic = true;
+		}
+	}
+
+	/// <summary>
+	/// The item's chunk: type and index of its description (through the save's item table), quality,
+	/// sub id, enchantment (through the save's enchantment table), position on the map, then the
+	/// entity. A cell item gets its 3D object before the entity is read.
+	/// </summary>
+	internal override void Save(CTooFile Fp)
+	{
+		Fp.WriteByte((int)axi.axt);
+		Fp.WriteShort(axi.axw);
+		Fp.WriteByte((int)axj);
+		Fp.WriteByte(axl);
+		Fp.WriteShort(axm);
+		axo.Save(Fp);
+		base.Save(Fp);
+	}
+
+	internal override void Load(CTooFile Fp, CLevel.m Cell)
+	{
+		CGame Game = CEntity.A;
+		int Type = (sbyte)Fp.ReadByte();
+		int Index = Fp.ReadShort();
+		if (Game.aqc != null)
+			Index = Game.aqc[Type][Index];
+		axi = CGame.ajd.arf[Type][Index];
+		axj = (CItemDesc.cb)Fp.ReadByte();
+		axl = (sbyte)Fp.ReadByte();
+		axm = Fp.ReadShort();
+		if (Game.aqd != null && axm < Game.aqd.Length)
+			axm = Game.aqd[axm];
+		axo = new CLocation(Fp);
+		if (Cell != null && afp == null)
+			Create3dObj(Cell);
+		base.Load(Fp, Cell);
 	}
 }

@@ -32,7 +32,7 @@ class CItemDesc
 	/// <summary>
 	/// Quality, from poor (A) to the best (c); indexes the six-entry quality tables.
 	/// </summary>
-	internal enum cb { a = 1, B = 2, b = 3, C = 4, c = 5 }
+	internal enum cb { A = 0, a = 1, B = 2, b = 3, C = 4, c = 5 }
 
 	/// <summary>
 	/// Quality as the loot records name it; same values as cb.
@@ -55,22 +55,29 @@ class CItemDesc
 	internal enum EUseAttr { }
 
 	internal static string[] a;			// Quality names, by cb
-	internal static string[] axp;		// Type names, by Z
-	internal static int[] axq;			// Armor permil per quality, by cb
+	internal static string[] axp;		// Type names, by Z: the folders of the item models and icons
+	internal static int[] axq;			// Armor (and weapon damage) percent per quality, by cb
+	static string[] m_QualityColors;	// Colors of the quality names, by cb
 
 	internal Z axt;						// Type
 	internal string axu;				// Name (ini section)
 	internal int axw;					// Index in the type's table
-	internal int axx;
+	internal int axx;					// Stack size (1: no stack)
 	internal string axz;				// Model name
 	internal float ayb;
-	internal bool ayf;
+	internal bool ayf;					// The item has a level (shown in its tooltip)
 	internal float ayi;					// Weight
 	internal CAbilityDesc ayk;			// Ability used with the item
-	internal CEnchantmentDesc aym;
+	internal CEnchantmentDesc aym;		// Enchantment it carries (random loot gives it to matching roles)
 	internal b.c ayn;					// Slot
 	internal string loca;				// Text code of the name
-	internal int m_Upgrade;
+	internal int m_Upgrade;				// Upgrade of the enchantment's values
+	internal string m_IconName;
+	internal string m_Sound;			// Sound family of its use
+	internal int m_MinLevel, m_MaxLevel;	// Item levels at which it is random loot
+	internal cb m_MinQuality, m_MaxQuality;	// Qualities at which it is random loot
+	UnityEngine.Object m_Obj;
+	Texture[] m_Icons;
 
 	// Readable names of the members above
 	internal static string[] NT { get { return axp; } }
@@ -85,64 +92,138 @@ class CItemDesc
 	internal int enGroup { get { return (int)axt; } }
 	internal int enId { get { return axw; } }
 
+	internal CItemDesc()
+	{
+		ayn = b.c.J;
+	}
+
 	internal static void StaticInit()
 	{
-		throw new NotImplementedException();
+		a = new string[] { "Poor", "Common", "Uncommon", "Rare", "Epic", "Legendary" };
+		m_QualityColors = new string[] { "9d9d9d", "ffffff", "1eff00", "0070dd", "a335ee", "ff8000" };
+		axq = new int[] { 80, 90, 100, 110, 120, 130 };
+		axp = new string[] { "Generic", "Weapon", "Gear", "Consumable", "Key", "Missile", "Trap" };
 	}
 
+	/// <summary>
+	/// Reads the keys every item kind shares: Model, Weight (default VarWeight, which the kind works
+	/// out), Stack, Sound, Level (1: has a level), Upgrade, Ench (an enchantment), MinLvl, MaxLvl,
+	/// MinQual, MaxQual (where it is random loot); for the items the party handles (Icon: all but
+	/// projectiles, which load before the abilities) also Ico and Ability (used with the item).
+	/// </summary>
 	internal void Load(CTooIni.Section Section, int Index, CGameDb Db, float VarWeight, bool Icon)
 	{
-		throw new NotImplementedException();
+		axu = Section.Name;
+		axw = Index;
+		loca = "Item" + axu;
+		axz = Section.GetString("Model", axu);
+		ayi = Section.GetFloat("Weight", VarWeight);
+		axx = Mathf.Max(1, Section.GetInt("Stack", 1));
+		m_Sound = Section.GetString("Sound", axp[(int)axt]);
+		ayf = Section.GetBool("Level");
+		m_Upgrade = Section.GetInt("Upgrade", 0);
+		aym = Db.GetEnchantment(Section.GetString("Ench"));
+		m_MinLevel = Section.GetInt("MinLvl", 0);
+		m_MaxLevel = Section.GetInt("MaxLvl", int.MaxValue);
+		m_MinQuality = (cb)CToo.GetIndex(Section.GetString("MinQual"), a, "Quality", "Item " + axu, 0);
+		m_MaxQuality = (cb)CToo.GetIndex(Section.GetString("MaxQual"), a, "Quality", "Item " + axu, a.Length - 1);
+		if (Icon)
+		{
+			m_IconName = Section.GetString("Ico", axu);
+			string Ability = Section.GetString("Ability");
+			if (Ability != null) ayk = Db.GetAbility(Ability, "Item " + axu, true, true);
+		}
 	}
 
+	/// <summary>
+	/// Where the kind's icons and models sit below their type's folder.
+	/// </summary>
 	internal virtual string GetSubPath()
 	{
-		throw new NotImplementedException();
+		return "/";
 	}
 
+	/// <summary>
+	/// The icon of an item that has none of its own: the "Default" one of its folder.
+	/// </summary>
 	internal virtual Texture2D GetGenericIcon(string BasePath, cb Quality)
 	{
-		throw new NotImplementedException();
+		return LoadIcon(BasePath + "Default", Quality);
 	}
 
+	/// <summary>
+	/// Whether the item goes into Slot: an item that is worn only in its own slot.
+	/// </summary>
 	internal virtual bool CanWield(b.c Slot, CToon Toon = null, bool WieldFirsltyInThatSlot = false)
 	{
-		throw new NotImplementedException();
+		return Slot == ayn;
 	}
 
+	/// <summary>
+	/// The icon at Path for Quality: Path followed by the quality name, else Path itself.
+	/// </summary>
 	internal Texture2D LoadIcon(string Path, cb Quality)
 	{
-		throw new NotImplementedException();
+		Texture2D Icon = CGui.LoadTexture(Path + a[(int)Quality], false);
+		if (Icon == null) Icon = CGui.LoadTexture(Path, false);
+		return Icon;
 	}
 
+	/// <summary>
+	/// Its icon for Quality, from Gui/Items/&lt;Type&gt;&lt;SubPath&gt;&lt;Ico&gt;, else the generic one.
+	/// </summary>
 	internal Texture GetIcon(cb Quality)
 	{
-		throw new NotImplementedException();
+		if (m_Icons == null) m_Icons = new Texture[a.Length];
+		if (m_Icons[(int)Quality] == null)
+		{
+			string BasePath = "Gui/Items/" + axp[(int)axt] + GetSubPath();
+			m_Icons[(int)Quality] = LoadIcon(BasePath + m_IconName, Quality);
+			if (m_Icons[(int)Quality] == null) m_Icons[(int)Quality] = GetGenericIcon(BasePath, Quality);
+		}
+		return m_Icons[(int)Quality];
 	}
 
+	/// <summary>
+	/// Its model, Models/Item/&lt;Type&gt;/&lt;Model&gt;, loaded once.
+	/// </summary>
 	internal UnityEngine.Object GetObj()
 	{
-		throw new NotImplementedException();
+		if (m_Obj == null)
+		{
+			m_Obj = Resources.Load("Models/Item/" + axp[(int)axt] + "/" + axz, typeof(GameObject));
+			if (m_Obj == null) Debug.LogError("Error: can't find Model '" + axz + "' for Item '" + axu + "'");
+		}
+		return m_Obj;
 	}
 
+	/// <summary>
+	/// The text of a note: the text code of its name followed by the two digits of its sub-id.
+	/// </summary>
 	internal string GetNoteTip(int Level, sbyte SubId)
 	{
-		throw new NotImplementedException();
+		return CMenuSys.GetText(loca + SubId.ToString("00"), true);
 	}
 
 	internal string GetSoundFamilyForUse()
 	{
-		throw new NotImplementedException();
+		return m_Sound;
 	}
 
+	/// <summary>
+	/// Whether the item is random loot at item level Level.
+	/// </summary>
 	internal bool RandForLevel(int Level)
 	{
-		throw new NotImplementedException();
+		return Level >= m_MinLevel && Level <= m_MaxLevel;
 	}
 
+	/// <summary>
+	/// Whether the item is random loot at Quality.
+	/// </summary>
 	internal bool RandForQuality(cb Quality)
 	{
-		throw new NotImplementedException();
+		return Quality >= m_MinQuality && Quality <= m_MaxQuality;
 	}
 
 	/// <summary>
@@ -150,12 +231,12 @@ class CItemDesc
 	/// </summary>
 	internal static string GetColor(cb Quality)
 	{
-		throw new NotImplementedException();
+		return m_QualityColors[(int)Quality];
 	}
 
 	internal static string GetName(cb Quality)
 	{
-		throw new NotImplementedException();
+		return CMenuSys.GetText("Quality" + a[(int)Quality], true);
 	}
 
 	/// <summary>

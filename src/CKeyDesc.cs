@@ -6,14 +6,21 @@ using System;
 class CKeyDesc : CItemDesc
 {
 	/// <summary>
-	/// Kind: a is a map key (used up on pickup), the others open doors.
+	/// Kind, named by KindNames: A a key that opens doors, a a map key (used up on pickup).
 	/// </summary>
-	internal enum cc { a = 1 }
+	internal enum cc { A = 0, a = 1 }
+
+	internal static string[] KindNames = { "Key", "Map" };
 
 	internal cc ayp;					// Kind
 
+	internal CKeyDesc()
+	{
+		axt = Z.c;
+	}
+
 	internal static cc GetKind(string Name)
 	{
-		throw new NotImplementedException();
+		return (cc)CToo.GetIndex(Name, KindNames, "Key Kind", null, 0);
 	}
 }

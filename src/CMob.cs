@@ -1105,21 +1105,6 @@ internal class CMob : CAncestor
         return Ret;
     }
 
-    // Combat and casting steps used by Hit and Process, and the cast bar state that CGame draws.
-    internal double m_InterruptedTime;                      // Game time the current cast was interrupted
-    internal bool GotInterrupted() { throw new System.NotImplementedException(); }
-    internal float GetCastRatio() { throw new System.NotImplementedException(); }
-    internal float GetCastRatioToHit() { throw new System.NotImplementedException(); }
-    internal void ApplyOnHitOrFireEffects(CAbilityDesc Ab, CAncestor Target, CCombatEvent FromCe) { throw new System.NotImplementedException(); }
-    internal B.K FriendlyAbility(CAbilityDesc Ab, CAncestor Target) { throw new System.NotImplementedException(); }
-    internal Vector3 GetTargetPos(CAbilityDesc Ab, CAncestor Caster) { throw new System.NotImplementedException(); }
-    internal B.K RangedFire(CAbilityDesc Ab, CAncestor Target, CCombatEvent FromCe) { throw new System.NotImplementedException(); }
-    internal B.K MeleeHit(CAbilityDesc Ab, CAncestor Target, CCombatEvent FromCe) { throw new System.NotImplementedException(); }
-    internal void ChainHit(CAbilityDesc Ab, CAncestor Target) { throw new System.NotImplementedException(); }
-    internal bool IsTargetVisible(CAncestor Target, float CellDist, bool Local) { throw new System.NotImplementedException(); }
-    internal bool Channel(CAbilityDesc Ab, CAncestor.t AbilityNum, CAncestor Target) { throw new System.NotImplementedException(); }
-    internal double GetChannelTickTime(CAbilityDesc Ab, int Tick) { throw new System.NotImplementedException(); }
-    internal Vector3 GetDeltaPos(CAncestor Target) { throw new System.NotImplementedException(); }
 
     // ----------------------------------------------------------------------------------------------
     /// <summary> Hit a target, use CT_ to check for current ability being used </summary>

@@ -844,6 +844,13 @@ public class CTooIni {
         }
         return result;
     }
+    /// <summary>
+    /// The value of EntryName in SectionName, null when there is none (the callers that pass a
+    /// section and an entry alone: CGameDb, CGame.LoadLastSave).
+    /// </summary>
+    internal string GetString (string SectionName, string EntryName) {
+        return this.GetString(SectionName, EntryName, (string)null);
+    }
     internal bool GetBool (string SectionName, string EntryName, bool Default) {
         return this.GetInt(SectionName, EntryName, Default ? 1 : 0) != 0;
     }

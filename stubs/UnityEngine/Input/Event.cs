@@ -55,6 +55,9 @@ namespace UnityEngine
 		public int clickCount { get; set; }
 		public EventModifiers modifiers { get; set; }
 
+		// Where the mouse was, in the coordinates of the GUI code now running (GUI.matrix, groups and scroll views undone).
+		public Vector2 mousePosition { get { return (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(screenMouse) - GUIDispatcher.Offset; } }
+
 		public bool shift { get { return (modifiers & EventModifiers.Shift) != 0; } }
 		public bool control { get { return (modifiers & EventModifiers.Control) != 0; } }
 

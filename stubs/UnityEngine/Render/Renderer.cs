@@ -160,5 +160,8 @@ namespace UnityEngine
 	public sealed class GUITexture : Behaviour
 	{
 		public GUITexture() { }
+
+		// Where it is drawn: screen pixels, bottom-left origin.
+		public Rect pixelInset { get; set; }
 	}
 }

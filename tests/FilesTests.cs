@@ -1,0 +1,189 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine.StandIn;
+using Xunit;
+
+// Files, texts and the language: the user's folder is a temp folder, the data folder the repo's.
+public class FilesTests : IDisposable
+{
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "files-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Data = Path.Combine(Path.GetTempPath(), "files-data-" + Guid.NewGuid().ToString("N"));
+
+	public FilesTests()
+	{
+		Host.Reset();
+		Directory.CreateDirectory(m_Home);
+		CTooFile.m_BasePath = m_Home;
+		CTooFile.m_DataPath = DataFolder();
+	}
+
+	public void Dispose()
+	{
+		foreach (string dir in new[] { m_Home, m_Data })
+			if (Directory.Exists(dir)) Directory.Delete(dir, true);
+	}
+
+	static string DataFolder([CallerFilePath] string here = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
+	}
+
+	// F1: CGame.Start reads Dungeon.ini from the user's folder and UpdateIni writes it back there.
+	[Fact]
+	public void DungeonIniIsReadAndWrittenBackWithItsCommentsAndUntouchedLines()
+	{
+		string before =
+			"// My settings\r\n" +
+			"[Game]\r\n" +
+			"DevMode = 1   // on while I test\r\n" +
+			"ShowFps\t= 0\r\n" +
+			"[Video]\r\n" +
+			"MaxDist = 30\r\n";
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), before);
+
+		var ini = new CTooIni("Dungeon.ini", true);
+		ini.SetExtend(32, 2048);
+		Assert.True(ini.GetBool("Game", "DevMode", false));
+		Assert.Equal(30, ini.GetInt("Video", "MaxDist", 0));
+
+		ini.SetValue("Game", "ShowFps", true);
+		ini.SetValue("Game", "LastSave", "Quick");
+		ini.SetValue("Menu", "Lang", "Deutsch");
+		Assert.True(ini.Save());
+
+		string after = File.ReadAllText(Path.Combine(m_Home, "Dungeon.ini"));
+		Assert.Equal(
+			"// My settings\r\n" +
+			"[Game]\r\n" +
+			"LastSave\t=\tQuick\r\n" +
+			"DevMode = 1   // on while I test\r\n" +
+			"ShowFps\t= 1\r\n" +
+			"[Video]\r\n" +
+			"MaxDist = 30\r\n" +
+			"\r\n\r\n" +
+			"[Menu]\r\n" +
+			"Lang\t\t=\tDeutsch\r\n\r\n\r\n", after);
+		Assert.False(File.Exists(Path.Combine(m_Home, "Dungeon.ini-new")));
+
+		// The next start reads what was written.
+		var next = new CTooIni("Dungeon.ini", true);
+		Assert.Equal("Deutsch", next.GetString("Menu", "Lang", null));
+		Assert.True(next.GetBool("Game", "ShowFps", false));
+	}
+
+	// J18: the Language page lists Menu/Lang_*.txt and parses the chosen one.
+	[Fact]
+	public void ChoosingALanguageChangesTheTexts()
+	{
+		CGame.m_GameTimer = new CStopwatch();
+		CMenuSys.ParseLanguageFile("Menu", "English", 0);
+		Assert.Equal("Start Game", CMenuSys.GetText("StartGame"));
+
+		string[] names = CToo.FindAllFiles("Menu", "Lang_*.txt", "Languages");
+		names = names.Select(n => CTooFile.PutExt(n.Substring(5), string.Empty)).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+		Assert.Equal(new[] { "Deutsch", "English" }, names);
+
+		CMenuSys.ParseLanguageFile("Menu", "Deutsch", 0);
+		Assert.Equal("Spiel starten", CMenuSys.GetText("StartGame"));
+		Assert.Equal("Spiel starten", CMenuSys.GetText(c.b.f));
+		Assert.Equal("weiblich", CMenuSys.GetText("SexGender", true, 1));
+		// A code the translation lacks shows the English text.
+		Assert.Equal("New save", CMenuSys.GetText("NewSave"));
+		Assert.Equal("---", CMenuSys.GetText(c.b.A));
+
+		CMenuSys.ParseLanguageFile("Menu", "English", 0);
+		Assert.Equal("Start Game", CMenuSys.GetText("StartGame"));
+	}
+
+	[Fact]
+	public void AMissingLanguageLeavesTheEnglishTexts()
+	{
+		CGame.m_GameTimer = new CStopwatch();
+		CMenuSys.ParseLanguageFile("Menu", "Klingon", 0);
+		Assert.Equal("Start Game", CMenuSys.GetText("StartGame"));
+		Assert.Equal("---", CMenuSys.GetText(c.b.A));
+	}
+
+	// The user's file hides the shipped one of the same name; names match whatever their case, as
+	// the code opens "Menu/lang_English.Txt"; GetContent tells where it found the file.
+	[Fact]
+	public void ReadingTakesTheUserFileFirstThenTheShippedOne()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Data, "Dialog"));
+		File.WriteAllText(Path.Combine(m_Data, "Dialog", "Intro.txt"), "N shipped");
+		File.WriteAllText(Path.Combine(m_Data, "Dialog", "Other.txt"), "N other");
+		CTooFile.m_DataPath = m_Data;
+
+		Assert.Equal("N shipped", CTooFile.GetContent("Dialog/Intro.txt"));
+		Assert.False(CTooFile.chc);
+
+		Directory.CreateDirectory(Path.Combine(m_Home, "dialog"));
+		File.WriteAllText(Path.Combine(m_Home, "dialog", "intro.TXT"), "N mine");
+		Assert.Equal("N mine", CTooFile.GetContent("Dialog/Intro.txt"));
+		Assert.True(CTooFile.chc);
+		Assert.Equal("N other", CTooFile.GetContent("Dialog/Other.txt"));
+
+		Assert.Null(CTooFile.GetContent("Dialog/None.txt"));
+		Assert.False(CTooFile.chc);
+		Assert.Null(CTooFile.OpenText("Dialog/None.txt"));
+
+		string[] found = CTooFile.FindFiles("Dialog", "*.txt").Select(CTooFile.GetName).ToArray();
+		Assert.Equal(new[] { "intro.TXT", "Other.txt" }, found);
+	}
+
+	// A locked save (J20) is found by the lock bytes after the header, patched in place in the
+	// file, which keeps its time; without a key nothing unlocks it.
+	[Fact]
+	public void SavesAreLockedInPlaceAndStayLockedWithoutAKey()
+	{
+		foreach (string name in new[] { "Quick", "Mine" })
+		{
+			CTooFile file = CTooFile.Create(CTooFile.GetBasePath() + "Saves/" + name + ".sav");
+			file.WriteString("DungeonBreaker1-c");
+			file.WriteShort((short)CGame.EChunk.MobNames);
+			file.WriteInt(12);
+			file.WriteDouble(1.5);
+			file.Close();
+		}
+		DateTime time = new DateTime(2020, 5, 6, 7, 8, 9);
+		File.SetLastWriteTime(Path.Combine(m_Home, "Saves", "Mine.sav"), time);
+
+		Assert.True(CToo.CheckTrial(false));
+		var menus = new CMenuManager();
+		Assert.False(menus.IsLocked("Mine"));
+		menus.UnLock(true);
+		Assert.True(menus.IsLocked("Mine"));
+		Assert.True(menus.IsLocked("Quick"));
+		Assert.Equal(time, File.GetLastWriteTime(Path.Combine(m_Home, "Saves", "Mine.sav")));
+
+		CTooFile read = CTooFile.Open("Saves/Mine.sav", FileAccess.Read);
+		Assert.Equal("DungeonBreaker1-c", read.ReadString());
+		Assert.Equal((short)((int)CGame.EChunk.MobNames ^ 7), read.ReadShort());
+		Assert.Equal(12 ^ unchecked((int)0x80001234), read.ReadInt());
+		Assert.Equal(1.5, read.ReadDouble());
+		Assert.Equal(read.GetSize(), read.GetPosition());
+		read.Close();
+	}
+
+	// J20: no key is made and nothing passes the check; the version server is never reached.
+	[Fact]
+	public void WithOrWithoutAKeyFileTheGameIsATrialAndTheVersionCheckFails()
+	{
+		Assert.True(CToo.CheckTrial(true));
+		File.WriteAllText(Path.Combine(m_Home, "Key.txt"), "Name\r\nAnything\r\n");
+		Assert.True(CToo.CheckTrial(true));
+		Assert.True(CToo.cfx);
+		Assert.Null(CToo.b);
+		Assert.False(CToo.cga);
+
+		IEnumerator check = CToo.CheckNewBuild(CToo.a.A, null);
+		Assert.True(check.MoveNext());
+		Assert.True(CToo.cgf);
+		Assert.False(check.MoveNext());
+		Assert.False(CToo.cgf);
+		Assert.Equal(string.Empty, CToo.E);
+	}
+}

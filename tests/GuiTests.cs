@@ -1,0 +1,236 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// The game's GUI on the engine's (CGui) and its keys and mouse (CInput), on a 16:9 screen.
+public class GuiTests : IDisposable
+{
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "gui-test-" + Guid.NewGuid().ToString("N"));
+
+	public GuiTests()
+	{
+		Host.Reset();
+		HostInput.Reset();
+		Host.SetScreenSize(1920, 1080);
+		CGui.StaticInit();
+		CInput.InitKeys(null);
+	}
+
+	public void Dispose()
+	{
+		Host.SetScreenSize(1024, 768);
+		HostInput.Reset();
+		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
+	}
+
+	// Draws what the test gives it each OnGUI, as the game's behaviours do.
+	class GuiProbe : MonoBehaviour
+	{
+		internal Action Draw;
+		void OnGUI() { CGui.SetContext(); Draw(); }
+	}
+
+	static GuiProbe NewProbe(Action Draw)
+	{
+		var go = new GameObject("Gui");
+		go.AddComponent<CInput>();
+		var probe = go.AddComponent<GuiProbe>();
+		probe.Draw = Draw;
+		Host.Frame();
+		return probe;
+	}
+
+	static void AssertRect(Rect expected, Rect actual)
+	{
+		Assert.True(Math.Abs(expected.x - actual.x) < 0.01f && Math.Abs(expected.y - actual.y) < 0.01f
+			&& Math.Abs(expected.width - actual.width) < 0.01f && Math.Abs(expected.height - actual.height) < 0.01f, "drawn at " + actual);
+	}
+
+	static void Click(float x, float y, int button = 0)
+	{
+		HostInput.MouseMove(x, y);
+		HostInput.MouseDown(button);
+		HostInput.MouseUp(button);
+		Host.Frame();
+	}
+
+	// Menu pages: a button of the 1024x768 virtual screen answers a click on the screen where it is drawn, and nowhere else.
+	[Fact]
+	public void AButtonAnswersOnlyInsideItsRectScaledToTheScreen()
+	{
+		int clicks = 0;
+		NewProbe(() => { if (CGui.Button(new Rect(100, 200, 200, 50), "Go")) clicks++; });
+
+		// 1080/768 pixels a unit; the 1024 wide virtual screen is centred, 240 pixels from the left.
+		DrawCall button = HostInput.LastFrame.Single(d => d.Kind == "Button");
+		AssertRect(new Rect(380.625f, 281.25f, 281.25f, 70.3125f), button.Rect);
+		Assert.Equal("Go", button.Text);
+
+		Click(521, 316);
+		Assert.Equal(1, clicks);
+		// Inside the rect as given, outside it as drawn; then just past its right and bottom edges.
+		Click(150, 225);
+		Click(663, 316);
+		Click(521, 352);
+		Assert.Equal(1, clicks);
+	}
+
+	// What the HUD and the editor rest on: the edges of a screen wider or narrower than 4:3, and the mouse in the virtual screen.
+	[Fact]
+	public void TheVirtualScreenFitsWideAndNarrowScreens()
+	{
+		Vector2 mouse = default;
+		NewProbe(() => mouse = CGui.aur);
+		Assert.Equal(-170.667f, CGui.aun, 3);
+		Assert.Equal(1194.667f, CGui.e, 3);
+		Assert.Equal(240f, CGui.GetX(0f), 3);
+		Assert.Equal(1080f - 281.25f, CGui.GetUnityScreenY(200f), 3);
+		HostInput.MouseMove(0f, 1080f);
+		Host.Frame();
+		Assert.Equal(CGui.aun, mouse.x, 3);
+		Assert.Equal(768f, mouse.y, 3);
+
+		// 5:4: the width sets the scale and the virtual screen is centred in height.
+		Host.SetScreenSize(1280, 1024);
+		HostInput.MouseMove(640f, 512f);
+		Host.Frame();
+		Assert.Equal(0f, CGui.aun, 3);
+		Assert.Equal(1024f, CGui.e, 3);
+		Assert.Equal(512f, mouse.x, 3);
+		Assert.Equal(384f, mouse.y, 3);
+		Assert.Equal(1024f - 32f - 200f * 1.25f, CGui.GetUnityScreenY(200f), 3);
+	}
+
+	// HUD panels (J13): in a panel's frame the icons answer a release of the left button on them, once a click.
+	[Fact]
+	public void APanelsIconAnswersAClickInItsFrameOnce()
+	{
+		int clicks = 0;
+		Vector2 inFrame = default;
+		NewProbe(() => {
+			CGui.SetRelativeGuiMatrix(new Vector2(1019f, 5f), 0.5f);
+			inFrame = CGui.avj;
+			if (CGui.Icon(CGui.q.G, new Vector2(-120f, 0f), 60f, null)) clicks++;
+			CGui.ResetMatrix();
+		});
+		DrawCall icon = HostInput.LastFrame.Single(d => d.Kind == "Texture");
+		Assert.Equal("CharacterSheet", icon.Texture);
+		// 1019 - 120 * 0.5 = 959 virtual, 240 + 959 * 1.40625 on the screen.
+		AssertRect(new Rect(1588.594f, 7.031f, 42.188f, 42.188f), icon.Rect);
+
+		Click(1600f, 20f);
+		Assert.Equal(1, clicks);
+		Assert.Equal(-120f + (1600f - 1588.594f) / 1.40625f / 0.5f, inFrame.x, 2);
+		Click(1580f, 20f);
+		Click(1600f, 20f, 1);
+		Assert.Equal(1, clicks);
+	}
+
+	// Options (J16): a bar's arrows step its value within its bounds, a click on its label gives the default, and the next bar goes below.
+	[Fact]
+	public void AnArrowBarStepsWithinItsBoundsAndItsLabelGivesTheDefault()
+	{
+		int value = 199;
+		Rect next = default;
+		NewProbe(() => {
+			Rect zone = new Rect(400, 300, 200, 40);
+			value = CGui.ArrowBarButton(ref zone, "Gamma", value, 0, 200, true, 100);
+			next = zone;
+		});
+		Assert.Equal(345f, next.y);
+		// Right arrow: the bar's lower half, its last 20 units.
+		Vector2 right = new Vector2(240f + 590f * 1.40625f, (330f) * 1.40625f);
+		Click(right.x, right.y);
+		Assert.Equal(200, value);
+		Click(right.x, right.y);
+		Assert.Equal(200, value);
+		Click(240f + 500f * 1.40625f, 310f * 1.40625f);
+		Assert.Equal(100, value);
+		Click(240f + 410f * 1.40625f, 330f * 1.40625f);
+		Assert.Equal(99, value);
+	}
+
+	// J17: a key drives its action, and the bindings go to Dungeon.ini and come back at the next start.
+	[Fact]
+	public void AKeyBindingDrivesItsActionAndIsSavedAndReadBack()
+	{
+		HostInput.KeyDown(KeyCode.W);
+		Host.Frame();
+		Assert.Equal(1f, CInput.GetAxis(b.t.j, b.t.K));
+		HostInput.KeyUp(KeyCode.W);
+
+		// Move forward on Modifier2 + Up instead, and invert the mouse.
+		CInput.awr[(int)b.t.j] = new CInput.u(KeyCode.UpArrow, 2);
+		CInput.d = true;
+		CTooFile.m_BasePath = m_Home;
+		Directory.CreateDirectory(m_Home);
+		var ini = new CTooIni();
+		ini.SetExtend(32, 2048);
+		CInput.Save(ini);
+		Assert.True(ini.Save("Dungeon.ini"));
+		Assert.Contains("MoveForward", File.ReadAllText(Path.Combine(m_Home, "Dungeon.ini")));
+
+		CInput.InitKeys(null);
+		CInput.d = false;
+		Assert.Equal(KeyCode.W, CInput.awr[(int)b.t.j].A);
+		CInput.Init(new CTooIni("Dungeon.ini", true));
+		Assert.Equal(KeyCode.UpArrow, CInput.awr[(int)b.t.j].A);
+		Assert.Equal(2, CInput.awr[(int)b.t.j].awy);
+		Assert.Equal(KeyCode.UpArrow, CInput.aws[(int)b.t.j].A);
+		Assert.True(CInput.d);
+		Assert.Equal("LeftControl+UpArrow", CInput.awr[(int)b.t.j].GetName());
+
+		HostInput.KeyDown(KeyCode.LeftControl);
+		HostInput.KeyDown(KeyCode.UpArrow);
+		Host.Frame();
+		Assert.True(CInput.GetKeyDown(b.t.j));
+		Assert.True(CInput.IsKey(KeyCode.UpArrow, b.t.j));
+	}
+
+	// The modifiers: a binding answers with exactly its modifiers held; the raw state and a release ignore them.
+	[Fact]
+	public void ABindingAnswersOnlyWithItsModifiers()
+	{
+		// Slot 1 of the first member is 1, of the second Modifier1 + 1.
+		HostInput.KeyDown(KeyCode.Alpha1);
+		Host.Frame();
+		Assert.True(CInput.GetKeyDown((b.t)28));
+		Assert.False(CInput.GetKeyDown((b.t)38));
+		Assert.True(CInput.IsKey(KeyCode.Alpha1, (b.t)28));
+
+		HostInput.KeyDown(KeyCode.LeftShift);
+		Host.Frame();
+		Assert.False(CInput.GetKey((b.t)28));
+		Assert.True(CInput.GetKey((b.t)38));
+		Assert.True(CInput.GetKeyRaw((b.t)28));
+		Assert.True(CInput.GetKey(b.t.A));
+		Assert.True(CInput.IsModifier(KeyCode.RightShift));
+		Assert.False(CInput.IsModifier(KeyCode.LeftAlt));
+		Assert.Equal("LeftShift+LeftControl+???", CInput.AddModifierDesc("???", 3));
+
+		HostInput.KeyUp(KeyCode.Alpha1);
+		Host.Frame();
+		Assert.True(CInput.GetKeyUp((b.t)28));
+		Assert.True(CInput.GetKeyUp((b.t)38));
+	}
+
+	// The editor's keys repeat while held: at once, after 0.4 s, then every 0.08 s.
+	[Fact]
+	public void AHeldKeyRepeatsAfterADelay()
+	{
+		int repeats = 0;
+		var go = new GameObject("Keys");
+		go.AddComponent<CInput>();
+		HostInput.KeyDown(KeyCode.PageUp);
+		for (int i = 0; i < 36; i++)
+		{
+			Host.Frame();
+			if (CInput.GetKeyReapeat(b.t.aK)) repeats++;
+		}
+		// 36 frames of 1/60 s: the press, then 0.4 s later, then twice 0.08 s apart.
+		Assert.Equal(4, repeats);
+	}
+}
