@@ -420,8 +420,9 @@ class CAncestor : CEntity
 	}
 
 	/// <summary>
-	/// The "OnHitOrFire" effects of the caster's talents and dots; they set the hit, dodge, parry
-	/// and block modifiers the attack then reads.
+	/// The "OnHitOrFire" effects of the caster's talents and dots (they set the hit, dodge, parry
+	/// and block modifiers the attack then reads), and the ability's fx: on the target, or on the
+	/// caster when there is none, it is the caster or a toon (a toon has no body to show it on).
 	/// </summary>
 	internal void ApplyOnHitOrFireEffects(CAbilityDesc Ab, CAncestor Target, CCombatEvent FromCe)
 	{
@@ -429,6 +430,7 @@ class CAncestor : CEntity
 			CAbilityDesc.ApplyAllEffects(CTalentDesc.v.B, this, Ab, Target, FromCe.adx as CWeaponDesc, FromCe.adz, FromCe);
 		else
 			CAbilityDesc.ApplyAllEffects(CTalentDesc.v.B, this, Ab, Target, GetWeaponDesc(Ab));
+		SpawnFx(Ab, Target, Target == null || Target == this || Target.afr == CEntity.T.c);
 	}
 
 	/// <summary>
@@ -798,6 +800,9 @@ class CAncestor : CEntity
 			Dps = Eval(CGame.ajd.BaseDps);
 			Speed = 2f;
 		}
+		CToon Toon = this as CToon;
+		if (Toon != null && Ab != null)
+			Toon.cjk = Ab.m_OffHand ? global::b.c.f : global::b.c.F;
 		SetVar("WpDps", Dps);
 		SetVar("WpSpeed", Speed);
 		SetVar("Wp", Dps * Speed);
@@ -825,6 +830,8 @@ class CAncestor : CEntity
 	/// </summary>
 	internal void SpawnFx(CAbilityDesc Ab, CAncestor Target, bool OnSelf, global::B.L Phase = default(global::B.L), double HitTime = 0)
 	{
+		if (Ab.m_Fx == null)
+			return;
 		CAncestor On = OnSelf || Target == null ? this : Target;
 		Vector3 Pos = On.GetPos(false);
 		Vector3 Origin = GetFirePos();

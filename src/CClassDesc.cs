@@ -13,7 +13,7 @@ class CClassDesc
 {
 	/// <summary>
 	/// Role of a specialization; indexes the role names a. Sub-roles (b, C, c) have a root role
-	/// (GetRoot): A tank, a damage, B healer.
+	/// (GetRoot): A tank, a damage (Dps), B healer.
 	/// </summary>
 	internal enum x { A = 0, a = 1, B = 2, b = 3, C = 4, c = 5 }
 
@@ -22,7 +22,7 @@ class CClassDesc
 	/// </summary>
 	internal enum CRole { All = -1 }
 
-	internal static string[] a = { "Tank", "Damage", "Healer", "Melee", "Ranged", "Caster" };	// Role names, by x
+	internal static string[] a = { "Tank", "Dps", "Healer", "Melee", "Ranged", "Caster" };	// Role names, by x
 	static x[] m_RoleRoots = { x.A, x.a, x.B, x.a, x.a, x.a };
 
 	/// <summary>
@@ -303,7 +303,7 @@ class CClassDesc
 	}
 
 	/// <summary>
-	/// The role named Name ("All" for any role); an unknown name is reported and gives damage.
+	/// The role named Name ("All" for any role); an unknown name is reported and gives Dps.
 	/// </summary>
 	internal static CRole GetRole(string Name, string Context)
 	{

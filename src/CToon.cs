@@ -462,7 +462,7 @@ class CToon : CAncestor
 		cis = Character.acy;
 		ciq = Character.B;
 		cit = Character.B == null;
-		cju = null;
+		cju = Character.adb as Texture2D;
 
 		if (Reset)
 			((CEntity)this).B = 1;
@@ -488,6 +488,7 @@ class CToon : CAncestor
 				cih[j] = null;
 			for (int j = 0; j < cjd.Length; j++)
 				cjd[j].Clear();
+			cii = new G[0];
 			for (int j = 0; j < cjs.Length; j++)
 				cjs[j] = 0f;
 			ClearAbilityQueue(null, false, null);
@@ -604,7 +605,7 @@ class CToon : CAncestor
 	/// <summary>
 	/// One game step of the toon: the combat graph, the ability in progress (it fires at abr, a
 	/// channel ticks, it ends at ciz), then, unless stunned or still in its global cooldown, the
-	/// next queued ability, or the first ability on its target when nothing is queued.
+	/// next queued ability, or the main weapon's ability on its target when nothing is queued.
 	/// </summary>
 	internal void Process()
 	{
@@ -672,14 +673,19 @@ class CToon : CAncestor
 			Dequeue(0);
 			StartAbility(Next, Target);
 		}
-		else if (cif != null && !cif.IsDead() && cii.Length > 0)
+		else if (cif != null && !cif.IsDead())
 		{
-			CAbilityDesc Ab = cii[0].A;
-			if (Ab.m_Friendly || cii[0].ckd > Now || !EnoughMana(Ab, false))
+			// Nothing queued: the main weapon's own ability, when it has one, strikes the target.
+			CWeaponDesc Main = GetWeaponDesc(global::b.c.F);
+			CAncestor.t Attack = Main != null && Main.ayk != null ? GetAbilityIndex(Main.ayk) : CAncestor.t.A;
+			if (Attack == CAncestor.t.A)
+				return;
+			CAbilityDesc Ab = cii[(int)Attack].A;
+			if (Ab.m_Friendly || cii[(int)Attack].ckd > Now || !EnoughMana(Ab, false))
 				return;
 			if (!Ab.IsRanged() && !InMeleeRange(cif))
 				return;
-			StartAbility((CAncestor.t)0, cif);
+			StartAbility(Attack, cif);
 		}
 	}
 
@@ -1546,8 +1552,8 @@ class CToon : CAncestor
 			abp = Mathf.Max(0, abp - Value);
 			return true;
 		}
+		Increase(h.B, Mathf.Min(Value, abo));
 		abo -= Value;
-		Increase(h.B, Value);
 		if (abo <= 0)
 		{
 			abo = 0;

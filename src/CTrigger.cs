@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 // Base of the trigger colliders put on switchable 3D objects (plates, teleporters).
@@ -20,13 +19,34 @@ public class CTrigger : MonoBehaviour
 	internal static int mLayerMask { get { return m_LayerMask; } set { m_LayerMask = value; } }
 	internal static int TriggerMask { get { return m_LayerMask; } set { m_LayerMask = value; } }
 
+	/// <summary>
+	/// The entity entering remembers the trigger, which then hears its OnTriggerExit even when it
+	/// is destroyed inside (CEntity.DestroyObj).
+	/// </summary>
 	internal void OnTriggerEnter(Collider Other)
 	{
-		throw new NotImplementedException();
+		CGuiEntity Entity = GetEntity(Other);
+		if (Entity != null)
+			Entity.mTrigger = gameObject;
 	}
 
 	internal void OnTriggerExit(Collider Other)
 	{
-		throw new NotImplementedException();
+		CGuiEntity Entity = GetEntity(Other);
+		if (Entity != null && Entity.mTrigger == gameObject)
+			Entity.mTrigger = null;
+	}
+
+	static CGuiEntity GetEntity(Collider Other)
+	{
+		if (Other == null)
+			return null;
+		for (Transform Obj = Other.transform; Obj != null; Obj = Obj.parent)
+		{
+			CGuiEntity Entity = Obj.GetComponent<CGuiEntity>();
+			if (Entity != null)
+				return Entity;
+		}
+		return null;
 	}
 }

@@ -178,34 +178,41 @@ namespace b
 		e = 9,
 	}
 
+	// Switch modes. Values up to 5 are counters (CMap.GetAddValue: k adds k + 1); the named modes
+	// run from 5 to 22 in the order of the menu texts 23..40 (Add, SetTo0, SetTo1, Toggle,
+	// ToggleAlways, SetIfTo, SetIfToElse0, TimedSwitch, TimedOppSwitch, CancelSwitch,
+	// CancelDelayedS, CancelDelayedA, SetMobBehavior, AlwaysActivate, Cycle, TeleportToPath,
+	// ApplyAbility, SetTo), as CStory.Trigger and CMapEditor.SwitchModeToName read them; J is "no mode".
 	internal enum w : int
 	{
-		A = 0,
-		a = 1,
-		B = 2,
-		b = 3,
-		C = 4,
-		c = 5,
-		D = 6,
-		d = 7,
-		E = 8,
-		e = 9,
-		F = 10,
-		f = 11,
-		G = 12,
-		g = 13,
-		H = 14,
-		h = 15,
-		I = 16,
-		i = 17,
-		J = 18,
+		A = 5,
+		a = 6,
+		B = 7,
+		b = 8,
+		C = 9,
+		c = 10,
+		D = 11,
+		d = 12,
+		E = 13,
+		e = 14,
+		F = 15,
+		f = 16,
+		G = 17,
+		g = 18,
+		H = 19,
+		h = 20,
+		I = 21,
+		i = 22,
+		J = 23,
 	}
 
+	// State of a switchable (door, plate, field): A closed, a opening, B open, b closing.
 	internal enum X : int
 	{
 		A = 0,
 		a = 1,
 		B = 2,
+		b = 3,
 	}
 
 	internal enum x : int

@@ -85,6 +85,56 @@ public class GameDbTests : IDisposable
 		Assert.Equal(5f, CDictionary.Eval(Rat.bud[(int)global::B.i.k], 10));
 	}
 
+	// A user's file of the same name overrides the shipped one: its unknown names are reported and
+	// the load goes on with the fallbacks.
+	[Fact]
+	public void UnknownNamesInTheDataAreReportedAndFallBack()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "Mobs.ini"), "[Ghoul]\r\nAbility = Nope 2, Bite 9\r\n");
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "Weapons.ini"), "[Blaster]\r\nKind = Laser\r\nHand = Two\r\n");
+		CGameDb Db = null;
+		TextWriter Saved = Console.Out;
+		StringWriter Out = new StringWriter();
+		Console.SetOut(Out);
+		string Errors;
+		try { Errors = ErrorsOf(() => Db = NewDb()); }
+		finally { Console.SetOut(Saved); }
+
+		Assert.Contains("Can't find Ability 'Nope'", Errors);
+		Assert.Contains("Laser", Out.ToString());
+		CMobDesc Ghoul = Db.GetMob("Ghoul");
+		Assert.Same(Db.Abilities[0], Ghoul.bug[0].A);
+		Assert.Equal(2, Ghoul.bug[0].buh);
+		// An attack number is kept within 0 to 4.
+		Assert.Equal(4, Ghoul.bug[1].buh);
+		CWeaponDesc Blaster = Db.GetWeapon("Blaster");
+		Assert.Equal(CWeaponDesc.cf.A, Blaster.ckw);
+		Assert.Equal(CWeaponDesc.ce.C, Blaster.ckz);
+	}
+
+	// Classes, abilities and enchantments restrict weapons by kind and hand.
+	[Fact]
+	public void WeaponRequirementsMatchKindsHandsAndExceptions()
+	{
+		global::B.q[] Req = null;
+		CClassDesc.SetWeaponRequirement("Sword, Axe.Two", ref Req, "Test");
+		CWeaponDesc.cf Sword = CWeaponDesc.GetKind("Sword"), Axe = CWeaponDesc.GetKind("Axe"), Bow = CWeaponDesc.GetKind("Bow");
+		Assert.True(CClassDesc.IsAllowed(Req, Sword, CWeaponDesc.ce.C));
+		Assert.True(CClassDesc.IsAllowed(Req, Axe, CWeaponDesc.ce.C));
+		Assert.False(CClassDesc.IsAllowed(Req, Axe, CWeaponDesc.ce.A));
+		Assert.False(CClassDesc.IsAllowed(Req, Bow, CWeaponDesc.ce.A));
+
+		CClassDesc.SetWeaponRequirement("-Bow, -Crossbow", ref Req, "Test");
+		Assert.True(CClassDesc.IsAllowed(Req, Sword, CWeaponDesc.ce.A));
+		Assert.False(CClassDesc.IsAllowed(Req, Bow, CWeaponDesc.ce.b));
+
+		CClassDesc.SetWeaponRequirement("All.Off", ref Req, "Test");
+		Assert.True(CClassDesc.IsAllowed(Req, Bow, CWeaponDesc.ce.a));
+		Assert.False(CClassDesc.IsAllowed(Req, Bow, CWeaponDesc.ce.A));
+		Assert.True(CClassDesc.IsAllowed(null, Bow, CWeaponDesc.ce.A));
+	}
+
 	// A character made in the game is written to the user's Characters.ini and read back.
 	[Fact]
 	public void UserCharactersAreSavedAndReadBack()

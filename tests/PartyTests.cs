@@ -20,11 +20,18 @@ public class PartyTests : IDisposable
 		CTooFile.m_BasePath = m_Home;
 		CTooFile.m_DataPath = DataFolder();
 		UnityEngine.Random.seed = 7;
+		// The prefabs the start registers: the sound channel and the party with its four toons.
+		Host.RegisterPrefab("Env/AudioSource", go => go.AddComponent<AudioSource>());
+		Host.RegisterPrefab("Models/Party", go => {
+			for (int i = 1; i <= 4; i++) new GameObject("Toon" + i).transform.parent = go.transform;
+		});
 
 		m_Game = new GameObject("Game").AddComponent<CGame>();
-		CGame.m_Game = CEntity.A = CDot.m_Game = CDotList.m_Game = CGroup.asl = m_Game;
+		CGame.m_Game = CEntity.A = CDot.m_Game = CDotList.m_Game = CGroup.asl = CStory.Game = m_Game;
 		m_Game.anb.a = m_Game.anb.B = 1f;
 		CGame.ajn = new CTooIni();
+		CGame.m_GameTimer = new CStopwatch();
+		CMenuSys.ParseLanguageFile("Menu", "English", 0);
 		CToon.m_BaseConstant = new CInterpreter.f(6.0);
 		CGame.ajd = new CGameDb();
 		CSoundEngine.Init(16);
@@ -140,5 +147,237 @@ public class PartyTests : IDisposable
 		Assert.Equal(1, m_Party.InventorySlots[Slot].xy);
 		Assert.Equal(Weight - Potion.axi.ayi, m_Party.InventoryWeight, 3);
 		Assert.Equal("60", Toon.GetString(CToon.h.a));
+	}
+
+	CMob NewRat()
+	{
+		CMobGroup Group = new CMobGroup();
+		Group.asq = new CLevel();
+		return new CMob(Group, 0, 1, null, global::b.v.A, global::b.W.A);
+	}
+
+	CCombatEvent LastEvent()
+	{
+		return m_Game.alu[(m_Game.alv + 99) % 100];
+	}
+
+	// J10: the rat's bites cost a toon the health their combat events tell until it falls and
+	// leaves the party's living; when the last one falls the game is over.
+	[Fact]
+	public void TheRatsBitesFellTheToonsUntilTheGameIsOver()
+	{
+		CMob Rat = NewRat();
+		m_Game.ale = 10;
+		CToon Toon = m_Party.bvt[0];
+		for (int Bites = 0; !Toon.IsDead() && Bites < 100; Bites++)
+		{
+			int Hp = Toon.abo;
+			global::B.K Result = Rat.Hit((CAncestor.t)0, Toon);
+			CCombatEvent Ce = LastEvent();
+			Assert.Same(Toon, Ce.adv);
+			Assert.Equal(Result, Ce.ady);
+			Assert.Equal(Result >= global::B.K.c ? Math.Max(0, Hp - Ce.aea) : Hp, Toon.abo);
+		}
+		Assert.True(Toon.IsDead() && !Toon.IsSelected());
+		Assert.Equal(3, m_Party.NbAlive);
+		Assert.Equal("100", Toon.GetString(CToon.h.B));
+		Assert.Equal(0.0, m_Game.all);
+
+		foreach (CToon Other in m_Party.bvt)
+			while (!Other.IsDead()) Rat.Hit((CAncestor.t)0, Other);
+		Assert.Equal(0, m_Party.NbAlive);
+		Assert.Equal(10.0, m_Game.all);
+	}
+
+	// What fighting rests on: a mob's kill gives the party its experience; a toon going past the
+	// experience of its level gains the level (the rest carries over), a talent point to spend and
+	// full health; at level 1 the party's talents are kept for a level lost later.
+	[Fact]
+	public void ExperienceGivesLevelsAndTalentPoints()
+	{
+		CToon Toon = m_Party.bvt[1];
+		Toon.abo = 5;
+		Assert.Equal(1000, Toon.b);
+		m_Party.AddXp(999, null);
+		Assert.Equal(1, ((CEntity)Toon).B);
+		m_Party.AddXp(1501, null);
+		Assert.Equal(2, ((CEntity)Toon).B);
+		Assert.Equal(1500, Toon.B);
+		Assert.Equal(2000, Toon.b);
+		Assert.Equal(1, Toon.cjv.ckl);
+		Assert.Equal(1, Toon.cjw.ckl);
+		Assert.Equal(120, Toon.abo);
+		Assert.Equal(Toon.m_MaxHp, Toon.abo);
+		Assert.True(Toon.cjx[1].IsSame(Toon.cjv) == false && Toon.cjx[1].ckk.acv == 1);
+		Assert.Equal(2, m_Party.AverageLevel);
+
+		// Three levels at once.
+		m_Party.AddXp(2000 + 3000 + 4000, null);
+		Assert.Equal(5, ((CEntity)Toon).B);
+		Assert.Equal(4, Toon.cjv.ckl);
+	}
+
+	// J11's rules: a point goes only into a talent below its ranks and only while points are
+	// left; confirming makes the edited points the toon's; a reroll takes all points back and
+	// cancelling restores them, while confirming it loses the specialization, its passive talent
+	// (Sturdiness raises Sta) and the ability its points opened; a level lost takes the free
+	// points first, then the last spent.
+	[Fact]
+	public void TalentPointsAreSpentTakenBackAndLost()
+	{
+		CToon Toon = m_Party.bvt[1];
+		CSpecialization Arms = Toon.cjv.GetMainSpecialization();
+		CSpecialization.Talent Toughness = Arms.Talents[0];
+		m_Party.AddXp(1000 + 2000, null);
+		Assert.Equal(2, Toon.cjw.ckl);
+
+		Toon.cjw.Increase(Arms, 0);
+		Toon.cjw.Increase(Arms, 0);
+		Assert.Equal(Toughness.NbRank, Toon.cjw.GetRank(Toughness));
+		Assert.Equal(3 - Toughness.NbRank, Toon.cjw.ckl);
+		Assert.False(Toon.cjw.IsSame(Toon.cjv));
+		Toon.ApplyNewTalent();
+		Assert.True(Toon.cjw.IsSame(Toon.cjv));
+		Assert.Equal(Toughness.NbRank, Toon.cjv.GetRank(Toughness));
+
+		Toon.cjw.Reroll();
+		Assert.Equal(3, Toon.cjw.ckl);
+		Assert.Null(Toon.cjw.GetMainSpecialization());
+		Toon.cjw.Copy(Toon.cjv);
+		Assert.Same(Arms, Toon.cjw.GetMainSpecialization());
+
+		float Sta = Toon.GetAttribute(global::B.i.C);
+		Assert.NotEqual(CAncestor.t.A, Toon.GetAbilityIndex(CGame.ajd.GetAbility("Strike")));
+		Toon.cjw.Reroll();
+		Toon.ApplyNewTalent();
+		Assert.Null(Toon.cjv.GetMainSpecialization());
+		Assert.True(Toon.GetAttribute(global::B.i.C) < Sta);
+		Assert.Equal(CAncestor.t.A, Toon.GetAbilityIndex(CGame.ajd.GetAbility("Strike")));
+
+		Toon.cjw.Increase(Arms, 0);
+		Toon.cjw.Increase(Arms, 0);
+		Toon.ApplyNewTalent();
+		Toon.cjv.RemoveLastPoint(2);
+		Assert.Equal(0, Toon.cjv.ckl);
+		Assert.Equal(Toughness.NbRank - 1, Toon.cjv.GetRank(Toughness));
+		Assert.Equal(Toughness.NbRank - 1, Toon.cjv.ckm[Arms.Index]);
+	}
+
+	// A toon's chunk is read back as it was written (the party's save writes one per toon): who
+	// it is, level and experience, health, talents, its gear's item chunks, cooldowns and quick
+	// slots.
+	[Fact]
+	public void AToonsChunkIsReadBackAsWritten()
+	{
+		CToon Toon = m_Party.bvt[2];
+		m_Party.AddXp(1200, null);
+		CItem Sword = NewItem(CItemDesc.Z.B, "Longsword", 4);
+		Sword.m_EnchantNum = CGame.ajd.GetEnchantment("Might").afg;
+		Toon.cih[(int)global::b.c.F] = Sword;
+		Toon.GearUpdated();
+		Toon.abo = 33;
+		Toon.cii[0].ckc = 8f;
+		Toon.cii[0].ckd = (float)m_Game.ale + 5f;
+		Toon.cjd[3].Set(NewItem(CItemDesc.Z.C, "HealthPotion", 2));
+
+		string Path = System.IO.Path.Combine(m_Home, "toon.sav");
+		CTooFile Fp = CTooFile.Create(Path);
+		m_Game.WriteChunk(Fp, CGame.EChunk.Entity, Toon, 0);
+		long Size = Fp.GetPosition();
+		Fp.Close();
+
+		m_Game.aqa = new System.Collections.Generic.LinkedList<CEntity>();
+		CToon Read = new CParty(m_Game).bvt[2];
+		Fp = CTooFile.Open(Path, FileAccess.Read);
+		m_Game.LoadChunk(Fp, CGame.EChunk.Entity, Read);
+		Assert.Equal(Size, Fp.GetPosition());
+		Fp.Close();
+		Read.SetLevel(((CEntity)Read).B, false);
+
+		Assert.Equal(Toon.cio, Read.cio);
+		Assert.Equal(Toon.Num, Read.Num);
+		Assert.Equal(2, ((CEntity)Read).B);
+		Assert.Equal(200, Read.B);
+		Assert.Equal(33, Read.abo);
+		Assert.True(Read.cjv.IsSame(Toon.cjv));
+		Assert.Equal(1, Read.cjx[1].ckk.acv);
+		CItem ReadSword = Read.cih[(int)global::b.c.F];
+		Assert.Same(Sword.axi, ReadSword.axi);
+		Assert.Equal(4, ((CEntity)ReadSword).B);
+		Assert.Same(Sword.GetEnchantment(), ReadSword.GetEnchantment());
+		Assert.Equal(Toon.GetAttribute(global::B.i.C), Read.GetAttribute(global::B.i.C));
+		Assert.Equal(Toon.cii[0].A, Read.cii[0].A);
+		Assert.Equal(5f, Read.cii[0].ckd - (float)m_Game.ale, 3);
+		Assert.Equal(Toon.cjd[0].A, Read.cjd[0].A);
+		Assert.Same(Toon.cjd[3].cjz, Read.cjd[3].cjz);
+		Assert.Equal(2, Read.cjd[3].cka);
+		Assert.Contains(Read, m_Game.aqa);
+	}
+
+	// The damage rules of a landed hit: a block stops half, a critical hit doubles, armor lowers
+	// physical damage; healing stops at the maximum and does not reach the dead.
+	[Fact]
+	public void DamageAndHealingFollowTheirRules()
+	{
+		CMob Rat = NewRat();
+		CToon Toon = m_Party.bvt[0];
+		CAbilityDesc Bite = Rat.GetAbility((CAncestor.t)0);
+		Func<global::B.K, float, int> Bitten = (Result, Critical) =>
+		{
+			Toon.abo = Toon.m_MaxHp;
+			UnityEngine.Random.seed = 11;
+			CCombatEvent Ce = m_Game.NewCombatEvent(Rat, Toon, Bite, Bite.GetDamageType(null), null, Result);
+			Rat.DamageTarget(((CEntity)Toon).B, CAncestor.k_Critical, Ce, null, Critical);
+			Assert.Equal(Critical > 0f, Ce.aee);
+			Assert.Equal(Toon.m_MaxHp - Ce.aea, Toon.abo);
+			return Ce.aea;
+		};
+		int Normal = Bitten(global::B.K.D, 0f);
+		Assert.True(Normal > 0);
+		Assert.InRange(Bitten(global::B.K.c, 0f), Normal / 2, Normal / 2 + 1);
+		Assert.InRange(Bitten(global::B.K.D, 1f), Normal * 2 - 1, Normal * 2 + 1);
+
+		CItem Cap = NewItem(CItemDesc.Z.b, "LeatherCap", 200);
+		Toon.cih[(int)global::b.c.A] = Cap;
+		Toon.GearUpdated();
+		float Stopped = Toon.GetAttributeRatio(global::B.i.i, ((CEntity)Rat).B);
+		Assert.True(Stopped > 0.1f);
+		Assert.InRange(Bitten(global::B.K.D, 0f), Normal * (1f - Stopped) - 1f, Normal * (1f - Stopped) + 1f);
+
+		Toon.abo = Toon.m_MaxHp - 5;
+		CCombatEvent Heal = m_Game.NewCombatEvent(Toon, Toon, null, global::B.j.A, null, global::B.K.D);
+		Heal.DoHealing(50f, 1.5f, 0f);
+		Assert.Equal(Toon.m_MaxHp, Toon.abo);
+		Assert.Equal(global::B.K.F, Heal.ady);
+		Toon.abo = 0;
+		m_Game.NewCombatEvent(Toon, Toon, null, global::B.j.A, null, global::B.K.D).DoHealing(50f, 1.5f, 0f);
+		Assert.Equal(0, Toon.abo);
+	}
+
+	// The ability queue: three entries, the fourth is refused; the secondary click takes the last
+	// entry of an ability back; the entries aimed at a mob leave with it; the dead queue nothing.
+	[Fact]
+	public void TheAbilityQueueHoldsThreeEntries()
+	{
+		CToon Toon = m_Party.bvt[0];
+		CMob Rat = NewRat();
+		CMob Other = NewRat();
+		CAncestor.t Taunt = Toon.GetAbilityIndex(CGame.ajd.GetAbility("Taunt"));
+		Assert.True(Toon.Enqueue(Taunt, Rat, null));
+		Assert.True(Toon.Enqueue(Taunt, Other, null));
+		Assert.True(Toon.Enqueue(Taunt, Rat, null));
+		Assert.True(Toon.QueueFull());
+		Assert.False(Toon.Enqueue(Taunt, Rat, null));
+
+		Toon.Dequeue(Taunt);
+		Assert.Equal(Taunt, Toon.GetQueuedAbility(1));
+		Assert.Equal(CAncestor.t.A, Toon.GetQueuedAbility(2));
+		Toon.ClearAbilityQueue(Rat, false, null);
+		Assert.Equal(Taunt, Toon.GetQueuedAbility(0));
+		Assert.Same(Other, Toon.cjf[0]);
+		Assert.Equal(CAncestor.t.A, Toon.GetQueuedAbility(1));
+
+		Toon.abo = 0;
+		Assert.False(Toon.Enqueue(Taunt, Rat, null));
 	}
 }
