@@ -886,7 +886,7 @@ internal class CLevel
 			return;
 		}
 		CEnv Env = GetEnv(EnvNum);
-		string AssetName = AssetNum > 0 ? Env.GetCleanName(EnvType == CEnv.p.a ? CEnv.p.a : EnvType, AssetNum - 1) : null;
+		string AssetName = AssetNum > 0 ? Env.GetCleanName(EnvType, AssetNum - 1) : null;
 		switch (EnvType)
 		{
 		case CEnv.p.A:
@@ -971,6 +971,22 @@ internal class CLevel
 	void SetWall(CLevel.m Cell, int Row, int Col, int Wall, int EnvNum, int AssetNum, string AssetName, global::b.Y Mode)
 	{
 		CLevel.e WallData = Cell.bdn[Wall];
+		// Painted again (its overlays changed): an automatic wall stays so, an empty one stays
+		// empty, another takes the asset and keeps its kind, door and switch.
+		if (Mode == global::b.Y.A)
+		{
+			if (AssetNum == 0)
+			{
+				WallData.A = true;
+				UpdateAutoWalls(Row, Col);
+			}
+			else if (WallData.bav != CLevel.e.F.a)
+			{
+				WallData.baw.A = (sbyte)EnvNum;
+				WallData.baw.bat = (short)(AssetNum - 1);
+			}
+			return;
+		}
 		WallData.baw.A = (sbyte)EnvNum;
 		if (AssetNum == 0)
 		{
@@ -989,16 +1005,13 @@ internal class CLevel
 			WallData.baw.bat = (short)(AssetNum - 1);
 			WallData.bav = GetWallTypeFromName(AssetName);
 		}
-		if (WallData.IsDoor(false) && CLevel.IsDoor(WallData.GetType(), true))
+		if (CLevel.IsDoor(WallData.GetType(), true))
 		{
-			if (WallData.bay == null || Mode == global::b.Y.a)
-			{
-				WallData.bay = new CLevel.E();
-				WallData.bay.bbd = WallData.baw;
-				WallData.bay.m_Solid = true;
-				if (m_Game != null && m_Game.amu != null)
-					WallData.bay.bbc = Mathf.Max(1, m_Game.amu.ae);
-			}
+			WallData.bay = new CLevel.E();
+			WallData.bay.bbd = WallData.baw;
+			WallData.bay.m_Solid = true;
+			if (m_Game != null && m_Game.amu != null)
+				WallData.bay.bbc = Mathf.Max(1, m_Game.amu.ae);
 		}
 		else
 		{
@@ -2837,7 +2850,7 @@ internal class CLevel
 		/// <summary>
 		/// Level file: what the field is made of.
 		/// </summary>
-		internal void SaveData(CTooFile Fp, bool Dummy)
+		internal void SaveFieldData(CTooFile Fp)
 		{
 			Fp.WriteByte((byte)bbj);
 			A.SaveData(Fp);
@@ -2845,12 +2858,12 @@ internal class CLevel
 			SaveFields(Fp);
 		}
 
-		internal static CLevel.g LoadData(CTooFile Fp, CLevel Level, CLevel.m Cell, int Row, int Col)
+		internal static CLevel.g LoadFieldData(CTooFile Fp, CLevel Level, CLevel.m Cell, int Row, int Col)
 		{
 			CLevel.g Field = New((CLevel.g.H)Fp.ReadByte());
 			Field.A.LoadData(Fp);
 			Field.bbd = Field.A;
-			((CLevel.E)Field).LoadData(Fp);
+			Field.LoadData(Fp);
 			Field.LoadFields(Fp, Level, Cell, Row, Col);
 			return Field;
 		}
@@ -4147,7 +4160,7 @@ internal class CLevel
 				bdr.Save(Fp);
 			Fp.WriteBool(bds != null);
 			if (bds != null)
-				bds.SaveData(Fp, true);
+				bds.SaveFieldData(Fp);
 			Fp.WriteShort(bdp != null ? bdp.Count : 0);
 			if (bdp != null)
 			{
@@ -4226,7 +4239,7 @@ internal class CLevel
 			if (Fp.ReadBool())
 				bdr = new CSwitchTarget(Fp);
 			if (Fp.ReadBool())
-				bds = CLevel.g.LoadData(Fp, Level, this, AbsRow, AbsCol);
+				bds = CLevel.g.LoadFieldData(Fp, Level, this, AbsRow, AbsCol);
 			// Items and mobs stand on the cell's object: it is made before them.
 			Level.BuildRoot(this, Row, Col);
 			int NbItem = Fp.ReadShort();

@@ -9,13 +9,8 @@ static class Program
 {
 	const string Usage = "usage: Start [--home DIR] [--data DIR] [--script FILE]";
 
-	static int Main(string[] args)
-	{
-		return Run(args, Console.In);
-	}
-
 	// Runs until "quit", the game's own quit, or the end of the commands (which quits too).
-	internal static int Run(string[] args, TextReader input)
+	static int Main(string[] args)
 	{
 		string home = Environment.GetEnvironmentVariable("DUNGEON_HOME");
 		string data = Environment.GetEnvironmentVariable("DUNGEON_DATA");
@@ -40,7 +35,7 @@ static class Program
 		Scenes.Register();
 		Host.LoadScene(Scenes.Menu);
 		Host.Frame();
-		using (TextReader commands = script != null ? new StreamReader(script) : input)
+		using (TextReader commands = script != null ? new StreamReader(script) : Console.In)
 		{
 			string line;
 			while (!Host.Quitting && (line = commands.ReadLine()) != null)

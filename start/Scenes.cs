@@ -1,6 +1,7 @@
 // The host's part of the scenes: what the engine's scene files and prefabs would hold, built of the game's own classes.
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityStandardAssets.ImageEffects;
 
 static class Scenes
 {
@@ -19,6 +20,38 @@ static class Scenes
 		Host.RegisterPrefab("Models/Party", go => {
 			for (int i = 1; i <= 4; i++) new GameObject("Toon" + i).transform.parent = go.transform;
 		});
+		// The shipped mob's model and its animation list (CMobDesc.GetObj): the body the entity
+		// selects (Rigidbody), a trigger box whose top is the mob's height, legacy animation.
+		Host.RegisterPrefab("Models/Mob/Rat", go => {
+			Rigidbody body = go.AddComponent<Rigidbody>();
+			body.isKinematic = true;
+			BoxCollider box = go.AddComponent<BoxCollider>();
+			box.center = new Vector3(0f, 0.5f, 0f);
+			box.isTrigger = true;
+			go.AddComponent<Animation>();
+		});
+		Host.RegisterPrefab("Models/MobAnimList/Rat", go => {
+			CMobAnimList l = go.AddComponent<CMobAnimList>();
+			l.A = Clip("Idle"); l.a = Clip("Run"); l.B = Clip("Walk"); l.b = Clip("Back"); l.C = Clip("Left"); l.c = Clip("Right");
+			l.D = Clip("TurnLeft"); l.d = Clip("TurnRight"); l.E = Clip("IdleBattle"); l.e = Clip("Cast"); l.F = Clip("Attack");
+			l.f = Clip("Attack2"); l.G = Clip("Attack3"); l.g = Clip("Attack4"); l.H = Clip("Hit"); l.h = Clip("Fall"); l.I = Clip("Die");
+			l.i = Clip("Taunt"); l.J = Clip("Sleep"); l.j = Clip("GetUp"); l.K = Clip("Hide");
+		});
+		// The shipped items' models (CItemDesc.GetObj, Models/Item/<kind>/<model>): a body that
+		// falls or is held (CItem.SetGravity, CGuiItem.SetColliding) and the collider the mouse
+		// picks and a drag turns off (CGuiItem.StartDragging).
+		foreach (string model in new[] { "Weapon/Longsword", "Gear/LeatherCap", "Consumable/HealthPotion", "Key/IronKey", "Generic/Bone" })
+			Host.RegisterPrefab("Models/Item/" + model, go => {
+				go.AddComponent<Rigidbody>().isKinematic = true;
+				BoxCollider box = go.AddComponent<BoxCollider>();
+				box.center = new Vector3(0f, 0.1f, 0f);
+				box.size = new Vector3(0.4f, 0.2f, 0.4f);
+			});
+	}
+
+	static AnimationClip Clip(string name)
+	{
+		return new AnimationClip { name = name };
 	}
 
 	// One camera object holding the game (CMap is added before CGame: its Start loads the
@@ -28,6 +61,13 @@ static class Scenes
 		GameObject cam = new GameObject("Main Camera");
 		cam.AddComponent<Camera>();
 		cam.AddComponent<CGammaCorrection>();
+		// The camera's image effects (the Video options turn them on and off; pausing sets the
+		// motion blur's amount, which CGame reads without a check).
+		cam.AddComponent<BloomOptimized>();
+		cam.AddComponent<SSAOPro>();
+		cam.AddComponent<Antialiasing>();
+		cam.AddComponent<FrostEffect>();
+		cam.AddComponent<AmplifyMotionEffect>();
 		GameObject light = new GameObject("Light");
 		light.AddComponent<Light>();
 		light.transform.parent = cam.transform;

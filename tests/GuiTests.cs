@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -41,6 +42,51 @@ public class GuiTests : IDisposable
 		probe.Draw = Draw;
 		Host.Frame();
 		return probe;
+	}
+
+	static string DataFolder([CallerFilePath] string here = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
+	}
+
+	// The program's start on the main menu: the menu scene of the start, the user's folder a temp one.
+	void StartMainMenu()
+	{
+		// The menus live as long as the process: the ones a former test left open are closed.
+		if (CGame.akf != null && CGame.akf.Active()) CGame.akf.MenuExit();
+		Host.Reset();
+		HostInput.Reset();
+		Host.SetScreenSize(1024, 768);
+		Directory.CreateDirectory(m_Home);
+		CTooFile.m_BasePath = m_Home;
+		CTooFile.m_DataPath = DataFolder();
+		Scenes.Register();
+		Host.LoadScene(Scenes.Menu);
+		Host.RunFrames(5);
+		// Without a licence the registration page is over the main menu.
+		ClickText("Back");
+	}
+
+	static DrawCall Drawn(string text)
+	{
+		return HostInput.LastFrame.LastOrDefault(d => d.Text == text);
+	}
+
+	// Clicks the middle of what shows the text, and lets a frame go by.
+	static void ClickText(string text)
+	{
+		DrawCall shown = Drawn(text);
+		Assert.True(shown != null, "\"" + text + "\" is not on the screen:\n" + HostInput.FormatLastFrame());
+		Click(shown.Rect.center.x, shown.Rect.center.y);
+		Host.Frame();
+	}
+
+	static void Key(KeyCode key)
+	{
+		HostInput.KeyDown(key);
+		Host.Frame();
+		HostInput.KeyUp(key);
+		Host.Frame();
 	}
 
 	static void AssertRect(Rect expected, Rect actual)
@@ -232,5 +278,79 @@ public class GuiTests : IDisposable
 		}
 		// 36 frames of 1/60 s: the press, then 0.4 s later, then twice 0.08 s apart.
 		Assert.Equal(4, repeats);
+	}
+
+	// The main menu and its pages draw, and their buttons answer clicks.
+	[Fact]
+	public void TheMainMenuDrawsAndItsButtonsOpenItsPages()
+	{
+		StartMainMenu();
+		Assert.Contains(HostInput.LastFrame, d => d.Texture == "Logo");
+		Assert.NotNull(Drawn("Start Game"));
+		ClickText("Options");
+		Assert.NotNull(Drawn("<b>Options</b>"));
+		ClickText("Video");
+		Assert.NotNull(Drawn("<b>Video</b>"));
+		Assert.Contains(HostInput.LastFrame, d => d.Kind == "Button" && d.Text.StartsWith("Gamma: "));
+		ClickText("Back");
+		ClickText("Back");
+		Assert.NotNull(Drawn("Start Game"));
+		ClickText("Exit");
+		Assert.True(Host.Quitting);
+	}
+
+	// J16: the options pages change their values, and Dungeon.ini holds them once the game is left.
+	[Fact]
+	public void OptionsChangedOnTheirPagesAreInDungeonIniAfterQuitting()
+	{
+		StartMainMenu();
+		// The settings read at the process's first start stay for the next ones.
+		float before = CGame.ajn.GetFloat("Video", "Gamma", 1f);
+		CInput.d = false;
+		ClickText("Options");
+		ClickText("Video");
+		DrawCall gamma = Drawn(string.Format("Gamma: {0:0.00}", before));
+		DrawCall more = HostInput.LastFrame.Single(d => d.Text == ">" && Math.Abs(d.Rect.y - gamma.Rect.yMax) < 1f);
+		Click(more.Rect.center.x, more.Rect.center.y);
+		Host.Frame();
+		Assert.NotNull(Drawn(string.Format("Gamma: {0:0.00}", before + 0.01f)));
+		ClickText("Back");
+		ClickText("Controls");
+		ClickText("Invert mouse Y");
+		Assert.True(CInput.d);
+		Application.Quit();
+
+		var ini = new CTooIni("Dungeon.ini", true);
+		Assert.Equal(before + 0.01f, ini.GetFloat("Video", "Gamma", 0f), 3);
+		Assert.True(ini.GetBool("Controls", "InvertMouseY", false));
+	}
+
+	// J17: a key is rebound on the Key Bindings page, swapped with the action that had it, saved in
+	// Dungeon.ini and read back at the next start.
+	[Fact]
+	public void AKeyReboundOnItsPageSwapsWithItsOwnerAndIsReadBackAtTheNextStart()
+	{
+		StartMainMenu();
+		CInput.InitKeys(null);
+		ClickText("Options");
+		ClickText("Controls");
+		ClickText("Key Bindings");
+		// Quick consumable 1 (R) takes F, the key of quick consumable 2.
+		ClickText("R");
+		Assert.NotNull(Drawn("???"));
+		Key(KeyCode.F);
+		Assert.Equal(KeyCode.F, CInput.awr[(int)b.t.b].A);
+		Assert.Equal(KeyCode.R, CInput.awr[(int)b.t.C].A);
+		Assert.Null(Drawn("???"));
+		Application.Quit();
+
+		CInput.InitKeys(null);
+		CInput.Init(new CTooIni("Dungeon.ini", true));
+		Assert.Equal(KeyCode.F, CInput.awr[(int)b.t.b].A);
+		Assert.Equal(KeyCode.R, CInput.awr[(int)b.t.C].A);
+		HostInput.KeyDown(KeyCode.R);
+		Host.Frame();
+		Assert.True(CInput.GetKeyDown(b.t.C));
+		Assert.False(CInput.GetKeyDown(b.t.b));
 	}
 }

@@ -1,0 +1,242 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// The dungeon's levels on the shipped dungeon "Guardians", in the game scene the start builds:
+// level 1 is a hall (row 2, columns 0-5) with a button opening a door, a dialog field, a sword, a
+// pressure plate holding a second door open, a key and a teleporter, and a pit shaft north of
+// (2,1); level 2 lies under it with the lift back up, a hall and a rat.
+public class LevelTests : IDisposable
+{
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "level-test-" + Guid.NewGuid().ToString("N"));
+	CGame m_Game;
+	CMap m_Map;
+
+	public LevelTests()
+	{
+		Host.Reset();
+		Directory.CreateDirectory(m_Home);
+		CTooFile.m_BasePath = m_Home;
+		CTooFile.m_DataPath = DataFolder();
+		UnityEngine.Random.seed = 7;
+		Scenes.Register();
+		// The rat's model, as the engine's prefab holds it: an animation and a body.
+		Host.RegisterPrefab("Models/Mob/Rat", go => {
+			go.AddComponent<Animation>();
+			go.AddComponent<Rigidbody>().isKinematic = true;
+			go.AddComponent<BoxCollider>().isTrigger = true;
+		});
+	}
+
+	// The game's settings are read once per process and shared by the tests: the saves made here
+	// (the level autosaves too) leave no last save behind them.
+	public void Dispose()
+	{
+		CTooIni.Section Game = CGame.ajn != null ? CGame.ajn.FindSection("Game", false, false) : null;
+		CTooIni.Entry LastSave = Game != null ? Game.FindEntry("LastSave") : null;
+		if (LastSave != null)
+			CGame.ajn.RemoveEntry(LastSave);
+		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
+	}
+
+	static string DataFolder([CallerFilePath] string here = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
+	}
+
+	static void Run(int Frames)
+	{
+		for (int i = 0; i < Frames; i++) Host.Frame();
+	}
+
+	// The game scene on the default dungeon, its levels built; the party is taken as made, so the
+	// party creation menu stays shut.
+	void StartGame()
+	{
+		CGameState.B = "Guardians";
+		CGameState.arv = -1;
+		CGameState.m_SaveName = null;
+		// The settings, the database and the static tables are made by the first game to start in
+		// the process: this one, whatever other tests left behind.
+		CGame.ajd = null;
+		Host.LoadScene("Game");
+		Host.Frame();
+		m_Game = CGame.Get();
+		m_Map = m_Game.akp;
+		m_Game.alm = a.z.A;
+		Run(30);
+	}
+
+	CLevel.m Cell(int Level, int Row, int Col)
+	{
+		return m_Map.GetCell(new CLocation(Level, Row, Col, b.v.C, false));
+	}
+
+	void Command(c.j Command, int Frames = 40)
+	{
+		m_Game.ako.Process(Command);
+		Run(Frames);
+	}
+
+	[Fact]
+	public void ShippedDungeonLoadsWithItsLevelsCellsAndWalls()
+	{
+		StartGame();
+
+		Assert.Equal(2, m_Map.m_NbLevel);
+		Assert.True(m_Game.ako.aso.Match(new CLocation(0, 2, 0, b.v.a, false)));
+		CLevel.m Hall = Cell(0, 2, 1);
+		Assert.Equal(CLevel.e.F.D, Hall.bdn[(int)b.v.a].GetType());
+		Assert.Equal(b.X.A, Hall.bdn[(int)b.v.a].bay.GetState());
+		Assert.Equal(CLevel.e.F.b, Hall.bdn[(int)b.v.B].GetType());
+		Assert.Equal(CLevel.c.D.B, Hall.bdn[(int)b.v.B].bax.bar);
+		Assert.NotNull(Hall.bdn[(int)b.v.B].bax.bas.bau.GetComponent<CGuiClickable>());
+		Assert.Equal(CLevel.e.F.a, Hall.bdn[(int)b.v.b].GetType());
+		Assert.Equal(CLevel.m.n.D, Cell(0, 2, 3).bdl);
+		Assert.Equal("Longsword", (Cell(0, 2, 2).bdp.A as CItem).axi.axu);
+		// The pit opens onto level 2, whose lift cell opens up onto it.
+		Assert.Equal(1, Cell(0, 3, 1).bdy);
+		Assert.Equal(0, Cell(1, 3, 1).B);
+		Assert.IsType<CLevel.l>(Cell(1, 3, 1).bds);
+		Assert.Equal("Rat", (Cell(1, 3, 4).bdz.bun.A as CMob).brb.bsl);
+		Assert.Null(Cell(0, 1, 1));
+	}
+
+	[Fact]
+	public void DungeonSavesUnchangedAndLoadsBackWhatWasSaved()
+	{
+		StartGame();
+
+		m_Map.SaveDungeon();
+		foreach (string Name in new[] { "Guardians.ini", "Guardians01.lvl", "Guardians02.lvl" })
+			Assert.Equal(File.ReadAllBytes(Path.Combine(DataFolder(), "Maps", Name)), File.ReadAllBytes(Path.Combine(m_Home, "Maps", Name)));
+
+		// A cell painted as the editor does it is in the user's file, read before the shipped one.
+		CLevel Level = m_Map.m_Levels[0];
+		Level.SetCell(3 - Level.ayz, 0 - Level.d, CEnv.p.A, 0, 1, 0, b.Y.a);
+		m_Map.SaveDungeon();
+		byte[] Saved = File.ReadAllBytes(Path.Combine(m_Home, "Maps", "Guardians01.lvl"));
+		m_Map.LoadDungeon("Guardians", false, true);
+		Assert.True(CLevel.Valid(Cell(0, 3, 0)));
+		Assert.Equal(CLevel.e.F.a, Cell(0, 2, 0).bdn[(int)b.v.A].GetType());
+		m_Map.SaveDungeon();
+		Assert.Equal(Saved, File.ReadAllBytes(Path.Combine(m_Home, "Maps", "Guardians01.lvl")));
+	}
+
+	[Fact]
+	public void PlateFiresWhenSomethingLandsOnItAndReleasesWhenItLeaves()
+	{
+		StartGame();
+		CLevel.m Plate = Cell(0, 2, 3);
+		CLevel.E Door = Cell(0, 2, 4).bdn[(int)b.v.a].bay;
+		GameObject Box = new GameObject("Box");
+		Box.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
+		Box.AddComponent<Rigidbody>();
+		Box.transform.position = Plate.bdm.bau.transform.position + new Vector3(0f, 2f, 0f);
+		Run(3);
+		Assert.Equal(b.X.A, Door.GetState());
+
+		Box.transform.position = Plate.bdm.bau.transform.position + new Vector3(0f, 0.1f, 0f);
+		Run(3);
+		Assert.Equal(1, Plate.bdm.bau.GetComponentInChildren<CPlateTrigger>().Count);
+		Assert.Equal(b.X.B, Door.GetState());
+
+		Box.transform.position += new Vector3(0f, 2f, 0f);
+		Run(3);
+		Assert.Equal(b.X.A, Door.GetState());
+		Assert.Equal(b.X.A, Plate.bdq.GetState());
+	}
+
+	[Fact]
+	public void TheButtonOpensTheDoorThatBlocksTheWayAndTheNextStepStartsTheHallsDialog()
+	{
+		StartGame();
+		CLevel.m Hall = Cell(0, 2, 1);
+
+		Command(c.j.a);
+		Assert.Equal(1, m_Game.ako.aso.B);
+		Command(c.j.a);
+		Assert.Equal(1, m_Game.ako.aso.B);
+		Assert.True(m_Game.ako.MoveBlocked);
+
+		m_Map.Clicked(Hall.bdn[(int)b.v.B].bax.bas.bau.GetComponent<CGuiClickable>());
+		Assert.Equal(b.X.B, Hall.bdn[(int)b.v.a].bay.GetState());
+		Command(c.j.a);
+		Assert.Equal(2, m_Game.ako.aso.B);
+		Assert.True(m_Game.akq.IsDialogRunning());
+	}
+
+	[Fact]
+	public void ThePartyFallsDownThePitAndTheLiftTakesItBackUp()
+	{
+		StartGame();
+		Command(c.j.a);
+		Command(c.j.c);
+
+		Command(c.j.a, 120);
+		Assert.True(m_Game.ako.aso.Match(new CLocation(1, 3, 1, b.v.A, false)));
+		Assert.Equal(-3f, m_Game.ako.ast.y, 3);
+		// The first visit of level 2 saves the game.
+		Assert.True(File.Exists(Path.Combine(m_Home, "Saves", "Guardians-Level02.sav")));
+
+		CLevel.m LiftCell = Cell(1, 3, 1);
+		m_Map.Clicked(LiftCell.bdn[(int)b.v.b].bax.bas.bau.GetComponent<CGuiClickable>());
+		Run(200);
+		Assert.Equal(300, (LiftCell.bds as CLevel.l).B);
+		Assert.Equal(0f, m_Game.ako.ast.y, 3);
+		Command(c.j.b, 60);
+		Assert.True(m_Game.ako.aso.Match(new CLocation(0, 2, 1, b.v.A, false)));
+	}
+
+	[Fact]
+	public void TheTeleporterSendsThePartyToLevelTwo()
+	{
+		StartGame();
+		m_Game.ako.SetLocation(new CLocation(0, 2, 4, b.v.a, false));
+		Cell(0, 2, 4).bdn[(int)b.v.a].bay.Anim(b.X.a, false);
+
+		Command(c.j.a, 60);
+		Assert.True(m_Game.ako.aso.Match(new CLocation(1, 3, 3, b.v.a, false)));
+	}
+
+	[Fact]
+	public void ASavedGameBringsBackTheLevelsDoorsItemsAndMobs()
+	{
+		StartGame();
+		m_Map.Clicked(Cell(0, 2, 1).bdn[(int)b.v.B].bax.bas.bau.GetComponent<CGuiClickable>());
+		Cell(0, 2, 2).DeleteItem(Cell(0, 2, 2).bdp.A as CItem);
+		m_Game.Save("Level", CGame.h.B);
+
+		m_Game.Load("Level", false, null);
+		Run(60);
+		m_Map = m_Game.akp;
+		Assert.Equal(b.X.B, Cell(0, 2, 1).bdn[(int)b.v.a].bay.GetState());
+		Assert.Equal(b.X.A, Cell(0, 2, 4).bdn[(int)b.v.a].bay.GetState());
+		Assert.True(Cell(0, 2, 2).bdp == null || Cell(0, 2, 2).bdp.Count == 0);
+		Assert.Equal("IronKey", (Cell(0, 2, 4).bdp.A as CItem).axi.axu);
+		Assert.Equal(1, Cell(1, 3, 4).bdz.bun.Count);
+	}
+
+	[Fact]
+	public void AMissingOrForeignLevelFileGivesAnEmptyLevel()
+	{
+		StartGame();
+		// A saved game given the name of a level file.
+		CTooFile Fp = CTooFile.Create(Path.Combine(m_Home, "Maps", "Foreign.lvl"));
+		Fp.WriteString("DungeonBreaker1-c");
+		Fp.WriteInt(0);
+		CTooFile.Close(ref Fp);
+
+		foreach (string Name in new[] { "Missing", "Foreign" })
+		{
+			m_Map.LoadDungeon(Name, false, true);
+			Assert.Equal(1, m_Map.m_NbLevel);
+			CLevel Level = m_Map.m_Levels[0];
+			Assert.Equal(Name, Level.azd);
+			Assert.All(Level.azb, Cell => Assert.Null(Cell));
+		}
+	}
+}
