@@ -213,7 +213,7 @@ internal partial class CGame: MonoBehaviour {
 			aqb--;
 
 			if(aqb == 0) {
-				if(!CGameState.arz) ako.ActivateMyCell();
+				if(!CGameState.arz && !aks) ako.ActivateMyCell();
 				foreach(CDying I in ama) {
 					Animation[] A = I.Mob.afp.GetComponentsInChildren<Animation>();
 					for(int N = 0;N < A.Length;N++) A[N].cullingType = AnimationCullingType.AlwaysAnimate;
@@ -364,8 +364,8 @@ internal partial class CGame: MonoBehaviour {
 						if(GI.Grabbable()) {
 							GI.UnclickHolder();
 							CItem Item = aly.avz as CItem;
-							if(Item.axi.axt == CItemDesc.Z.c) ako.AddToKeyRing(Item);
-							else DropToInventory(Item, true);
+							if(Item.axi.axt == CItemDesc.Z.c) { CGuiItem.TakeFromCell(Item); ako.AddToKeyRing(Item); }
+							else if(DropToInventory(Item, true)) CGuiItem.TakeFromCell(Item);
 						}
 					}
 				}

@@ -507,7 +507,7 @@ internal partial class CGame : MonoBehaviour {
                 CGui.SetUserScale(this.aoj);
                 if (this.akz == CGame.a.B && !flag2)
                     this.GuiChatLog((Vector2)Pos, Scale1 * 1.15f);
-                else if (this.akz == CGame.a.C || flag2) {
+                else if (this.akz == CGame.a.A || flag2) {
                     this.GuiCharacterSheet((Vector2)Pos, Scale1);
                     if (Event.current.type == UnityEngine.EventType.Repaint) {
                         CGui.SetUserScale(this.aoj);

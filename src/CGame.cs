@@ -40,8 +40,9 @@ partial class CGame : MonoBehaviour
 	private const Single	ANIMATION_TIME	= 45.0f;
 	private const Single	WARNING_TIME	= 1.8000001f;
 
-	// Extra panel (akz): A character sheet and inventory (C and D are the same value), a talent tree, B chat log, b map.
-	internal enum a { A = 0, a = 1, B = 2, b = 3, C = 0, D = 0 }
+	// Extra panel (akz): A character sheet and inventory (D is the same value), a talent tree, B chat log, b map;
+	// C is no panel: ShowExtra(true, C) opens the last one again, ShowExtra(false, C) shuts it.
+	internal enum a { A = 0, a = 1, B = 2, b = 3, C = 4, D = 0 }
 	// Quick-consumable pick-list (ala): A none, a slot A, B slot B.
 	internal enum QuickMenu { A = 0, a = 1, B = 2 }
 	// Side of the screen a panel may cover (BindScaleAndGetCenterY): A not, a up to the screen edge, B the whole edge.

@@ -545,10 +545,11 @@ class CGui : MonoBehaviour
 	}
 
 	//----------------------------------------------------------------------- mouse and keys
-	// The mouse of the event is in the zone (of the current frame).
+	// The mouse of the event is in the zone (of the current frame); a disabled GUI (GUI.enabled false)
+	// takes no mouse, so the menus' buttons drawn under it are not clicked.
 	internal static bool IsMouseIn(Rect Zone)
 	{
-		return AutoGetLocal(Zone).Contains(Event.current.mousePosition);
+		return GUI.enabled && AutoGetLocal(Zone).Contains(Event.current.mousePosition);
 	}
 
 	// The mouse is on the last text placed.
@@ -773,7 +774,8 @@ class CGui : MonoBehaviour
 	internal static bool Button(Rect Zone, string Str)
 	{
 		ApplyFont(GUI.skin.button);
-		return GUI.Button(AutoGetLocal(Zone), Str);
+		// The left button presses; a right click is left to the page (clearing a key binding, going back).
+		return GUI.Button(AutoGetLocal(Zone), Str) && Event.current.button == 0;
 	}
 
 	internal static bool Button(Rect Zone, global::c.b TextCode)

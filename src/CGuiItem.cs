@@ -24,6 +24,21 @@ class CGuiItem : CGuiEntity
 		}
 	}
 
+	// An item that leaves the map (into the inventory or onto the key ring) leaves its cell's list.
+	internal static void TakeFromCell(CItem Item)
+	{
+		CLevel.m Cell = Item.Cell;
+		if (Cell == null || Cell.bdp == null) {
+			return;
+		}
+		foreach (CItem Other in Cell.bdp) {
+			if (Other == Item) {
+				Cell.bdp.Remove(Item);
+				return;
+			}
+		}
+	}
+
 	// It can be picked up when no other item is being dragged.
 	internal bool Grabbable()
 	{
@@ -74,6 +89,7 @@ class CGuiItem : CGuiEntity
 		awc = null;
 		CItem Item = avz as CItem;
 		if (m_Game.DropToInventory(Item)) {
+			TakeFromCell(Item);
 			return;
 		}
 		CGuiClickable Holder = m_Game.amk;

@@ -177,6 +177,29 @@ class CItem : CEntity
 	}
 
 	/// <summary>
+	/// Moved to another cell (dragged along with the party, fallen, teleported): it leaves the old
+	/// cell's item list for the new one's and takes the new cell's place, keeping its corner.
+	/// </summary>
+	internal override void SetCell(CLevel.m Cell, CLocation Loc = null)
+	{
+		CLevel.m Old = this.Cell;
+		base.SetCell(Cell, Loc);
+		if (Old == Cell || Old == null || Old.bdp == null)
+			return;
+		foreach (CItem Other in Old.bdp)
+		{
+			if (Other == this)
+			{
+				Old.bdp.Remove(this);
+				Cell.Add(this);
+				break;
+			}
+		}
+		if (Loc != null && Loc != axo)
+			axo.Set(Loc.bej, Loc.a, Loc.B, axo.bek);
+	}
+
+	/// <summary>
 	/// The item falls: its body is moved by physics.
 	/// </summary>
 	internal void SetGravity()

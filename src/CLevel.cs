@@ -66,7 +66,7 @@ internal class CLevel
 	internal bool azt;          // displayed
 	internal bool azu;			// holds mob groups that need processing
 	internal int F;             // selected path index
-	internal bool m_Visited;
+	internal bool m_Visited { get { return azo; } set { azo = value; } }	// the same flag as azo: the entrance level is visited from the start, so it is not autosaved
 	internal CMap m_TheMap;		// map the level belongs to
 	bool m_Finalized;			// its 3D objects are built
 

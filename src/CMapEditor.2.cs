@@ -974,9 +974,45 @@ partial class CMapEditor : MonoBehaviour
 	    return Array;
     }
 
-    // The extra tool panel under the asset list (another issue writes it).
+    // The Dungeon brush's tools under the panel: the dungeon's file name, save or reload this
+    // level, save, load or test the dungeon, and the level pages of GuiConfirmMenu.
     void GuiExtraTool(ref Rect Area, Rect Panel, CLevel Level, CEnv Env)
     {
-        throw new System.NotImplementedException();
+        if(m_Type != (CEnv.p)9) return;
+        Area.y += Area.height + 10;
+        bhu.m_FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));
+        Area.y += Area.height + 5;
+        if(CGui.Button(Area, global::c.b.aE)) Level.Save(null, null, true);
+        Area.y += Area.height + 5;
+        if(CGui.Button(Area, global::c.b.ae))
+        {
+            // A fresh level reads the file; the old one lets its objects go.
+            Level.Uninit();
+            bhu.m_Levels[C] = new CLevel();
+            bhu.m_Levels[C].Load(Level.azd, bhu, C, true, false, -1);
+            SetCurrentLevel(C, true);
+        }
+        Area.y += Area.height + 5;
+        if(CGui.Button(Area, global::c.b.aF)) bhu.SaveDungeon(bhu.m_FileName);
+        Area.y += Area.height + 5;
+        if(CGui.Button(Area, global::c.b.af)) { FindAllDungeon(out CGame.ajq); bkc = X.e; }
+        Area.y += Area.height + 5;
+        if(CGui.Button(Area, global::c.b.ag)) bkc = X.a;
+        Area.y += Area.height + 5;
+        if(CGui.Button(Area, global::c.b.aH)) bkc = X.B;
+        Area.y += Area.height + 5;
+        if(CGui.Button(Area, global::c.b.ah))
+        {
+            // The page starts from the level's own bounds (1-based), no shift, its height kept.
+            Y = Level.ayz + 1; bmf = Level.d + 1; bmg = Level.ayz + Level.ayv; bmh = Level.d + Level.ayw;
+            R = r = 0; L = Level.ayx; bkc = X.b;
+        }
+        Area.y += Area.height + 5;
+        if(CGui.Button(Area, global::c.b.ai))
+        {
+            bhu.SaveDungeon(bhu.m_FileName);
+            Game.StartFromEditor(bhu.m_Name);
+        }
+        Area.y += Area.height + 5;
     }
 }

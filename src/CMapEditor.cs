@@ -324,7 +324,7 @@ internal partial class CMapEditor : MonoBehaviour {
 		for(int i=0; i<18; i++) if(CGearDesc.ash[i]==b.c.J) MainSlots++;
 		bil=new string[MainSlots];
 		Slots=new b.c[MainSlots];
-		SlotIndex=new int[18];
+		SlotIndex=new int[19];
 		// The first pass gives each slot that maps to b.c.J its own index in Slots. The second
 		// pass then gives every other slot the index of the slot it maps to. That lookup needs the
 		// first pass to be complete.

@@ -1506,7 +1506,7 @@ internal class CMenuManager {
 		Line1.x = 15;
 		Line1.y = 768 - Line1.height - 15;
 		if (DefaultButton(c.b.Ch)) {
-			System.Diagnostics.Process.Start(CTooFile.GetBasePath());
+			CTooFile.ShowFolder(CTooFile.GetBasePath());
 		}
 
 		// Back button
@@ -1581,7 +1581,7 @@ internal class CMenuManager {
 		BgBottom = Select.y;
 
 		if (DefaultButton(c.b.Ch)) {
-			System.Diagnostics.Process.Start(CTooFile.GetBasePath());
+			CTooFile.ShowFolder(CTooFile.GetBasePath());
 		}
 
 		// Back button
@@ -2475,7 +2475,7 @@ internal class CMenuManager {
 			Register.width *= 0.25f;
 			Register.height *= 0.65f;
 			if (DefaultButton(c.b.Ch)) {
-				System.Diagnostics.Process.Start(CTooFile.GetBasePath());
+				CTooFile.ShowFolder(CTooFile.GetBasePath());
 			}
 			GUI.enabled = CustomerId.Length > 0;
 			if (CGui.ButtonGT(Register, "Submit")) {

@@ -36,6 +36,17 @@ internal class CTooFile
 	BinaryWriter m_Writer;		// binary files opened to write
 	TextWriter m_Text;			// text files made by CreateText: strings are written as they are
 
+	// Opens a folder in the system's file browser, as Process.Start(folder) did on the game's runtime
+	// (which executed through the shell); where no opener exists the folder is logged instead.
+	internal static void ShowFolder(string Folder)
+	{
+		try {
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Folder) { UseShellExecute = true });
+		} catch (System.ComponentModel.Win32Exception) {
+			Debug.Log("No opener for the folder: " + Folder);
+		}
+	}
+
 	internal static string GetBasePath()
 	{
 		string Path = m_BasePath;

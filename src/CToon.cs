@@ -444,6 +444,8 @@ class CToon : CAncestor
 			Toons[j] = new CToon(Party, j);
 			Toons[j].SetCharacter(chy[j % chy.Length], true);
 		}
+		// A new party starts with everyone alive; deaths, revivals, Process and Load count from here.
+		Party.NbAlive = Count;
 		return Toons;
 	}
 
@@ -1342,8 +1344,8 @@ class CToon : CAncestor
 	/// Rebuilds the abilities from the weapon and the talent points: the main weapon's ability,
 	/// then per specialization the abilities its points unlock and those of its talents (a talent
 	/// ability replaces the one it upgrades). Cooldowns stay with their abilities; quick slots,
-	/// the queue and the ability in progress drop the abilities lost; new abilities take the first
-	/// free quick slots.
+	/// the queue and the ability in progress drop the abilities lost; new abilities but the
+	/// weapon's swing take the first free quick slots.
 	/// </summary>
 	internal void RemoveLostAbilities()
 	{
@@ -1420,7 +1422,8 @@ class CToon : CAncestor
 		}
 		for (int j = 0; j < cii.Length; j++)
 		{
-			if (OnBar[j])
+			// The weapon's own swing strikes by itself (Process): it takes no quick slot.
+			if (OnBar[j] || (Main != null && cii[j].A == Main.ayk))
 				continue;
 			bool WasThere = false;
 			for (int k = 0; k < Old.Length; k++)

@@ -78,6 +78,9 @@ static class Scenes
 		cam.AddComponent<CCamera>();
 		if (!editor) return;
 
+		// The editor looks straight down at the map (screen right = +x, screen up = +z): CMapEditor.SetCam
+		// only moves it, and its grid maps columns to x and rows to z.
+		cam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
 		// The editor's preview camera and its panel; CMapEditor.Start reads both.
 		GameObject editorCam = new GameObject("Editor Camera");
 		editorCam.AddComponent<Camera>();

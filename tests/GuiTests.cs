@@ -52,14 +52,14 @@ public class GuiTests : IDisposable
 	// The program's start on the main menu: the menu scene of the start, the user's folder a temp one.
 	void StartMainMenu()
 	{
-		// The menus live as long as the process: the ones a former test left open are closed.
-		if (CGame.akf != null && CGame.akf.Active()) CGame.akf.MenuExit();
 		Host.Reset();
 		HostInput.Reset();
 		Host.SetScreenSize(1024, 768);
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
 		CTooFile.m_DataPath = DataFolder();
+		// A start of the program: the game's static setup (ini, menus, bindings) runs again.
+		CGame.ajd = null;
 		Scenes.Register();
 		Host.LoadScene(Scenes.Menu);
 		Host.RunFrames(5);
@@ -199,41 +199,22 @@ public class GuiTests : IDisposable
 		Assert.Equal(99, value);
 	}
 
-	// J17: a key drives its action, and the bindings go to Dungeon.ini and come back at the next start.
+	// Moving the party (ProcessCommand) reads each pair of actions as an axis: the first of the pair
+	// positive, both held nothing.
 	[Fact]
-	public void AKeyBindingDrivesItsActionAndIsSavedAndReadBack()
+	public void AMovementPairGivesItsAxisItsSign()
 	{
 		HostInput.KeyDown(KeyCode.W);
 		Host.Frame();
 		Assert.Equal(1f, CInput.GetAxis(b.t.j, b.t.K));
-		HostInput.KeyUp(KeyCode.W);
-
-		// Move forward on Modifier2 + Up instead, and invert the mouse.
-		CInput.awr[(int)b.t.j] = new CInput.u(KeyCode.UpArrow, 2);
-		CInput.d = true;
-		CTooFile.m_BasePath = m_Home;
-		Directory.CreateDirectory(m_Home);
-		var ini = new CTooIni();
-		ini.SetExtend(32, 2048);
-		CInput.Save(ini);
-		Assert.True(ini.Save("Dungeon.ini"));
-		Assert.Contains("MoveForward", File.ReadAllText(Path.Combine(m_Home, "Dungeon.ini")));
-
-		CInput.InitKeys(null);
-		CInput.d = false;
-		Assert.Equal(KeyCode.W, CInput.awr[(int)b.t.j].A);
-		CInput.Init(new CTooIni("Dungeon.ini", true));
-		Assert.Equal(KeyCode.UpArrow, CInput.awr[(int)b.t.j].A);
-		Assert.Equal(2, CInput.awr[(int)b.t.j].awy);
-		Assert.Equal(KeyCode.UpArrow, CInput.aws[(int)b.t.j].A);
-		Assert.True(CInput.d);
-		Assert.Equal("LeftControl+UpArrow", CInput.awr[(int)b.t.j].GetName());
-
-		HostInput.KeyDown(KeyCode.LeftControl);
-		HostInput.KeyDown(KeyCode.UpArrow);
+		HostInput.KeyDown(KeyCode.DownArrow);
 		Host.Frame();
-		Assert.True(CInput.GetKeyDown(b.t.j));
-		Assert.True(CInput.IsKey(KeyCode.UpArrow, b.t.j));
+		Assert.Equal(0f, CInput.GetAxis(b.t.j, b.t.K));
+		HostInput.KeyUp(KeyCode.W);
+		HostInput.KeyDown(KeyCode.Q);
+		Host.Frame();
+		Assert.Equal(-1f, CInput.GetAxis(b.t.j, b.t.K));
+		Assert.Equal(1f, CInput.GetAxis(b.t.l, b.t.M));
 	}
 
 	// The modifiers: a binding answers with exactly its modifiers held; the raw state and a release ignore them.
@@ -291,7 +272,7 @@ public class GuiTests : IDisposable
 		Assert.NotNull(Drawn("<b>Options</b>"));
 		ClickText("Video");
 		Assert.NotNull(Drawn("<b>Video</b>"));
-		Assert.Contains(HostInput.LastFrame, d => d.Kind == "Button" && d.Text.StartsWith("Gamma: "));
+		Assert.NotNull(Drawn("Gamma: 1.00"));
 		ClickText("Back");
 		ClickText("Back");
 		Assert.NotNull(Drawn("Start Game"));
@@ -304,16 +285,13 @@ public class GuiTests : IDisposable
 	public void OptionsChangedOnTheirPagesAreInDungeonIniAfterQuitting()
 	{
 		StartMainMenu();
-		// The settings read at the process's first start stay for the next ones.
-		float before = CGame.ajn.GetFloat("Video", "Gamma", 1f);
-		CInput.d = false;
 		ClickText("Options");
 		ClickText("Video");
-		DrawCall gamma = Drawn(string.Format("Gamma: {0:0.00}", before));
+		DrawCall gamma = Drawn("Gamma: 1.00");
 		DrawCall more = HostInput.LastFrame.Single(d => d.Text == ">" && Math.Abs(d.Rect.y - gamma.Rect.yMax) < 1f);
 		Click(more.Rect.center.x, more.Rect.center.y);
 		Host.Frame();
-		Assert.NotNull(Drawn(string.Format("Gamma: {0:0.00}", before + 0.01f)));
+		Assert.NotNull(Drawn("Gamma: 1.01"));
 		ClickText("Back");
 		ClickText("Controls");
 		ClickText("Invert mouse Y");
@@ -321,7 +299,7 @@ public class GuiTests : IDisposable
 		Application.Quit();
 
 		var ini = new CTooIni("Dungeon.ini", true);
-		Assert.Equal(before + 0.01f, ini.GetFloat("Video", "Gamma", 0f), 3);
+		Assert.Equal(1.01f, ini.GetFloat("Video", "Gamma", 0f), 3);
 		Assert.True(ini.GetBool("Controls", "InvertMouseY", false));
 	}
 
@@ -331,7 +309,6 @@ public class GuiTests : IDisposable
 	public void AKeyReboundOnItsPageSwapsWithItsOwnerAndIsReadBackAtTheNextStart()
 	{
 		StartMainMenu();
-		CInput.InitKeys(null);
 		ClickText("Options");
 		ClickText("Controls");
 		ClickText("Key Bindings");
@@ -345,12 +322,54 @@ public class GuiTests : IDisposable
 		Application.Quit();
 
 		CInput.InitKeys(null);
-		CInput.Init(new CTooIni("Dungeon.ini", true));
+		StartMainMenu();
 		Assert.Equal(KeyCode.F, CInput.awr[(int)b.t.b].A);
 		Assert.Equal(KeyCode.R, CInput.awr[(int)b.t.C].A);
 		HostInput.KeyDown(KeyCode.R);
 		Host.Frame();
 		Assert.True(CInput.GetKeyDown(b.t.C));
 		Assert.False(CInput.GetKeyDown(b.t.b));
+	}
+
+	// J13: in the game, the HUD panels open and close by their key and by the icons of the bottom bar,
+	// and a member's key selects that member alone, then the whole party again.
+	[Fact]
+	public void HudPanelsOpenAndCloseByKeyAndIconAndMembersAreSelected()
+	{
+		StartMainMenu();
+		ClickText("Start Game");
+		ClickText("Normal");
+		for (int i = 0; i < 100 && Drawn("Default party") == null; i++) Host.Frame();
+		ClickText("Default party");
+		Host.RunFrames(5);
+		CGame game = CGame.Get();
+		Assert.False(game.k);
+
+		Key(KeyCode.C);
+		Assert.True(game.k);
+		Assert.Equal(CGame.a.A, game.akz);
+		Assert.Contains(HostInput.LastFrame, d => d.Texture == "CharacterFrame");
+		// With a panel open the bar shows every panel's icon and the close icon.
+		DrawCall map = HostInput.LastFrame.Last(d => d.Texture == "Map");
+		Click(map.Rect.center.x, map.Rect.center.y);
+		Host.Frame();
+		Assert.True(game.k);
+		Assert.Equal(CGame.a.b, game.akz);
+		DrawCall close = HostInput.LastFrame.Last(d => d.Texture == "Close");
+		Click(close.Rect.center.x, close.Rect.center.y);
+		Host.Frame();
+		Assert.False(game.k);
+		Key(KeyCode.L);
+		Assert.True(game.k);
+		Assert.Equal(CGame.a.B, game.akz);
+		Key(KeyCode.L);
+		Assert.False(game.k);
+
+		Assert.Equal(4, game.ako.GetNbSelected());
+		Key(KeyCode.F2);
+		Assert.Equal(1, game.ako.GetNbSelected());
+		Assert.True(game.ako.bvt[1].IsSelected());
+		Key(KeyCode.F2);
+		Assert.Equal(4, game.ako.GetNbSelected());
 	}
 }

@@ -38,6 +38,8 @@ public class PartyTests : IDisposable
 		m_Game.alu = CToo.NewArray<CCombatEvent>(100);
 		m_Game.amf = new CDotList();
 		m_Game.akq = new CStory();
+		// The dungeon the dialogs log under (the first level-up opens one).
+		m_Game.akp = new GameObject("Map").AddComponent<CMap>();
 		m_Game.ako = m_Party = new CParty(m_Game);
 		m_Party.NbAlive = m_Party.bvt.Length;
 	}

@@ -1,0 +1,239 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// Issue 13's jobs from the program's start, as a player types them: save a game (J5) and load it back
+// (J6), on a new game of the default dungeon with the default party.
+public class Issue13JobsTests : IDisposable
+{
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs13-test-" + Guid.NewGuid().ToString("N"));
+	readonly StringWriter m_Log = new StringWriter();
+	readonly TextWriter m_Out = Console.Out, m_Err = Console.Error;
+
+	public Issue13JobsTests()
+	{
+		// The menus live as long as the process: the ones a former test left open are closed.
+		if (CGame.akf != null && CGame.akf.Active()) CGame.akf.MenuExit();
+		Host.Reset();
+		HostInput.Reset();
+		Host.SetScreenSize(1024, 768);
+		Directory.CreateDirectory(m_Home);
+		CTooFile.m_BasePath = m_Home;
+		CTooFile.m_DataPath = DataFolder();
+		ForgetLastSave();
+		// The settings, the database and the static tables are made again by the first game to start.
+		CGame.ajd = null;
+		Console.SetOut(m_Log);
+		Console.SetError(m_Log);
+		Scenes.Register();
+		Host.LoadScene(Scenes.Menu);
+		Host.RunFrames(5);
+		// Without a licence the registration page is over the main menu.
+		ClickText("Back");
+	}
+
+	public void Dispose()
+	{
+		Console.SetOut(m_Out);
+		Console.SetError(m_Err);
+		if (CGame.akf != null && CGame.akf.Active()) CGame.akf.MenuExit();
+		HostInput.Reset();
+		ForgetLastSave();
+		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
+	}
+
+	// The game's settings are read once per process: no last save is left to the next test.
+	static void ForgetLastSave()
+	{
+		CTooIni.Section Game = CGame.ajn != null ? CGame.ajn.FindSection("Game", false, false) : null;
+		CTooIni.Entry LastSave = Game != null ? Game.FindEntry("LastSave") : null;
+		if (LastSave != null) CGame.ajn.RemoveEntry(LastSave);
+	}
+
+	static string DataFolder([CallerFilePath] string here = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
+	}
+
+	static DrawCall Drawn(string text)
+	{
+		return HostInput.LastFrame.LastOrDefault(d => d.Text == text);
+	}
+
+	static DrawCall DrawnStarting(string text)
+	{
+		return HostInput.LastFrame.LastOrDefault(d => d.Text != null && d.Text.StartsWith(text));
+	}
+
+	// As the start's "click": the press and the release each in a frame of their own.
+	static void Click(DrawCall shown, string what)
+	{
+		Assert.True(shown != null, what + " is not on the screen:\n" + HostInput.FormatLastFrame());
+		HostInput.MouseMove(shown.Rect.center.x, shown.Rect.center.y);
+		HostInput.MouseDown(0);
+		Host.Frame();
+		HostInput.MouseUp(0);
+		Host.Frame();
+	}
+
+	static void ClickText(string text) { Click(Drawn(text), "\"" + text + "\""); }
+
+	static void Key(KeyCode key)
+	{
+		HostInput.KeyDown(key);
+		Host.Frame();
+		HostInput.KeyUp(key);
+		Host.Frame();
+	}
+
+	string SavePath(string name) { return Path.Combine(m_Home, "Saves", name + ".sav"); }
+
+	static CParty Party { get { return CGame.Get().ako; } }
+
+	// "Start Game", "Normal", then the default party: the party stands at the dungeon's entrance.
+	static void NewGameWithDefaultParty()
+	{
+		ClickText("Start Game");
+		ClickText("Normal");
+		Host.RunFrames(10);
+		ClickText("Default party");
+		Host.RunFrames(20);
+	}
+
+	// The in-game menu's "Save Game" page, "New save", the name typed and "Ok".
+	static void SaveAs(string name)
+	{
+		Key(KeyCode.Escape);
+		ClickText("Save Game");
+		Click(DrawnStarting("<color=#50C0ff>New save"), "New save");
+		for (int i = 0; i < 10; i++) Key(KeyCode.Backspace);
+		HostInput.TypeText(name);
+		Host.Frame();
+		ClickText("Ok");
+	}
+
+	static string State()
+	{
+		CParty P = Party;
+		return P.aso.bej + "," + P.aso.a + "," + P.aso.B + "," + P.aso.bek + " | "
+			+ string.Join(";", P.bvt.Select(t => t.cio + ":" + string.Join(",", t.cih.Select(g => g == null ? "-" : g.axi.axu)))) + " | "
+			+ string.Join(",", P.InventorySlots.Where(s => s.A != null).Select(s => s.A.axi.axu));
+	}
+
+	static CItem NewItem(CItemDesc.Z Type, string Name)
+	{
+		return new CItem(CGame.ajd.GetItem(Type, Name), 1, CItemDesc.cb.a, 0, -1, 0, 0, null, CItemDesc.AffixTable.e);
+	}
+
+	// J5: a named save (an empty name is not taken), its overwrite after the confirm, the quick-save key;
+	// each file starts with the header and the last save is in the settings.
+	[Fact]
+	public void TheGameIsSavedUnderItsNameOverwrittenAfterTheConfirmAndByTheQuickSaveKey()
+	{
+		NewGameWithDefaultParty();
+
+		Key(KeyCode.Escape);
+		ClickText("Save Game");
+		Click(DrawnStarting("<color=#50C0ff>New save"), "New save");
+		for (int i = 0; i < 10; i++) Key(KeyCode.Backspace);
+		ClickText("Ok");
+		Assert.False(Directory.Exists(Path.Combine(m_Home, "Saves")) && Directory.EnumerateFiles(Path.Combine(m_Home, "Saves")).Any());
+		HostInput.TypeText("Crypt/1");
+		Host.Frame();
+		ClickText("Ok");
+		byte[] Saved = File.ReadAllBytes(SavePath("Crypt1"));
+		Assert.Equal("DungeonBreaker1-c", Encoding.ASCII.GetString(Saved, 1, Saved[0]));
+		Assert.Equal("Crypt1", CGame.ajn.GetString("Game", "LastSave"));
+		Assert.NotNull(Drawn("Game saved: Crypt1"));
+
+		Key(KeyCode.Escape);
+		ClickText("Save Game");
+		Click(DrawnStarting("Crypt1 ("), "Crypt1");
+		File.Delete(SavePath("Crypt1"));
+		ClickText("Overwrite Crypt1");
+		Assert.True(File.Exists(SavePath("Crypt1")));
+
+		Key(KeyCode.F5);
+		Assert.True(File.Exists(SavePath("Quick")));
+		Assert.Equal("Quick", CGame.ajn.GetString("Game", "LastSave"));
+		Assert.Contains("Saving game to " + SavePath("Quick"), m_Log.ToString());
+	}
+
+	// J5: with the whole party dead CanSave says no: no "Save Game" in the menu and the key saves nothing.
+	[Fact]
+	public void ADeadPartyCannotSave()
+	{
+		NewGameWithDefaultParty();
+		Key(KeyCode.Escape);
+		Assert.NotNull(Drawn("Save Game"));
+		Key(KeyCode.Escape);
+		foreach (CToon Toon in Party.bvt) Toon.abo = 0;
+		Party.NbAlive = 0;
+
+		Key(KeyCode.F5);
+		Assert.False(File.Exists(SavePath("Quick")));
+		Key(KeyCode.Escape);
+		Assert.Null(Drawn("Save Game"));
+	}
+
+	// J6: the LoadGame list, "Resume Game" from the main menu and the quick-load key bring back the
+	// party's place, members and gear as saved.
+	[Fact]
+	public void ASaveLoadedFromTheListResumedOrQuickLoadedGivesBackThePartyAsSaved()
+	{
+		NewGameWithDefaultParty();
+		Key(KeyCode.W);
+		Host.RunFrames(30);
+		CItem Cap = NewItem(CItemDesc.Z.b, "LeatherCap");
+		Assert.True(CGame.Get().DropToInventory(Cap, true));
+		Assert.True(CGame.Get().DropToInventory(NewItem(CItemDesc.Z.C, "HealthPotion"), true));
+		CGame.Get().Equip(Party.bvt[1], Cap.axi, Party.GetInventorySmallestStackIndex(Cap));
+		string Saved = State();
+		Assert.Contains("LeatherCap", Saved);
+		SaveAs("Crypt");
+		Assert.True(File.Exists(SavePath("Crypt")));
+		Key(KeyCode.E);
+		Host.RunFrames(30);
+		Assert.True(CGame.Get().DropToInventory(NewItem(CItemDesc.Z.B, "Longsword"), true));
+		Assert.NotEqual(Saved, State());
+
+		Key(KeyCode.Escape);
+		ClickText("Load Game");
+		Click(DrawnStarting("Crypt ("), "Crypt");
+		Host.RunFrames(40);
+		Assert.Equal(Saved, State());
+		Assert.NotNull(Drawn("Game loaded: Crypt"));
+
+		Key(KeyCode.E);
+		Host.RunFrames(30);
+		Key(KeyCode.F9);
+		Host.RunFrames(40);
+		Assert.Equal(Saved, State());
+
+		Key(KeyCode.Escape);
+		ClickText("Main Menu");
+		Host.RunFrames(3);
+		ClickText("Resume Game");
+		Host.RunFrames(40);
+		Assert.Equal(Saved, State());
+	}
+
+	// J6: a file whose header is not the game's is refused with its message; a new game starts instead.
+	[Fact]
+	public void ASaveWithAWrongHeaderIsRefused()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Saves"));
+		File.WriteAllBytes(SavePath("Bad"), new byte[] { 17 }.Concat(Encoding.ASCII.GetBytes("DungeonBreaker1-x")).Concat(new byte[4]).ToArray());
+
+		ClickText("Load Game");
+		Click(DrawnStarting("Bad ("), "Bad");
+		Host.RunFrames(20);
+		Assert.Contains("Error: Saved game 'Saves/Bad.sav' has wrong header!", m_Log.ToString());
+		Assert.NotNull(Drawn("Default party"));
+	}
+}
