@@ -165,5 +165,21 @@ public class Jobs15Tests : IDisposable
 		Assert.True(m_Game.k);
 		Assert.True(Drawn("Talent points: 1"));
 		Assert.True(Drawn("\"<b>1/3</b>\""));
+
+		// A left click on Toughness (the Protection tree's first talent) learns a rank in the
+		// edited set during the release frame, after its label is drawn: the next frame shows it.
+		Click(416, 271);
+		Run(1);
+		Assert.True(Drawn("\"<b>2/3</b>\""));
+		Assert.True(Drawn("Talent points: 0"));
+		CSpecialization.Talent Toughness = Toon.cia.adq[0].Talents[0];
+		Assert.Equal(1, Toon.cjv.GetRank(Toughness));
+
+		// Confirm applies it to the toon.
+		Click(717, 130);
+		Run(1);
+		Assert.Equal(2, Toon.cjv.GetRank(Toughness));
+		Assert.Equal(0, Toon.cjv.ckl);
+		Assert.False(Drawn("[ConfirmChanges]"));
 	}
 }
