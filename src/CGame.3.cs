@@ -703,7 +703,7 @@ internal partial class CGame : MonoBehaviour {
             if (index == global::B.i.J)
                 flag = true;
         }
-        CGui.SetToolTip(str2, global::b.p.a);
+        CGui.SetToolTip(str2, global::b.p.a, false);
     }
 
     private void GuiArrows(Vector3 Pos, float Scale) {

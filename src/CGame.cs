@@ -1129,6 +1129,8 @@ partial class CGame : MonoBehaviour
 		CGameState.B = DungeonName;
 		Application.LoadLevel("Game");
 		CGameState.arz = true;
+		// The test game may go back to the editor (key BackToEditor), which then reloads this dungeon.
+		CGameState.asa = CGameState.m_LoadFromEditor = true;
 	}
 	
 	internal void Uninit()

@@ -680,6 +680,7 @@ partial class CGame : MonoBehaviour
 			Ev.aee = Fp.ReadBool();
 			Ev.aef = Fp.ReadBool();
 			Ev.aeg = Fp.ReadVector3();
+			alu[i] = Ev;
 		}
 	}
 

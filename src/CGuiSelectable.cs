@@ -45,6 +45,12 @@ class CGuiSelectable : CGuiEntity
 		Old.DetachIndicator(true);
 	}
 
+	// Its kind for the mouse: a selectable (CGame.Update selects a mob so).
+	void Awake()
+	{
+		avy = s.C;
+	}
+
 	// A click selects it.
 	internal override void OnMouseDown()
 	{

@@ -201,10 +201,11 @@ class CInput : MonoBehaviour
 		return Code != KeyCode.None && Input.GetKey(Code);
 	}
 
-	// The modifier actions are bound bare; any other binding needs exactly its modifier held.
+	// The modifier actions are bound bare; any other binding needs exactly its modifier held, but
+	// NextTarget takes Shift too (CGame.Update steps backward with it).
 	static bool ModifierMatch(int Key, u Binding)
 	{
-		return Key < NbModifier || Binding.awy == GetModifier();
+		return Key < NbModifier || Binding.awy == GetModifier() || Key == (int)global::b.t.F && Binding.awy == (GetModifier() & ~1);
 	}
 
 	internal static bool GetKey(global::b.t Key)

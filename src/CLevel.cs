@@ -3829,6 +3829,12 @@ internal class CLevel
 		{
 			if (bdn == null)
 				CreateArrays();
+			// No cell (an empty spot pasted over, then undone): the copy is no cell either.
+			if (Src == null)
+			{
+				Src = new CLevel.m();
+				Src.CreateArrays();
+			}
 			a.CopyData(Src.a);
 			B = Src.B;
 			bdl = Src.bdl;
@@ -3974,6 +3980,8 @@ internal class CLevel
 				if (Mob.afp == null)
 					Mob.Spawn();
 			}
+			// The group's height is the mobs' models' height, known once they are spawned.
+			bdz.CalculateLimit();
 		}
 
 		internal void Add(CItem Item)

@@ -1428,7 +1428,7 @@ internal partial class CMapEditor : MonoBehaviour
 													// side.
 													if (!groupMode || cell.bdz == null)
 													{
-														level.SetMob(row, col, this.biv, (int)this.bja[(int)this.biv], this.BrushModes[(int)this.biv], this.GetSelectedAssetNum(CInput.c), (global::b.v)mobDir, this.bjs, this.N, this.n, level.F, this.bkr);
+														level.SetMob(row, col, this.biv, this.BrushModes[(int)this.biv], (int)this.bja[(int)this.biv], this.GetSelectedAssetNum(CInput.c), (global::b.v)mobDir, this.bjs, this.N, this.n, level.F, this.bkr);
 													}
 													else
 													{

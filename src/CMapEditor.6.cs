@@ -162,7 +162,7 @@ internal partial class CMapEditor : MonoBehaviour
         }
         int MaxV3 = CMapEditor.bhu.m_NbLevel * 3 + 50;
         int MinV = -(CMapEditor.bhu.m_NbLevel * 15 + 50);
-        int Value = this.ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aG) + ": " + (object) Level.ayx, Level.ayx, MaxV3, MinV, -Level.aza * 9);
+        int Value = this.ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aG) + ": " + (object) Level.ayx, Level.ayx, MinV, MaxV3, -Level.aza * 9);
         if (Value != Level.ayx)
         {
           Level.ayx = Value;

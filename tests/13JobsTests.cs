@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -235,5 +236,122 @@ public class Issue13JobsTests : IDisposable
 		Host.RunFrames(20);
 		Assert.Contains("Error: Saved game 'Saves/Bad.sav' has wrong header!", m_Log.ToString());
 		Assert.NotNull(Drawn("Default party"));
+	}
+
+	// J6: with every member dead the game-over page opens; its "Load Last Game" brings the party back
+	// alive where it was saved.
+	[Fact]
+	public void LoadLastGameAfterTheGameOverBringsThePartyBackAlive()
+	{
+		NewGameWithDefaultParty();
+		Key(KeyCode.W);
+		Host.RunFrames(30);
+		string Saved = State();
+		SaveAs("Crypt");
+		Key(KeyCode.E);
+		Host.RunFrames(30);
+		foreach (CToon Toon in Party.bvt) Toon.ApplyDamage(null, null, 100000);
+		Assert.Equal(0, Party.NbAlive);
+		Host.RunFrames(300);
+		ClickText("Load the last game");
+		Host.RunFrames(40);
+		Assert.Equal(Saved, State());
+		Assert.Equal(4, Party.NbAlive);
+		Assert.All(Party.bvt, t => Assert.True(t.abo > 0));
+		Assert.Null(Drawn("<b>Game Over</b>"));
+		Key(KeyCode.E);
+		Host.RunFrames(30);
+		Assert.NotEqual(Saved, State());
+	}
+
+	// The chunks of a save file, by their id, after its header: a short id, an int size, the body.
+	static Dictionary<CGame.EChunk, byte[]> Chunks(byte[] File)
+	{
+		var Chunks = new Dictionary<CGame.EChunk, byte[]>();
+		for (int Pos = 1 + File[0]; Pos < File.Length; Pos += 6 + BitConverter.ToInt32(File, Pos + 2))
+			Chunks.Add((CGame.EChunk)BitConverter.ToInt16(File, Pos), File.Skip(Pos + 6).Take(BitConverter.ToInt32(File, Pos + 2)).ToArray());
+		return Chunks;
+	}
+
+	// J6: a save (made in the active pause, so the game's time stands still) quick-loaded and
+	// quick-saved again is the same file but for what runs on with the real time: in the Game chunk
+	// the elapsed and play times and the real-time stamps (bytes 16-31, 40-47; the game time 0-15 is
+	// the same), and the Music chunk, the sounds heard at the moment of saving (the ambience plays on,
+	// the load's return to the pause plays its sound again).
+	[Fact]
+	public void ASaveLoadedAndSavedAgainIsTheSameFileButItsRealTimeClocksAndSounds()
+	{
+		NewGameWithDefaultParty();
+		Key(KeyCode.W);
+		Host.RunFrames(40);
+		Key(KeyCode.Space);
+		Key(KeyCode.F5);
+		var Saved = Chunks(File.ReadAllBytes(SavePath("Quick")));
+		Key(KeyCode.F9);
+		Host.RunFrames(40);
+		Key(KeyCode.F5);
+		var Again = Chunks(File.ReadAllBytes(SavePath("Quick")));
+
+		Assert.Equal(Saved.Keys, Again.Keys);
+		foreach (var Game in new[] { Saved[CGame.EChunk.Game], Again[CGame.EChunk.Game] })
+		{
+			Array.Clear(Game, 16, 16);
+			Array.Clear(Game, 40, 8);
+		}
+		foreach (CGame.EChunk Chunk in Saved.Keys.Where(c => c != CGame.EChunk.Music))
+			Assert.True(Saved[Chunk].SequenceEqual(Again[Chunk]), Chunk + " differs");
+	}
+
+	static void ClickAt(float X, float Y, int Button)
+	{
+		HostInput.MouseMove(X, Y);
+		HostInput.MouseDown(Button);
+		Host.Frame();
+		HostInput.MouseUp(Button);
+		Host.Frame();
+	}
+
+	// Where an object of the dungeon is on the screen, clicked there.
+	static void ClickOn(GameObject Obj, int Button)
+	{
+		Vector3 P = CGui.WorldToScreenPoint(Obj.GetComponentInChildren<Collider>().bounds.center);
+		ClickAt(P.x, P.y, Button);
+	}
+
+	static CLevel.m Cell(int Level, int Row, int Col) { return CGame.Get().akp.GetCell(new CLocation(Level, Row, Col, b.v.C, false)); }
+
+	// J6: a note on the map, the door opened by its button, the sword taken from beyond it and the
+	// rat of the second level killed are, after a quick load, as saved, not as the dungeon's files
+	// have them (no note, door shut, sword on the floor, rat alive).
+	[Fact]
+	public void AfterALoadTheNotesDoorItemAndKilledMobAreThoseSaved()
+	{
+		NewGameWithDefaultParty();
+		Key(KeyCode.M);
+		ClickAt(300, 500, 0);
+		HostInput.TypeText("Lever here");
+		Host.Frame();
+		Key(KeyCode.Return);
+		Key(KeyCode.M);
+		Key(KeyCode.W);
+		Key(KeyCode.E);
+		Host.RunFrames(40);
+		ClickOn(Cell(0, 2, 1).bdn[(int)b.v.B].bax.bas.bau, 0);
+		Key(KeyCode.Q);
+		Host.RunFrames(40);
+		ClickOn((Cell(0, 2, 2).bdp.A as CItem).afp.gameObject, 1);
+		(Cell(1, 3, 4).bdz.bun.A as CMob).ApplyDamage(Party.bvt[0], null, 100000);
+		Host.RunFrames(300);
+		Key(KeyCode.F5);
+
+		Key(KeyCode.F9);
+		Host.RunFrames(40);
+		Assert.Contains("Loading game from Saves/Quick.sav", m_Log.ToString());
+		Assert.Equal("Lever here", (CGame.Get().akp.GetLevel(0).azj.A as CLevel.z).A);
+		Assert.Equal(b.X.B, Cell(0, 2, 1).bdn[(int)b.v.a].bay.GetState());
+		Assert.True(Cell(0, 2, 2).bdp == null || Cell(0, 2, 2).bdp.Count == 0);
+		Assert.Contains(Party.InventorySlots, s => s.A != null && s.A.axi.axu == "Longsword");
+		Assert.Null(Cell(1, 3, 4).bdz);
+		Assert.Equal(1, CGame.Get().akp.GetLevel(1).azi.Count);
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -49,16 +50,26 @@ public class Issue14JobsTests : IDisposable
 		for (int i = 0; i < Frames; i++) Host.Frame();
 	}
 
-	void StartGame()
+	// The party is taken as made (the party creation menu stays shut), or, with MakeParty, made
+	// by the menu's "Default party" button as the start does it.
+	void StartGame(bool MakeParty = false)
 	{
 		CGameState.B = "Guardians";
 		CGameState.arv = -1;
 		CGameState.m_SaveName = null;
 		CGame.ajd = null;
+		Time.timeScale = 1f;
 		Host.LoadScene("Game");
 		Host.Frame();
 		m_Game = CGame.Get();
 		m_Map = m_Game.akp;
+		if (MakeParty)
+		{
+			Run(60);
+			Click(new Vector3(512f, 354f, 0f));
+			Run(60);
+			return;
+		}
 		m_Game.alm = a.z.A;
 		Run(30);
 	}
@@ -89,6 +100,35 @@ public class Issue14JobsTests : IDisposable
 		Host.Frame();
 		HostInput.MouseUp(Button);
 		Host.Frame();
+	}
+
+	static void Key(KeyCode Key)
+	{
+		HostInput.KeyDown(Key);
+		Host.Frame();
+		HostInput.KeyUp(Key);
+		Host.Frame();
+	}
+
+	// Start.dll in a process of its own from the main menu: the Register page's "Back", "Start Game", "Easy", "Default
+	// party", then the commands; the home's settings map every level (the map panel shows where the party is).
+	string Play(string Commands)
+	{
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping\t=\t1\n");
+		ProcessStartInfo Start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+		foreach (string Arg in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--home", m_Home, "--data", DataFolder() })
+			Start.ArgumentList.Add(Arg);
+		using (Process P = Process.Start(Start))
+		{
+			P.StandardInput.Write("click 916 730\nclick 512 339\nclick 512 406\nwait 60\nclick 512 354\nwait 60\n" + Commands + "quit\n");
+			P.StandardInput.Close();
+			var Errors = P.StandardError.ReadToEndAsync();
+			string Printed = P.StandardOutput.ReadToEnd();
+			Assert.True(P.WaitForExit(60000));
+			Assert.Equal(0, P.ExitCode);
+			Assert.DoesNotContain("Exception", Errors.Result + Printed);
+			return Printed;
+		}
 	}
 
 	// Walks in front of the button (cell 2,1 facing south): the first step of the hall, a turn.
@@ -212,5 +252,131 @@ public class Issue14JobsTests : IDisposable
 		Run(5);
 		Assert.DoesNotContain(Sword, m_Game.anv.cih);
 		Assert.Same(Sword, m_Game.ako.InventorySlots[0].A);
+	}
+
+	// Where the map panel (key M) draws the party: "Level N" and the cell's 14-pixel square.
+	static void AssertOnTheMap(string Screen, int Level, string Square)
+	{
+		Assert.Contains("\"<b>Level " + Level + "</b>\"", Screen);
+		Assert.Contains("Texture " + Square + ",14,14 [MapParty]", Screen);
+	}
+
+	// J7 by the keys: the button opens the hall, the sword is picked up and, from the sheet's inventory, laid on the
+	// plate in front (2,3) through the "to the world" icon; walking over the plate and on, the door it holds stays open
+	// and the teleporter (2,5) sends the party to level 2 (3,3). Back west to the lift (3,1), its button takes the
+	// party up, a step back (south) is the hall's cell (2,1) of level 1.
+	[Fact]
+	public void J7_ThePlateHeldByTheSwordLetsThePartyToTheTeleporterAndTheLiftTakesItBack()
+	{
+		string Screen = Play(OpenTheHall + "click 512 591 1\nwait 5\n"
+			+ "key W\nwait 60\nclick 37 655\nwait 5\nclick 37 655\nwait 5\n"
+			+ "key C\nwait 5\nmove 533 237\ndown Mouse0\nwait 3\nmove 25 237\nwait 3\nmove 512 700\nwait 3\nup Mouse0\nwait 10\n"
+			+ "key W\nwait 60\nkey W\nwait 60\nkey W\nwait 90\nkey M\nwait 2\nscreen\nkey M\n"
+			+ "key Q\nwait 40\nkey Q\nwait 40\nkey W\nwait 60\nkey W\nwait 60\nclick 512 489\nwait 200\n"
+			+ "key E\nwait 40\nkey S\nwait 60\nkey M\nwait 2\nscreen\n");
+		string[] Maps = Screen.Split("[MapBg]");
+		Assert.Equal(3, Maps.Length);
+		AssertOnTheMap(Maps[1], 2, "512,338");
+		AssertOnTheMap(Maps[2], 1, "484,345");
+	}
+
+	// J7: the HUD's arrows clicked in their middles move and turn the party as the keys do: forward, turn left, forward
+	// is the pit north of (2,1), down to the lift's cell (3,1) of level 2.
+	[Fact]
+	public void J7_TheHudArrowsWalkThePartyIntoThePit()
+	{
+		AssertOnTheMap(Play("click 512 704\nwait 40\nclick 469 704\nwait 40\nclick 512 704\nwait 130\nkey M\nwait 2\nscreen\n"), 2, "484,338");
+	}
+
+	// The hall opened by its button, the party facing east in its cell (2,1), the sword ahead.
+	const string OpenTheHall = "key W\nwait 40\nkey E\nwait 40\nclick 512 489\nwait 40\nkey Q\nwait 40\n";
+
+	// J8 by the mouse: the sword dragged from the floor onto the drop zone (bottom right) goes into the inventory, the
+	// key right-clicked from the plate goes onto the key ring (the map shows it); from the sheet's inventory, the sword
+	// let go on the "drop in the world" icon leaves it, its weight with it.
+	[Fact]
+	public void J8_TheSwordDraggedOntoTheDropZoneTheKeyOntoTheKeyRingAndTheSwordBackToTheFloor()
+	{
+		string[] Screens = Play(OpenTheHall + "move 512 591\ndown Mouse0\nwait 3\nmove 968 712\nwait 3\nup Mouse0\nwait 5\n"
+			+ "key W\nwait 60\nclick 37 655\nwait 5\nclick 37 655\nwait 5\nkey W\nwait 60\nclick 512 591 1\nwait 5\n"
+			+ "key M\nwait 2\nscreen\nkey C\nwait 5\nscreen\nmove 533 237\ndown Mouse0\nwait 3\nmove 25 301\nwait 3\nup Mouse0\nwait 5\nscreen\n")
+			.Split("[TurnLeft]");
+		Assert.Equal(4, Screens.Length);
+		Assert.Contains("\"Longsword put in the inventory\"", Screens[1]);
+		Assert.Contains("\"IronKey added to the key ring\"", Screens[1]);
+		Assert.Contains("[IronKeyCommon]", Screens[1]);
+		Assert.Contains("Texture 512,216,43,43 [LongswordCommon]", Screens[2]);
+		Assert.Contains("\"3.0 / 80.0kg\"", Screens[2]);
+		Assert.DoesNotContain("Texture 512,216,43,43 [LongswordCommon]", Screens[3]);
+		Assert.Contains("\"0.0 / 80.0kg\"", Screens[3]);
+	}
+
+	// J9: with the rat of level 2 at the party (fallen down the pit, a step toward it), the sword dragged from the
+	// sheet's inventory onto the main hand is refused: weapons are not changed in combat.
+	[Fact]
+	public void J9_InCombatTheSwordIsNotWielded()
+	{
+		string Screen = Play(OpenTheHall + "click 512 591 1\nwait 5\nkey Q\nwait 40\nkey W\nwait 150\nkey E\nwait 40\nkey W\nwait 600\n"
+			+ "key C\nwait 5\nmove 533 237\ndown Mouse0\nwait 3\nmove 313 467\nwait 3\nup Mouse0\nwait 3\nscreen\n");
+		Assert.Contains("\"Weapons can't be changed in combat.\"", Screen);
+		Assert.Contains("Texture 512,216,43,43 [LongswordCommon]", Screen);
+	}
+
+	// J9: a potion in the inventory, right-clicked on the character sheet, is drunk by the toon whose portrait is
+	// clicked next (the third).
+	[Fact]
+	public void J9_APotionRightClickedInTheInventoryHealsTheToonClicked()
+	{
+		StartGame(true);
+		CItem Potion = new CItem(CGame.ajd.GetItem(CItemDesc.Z.C, "HealthPotion"), 1, CItemDesc.cb.a, 0, -1, 0, 0, null, CItemDesc.AffixTable.e);
+		Assert.True(m_Game.DropToInventory(Potion, true));
+		CToon Toon = m_Game.ako.bvt[2];
+		Toon.abo = 10;
+		Key(KeyCode.C);
+		Click(new Vector3(533f, 237f, 0f), 1);
+		Click(new Vector3(384f, 746f, 0f));
+		Run(2);
+		Assert.Equal(70, Toon.abo);
+		Assert.Null(m_Game.ako.InventorySlots[0].A);
+	}
+
+	// J11 (issue 8): a point learnt in Toughness is taken back by a right click; the reroll takes every point back and
+	// Cancel returns them; rerolled again, a point in Arms confirmed makes Arms the toon's specialization (Strike for
+	// Taunt).
+	[Fact]
+	public void J11_APointTakenBackARerollCancelledThenConfirmedChangesTheSpecialization()
+	{
+		StartGame(true);
+		CToon Toon = m_Game.ako.bvt[0];
+		CSpecialization Protection = Toon.cia.adq[0], Arms = Toon.cia.adq[1];
+		m_Game.ako.AddXp(1000, null);
+		Click(new Vector3(37f, 655f, 0f));
+		Key(KeyCode.T);
+		Click(new Vector3(416f, 271f, 0f));
+		Run(1);
+		Assert.Equal(2, Toon.cjw.GetRank(Protection.Talents[0]));
+		Click(new Vector3(416f, 271f, 0f), 1);
+		Run(1);
+		Assert.Equal(1, Toon.cjw.GetRank(Protection.Talents[0]));
+		Assert.Contains("\"Aldric\\nWarrior level 2\\nTalent points: 1\"", HostInput.FormatLastFrame());
+
+		Click(new Vector3(647f, 130f, 0f));
+		Run(1);
+		Assert.Contains("\"Aldric\\nWarrior level 2\\nTalent points: 2\"", HostInput.FormatLastFrame());
+		Assert.Contains("\"<b>0/3</b>\"", HostInput.FormatLastFrame());
+		Click(new Vector3(307f, 130f, 0f));
+		Run(1);
+		Assert.Equal(1, Toon.cjw.GetRank(Protection.Talents[0]));
+		Assert.Same(Protection, Toon.cjw.GetMainSpecialization());
+
+		Click(new Vector3(647f, 130f, 0f));
+		Click(new Vector3(613f, 271f, 0f));
+		Run(1);
+		Click(new Vector3(717f, 130f, 0f));
+		Run(1);
+		Assert.Same(Arms, Toon.cjv.GetMainSpecialization());
+		Assert.Equal(0, Toon.cjv.GetRank(Protection.Talents[0]));
+		Assert.Equal(1, Toon.C);
+		Assert.Contains("Texture 322,685,39,39 [Strike]", HostInput.FormatLastFrame());
 	}
 }

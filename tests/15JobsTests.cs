@@ -182,4 +182,182 @@ public class Jobs15Tests : IDisposable
 		Assert.Equal(0, Toon.cjv.ckl);
 		Assert.False(Drawn("[ConfirmChanges]"));
 	}
+
+	static CItem NewItem(CItemDesc.Z Type, string Name)
+	{
+		return new CItem(CGame.ajd.GetItem(Type, Name), 1, CItemDesc.cb.a, 0, -1, 0, 0, null, CItemDesc.AffixTable.e);
+	}
+
+	// The rat has come to bite: the party is in the fight.
+	CMobGroup FightTheRat()
+	{
+		CMobGroup Group = MeetTheRat();
+		for (int i = 0; i < 20 && Hurt() == 0; i++) Run(60);
+		return Group;
+	}
+
+	// J10: a right click on the rat (its lower half, in front of the party) targets it and sets
+	// the party on it; with a second rat in the group Shift+Tab steps back to the other one; the
+	// attack icon stops the attack.
+	[Fact]
+	public void ARightClickTargetsAMobShiftTabStepsBackAndTheIconStopsTheAttack()
+	{
+		CMobGroup Group = FightTheRat();
+		Group.Add(0, 1, b.W.a);
+		Click(512, 450, 1);
+		Run(1);
+		CMob Clicked = CGuiSelectable.A.avz as CMob;
+		Assert.Same(Group, Clicked.MobGroup);
+		Assert.True(Drawn("[StopAttack]"));
+
+		HostInput.KeyDown(KeyCode.LeftShift);
+		Key(KeyCode.Tab);
+		HostInput.KeyUp(KeyCode.LeftShift);
+		Assert.Same(Clicked == Group.bun.A ? Group.bun.A.a : Group.bun.A, CGuiSelectable.A.avz);
+
+		Click(426, 661);
+		Run(1);
+		Assert.True(Drawn("[Attack"));
+		Assert.False(Drawn("[StopAttack]"));
+	}
+
+	// J10: a click on Strike in the second toon's bar queues it, twice; a right click (the
+	// secondary use) takes one back, and its hotkey (Shift+1) with the SecondaryUse key (Alt) the
+	// other.
+	[Fact]
+	public void AnAbilityClickedIsQueuedAndTheSecondaryUseTakesItBack()
+	{
+		FightTheRat();
+		Key(KeyCode.Tab);
+		CToon Toon = m_Game.ako.bvt[1];
+		CAncestor.t Strike = Toon.GetAbilityIndex(CGame.ajd.GetAbility("Strike"));
+		// Busy for a minute: what is queued stays queued.
+		Toon.abq = m_Game.ale + 60d;
+		Click(682, 704);
+		Click(682, 704);
+		Assert.Equal(Strike, Toon.GetQueuedAbility(1));
+		Click(682, 704, 1);
+		Assert.Equal(Strike, Toon.GetQueuedAbility(0));
+		Assert.Equal(CAncestor.t.A, Toon.GetQueuedAbility(1));
+
+		HostInput.MouseMove(512, 200);
+		HostInput.KeyDown(KeyCode.LeftShift);
+		HostInput.KeyDown(KeyCode.LeftAlt);
+		Key(KeyCode.Alpha1);
+		HostInput.KeyUp(KeyCode.LeftAlt);
+		HostInput.KeyUp(KeyCode.LeftShift);
+		Assert.Equal(CAncestor.t.A, Toon.GetQueuedAbility(0));
+	}
+
+	// J10: Taunt costs 10 mana: with 9 left its click is refused ("Not enough mana"), with 10
+	// it is queued.
+	[Fact]
+	public void AnAbilityIsRefusedWithoutEnoughMana()
+	{
+		FightTheRat();
+		Key(KeyCode.Tab);
+		CToon Tank = m_Game.ako.bvt[0];
+		Tank.abp = 9;
+		Tank.abq = m_Game.ale + 60d;
+		Click(341, 704);
+		Assert.Equal(CAncestor.t.A, Tank.GetQueuedAbility(0));
+		Assert.True(Drawn("Not enough mana"));
+		Tank.abp = 10;
+		Click(341, 704);
+		Assert.Equal(Tank.GetAbilityIndex(CGame.ajd.GetAbility("Taunt")), Tank.GetQueuedAbility(0));
+	}
+
+	// J10: the quick consumable key (R) takes the potion picked up; a click on the third toon's
+	// portrait drinks it on that toon, who is healed.
+	[Fact]
+	public void AQuickConsumableIsDrunkByTheToonChosen()
+	{
+		StartGame();
+		Assert.True(m_Game.DropToInventory(NewItem(CItemDesc.Z.C, "HealthPotion"), true));
+		CToon Toon = m_Game.ako.bvt[2];
+		Toon.abo = 10;
+		Key(KeyCode.R);
+		Click(384, 746);
+		Run(2);
+		Assert.Equal(70, Toon.abo);
+	}
+
+	// J10: Space freezes the fight (time stands, the rat bites no more), Space again resumes it.
+	[Fact]
+	public void ActivePauseFreezesTheFightAndResumesIt()
+	{
+		FightTheRat();
+		Key(KeyCode.Space);
+		Assert.True(m_Game.ActivePaused());
+		Assert.Equal(0f, Time.timeScale);
+		int Lost = Hurt();
+		Run(600);
+		Assert.Equal(Lost, Hurt());
+		Key(KeyCode.Space);
+		Assert.False(m_Game.ActivePaused());
+		for (int i = 0; i < 20 && Hurt() == Lost; i++) Run(60);
+		Assert.True(Hurt() > Lost);
+	}
+
+	// J10: Strike leaves a bleed on the rat (a dot of 3 ticks in the game's dot list) that hurts
+	// it after the blow.
+	[Fact]
+	public void StrikeLeavesADotThatHurtsTheRatOverTime()
+	{
+		CMobGroup Group = FightTheRat();
+		CMob Rat = Group.bun.A as CMob;
+		Key(KeyCode.Tab);
+		Click(682, 704);
+		for (int i = 0; i < 600 && m_Game.amf.Count == 0; i++) Run(1);
+		CDot Dot = m_Game.amf.A as CDot;
+		Assert.Same(Rat, Dot.m_Target);
+		Assert.Equal("Strike", Dot.m_Ability.yv);
+		int Hp = Rat.abo;
+		for (int i = 0; i < 300 && m_Game.amf.Count > 0; i++) Run(1);
+		Assert.Equal(0, m_Game.amf.Count);
+		Assert.True(Rat.abo < Hp);
+	}
+
+	// J10: the loot the rat carries falls into its cell when it dies.
+	[Fact]
+	public void AKilledMobDropsItsLoot()
+	{
+		CMobGroup Group = FightTheRat();
+		CMob Rat = Group.bun.A as CMob;
+		CLevel.m Cell = Rat.MobGroup.asr;
+		// As the editor gives a mob its loot.
+		Rat.brm = new CChainList();
+		Rat.brm.Add(new CLoot(CGame.ajd.GetItem(CItemDesc.Z.a, "Bone"), 1, CItemDesc.cb.a, 0));
+		Rat.abo = 1;
+		Key(KeyCode.Tab);
+		Click(426, 661);
+		for (int i = 0; i < 60 && Group.bun.Count > 0; i++) Run(60);
+		Assert.Equal("Bone", (Cell.bdp.A as CItem).axi.axu);
+	}
+
+	// J21: the kill reaches the achievements (first blood unlocked, one kill counted; with no
+	// Steam they stay in the session) and the party's own count of hits is in its save.
+	[Fact]
+	public void AKillUnlocksItsAchievementAndThePartysStatsAreSaved()
+	{
+		CMobGroup Group = FightTheRat();
+		var Unlocked = (System.Collections.Generic.HashSet<global::B.l>)typeof(CAchievements).GetField("m_Unlocked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		var Stats = (System.Collections.Generic.Dictionary<global::B.M, int>)typeof(CAchievements).GetField("m_Stats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		int Kills;
+		Stats.TryGetValue(global::B.M.B, out Kills);
+		(Group.bun.A as CMob).abo = 1;
+		Key(KeyCode.Tab);
+		Click(426, 661);
+		for (int i = 0; i < 60 && Group.bun.Count > 0; i++) Run(60);
+		Assert.Contains(global::B.l.A, Unlocked);
+		Assert.Equal("1stBlood", CGameDb.AchievementNames[(int)global::B.l.A]);
+		Assert.Equal(Kills + 1, Stats[global::B.M.B]);
+		Assert.Equal("NbKill", CGameDb.StatNames[(int)global::B.M.B]);
+
+		Key(KeyCode.F5);
+		m_Game.ako.Stats[(int)CParty.Stat.Hit] = 0f;
+		Key(KeyCode.F9);
+		for (int i = 0; i < 400 && (CGame.Get() == m_Game || CGame.Get().aqb > 0 || CGame.Get().SequentialLoadingInProgress()); i++) Host.Frame();
+		Assert.Equal(1f, CGame.Get().ako.Stats[(int)CParty.Stat.Hit]);
+	}
 }
