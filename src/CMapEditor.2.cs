@@ -974,10 +974,41 @@ partial class CMapEditor : MonoBehaviour
 	    return Array;
     }
 
-    // The Dungeon brush's tools under the panel: the dungeon's file name, save or reload this
-    // level, save, load or test the dungeon, and the level pages of GuiConfirmMenu.
+    // The tools under the panel: the Mob, Item and Edit cells brushes' settings below; the Dungeon
+    // brush's dungeon file name, save or reload this level, save, load or test the dungeon, and the
+    // level pages of GuiConfirmMenu.
     void GuiExtraTool(ref Rect Area, Rect Panel, CLevel Level, CEnv Env)
     {
+        if(m_Type == CEnv.ELayer.Mobs)
+        {
+            // The next group's behaviour (a patrol walks the path picked here), its roam limits
+            // (up to the level's size and the dungeon's levels) and its random loot.
+            Area.y += Area.height + 10; Area.height = 20;
+            blf = (CMobGroup.e)ArrowBarButton(ref Area, MobTexts[(int)blf], (int)blf, 0, MobTexts.Length - 1);
+            if(blf == CMobGroup.e.B) GuiPathSelection(Level, ref Area);
+            N = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.bV) + ": " + GetRoamDistValue(N, false), N, -2, Mathf.Max(Level.ayv, Level.ayw));
+            n = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.bv) + ": " + GetRoamDistValue(n, true), n, -2, bhu.m_NbLevel);
+            bkr = CGui.Toggle(Area, bkr, global::c.b.bW);
+        }
+        // Items go on the floor, or as loot on the monsters of the cell.
+        if(m_Type == CEnv.ELayer.Items) { Area.y += Area.height + 10; Area.height = 20; bkp = CGui.Toggle(Area, bkp, global::c.b.Bc); }
+        if(m_Type == CEnv.ELayer.Complements)
+        {
+            // The selected cells are copied or cut, then pasted in the Paste mode.
+            Area.y += 10;
+            if(CGui.Button(Area, global::c.b.bC)) CopyCells(false);
+            Area.y += Area.height + 5;
+            if(CGui.Button(Area, global::c.b.bc)) CopyCells(true);
+        }
+        if(bjg == w.a)
+        {
+            // The switch being wired (SetOverMode): the mode of its next targets, who sets off a trigger's targets or
+            // a teleporter (its side 4 or field 5), and Done to leave the target mode.
+            Area.y += Area.height + 10; Area.height = 20;
+            bmq = (b.w)ArrowBarButton(ref Area, SwitchModeToName(bmq) + ((int)bmq <= 5 ? " " + CMap.GetAddValue(bmq) : ""), (int)bmq, 0, 22);
+            if(G >= 4) { bke = CGui.Toggle(Area, bke, global::c.b.aN); Area.y += Area.height + 5; bkf = CGui.Toggle(Area, bkf, global::c.b.an); Area.y += Area.height + 5; bkg = CGui.Toggle(Area, bkg, global::c.b.aO); Area.y += Area.height + 5; }
+            if(CGui.Button(Area, global::c.b.B)) bjg = w.A;
+        }
         if(m_Type != (CEnv.p)9) return;
         Area.y += Area.height + 10;
         bhu.m_FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));
@@ -999,7 +1030,8 @@ partial class CMapEditor : MonoBehaviour
         Area.y += Area.height + 5;
         if(CGui.Button(Area, global::c.b.ag)) bkc = X.a;
         Area.y += Area.height + 5;
-        if(CGui.Button(Area, global::c.b.aH)) bkc = X.B;
+        // A new level takes the bounds of this one (AddLevel reads them).
+        if(CGui.Button(Area, global::c.b.aH)) { Y = Level.ayz + 1; bmf = Level.d + 1; bmg = Level.ayz + Level.ayv; bmh = Level.d + Level.ayw; bkc = X.B; }
         Area.y += Area.height + 5;
         if(CGui.Button(Area, global::c.b.ah))
         {

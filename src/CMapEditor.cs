@@ -141,7 +141,7 @@ internal partial class CMapEditor : MonoBehaviour {
 	internal static string[] bkw, bkx;	// dungeon names: the full list (built-in first, then user maps) and the cached built-in ones
 	internal static string[] bio, bip;	// names for the path picker and for the selected path's points
 	internal static int[] bod;	// delay slider table, pairs of (threshold, step) in tenths of a second; its values are not in src
-	internal static c.b[] bia;	// switch mode names from mode 5 on (SwitchModeToName); its values are not in src
+	internal static c.b[] bia=CellTextIds;	// switch mode names from mode 5 on (SwitchModeToName): Add (5) to SetTo (22)
 	internal float bjq, bjr;	// grid cell width and height on the 1024x768 screen
 	internal int H, h;	// last visible row and column of the grid
 	internal int j, aJ;	// selected asset number in the grid pass; cells holding the selected monster
