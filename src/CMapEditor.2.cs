@@ -974,7 +974,7 @@ partial class CMapEditor : MonoBehaviour
 	    return Array;
     }
 
-    // The tools under the panel: the Mob, Item and Edit cells brushes' settings below; the Dungeon
+    // The tools under the panel: the Mob, Item, Edit cells and Field brushes' settings below; the Dungeon
     // brush's dungeon file name, save or reload this level, save, load or test the dungeon, and the
     // level pages of GuiConfirmMenu.
     void GuiExtraTool(ref Rect Area, Rect Panel, CLevel Level, CEnv Env)
@@ -1009,6 +1009,8 @@ partial class CMapEditor : MonoBehaviour
             if(G >= 4) { bke = CGui.Toggle(Area, bke, global::c.b.aN); Area.y += Area.height + 5; bkf = CGui.Toggle(Area, bkf, global::c.b.an); Area.y += Area.height + 5; bkg = CGui.Toggle(Area, bkg, global::c.b.aO); Area.y += Area.height + 5; }
             if(CGui.Button(Area, global::c.b.B)) bjg = w.A;
         }
+        // The next field is painted triggered or not (SetFromEditor), worded as its tooltip (AddFieldTip) shows it.
+        if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }
         if(m_Type != (CEnv.p)9) return;
         Area.y += Area.height + 10;
         bhu.m_FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));

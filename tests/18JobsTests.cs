@@ -192,26 +192,32 @@ public class Issue18JobsTests : IDisposable
 
 	// E5: a door (Wall brush) on a cell's north side and a lever (Prop brush) on the next cell's; painted, the lever is
 	// wired at once (target mode): a click on the door's side, then "Done". A teleporter (Field brush) sent to the first
-	// cell, triggered by the party; a trigger wired to the teleporter. In the test game the door stops the party until
-	// the lever is pulled; the saved dungeon loads the wiring back (the tooltips).
+	// cell, triggered by the party; a trigger painted triggered (the Field brush's toggle: an untriggered one is skipped)
+	// sets the teleporter to 1 (a Toggle target follows the trigger and is off again once the party steps off it). In the
+	// test game the door stops the party until the lever is pulled; back, three cells right, the party steps over the
+	// trigger onto the teleporter and is back on the first cell (the cell south of it, where the move comes from, has a
+	// floor). The saved dungeon loads the wiring back (the tooltips).
 	[Fact]
 	public void E5_WireALeverToADoorAndATriggerToATeleporter()
 	{
 		const string Map = "key M\nwait 2\nscreen\nkey M\n";
 		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
-		string[] printed = Run("key Alpha1\nclick 300 300\nclick 340 300\nclick 380 300\nclick 420 300\nclick 300 260\nwait 2\n" +
+		string[] printed = Run("key Alpha1\nclick 300 300\nclick 340 300\nclick 380 300\nclick 420 300\nclick 300 260\nclick 300 340\nwait 2\n" +
 			"key Alpha3\nwait 2\nclick 900 199\nwait 2\nclick 299 295\nwait 2\nkey Alpha5\nwait 2\nclick 900 174\nwait 2\nclick 339 295\nwait 2\n" +
 			"move 299 295\nwait 2\nclick 299 295\nwait 2\nclick 921 330\nwait 2\nkey Alpha6\nwait 2\nclick 900 149\nwait 2\nmove 419 309\nwait 2\n" +
-			"click 419 309\nwait 2\nclick 921 305\nwait 2\nmove 299 295\nwait 2\nclick 299 295\nwait 2\nclick 921 380\nwait 2\nclick 900 123\nwait 2\n" +
-			"move 379 293\nwait 2\nclick 379 293\nwait 2\nmove 423 305\nwait 2\nclick 423 305\nwait 2\nclick 921 380\nwait 2\n" +
+			"click 419 309\nwait 2\nclick 921 305\nwait 2\nmove 299 295\nwait 2\nclick 299 295\nwait 2\nclick 921 380\nwait 2\nclick 900 123\nwait 2\nclick 921 275\nwait 2\n" +
+			"move 379 293\nwait 2\nclick 379 293\nwait 2\nclick 834 285\nwait 2\nmove 423 305\nwait 2\nclick 423 305\nwait 2\nclick 921 380\nwait 2\n" +
 			DungeonTools + "wait 2\nclick 299 292\nwait 2\nclick 921 270\nwait 30\nkey W\nwait 60\n" + Map +
-			"key D\nwait 40\nclick 512 489\nwait 40\nkey A\nwait 40\nkey W\nwait 60\n" + Map);
-		int[] y = printed.Where(l => l.EndsWith("[MapParty]")).Select(l => int.Parse(l.Split(' ', ',')[2])).ToArray();
-		Assert.Equal(2, y.Length);
+			"key D\nwait 40\nclick 512 489\nwait 40\nkey A\nwait 40\nkey W\nwait 60\n" + Map +
+			"key S\nwait 40\nkey D\nwait 40\nkey D\nwait 40\nkey D\nwait 60\n" + Map);
+		string[] at = printed.Where(l => l.EndsWith("[MapParty]")).ToArray();
+		int[] y = at.Select(l => int.Parse(l.Split(' ', ',')[2])).ToArray();
+		Assert.Equal(3, y.Length);
 		Assert.Equal(y[0] - 14, y[1]);
+		Assert.Equal(at[0], at[2]);
 		printed = Run(Load + "key Alpha5\nwait 2\n" + Hover(339, 295) + "key Alpha6\nwait 2\n" + Hover(379, 300) + Hover(419, 309));
 		Assert.Contains(printed, l => l.EndsWith("\"Lever\\n Targets :\\n-> L1 R16 C17 North - Toggle\""));
-		Assert.Contains(printed, l => l.Contains("\"Trigger\\n") && l.EndsWith("Targets :\\n-> L1 R16 C20 Up - Toggle\""));
+		Assert.Contains(printed, l => l.Contains("\"Trigger\\n") && l.EndsWith("Targets :\\n-> L1 R16 C20 Up - Set to 1\""));
 		Assert.Contains(printed, l => l.Contains("\"Teleport\\n") && l.EndsWith("\\n-> L1 R16 C17 North\""));
 	}
 }
