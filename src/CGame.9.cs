@@ -41,8 +41,9 @@ internal partial class CGame : MonoBehaviour {
                     tooltip = tooltip + " " + string.Format(CMenuSys.GetText("ItemLevelN", true, 0), Item.B);
                 }
                 tooltip = tooltip + "\n" + CMenuSys.GetText("Wielding", true, 0) + ": " + CWeaponDesc.GetName(weapon.ckz);
+                // The range is that of the ability the weapon strikes with (CToon.Process), its own.
                 if (weapon.ckx) {
-                    tooltip = tooltip + "\n" + string.Format(CMenuSys.GetText("AbRangeDist", true, 0), ako.bvt[0].cii[3].A.GetRange(weapon));
+                    tooltip = tooltip + "\n" + string.Format(CMenuSys.GetText("AbRangeDist", true, 0), weapon.ayk.GetRange(weapon));
                 }
                 float dps = weapon.GetDps(Item.B, Item.axj, Bastard);
                 // Damage per hit is dps times clc. Example: 8 dps at 2.5 gives 20.

@@ -528,7 +528,7 @@ partial class CGame : MonoBehaviour
 	internal void AddDelayedSwitch(CDelayedSwitch Switch, Boolean ReAdding, Boolean Loading = false)
 	{
 		// Whether the switch aims at a switch target is decided from its location string. Only
-		// such switches count against their generator's invocations.
+		// such switches count in the repeat counter (CondFlags) of the switch target they come from.
 		var target = CLevel.IsTargettingSwitch(Switch.Source.A);
 		if(ReAdding)
 		{
@@ -540,10 +540,10 @@ partial class CGame : MonoBehaviour
 				return;
 				
 			// The invocation taken when this switch was queued is released here, and taken again
-			// below if the switch is queued once more. This keeps the generator's count equal to
+			// below if the switch is queued once more. This keeps the switch target's count equal to
 			// its pending switches.
-			if (Switch.m_SourceGen != null)
-				Switch.m_SourceGen.m_Invocations--;
+			if (Switch.Target != null)
+				Switch.Target.CondFlags--;
 			
 			Switch.Counter += 1;
 			
@@ -558,8 +558,8 @@ partial class CGame : MonoBehaviour
 		if(!Loading)
 			Switch.Delay = Switch.Source.B * 0.1f + ale;
 		
-		if(target && Switch.m_SourceGen != null)
-			Switch.m_SourceGen.m_Invocations++;
+		if(target && Switch.Target != null)
+			Switch.Target.CondFlags++;
 		
 		if(m_SwitchList.m_First == null)
 		{

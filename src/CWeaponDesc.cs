@@ -79,12 +79,12 @@ class CWeaponDesc : CItemDesc
 	/// <summary>
 	/// Whether the weapon goes into Slot: the main hand unless it is an off-hand weapon, the off
 	/// hand for an off-hand or either-hand weapon, as Toon holds it (a bastard weapon is one-handed
-	/// for a toon with one arm) and if Toon's class and specialization allow it.
+	/// for a toon with one arm). Whether Toon's class allows it is asked apart (Toon.IsAllowed), so
+	/// that CGame.Equip can refuse it with "GearRestricted".
 	/// </summary>
 	internal override bool CanWield(global::b.c Slot, CToon Toon = null, bool WieldFirsltyInThatSlot = false)
 	{
 		if (Slot != global::b.c.F && Slot != global::b.c.f) return false;
-		if (Toon != null && !Toon.IsAllowed(ckw, ckz)) return false;
 		ce Hand = Toon != null ? Toon.GetHand(ckz) : ckz;
 		if (Slot == global::b.c.F) return Hand != ce.a;
 		return Hand == ce.a || Hand == ce.B;

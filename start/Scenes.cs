@@ -16,9 +16,25 @@ static class Scenes
 
 		// The sound channels: CSoundEngine.Init instantiates it and takes its AudioSource.
 		Host.RegisterPrefab("Env/AudioSource", go => go.AddComponent<AudioSource>());
-		// The party: CParty puts a CToonTrigger on each child named Toon1..Toon4.
+		// The party: CParty puts a CToonTrigger on each child named Toon1..Toon4; each is a trigger
+		// the party's height on the layer rays ignore (clicks and projectiles' rays pass it).
 		Host.RegisterPrefab("Models/Party", go => {
-			for (int i = 1; i <= 4; i++) new GameObject("Toon" + i).transform.parent = go.transform;
+			for (int i = 1; i <= 4; i++) {
+				GameObject toon = new GameObject("Toon" + i);
+				toon.transform.parent = go.transform;
+				toon.layer = LayerMask.NameToLayer("Ignore Raycast");
+				BoxCollider box = toon.AddComponent<BoxCollider>();
+				box.center = new Vector3(0f, 1f, 0f);
+				box.size = new Vector3(1f, 2f, 1f);
+				box.isTrigger = true;
+			}
+		});
+		// The shipped projectile's model (CProjectileDesc.GetObj): a body on the projectiles' layer
+		// and the sphere CProjectile sizes.
+		Host.RegisterPrefab("Models/Item/Missile/Arrow", go => {
+			go.layer = LayerMask.NameToLayer("Projectile");
+			go.AddComponent<Rigidbody>().isKinematic = true;
+			go.AddComponent<SphereCollider>();
 		});
 		// The shipped mob's model and its animation list (CMobDesc.GetObj): the body the entity
 		// selects (Rigidbody), a trigger box whose top is the mob's height, legacy animation.

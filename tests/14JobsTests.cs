@@ -162,6 +162,32 @@ public class Issue14JobsTests : IDisposable
 		Assert.Equal(2, m_Game.ako.aso.B);
 	}
 
+	// J7: the hall's button given, as a level file carries it, a timed switch on itself (TimedSwitch, delay 2 s, once):
+	// the click opens the door, 2 s on the timer runs the button's list again and the door shuts, and it stays shut.
+	[Fact]
+	public void J7_ATimedSwitchShutsTheDoorAgainAfterItsDelayOnce()
+	{
+		StartGame();
+		FaceTheButton();
+		CSwitchTarget Switch = Cell(0, 2, 1).bdn[(int)b.v.B].baz;
+		CSwitchLocation Timer = new CSwitchLocation((CSwitchLocation)Switch.A);
+		Timer.bek = b.v.B;
+		Timer.A = b.w.d;
+		Timer.B = 20;
+		Timer.a = 1;
+		Switch.AddEnd(Timer);
+		CLevel.E Door = Cell(0, 2, 1).bdn[(int)b.v.a].bay;
+
+		Click(OnScreen(Button()));
+		Run(100);
+		Assert.Equal(b.X.B, Door.GetState());
+		Run(40);
+		Assert.Equal(b.X.A, Door.GetState());
+		Run(130);
+		Assert.Equal(b.X.A, Door.GetState());
+		Assert.Equal(0, m_Game.m_SwitchList.Count);
+	}
+
 	// J8: right-click on the sword lying beyond the open door: into the inventory, off the floor,
 	// its weight carried, the notification shown; the key further on goes to the key ring.
 	[Fact]
@@ -320,6 +346,32 @@ public class Issue14JobsTests : IDisposable
 			+ "key C\nwait 5\nmove 533 237\ndown Mouse0\nwait 3\nmove 313 467\nwait 3\nup Mouse0\nwait 3\nscreen\n");
 		Assert.Contains("\"Weapons can't be changed in combat.\"", Screen);
 		Assert.Contains("Texture 512,216,43,43 [LongswordCommon]", Screen);
+	}
+
+	// J9: a bow, a kind the warrior's "Melee" (Classes.ini, BaseSys.ini's WeaponRequirement) leaves out, loaded by the game
+	// from the home's Weapons.ini; dragged on the sheet from the inventory onto the main hand it is refused, "GearRestricted".
+	[Fact]
+	public void J9_AWarriorIsRefusedABow()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "Weapons.ini"), File.ReadAllText(Path.Combine(DataFolder(), "Ini", "Weapons.ini"))
+			+ "\n[Shortbow]\nKind\t\t=\tBow\nHand\t\t=\tTwo\nAbility\t\t=\tAttack\nRanged\t\t=\t1\nRange\t\t=\t10\n");
+		StartGame();
+		CItem Bow = new CItem(CGame.ajd.GetItem(CItemDesc.Z.B, "Shortbow"), 1, CItemDesc.cb.a, 0, -1, 0, 0, null, CItemDesc.AffixTable.e);
+		Assert.True(m_Game.DropToInventory(Bow, true));
+		Key(KeyCode.C);
+		Run(3);
+
+		HostInput.MouseMove(533f, 237f);
+		HostInput.MouseDown(0);
+		Run(2);
+		HostInput.MouseMove(313f, 467f);
+		Run(2);
+		HostInput.MouseUp(0);
+		Run(3);
+		Assert.Contains("\"This member can't wear it.\"", HostInput.FormatLastFrame());
+		Assert.DoesNotContain(Bow, m_Game.anv.cih);
+		Assert.Same(Bow, m_Game.ako.InventorySlots[0].A);
 	}
 
 	// J9: a potion in the inventory, right-clicked on the character sheet, is drunk by the toon whose portrait is

@@ -360,4 +360,59 @@ public class Jobs15Tests : IDisposable
 		for (int i = 0; i < 400 && (CGame.Get() == m_Game || CGame.Get().aqb > 0 || CGame.Get().SequentialLoadingInProgress()); i++) Host.Frame();
 		Assert.Equal(1f, CGame.Get().ako.Stats[(int)CParty.Stat.Hit]);
 	}
+
+	// The home's copy of a shipped ini with more at its end (the game reads it instead).
+	void AddToIni(string Name, string Text)
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
+		File.WriteAllText(Path.Combine(m_Home, "Ini", Name), File.ReadAllText(Path.Combine(DataFolder(), "Ini", Name)) + Text);
+	}
+
+	// J10: an archer (the home's Mobs.ini and Abilities.ini: the rat's model, a shot of the
+	// shipped Arrow), put in the rat's place as the editor and a script's SpawnMob place a group,
+	// shoots the party two cells away: the arrow flies to it and hurts the toon whose trigger it
+	// enters.
+	[Fact]
+	public void AnArchersArrowFliesToThePartyAndHurtsAToon()
+	{
+		AddToIni("Mobs.ini", "\n[Archer]\nModel = Rat\nAbility = Shoot\n");
+		AddToIni("Abilities.ini", "\n[Shoot]\nSpeed = 2\nDmg = BaseDps * AbSpeed\nMinRange = 3\nMaxRange = 20\nProjType = Arrow\n");
+		StartGame();
+		CLevel Level = m_Map.GetLevel(1);
+		Level.SetMob(3 - Level.ayz, 4 - Level.d, CEnv.p.D, 1, 1, CGame.ajd.GetMob("Archer").bsp + 1, CLevel.GetOppositeWall(b.v.a), CMobGroup.e.a, 4, 1, -1, false);
+		CMob Archer = RatGroup().bun.A as CMob;
+		m_Game.ako.SetLocation(new CLocation(1, 3, 2, b.v.a, false));
+
+		for (int i = 0; i < 600 && m_Game.m_ActiveList.Count == 0; i++) Run(1);
+		CProjectile Arrow = (m_Game.m_ActiveList.A as CEntity).afp.GetComponent<CProjectile>();
+		Assert.Equal("Arrow", Arrow.Desc.Name);
+		Assert.Same(Archer, Arrow.Owner);
+		float Far = (Arrow.transform.position - m_Game.ako.ast).magnitude;
+		Run(5);
+		Assert.True((Arrow.transform.position - m_Game.ako.ast).magnitude < Far - 1f);
+		for (int i = 0; i < 60 && m_Game.m_ActiveList.Count > 0; i++) Run(1);
+		Assert.Equal(0, m_Game.m_ActiveList.Count);
+		// What the roll at the shot left to hit; the archer keeps shooting.
+		for (int i = 0; i < 10 && Hurt() == 0; i++) Run(60);
+		Assert.True(Hurt() > 0);
+	}
+
+	// J10: with Strike asking for an axe (the home's Abilities.ini), the second toon's click on it
+	// with a sword is refused ("Requires Axe") and queues nothing.
+	[Fact]
+	public void AnAbilityIsRefusedForTheWrongWeapon()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "Abilities.ini"),
+			File.ReadAllText(Path.Combine(DataFolder(), "Ini", "Abilities.ini")).Replace("[Strike]\n", "[Strike]\nWeaponKd = Axe\n"));
+		StartGame();
+		CToon Toon = m_Game.ako.bvt[1];
+		CItem Sword = NewItem(CItemDesc.Z.B, "Longsword");
+		Assert.True(m_Game.DropToInventory(Sword, true));
+		m_Game.Equip(Toon, Sword.axi, m_Game.ako.GetInventorySmallestStackIndex(Sword));
+		Toon.abq = m_Game.ale + 60d;
+		Click(682, 704);
+		Assert.True(Drawn("\"Requires Axe\""));
+		Assert.Equal(CAncestor.t.A, Toon.GetQueuedAbility(0));
+	}
 }
