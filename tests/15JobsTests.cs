@@ -282,6 +282,32 @@ public class Jobs15Tests : IDisposable
 		Assert.Equal(70, Toon.abo);
 	}
 
+	// J11: on the talent panel (key T) Taunt is dragged from the Protection tree onto the first
+	// toon's third bar slot; the closed panel leaves it drawn there and its hotkey (3) casts it.
+	[Fact]
+	public void J11_AnAbilityDraggedFromTheTalentPanelOntoTheBarIsCastByItsHotkey()
+	{
+		FightTheRat();
+		CToon Tank = m_Game.ako.bvt[0];
+		Key(KeyCode.T);
+		HostInput.MouseMove(357, 271);
+		HostInput.MouseDown(0);
+		Run(3);
+		HostInput.MouseMove(256, 704);
+		Run(3);
+		HostInput.MouseUp(0);
+		Run(3);
+		Key(KeyCode.T);
+		CAncestor.t Taunt = Tank.GetAbilityIndex(CGame.ajd.GetAbility("Taunt"));
+		Assert.Equal(Taunt, Tank.cjd[2].A);
+		Assert.True(Drawn("Texture 237,685,39,39 [Taunt]"));
+
+		Key(KeyCode.Tab);
+		Tank.abq = m_Game.ale + 60d;
+		Key(KeyCode.Alpha3);
+		Assert.Equal(Taunt, Tank.GetQueuedAbility(0));
+	}
+
 	// J10: Space freezes the fight (time stands, the rat bites no more), Space again resumes it.
 	[Fact]
 	public void ActivePauseFreezesTheFightAndResumesIt()
