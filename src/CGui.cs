@@ -80,6 +80,7 @@ class CGui : MonoBehaviour
 	internal static GUIStyle atk;
 	// The cursor is locked (mouse look): a click on nothing does nothing.
 	internal static bool atr;
+	static bool m_ClickedOnNothing;
 	// Dialogs stop on each text line; the action b.t.J toggles it.
 	internal static bool ats;
 	// Highlight colour, and the colour of the editor's walls.
@@ -214,7 +215,14 @@ class CGui : MonoBehaviour
 			CGame.akf.StartMainMenu();
 		}
 		CGame.Get().MyOnGUI();
+		// A left click that no control took is on the dungeon; it is clicked on nothing if, drawn, the GUI is not
+		// under it and no entity of the dungeon is.
+		m_ClickedOnNothing |= Event.current.type == EventType.MouseDown && Event.current.button == 0 && !m_MenuMode && (object)CGame.Get().alz == null;
 		if (Event.current.type == EventType.Repaint) {
+			if (m_ClickedOnNothing && !m_OnGuiNow) {
+				CGame.Get().ClickedOnNothing();
+			}
+			m_ClickedOnNothing = false;
 			ResetMatrix();
 			DrawWarning();
 			DrawPendingTooltip();

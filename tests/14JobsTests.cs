@@ -162,6 +162,24 @@ public class Issue14JobsTests : IDisposable
 		Assert.Equal(2, m_Game.ako.aso.B);
 	}
 
+	// J7: a click on the bare wall beside the button plays the "Check" "Wall" sound (its clip, Sounds/CheckWall, on a
+	// channel); a click on the button before does not.
+	[Fact]
+	public void AClickOnABareWallPlaysCheckWall()
+	{
+		StartGame();
+		FaceTheButton();
+		Func<bool> Played = () => CSoundEngine.CHANNEL.Any(Ch => Ch.ASource.clip != null && Ch.ASource.clip.name.EndsWith("CheckWall"));
+		foreach (Vector3 P in new[] { OnScreen(Button()), OnScreen(Button()) + new Vector3(300f, 0f, 0f) }) {
+			// The mouse comes over it, then clicks.
+			HostInput.MouseMove(P.x, P.y);
+			Run(2);
+			Assert.False(Played());
+			Click(P);
+		}
+		Assert.True(Played());
+	}
+
 	// J7: the hall's button given, as a level file carries it, a timed switch on itself (TimedSwitch, delay 2 s, once):
 	// the click opens the door, 2 s on the timer runs the button's list again and the door shuts, and it stays shut.
 	[Fact]
