@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Xunit;
 
 // Issue 12's jobs from the program's start, typed as a player types them, each in a process of its own
@@ -29,28 +28,10 @@ public class Issue12JobsTests : IDisposable
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
 	}
 
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(here), "..", "data");
-	}
-
 	// What the start printed while it ran the commands, split in lines.
 	string[] Run(string commands)
 	{
-		var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-		foreach (string a in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--home", m_Home, "--data", DataFolder() })
-			start.ArgumentList.Add(a);
-		using (Process p = Process.Start(start))
-		{
-			p.StandardInput.Write(commands);
-			p.StandardInput.Close();
-			var errors = p.StandardError.ReadToEndAsync();
-			string printed = p.StandardOutput.ReadToEnd();
-			Assert.True(p.WaitForExit(60000));
-			Assert.Equal(0, p.ExitCode);
-			Assert.DoesNotContain("Exception", errors.Result);
-			return printed.Split('\n');
-		}
+		return StartProcess.Run(m_Home, commands);
 	}
 
 	string HomeFile(string name)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -25,7 +24,7 @@ public class Issue13JobsTests : IDisposable
 		Host.SetScreenSize(1024, 768);
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 		ForgetLastSave();
 		// The settings, the database and the static tables are made again by the first game to start.
 		CGame.ajd = null;
@@ -54,11 +53,6 @@ public class Issue13JobsTests : IDisposable
 		CTooIni.Section Game = CGame.ajn != null ? CGame.ajn.FindSection("Game", false, false) : null;
 		CTooIni.Entry LastSave = Game != null ? Game.FindEntry("LastSave") : null;
 		if (LastSave != null) CGame.ajn.RemoveEntry(LastSave);
-	}
-
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
 	}
 
 	static DrawCall Drawn(string text)

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -25,7 +24,7 @@ public class Issue14JobsTests : IDisposable
 		CGuiItem.awc = null;
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 		UnityEngine.Random.seed = 7;
 		Scenes.Register();
 	}
@@ -38,11 +37,6 @@ public class Issue14JobsTests : IDisposable
 			CGame.ajn.RemoveEntry(LastSave);
 		HostInput.Reset();
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
-	}
-
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
 	}
 
 	static void Run(int Frames)
@@ -61,6 +55,8 @@ public class Issue14JobsTests : IDisposable
 		Time.timeScale = 1f;
 		Host.LoadScene("Game");
 		Host.Frame();
+		// CGame.Start seeds the random numbers from the clock: the test's seed makes each run the same.
+		UnityEngine.Random.seed = 7;
 		m_Game = CGame.Get();
 		m_Map = m_Game.akp;
 		if (MakeParty)
@@ -115,20 +111,7 @@ public class Issue14JobsTests : IDisposable
 	string Play(string Commands)
 	{
 		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping\t=\t1\n");
-		ProcessStartInfo Start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-		foreach (string Arg in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--home", m_Home, "--data", DataFolder() })
-			Start.ArgumentList.Add(Arg);
-		using (Process P = Process.Start(Start))
-		{
-			P.StandardInput.Write("click 916 730\nclick 512 339\nclick 512 406\nwait 60\nclick 512 354\nwait 60\n" + Commands + "quit\n");
-			P.StandardInput.Close();
-			var Errors = P.StandardError.ReadToEndAsync();
-			string Printed = P.StandardOutput.ReadToEnd();
-			Assert.True(P.WaitForExit(60000));
-			Assert.Equal(0, P.ExitCode);
-			Assert.DoesNotContain("Exception", Errors.Result + Printed);
-			return Printed;
-		}
+		return string.Join("\n", StartProcess.Run(m_Home, "click 916 730\nclick 512 339\nclick 512 406\nwait 60\nclick 512 354\nwait 60\n" + Commands + "quit\n"));
 	}
 
 	// Walks in front of the button (cell 2,1 facing south): the first step of the hall, a turn.
@@ -372,7 +355,7 @@ public class Issue14JobsTests : IDisposable
 	public void J9_AWarriorIsRefusedABow()
 	{
 		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
-		File.WriteAllText(Path.Combine(m_Home, "Ini", "Weapons.ini"), File.ReadAllText(Path.Combine(DataFolder(), "Ini", "Weapons.ini"))
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "Weapons.ini"), File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Ini", "Weapons.ini"))
 			+ "\n[Shortbow]\nKind\t\t=\tBow\nHand\t\t=\tTwo\nAbility\t\t=\tAttack\nRanged\t\t=\t1\nRange\t\t=\t10\n");
 		StartGame();
 		CItem Bow = new CItem(CGame.ajd.GetItem(CItemDesc.Z.B, "Shortbow"), 1, CItemDesc.cb.a, 0, -1, 0, 0, null, CItemDesc.AffixTable.e);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -20,7 +19,7 @@ public class Jobs15Tests : IDisposable
 		HostInput.Reset();
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 		UnityEngine.Random.seed = 7;
 		Scenes.Register();
 	}
@@ -32,11 +31,6 @@ public class Jobs15Tests : IDisposable
 		if (LastSave != null)
 			CGame.ajn.RemoveEntry(LastSave);
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
-	}
-
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
 	}
 
 	static void Run(int Frames)
@@ -53,6 +47,8 @@ public class Jobs15Tests : IDisposable
 		Time.timeScale = 1f;
 		Host.LoadScene("Game");
 		Host.Frame();
+		// CGame.Start seeds the random numbers from the clock: the test's seed makes each run the same.
+		UnityEngine.Random.seed = 7;
 		m_Game = CGame.Get();
 		m_Map = m_Game.akp;
 		// The party creation menu opens: the default party, as the start's click makes it.
@@ -391,7 +387,7 @@ public class Jobs15Tests : IDisposable
 	void AddToIni(string Name, string Text)
 	{
 		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
-		File.WriteAllText(Path.Combine(m_Home, "Ini", Name), File.ReadAllText(Path.Combine(DataFolder(), "Ini", Name)) + Text);
+		File.WriteAllText(Path.Combine(m_Home, "Ini", Name), File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Ini", Name)) + Text);
 	}
 
 	// J10: an archer (the home's Mobs.ini and Abilities.ini: the rat's model, a shot of the
@@ -430,7 +426,7 @@ public class Jobs15Tests : IDisposable
 	{
 		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
 		File.WriteAllText(Path.Combine(m_Home, "Ini", "Abilities.ini"),
-			File.ReadAllText(Path.Combine(DataFolder(), "Ini", "Abilities.ini")).Replace("[Strike]\n", "[Strike]\nWeaponKd = Axe\n"));
+			File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Ini", "Abilities.ini")).Replace("[Strike]\n", "[Strike]\nWeaponKd = Axe\n"));
 		StartGame();
 		CToon Toon = m_Game.ako.bvt[1];
 		CItem Sword = NewItem(CItemDesc.Z.B, "Longsword");

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -35,7 +34,7 @@ public class Issue16JobsTests : IDisposable
 		Host.SetScreenSize(1024, 768);
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 		CGame.ajk = false;
 		Scenes.Register();
 		Host.LoadScene(Scenes.Menu);
@@ -51,11 +50,6 @@ public class Issue16JobsTests : IDisposable
 		CInput.InitKeys(null);
 		HostInput.Reset();
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
-	}
-
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
 	}
 
 	static DrawCall Drawn(string text)

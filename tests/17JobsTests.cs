@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Xunit;
 
 // Issue 17 (J16-J20, J23, J24): options, key bindings, language, screenshot, registration and trial, data folder,
@@ -19,28 +18,10 @@ public class Issue17JobsTests : IDisposable
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
 	}
 
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(here), "..", "data");
-	}
-
 	// The lines the start printed (console and log) while it ran the commands; the first one closes the Register page.
 	string[] Run(string commands)
 	{
-		var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-		foreach (string a in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--home", m_Home, "--data", DataFolder() })
-			start.ArgumentList.Add(a);
-		using (Process p = Process.Start(start))
-		{
-			p.StandardInput.Write("click 916 730\n" + commands + "quit\n");
-			p.StandardInput.Close();
-			var errors = p.StandardError.ReadToEndAsync();
-			string printed = p.StandardOutput.ReadToEnd();
-			Assert.True(p.WaitForExit(60000));
-			Assert.Equal(0, p.ExitCode);
-			Assert.DoesNotContain("Exception", errors.Result + printed);
-			return (printed + errors.Result).Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-		}
+		return StartProcess.Run(m_Home, "click 916 730\n" + commands + "quit\n");
 	}
 
 	string Ini { get { return File.ReadAllText(Path.Combine(m_Home, "Dungeon.ini")); } }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Xunit;
 
 // Issue 18 (E1-E9): the map editor, entered from the main menu's "Map Editor" button; each run from the start
@@ -31,27 +30,9 @@ public class Issue18JobsTests : IDisposable
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
 	}
 
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(here), "..", "data");
-	}
-
 	string[] Run(string commands, string home = null)
 	{
-		var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-		foreach (string a in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--home", home ?? m_Home, "--data", DataFolder() })
-			start.ArgumentList.Add(a);
-		using (Process p = Process.Start(start))
-		{
-			p.StandardInput.Write(Enter + commands + "quit\n");
-			p.StandardInput.Close();
-			var errors = p.StandardError.ReadToEndAsync();
-			string printed = p.StandardOutput.ReadToEnd();
-			Assert.True(p.WaitForExit(60000));
-			Assert.Equal(0, p.ExitCode);
-			Assert.DoesNotContain("Exception", errors.Result + printed);
-			return (printed + errors.Result).Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-		}
+		return StartProcess.Run(home ?? m_Home, Enter + commands + "quit\n");
 	}
 
 	// The corner of the grid shows the edited level over the other level shown ("--": none).

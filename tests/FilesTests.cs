@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -17,18 +16,13 @@ public class FilesTests : IDisposable
 		Host.Reset();
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 	}
 
 	public void Dispose()
 	{
 		foreach (string dir in new[] { m_Home, m_Data })
 			if (Directory.Exists(dir)) Directory.Delete(dir, true);
-	}
-
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
 	}
 
 	// F1: CGame.Start reads Dungeon.ini from the user's folder and UpdateIni writes it back there.

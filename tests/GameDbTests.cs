@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -15,17 +14,12 @@ public class GameDbTests : IDisposable
 		Host.Reset();
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 	}
 
 	public void Dispose()
 	{
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
-	}
-
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
 	}
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -44,11 +43,6 @@ public class GuiTests : IDisposable
 		return probe;
 	}
 
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
-	}
-
 	// The program's start on the main menu: the menu scene of the start, the user's folder a temp one.
 	void StartMainMenu()
 	{
@@ -57,7 +51,7 @@ public class GuiTests : IDisposable
 		Host.SetScreenSize(1024, 768);
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 		// A start of the program: the game's static setup (ini, menus, bindings) runs again.
 		CGame.ajd = null;
 		Scenes.Register();

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -20,7 +19,7 @@ public class LevelTests : IDisposable
 		Host.Reset();
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 		UnityEngine.Random.seed = 7;
 		Scenes.Register();
 		// The rat's model, as the engine's prefab holds it: an animation and a body.
@@ -42,11 +41,6 @@ public class LevelTests : IDisposable
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
 	}
 
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
-	}
-
 	static void Run(int Frames)
 	{
 		for (int i = 0; i < Frames; i++) Host.Frame();
@@ -64,6 +58,8 @@ public class LevelTests : IDisposable
 		CGame.ajd = null;
 		Host.LoadScene("Game");
 		Host.Frame();
+		// CGame.Start seeds the random numbers from the clock: the test's seed makes each run the same.
+		UnityEngine.Random.seed = 7;
 		m_Game = CGame.Get();
 		m_Map = m_Game.akp;
 		m_Game.alm = a.z.A;
@@ -112,7 +108,7 @@ public class LevelTests : IDisposable
 
 		m_Map.SaveDungeon();
 		foreach (string Name in new[] { "Guardians.ini", "Guardians01.lvl", "Guardians02.lvl" })
-			Assert.Equal(File.ReadAllBytes(Path.Combine(DataFolder(), "Maps", Name)), File.ReadAllBytes(Path.Combine(m_Home, "Maps", Name)));
+			Assert.Equal(File.ReadAllBytes(Path.Combine(StartProcess.DataFolder(), "Maps", Name)), File.ReadAllBytes(Path.Combine(m_Home, "Maps", Name)));
 
 		// A cell painted as the editor does it is in the user's file, read before the shipped one.
 		CLevel Level = m_Map.m_Levels[0];

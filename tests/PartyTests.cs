@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -18,7 +17,7 @@ public class PartyTests : IDisposable
 		Host.Reset();
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = DataFolder();
+		CTooFile.m_DataPath = StartProcess.DataFolder();
 		UnityEngine.Random.seed = 7;
 		// The prefabs the start registers: the sound channel and the party with its four toons.
 		Host.RegisterPrefab("Env/AudioSource", go => go.AddComponent<AudioSource>());
@@ -47,11 +46,6 @@ public class PartyTests : IDisposable
 	public void Dispose()
 	{
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
-	}
-
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "data"));
 	}
 
 	CItem NewItem(CItemDesc.Z Type, string Name, int Level = 1)

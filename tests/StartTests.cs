@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Xunit;
 
 // The start (start/Program.cs) as its user runs it, in a process of its own (the game's once-per-process
@@ -16,28 +15,10 @@ public class StartTests : IDisposable
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
 	}
 
-	static string DataFolder([CallerFilePath] string here = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(here), "..", "data");
-	}
-
 	// What the start printed on the console while it ran the commands.
 	string Run(string commands)
 	{
-		var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-		foreach (string a in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--home", m_Home, "--data", DataFolder() })
-			start.ArgumentList.Add(a);
-		using (Process p = Process.Start(start))
-		{
-			p.StandardInput.Write(commands);
-			p.StandardInput.Close();
-			var errors = p.StandardError.ReadToEndAsync();
-			string printed = p.StandardOutput.ReadToEnd();
-			Assert.True(p.WaitForExit(60000));
-			Assert.Equal(0, p.ExitCode);
-			Assert.DoesNotContain("Exception", errors.Result);
-			return printed;
-		}
+		return string.Join("\n", StartProcess.Run(m_Home, commands));
 	}
 
 	// With no key the game opens its Register page over the main menu; "Back" shows the main
