@@ -2472,18 +2472,28 @@ internal class CLevel
 			m_Solid = Src.m_Solid;
 		}
 
+		/// <summary>
+		/// The level file holds the untriggered state (the editor's InitialState); a triggered object
+		/// stands the other way (open if it starts closed).
+		/// </summary>
 		internal void SaveData(CTooFile Fp)
 		{
 			Fp.WriteInt(a);
 			Fp.WriteInt(bbc);
-			Fp.WriteByte((byte)bbb);
+			Fp.WriteByte((byte)m_InitialState);
 		}
 
 		internal void LoadData(CTooFile Fp)
 		{
 			a = Fp.ReadInt();
 			bbc = Fp.ReadInt();
-			bbb = m_InitialState = (global::b.X)Fp.ReadByte();
+			m_InitialState = (global::b.X)Fp.ReadByte();
+			SetStateFromTrigger();
+		}
+
+		internal void SetStateFromTrigger()
+		{
+			bbb = Triggered() ^ (m_InitialState == global::b.X.B) ? global::b.X.B : global::b.X.A;
 		}
 
 		internal void SaveState(CTooFile Fp)
@@ -2793,6 +2803,7 @@ internal class CLevel
 			bool Triggered = TriggeredStateIsClosed() ? !Editor.bnb : Editor.bna;
 			if (Triggered)
 				Trigger();
+			SetStateFromTrigger();
 		}
 
 		internal virtual void Build(CLevel Level, CLevel.m Cell, int Row, int Col)

@@ -201,4 +201,20 @@ public class Issue18JobsTests : IDisposable
 		Assert.Contains(printed, l => l.Contains("\"Trigger\\n") && l.EndsWith("Targets :\\n-> L1 R16 C20 Up - Set to 1\""));
 		Assert.Contains(printed, l => l.Contains("\"Teleport\\n") && l.EndsWith("\\n-> L1 R16 C17 North\""));
 	}
+
+	// E5: a teleporter painted triggered (the Field brush's toggle on) is open in the test game: three steps right take
+	// the party onto it and it is sent back to its start cell.
+	[Fact]
+	public void E5_ATeleporterPaintedTriggeredSendsThePartyInTheTestGame()
+	{
+		const string Map = "key M\nwait 2\nscreen\nkey M\n";
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		string[] printed = Run("key Alpha1\nclick 300 300\nclick 340 300\nclick 380 300\nclick 420 300\nclick 300 260\nclick 300 340\nwait 2\n" +
+			"key Alpha6\nwait 2\nclick 900 149\nwait 2\nclick 921 275\nwait 2\nmove 419 309\nwait 2\nclick 419 309\nwait 2\nclick 921 305\nwait 2\n" +
+			"move 299 295\nwait 2\nclick 299 295\nwait 2\nclick 921 380\nwait 2\n" + DungeonTools + "wait 2\nclick 299 292\nwait 2\nclick 921 270\nwait 30\n" +
+			Map + "key D\nwait 40\nkey D\nwait 40\nkey D\nwait 60\n" + Map);
+		string[] at = printed.Where(l => l.EndsWith("[MapParty]")).ToArray();
+		Assert.Equal(2, at.Length);
+		Assert.Equal(at[0], at[1]);
+	}
 }
