@@ -114,6 +114,17 @@ public class Issue14JobsTests : IDisposable
 		return string.Join("\n", StartProcess.Run(m_Home, "click 916 730\nclick 512 339\nclick 512 406\nwait 60\nclick 512 354\nwait 60\n" + Commands + "quit\n"));
 	}
 
+	// On the open character sheet, the inventory's first item dragged onto the paper doll's main hand.
+	static void DragTheFirstItemOntoTheMainHand()
+	{
+		HostInput.MouseMove(533f, 237f);
+		HostInput.MouseDown(0);
+		Run(2);
+		HostInput.MouseMove(313f, 467f);
+		Run(2);
+		HostInput.MouseUp(0);
+	}
+
 	// Walks in front of the button (cell 2,1 facing south): the first step of the hall, a turn.
 	void FaceTheButton()
 	{
@@ -264,12 +275,7 @@ public class Issue14JobsTests : IDisposable
 		Run(5);
 		Assert.Contains("[SlotMainHand]", HostInput.FormatLastFrame());
 
-		HostInput.MouseMove(533f, 237f);
-		HostInput.MouseDown(0);
-		Run(2);
-		HostInput.MouseMove(313f, 467f);
-		Run(2);
-		HostInput.MouseUp(0);
+		DragTheFirstItemOntoTheMainHand();
 		Run(5);
 		Assert.Contains(Sword, m_Game.anv.cih);
 		Assert.Null(m_Game.ako.InventorySlots[0].A);
@@ -363,12 +369,7 @@ public class Issue14JobsTests : IDisposable
 		Key(KeyCode.C);
 		Run(3);
 
-		HostInput.MouseMove(533f, 237f);
-		HostInput.MouseDown(0);
-		Run(2);
-		HostInput.MouseMove(313f, 467f);
-		Run(2);
-		HostInput.MouseUp(0);
+		DragTheFirstItemOntoTheMainHand();
 		Run(3);
 		Assert.Contains("\"This member can't wear it.\"", HostInput.FormatLastFrame());
 		Assert.DoesNotContain(Bow, m_Game.anv.cih);
