@@ -66,6 +66,9 @@ class CGuiItem : CGuiEntity
 		awc = gameObject;
 		awd = p0;
 		awc.GetComponentInChildren<Collider>().enabled = false;
+		// Out of its corner (a holder's included) while it is dragged.
+		(avz as CItem).afs = global::b.W.e;
+		(avz as CItem).axo.bek = global::b.v.C;
 	}
 
 	// A click on it grabs it.
@@ -98,6 +101,7 @@ class CGuiItem : CGuiEntity
 			return;
 		}
 		Item.afs = (global::b.W)((int)Holder.avt.bek * 2);
+		Item.axo.bek = Holder.avt.bek;
 		CLevel.e Wall = Holder.avw.bdn[(int)Holder.avt.bek];
 		if (Wall.baz.IsTriggering(Item)) {
 			m_Game.akp.Clicked(Wall.baz, Holder.avt, Holder.avt.bek, true, true, C.P.B);

@@ -116,6 +116,10 @@ class CItem : CEntity
 		afv = Gui;
 		if (Cell.mGuiCell != null && Cell.mGuiCell.mBaseObj != null)
 			SetCell(Cell);
+		// On a side's corner whose wall holds items (a holder), it rests on the holder's base.
+		GameObject Base = (int)afs < 8 && ((int)afs & 1) == 0 ? GetBase(ref Cell.bdn[(int)afs / 2]) : null;
+		if (Base != null && afp.parent != null)
+			afu = afp.parent.InverseTransformPoint(Base.transform.position);
 		afp.localPosition = afu;
 		afp.localRotation = CLevel.GetRotation(axo.bek);
 	}

@@ -344,6 +344,27 @@ public class Issue14JobsTests : IDisposable
 		Assert.Contains("\"0.0 / 80.0kg\"", Screens[3]);
 	}
 
+	// J8 into an alcove: in the map editor two floors, a holder on the far one's north wall, a bone on its near corner,
+	// the party start on the other, "Test dungeon". The bone right-clicked into the inventory, a step on, dragged from
+	// the sheet out to the world and let go on the holder, dragged off it and back: it rests there (the mouse finds it on
+	// the holder's base) and the inventory is empty; a right-click takes it back.
+	[Fact]
+	public void J8_ABoneDraggedOntoAnAlcoveRestsThereAndARightClickTakesItBack()
+	{
+		string[] Screens = string.Join("\n", StartProcess.Run(m_Home, "click 916 730\nclick 512 564\nwait 10\nkey Return\n"
+			+ "key Alpha1\nclick 300 300\nclick 300 260\nwait 2\nkey Alpha5\nwait 2\nclick 900 199\nwait 2\nclick 299 255\nwait 2\n"
+			+ "key Alpha8\nwait 2\nclick 900 172\nwait 2\nclick 297 275\nwait 2\nkey Alpha0\nwait 2\nclick 299 292\nwait 2\nclick 921 270\nwait 30\n"
+			+ "click 314 665 1\nwait 5\nkey W\nwait 60\nkey C\nwait 5\nmove 533 237\ndown Mouse0\nwait 3\nmove 25 237\nwait 3\nmove 512 489\nwait 3\nup Mouse0\nwait 10\n"
+			+ "move 512 558\ndown Mouse0\nwait 3\nmove 600 600\nwait 3\nmove 512 489\nwait 3\nup Mouse0\nwait 10\n"
+			+ "key C\nwait 5\nscreen\nkey C\nwait 2\nmove 512 558\nwait 3\nscreen\nclick 512 558 1\nwait 5\nkey C\nwait 5\nscreen\nquit\n")).Split("[TurnLeft]");
+		Assert.Equal(4, Screens.Length);
+		Assert.Contains("\"0.0 / 80.0kg\"", Screens[1]);
+		Assert.DoesNotContain("[BoneCommon]", Screens[1]);
+		Assert.Contains("<b>Bone</b>", Screens[2]);
+		Assert.Contains("Texture 512,216,43,43 [BoneCommon]", Screens[3]);
+		Assert.Contains("\"0.5 / 80.0kg\"", Screens[3]);
+	}
+
 	// J9: with the rat of level 2 at the party (fallen down the pit, a step toward it), the sword dragged from the
 	// sheet's inventory onto the main hand is refused: weapons are not changed in combat.
 	[Fact]
