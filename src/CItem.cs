@@ -116,12 +116,22 @@ class CItem : CEntity
 		afv = Gui;
 		if (Cell.mGuiCell != null && Cell.mGuiCell.mBaseObj != null)
 			SetCell(Cell);
-		// On a side's corner whose wall holds items (a holder), it rests on the holder's base.
-		GameObject Base = (int)afs < 8 && ((int)afs & 1) == 0 ? GetBase(ref Cell.bdn[(int)afs / 2]) : null;
-		if (Base != null && afp.parent != null)
-			afu = afp.parent.InverseTransformPoint(Base.transform.position);
+		OnHolder(Cell);
 		afp.localPosition = afu;
 		afp.localRotation = CLevel.GetRotation(axo.bek);
+	}
+
+	/// <summary>
+	/// On a side's corner whose wall holds items (a holder), it rests on the holder's base: true
+	/// when it does (CLevel.FinalizeItems places again those made before the base).
+	/// </summary>
+	internal bool OnHolder(CLevel.m Cell)
+	{
+		GameObject Base = (int)afs < 8 && ((int)afs & 1) == 0 ? GetBase(ref Cell.bdn[(int)afs / 2]) : null;
+		if (Base == null || afp.parent == null)
+			return false;
+		afu = afp.parent.InverseTransformPoint(Base.transform.position);
+		return true;
 	}
 
 	/// <summary>

@@ -2155,6 +2155,8 @@ internal class CLevel
 				{
 					if (Item.afp == null)
 						Item.Init(Item.axi, Item.B, Item.axj, Item.GetExtendedSubId(), aza, Row + ayz, Col + d, Cell, Item.afs);
+					else if (Item.OnHolder(Cell))
+						Item.afp.localPosition = Item.afu;
 				}
 			}
 		}

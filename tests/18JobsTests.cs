@@ -217,4 +217,15 @@ public class Issue18JobsTests : IDisposable
 		Assert.Equal(2, at.Length);
 		Assert.Equal(at[0], at[1]);
 	}
+
+	// E4 into an alcove: a bone placed by the Item brush on the side slot of a holder painted on a wall rests on the
+	// holder's base in the test game (the party a step on, the mouse on the alcove finds it).
+	[Fact]
+	public void E4_AnItemPlacedInAnAlcoveRestsThereInTheTestGame()
+	{
+		string[] printed = Run("key Alpha1\nclick 300 300\nclick 300 260\nwait 2\nkey Alpha5\nwait 2\nclick 900 199\nwait 2\nclick 299 255\nwait 2\n" +
+			"key Alpha8\nwait 2\nclick 900 172\nwait 2\nmove 290 250\nwait 2\nclick 290 250\nwait 2\n" + DungeonTools + "wait 2\nclick 299 292\nwait 2\n" +
+			"click 921 270\nwait 30\nkey W\nwait 60\nmove 512 558\nwait 3\nscreen\n");
+		Assert.Contains(printed, l => l.Contains("<b>Bone</b></color>\\nWeight: 0.5kg"));
+	}
 }
