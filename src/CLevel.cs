@@ -2890,23 +2890,14 @@ internal class CLevel
 		}
 	}
 
-	// Dialog field.
-	internal class h : g
+	// A field holding one text (its name), saved with the level.
+	internal class CNamedField : g
 	{
-		internal new string A = string.Empty;          // dialog name
-
-		internal string m_Name { get { return A; } set { A = value; } }
-
-		internal override void SetFromEditor(CLevel Level, CMapEditor Editor)
-		{
-			base.SetFromEditor(Level, Editor);
-			if (Editor.bni != null)
-				A = Editor.bni;
-		}
+		internal new string A = string.Empty;
 
 		internal override void CopyFrom(CLevel.g Src)
 		{
-			A = ((CLevel.h)Src).A;
+			A = ((CLevel.CNamedField)Src).A;
 		}
 
 		internal override void SaveFields(CTooFile Fp)
@@ -2917,6 +2908,19 @@ internal class CLevel
 		internal override void LoadFields(CTooFile Fp, CLevel Level, CLevel.m Cell, int Row, int Col)
 		{
 			A = Fp.ReadString();
+		}
+	}
+
+	// Dialog field: A is the dialog's name.
+	internal class h : CNamedField
+	{
+		internal string m_Name { get { return A; } set { A = value; } }
+
+		internal override void SetFromEditor(CLevel Level, CMapEditor Editor)
+		{
+			base.SetFromEditor(Level, Editor);
+			if (Editor.bni != null)
+				A = Editor.bni;
 		}
 	}
 
@@ -3690,10 +3694,8 @@ internal class CLevel
 
 	// Message field: a text the game reads when the party stands there ("NoLevelSave",
 	// "TrackHpLoss#Start" ...).
-	internal class M : g
+	internal class M : CNamedField
 	{
-		internal new string A = string.Empty;
-
 		internal string m_Path { get { return A; } set { A = value; } }
 
 		internal bool Is(string Name)
@@ -3706,21 +3708,6 @@ internal class CLevel
 			base.SetFromEditor(Level, Editor);
 			if (Editor.bnl != null)
 				A = Editor.bnl;
-		}
-
-		internal override void CopyFrom(CLevel.g Src)
-		{
-			A = ((CLevel.M)Src).A;
-		}
-
-		internal override void SaveFields(CTooFile Fp)
-		{
-			Fp.WriteString(A);
-		}
-
-		internal override void LoadFields(CTooFile Fp, CLevel Level, CLevel.m Cell, int Row, int Col)
-		{
-			A = Fp.ReadString();
 		}
 	}
 
