@@ -215,8 +215,8 @@ class CGui : MonoBehaviour
 			CGame.akf.StartMainMenu();
 		}
 		CGame.Get().MyOnGUI();
-		// A left click that no control took is on the dungeon; it is clicked on nothing if, drawn, the GUI is not
-		// under it and no entity of the dungeon is.
+		// A left click that no control took, with no entity of the dungeon under it, is a click on nothing
+		// unless the frame's drawn GUI zones are under it (known at the Repaint).
 		m_ClickedOnNothing |= Event.current.type == EventType.MouseDown && Event.current.button == 0 && !m_MenuMode && (object)CGame.Get().alz == null;
 		if (Event.current.type == EventType.Repaint) {
 			if (m_ClickedOnNothing && !m_OnGuiNow) {

@@ -67,8 +67,9 @@ class CGuiItem : CGuiEntity
 		awd = p0;
 		awc.GetComponentInChildren<Collider>().enabled = false;
 		// Out of its corner (a holder's included) while it is dragged.
-		(avz as CItem).afs = global::b.W.e;
-		(avz as CItem).axo.bek = global::b.v.C;
+		CItem Item = (CItem)avz;
+		Item.afs = global::b.W.e;
+		Item.axo.bek = global::b.v.C;
 	}
 
 	// A click on it grabs it.

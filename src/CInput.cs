@@ -36,6 +36,10 @@ class CInput : MonoBehaviour
 	const float RepeatRate = 0.08f;
 	// The action that toggles the active pause (D).
 	const int PauseKey = 25;
+	// The action that selects the next target (F), and the modifier bit with which CGame.Update
+	// selects the previous one instead (Shift, modifier 0).
+	const int NextTargetKey = (int)global::b.t.F;
+	const int ShiftBit = 1;
 
 	// Mouse button states of the frame: awi left went down, B left held, a left went up;
 	// b right went down, c right held, C and E right went up; D the pause key went down.
@@ -202,10 +206,10 @@ class CInput : MonoBehaviour
 	}
 
 	// The modifier actions are bound bare; any other binding needs exactly its modifier held, but
-	// NextTarget takes Shift too (CGame.Update steps backward with it).
+	// NextTarget takes Shift too.
 	static bool ModifierMatch(int Key, u Binding)
 	{
-		return Key < NbModifier || Binding.awy == GetModifier() || Key == (int)global::b.t.F && Binding.awy == (GetModifier() & ~1);
+		return Key < NbModifier || Binding.awy == GetModifier() || Key == NextTargetKey && Binding.awy == (GetModifier() & ~ShiftBit);
 	}
 
 	internal static bool GetKey(global::b.t Key)

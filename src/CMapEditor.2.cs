@@ -1006,7 +1006,15 @@ partial class CMapEditor : MonoBehaviour
             // a teleporter (its side 4 or field 5), and Done to leave the target mode.
             Area.y += Area.height + 10; Area.height = 20;
             bmq = (b.w)ArrowBarButton(ref Area, SwitchModeToName(bmq) + ((int)bmq <= 5 ? " " + CMap.GetAddValue(bmq) : ""), (int)bmq, 0, 22);
-            if(G >= 4) { bke = CGui.Toggle(Area, bke, global::c.b.aN); Area.y += Area.height + 5; bkf = CGui.Toggle(Area, bkf, global::c.b.an); Area.y += Area.height + 5; bkg = CGui.Toggle(Area, bkg, global::c.b.aO); Area.y += Area.height + 5; }
+            if(G >= 4)
+            {
+                bke = CGui.Toggle(Area, bke, global::c.b.aN);
+                Area.y += Area.height + 5;
+                bkf = CGui.Toggle(Area, bkf, global::c.b.an);
+                Area.y += Area.height + 5;
+                bkg = CGui.Toggle(Area, bkg, global::c.b.aO);
+                Area.y += Area.height + 5;
+            }
             if(CGui.Button(Area, global::c.b.B)) bjg = w.A;
         }
         // The next field is painted triggered or not (SetFromEditor), worded as its tooltip (AddFieldTip) shows it.

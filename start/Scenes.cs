@@ -64,8 +64,9 @@ static class Scenes
 				box.size = new Vector3(0.4f, 0.2f, 0.4f);
 			});
 		// The kinds of asset a name makes (CLevel.GetWallTypeFromName, GetPropTypeFromName, GetFieldTypeFromName): a door,
-		// a lever, a holder (an alcove), a trigger and a teleporter in the editor's environment "Default" and in "Stone", which takes the ones
-		// it lacks from Default; each after its folder's plain asset, so the asset numbers of the shipped levels stay.
+		// a lever, a holder (an alcove), a trigger and a teleporter in the editor's environment "Default" and in "Stone",
+		// which takes the ones it lacks from Default; each after its folder's plain asset, so the asset numbers of the
+		// shipped levels stay.
 		foreach (string env in new[] { "Default", "Stone" })
 			foreach (string asset in new[] { "Wall/Wall", "Wall/Door", "Prop/Prop", "Prop/Lever", "Prop/Holder", "Field/Field", "Field/Trigger", "Field/Teleport" })
 				Host.RegisterPrefab("Env/" + env + "/" + asset, go => { });
