@@ -174,8 +174,8 @@ internal partial class CGame: MonoBehaviour {
 		anz["AvrLvl"] = ako.AverageLevel;
 
 		// Only this dungeon appends the detail to the event name.
-		if(akp.m_Name == "Guardians") Event += "." + Detail;
-		Analytics.CustomEvent(akp.m_Name + "." + Event, anz);
+		if(akp.m_FileName == "Guardians") Event += "." + Detail;
+		Analytics.CustomEvent(akp.m_FileName + "." + Event, anz);
 	}
 //=============================================================================================
 	internal CDot FindAbilityCarrier(CAbilityDesc Ab, CEntity Owner) {

@@ -481,7 +481,7 @@ internal class CLevel
 		ayx = BaseHeight;
 		azb = new CLevel.m[ayv * ayw];
 		azf = new CLocation(aza, ayz, d, global::b.v.a, false);
-		azd = null;
+		azd = Map.GetDefaultLevelName(Num);
 		CreateRoot();
 	}
 
@@ -872,6 +872,9 @@ internal class CLevel
 			return;
 		azq = true;
 		CLevel.m Cell = azb[Row * ayw + Col];
+		// A paint in the editor is undone to the cell's state before it (a pasted cell's rebuild, B, is not).
+		if (Mode == global::b.Y.a && m_Game.aks)
+			m_Game.amu.AddUndo(this, Row, Col, Cell);
 		if (Mode == global::b.Y.B)
 		{
 			if (Valid(Cell))
@@ -1474,15 +1477,15 @@ internal class CLevel
 	}
 
 	/// <summary>
-	/// Level Num moved by (DeltaRow, DeltaCol): the places this level holds on it move along. For
-	/// the moved level itself, true when it has cells linked to other levels above or below,
-	/// whose links need the pits applied again (MovePits).
+	/// Level Num moved by (DeltaRow, DeltaCol): the places this level holds on it move along, its
+	/// party start too (the map's one with it). For the moved level itself, true when it has cells
+	/// linked to other levels above or below, whose links need the pits applied again (MovePits).
 	/// </summary>
 	internal bool MoveLevel(int Num, int DeltaRow, int DeltaCol)
 	{
 		azq = true;
 		ForEachLocation((CLocation Loc, CLevel.m Holder) => {
-			if (Loc.bej == Num && Loc != azf)
+			if (Loc.bej == Num)
 			{
 				Loc.a += DeltaRow;
 				Loc.B += DeltaCol;
@@ -1490,6 +1493,8 @@ internal class CLevel
 		});
 		if (Num != aza)
 			return false;
+		if (Map.m_PartyStart.bej == aza)
+			Map.m_PartyStart.Set(azf);
 		foreach (CLevel.m Cell in azb)
 		{
 			if (Valid(Cell) && (Cell.B != NoLevel || Cell.bdy != NoLevel))
@@ -1515,8 +1520,13 @@ internal class CLevel
 	/// </summary>
 	internal void ReorderLevel(int Num)
 	{
+		// The new level (called once) moves the party start along with the level it is on.
 		if (aza == Num)
+		{
+			if (Map.m_PartyStart.bej >= Num)
+				Map.m_PartyStart.bej++;
 			return;
+		}
 		ForEachLocation((CLocation Loc, CLevel.m Holder) => {
 			if (Loc.bej >= Num)
 				Loc.bej++;

@@ -1021,7 +1021,9 @@ partial class CMapEditor : MonoBehaviour
         if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }
         if(m_Type != (CEnv.p)9) return;
         Area.y += Area.height + 10;
-        bhu.m_FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));
+        string FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));
+        // Under a new file name the dungeon's levels are saved as files of its own (RootName NN, as the shipped ones).
+        if(FileName != bhu.m_FileName) { bhu.m_FileName = bhu.m_RootName = FileName; bhu.m_LevelsReordered = true; }
         Area.y += Area.height + 5;
         if(CGui.Button(Area, global::c.b.aE)) Level.Save(null, null, true);
         Area.y += Area.height + 5;
@@ -1053,7 +1055,7 @@ partial class CMapEditor : MonoBehaviour
         if(CGui.Button(Area, global::c.b.ai))
         {
             bhu.SaveDungeon(bhu.m_FileName);
-            Game.StartFromEditor(bhu.m_Name);
+            Game.StartFromEditor(bhu.m_FileName);
         }
         Area.y += Area.height + 5;
     }

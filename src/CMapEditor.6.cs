@@ -37,7 +37,7 @@ internal partial class CMapEditor : MonoBehaviour
               clevelArray[index] = CMapEditor.bhu.m_Levels[index];
             CMapEditor.bhu.m_Levels = clevelArray;
             // When the last level is deleted, the selection moves to the new last level.
-            this.C = Mathf.Min(this.C, CMapEditor.bhu.m_NbLevel - 1);
+            this.SeeLevel = this.C = Mathf.Min(this.C, CMapEditor.bhu.m_NbLevel - 1);
             this.SetCurrentLevel(this.C, true);
           }
           else
@@ -151,8 +151,6 @@ internal partial class CMapEditor : MonoBehaviour
           this.d += Level.ayz - MaxV1;
           this.E += Level.d - MaxV2;
           this.bkd = CMapEditor.bhu.MoveLevel(this.C, MaxV1, MaxV2);
-          Level.azf.a -= this.R;
-          Level.azf.B -= this.r;
           if (CMapEditor.bhu.m_PartyStart.bej == Level.aza)
             CMapEditor.bhu.m_PartyStart.Set(Level.azf);
           // If the net shift came back to zero, no confirm step is needed.
@@ -350,7 +348,7 @@ internal partial class CMapEditor : MonoBehaviour
           {
             // The level index is reset before loading, because the new dungeon may have fewer
             // levels.
-            this.C = 0;
+            this.SeeLevel = this.C = 0;
             CMapEditor.bhu.LoadDungeon(str, false, false);
             this.ForceReSetCam();
             this.SetCurrentLevel(this.C, true);

@@ -593,7 +593,7 @@ internal partial class CMapEditor : MonoBehaviour {
 		if(PressedKey!=KeyCode.None) {
 			if(CInput.IsKey(PressedKey, b.t.aJ)) {
 				bhu.SaveDungeon();
-				Game.StartFromEditor(bhu.m_Name);
+				Game.StartFromEditor(bhu.m_FileName);
 				Input.ResetInputAxes();
 			}
 			else if(CInput.IsKey(PressedKey, b.t.aI)) Level.Save(null, null, true);

@@ -1493,7 +1493,7 @@ internal class CParty : CGroup
 	/// </summary>
 	void LevelAchievement()
 	{
-		if (this.asq.aza > 0 && this.asq.aza < 20 && CGroup.asm.m_Name == "Guardians")
+		if (this.asq.aza > 0 && this.asq.aza < 20 && CGroup.asm.m_FileName == "Guardians")
 		{
 			CAchievements.UnlockAchievement((global::B.l)(1 + this.asq.aza - 1));
 		}
@@ -1524,7 +1524,7 @@ internal class CParty : CGroup
 					if (this.asr.bds == null || this.asr.bds.bbj != CLevel.g.H.E || !(this.asr.bds as CLevel.M).Is("NoLevelSave"))
 					{
 						this.asq.azo = true;
-						CGroup.asl.Save(CGroup.asm.m_Name + "-Level" + (this.asq.aza + 1).ToString("00"), CGame.h.A);
+						CGroup.asl.Save(CGroup.asm.m_FileName + "-Level" + (this.asq.aza + 1).ToString("00"), CGame.h.A);
 						CGroup.asl.AnalyticEvent("Lvl", (this.asq.aza + 1).ToString());
 						LevelAchievement();
 					}

@@ -85,7 +85,7 @@ public class Issue18JobsTests : IDisposable
 		string ini = File.ReadAllText(Path.Combine(m_Home, "Maps", "MyDungeon.ini"));
 		Assert.Matches("(?m)^NbLevel\\t*=\\t2\\r?$", ini);
 		Assert.Matches("(?m)^Level\\t*=\\t1\\r?$", ini);
-		Assert.True(File.Exists(Path.Combine(m_Home, "Maps", "Level02.lvl")));
+		Assert.True(File.Exists(Path.Combine(m_Home, "Maps", "MyDungeon02.lvl")));
 
 		printed = Run(DungeonTools + "click 921 170\nscreen\nclick 921 125\nwait 5\nscreen\n");
 		Assert.Contains(printed, l => l == "Button 829,115,184,20 \"MyDungeon\"");
