@@ -1023,7 +1023,7 @@ partial class CMapEditor : MonoBehaviour
         Area.y += Area.height + 10;
         string FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));
         // Under a new file name the dungeon's levels are saved as files of its own (RootName NN, as the shipped ones).
-        if(FileName != bhu.m_FileName) { bhu.m_FileName = bhu.m_RootName = FileName; bhu.m_LevelsReordered = true; }
+        if(FileName != bhu.m_FileName) { bhu.m_FileName = bhu.m_RootName = FileName; foreach(CLevel Lvl in bhu.m_Levels) Lvl.azd = bhu.GetDefaultLevelName(Lvl.aza); }
         Area.y += Area.height + 5;
         if(CGui.Button(Area, global::c.b.aE)) Level.Save(null, null, true);
         Area.y += Area.height + 5;
