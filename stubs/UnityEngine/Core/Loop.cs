@@ -48,6 +48,7 @@ namespace UnityEngine
 					{
 						foreach (MonoBehaviour b in Running())
 							b.Send(b.Messages.FixedUpdate);
+						Physics.ApplyGravity();
 						Physics.ProcessTriggers();
 					}
 					finally { Time.s_InFixed = false; }

@@ -53,7 +53,12 @@ namespace UnityEngine
 
 		public static void Box(Rect position, string text) { Box(position, Content(text), skin.box); }
 		public static void Box(Rect position, string text, GUIStyle style) { Box(position, Content(text), style); }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { Draw("Box", position, content, style ?? skin.box, null); }
+		// A box takes a control id, as in the engine (a label does not).
+		public static void Box(Rect position, GUIContent content, GUIStyle style)
+		{
+			GUIUtility.GetControlID(FocusType.Passive);
+			Draw("Box", position, content, style ?? skin.box, null);
+		}
 
 		// --- textures ---
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's colliders and Rigidbody (the engine is the game's host, not rebuilt here): shapes from the transform, no simulation.
+// Stand-in for Unity's colliders and Rigidbody (the engine is the game's host, not rebuilt here): shapes from the transform; bodies only fall (Physics.ApplyGravity).
 using System;
 
 namespace UnityEngine
@@ -177,7 +177,7 @@ namespace UnityEngine
 
 		public Rigidbody() { }
 
-		// The body is where its transform is: nothing simulates it, and velocities are only stored.
+		// The body is where its transform is: only gravity moves it (Physics.ApplyGravity); other velocities are only stored.
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 

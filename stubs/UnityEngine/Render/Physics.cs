@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics queries and messages (the engine is the game's host, not rebuilt here): worked out from the colliders in the scene, no simulation.
+// Stand-in for Unity's physics queries and messages (the engine is the game's host, not rebuilt here): worked out from the colliders in the scene; the only simulation is bodies falling onto what is below them.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -87,6 +87,48 @@ namespace UnityEngine
 				found = true;
 			}
 			return found;
+		}
+
+		// ---- Gravity ---------------------------------------------------------------------------
+
+		const float Gravity = 9.81f;
+
+		// Called each fixed step before the messages: a body with gravity on and not kinematic falls
+		// (its velocity gains gravity) until the bottom of its solid colliders rests on the top of the
+		// highest solid collider below their middle; resting, it stops.
+		internal static void ApplyGravity()
+		{
+			var live = new List<Collider>();
+			foreach (Collider c in Object.FindAllLive<Collider>())
+				if (c.enabled && !c.isTrigger) live.Add(c);
+			foreach (Rigidbody body in Object.FindAllLive<Rigidbody>())
+			{
+				if (!body.useGravity || body.isKinematic) continue;
+				bool found = false;
+				Bounds box = new Bounds();
+				foreach (Collider c in live)
+					if (c.attachedRigidbody == body)
+					{
+						Bounds b = c.WorldBounds();
+						if (found) { box.Encapsulate(b.min); box.Encapsulate(b.max); } else box = b;
+						found = true;
+					}
+				if (!found) continue;
+				float top = float.NegativeInfinity;
+				foreach (Collider c in live)
+				{
+					if (c.attachedRigidbody == body) continue;
+					Bounds b = c.WorldBounds();
+					if (b.max.y <= box.center.y && b.max.y > top && box.min.x < b.max.x && box.max.x > b.min.x && box.min.z < b.max.z && box.max.z > b.min.z)
+						top = b.max.y;
+				}
+				Vector3 v = body.velocity;
+				v.y -= Gravity * Time.fixedDeltaTime;
+				float y = box.min.y + v.y * Time.fixedDeltaTime;
+				if (y <= top) { y = top; v = Vector3.zero; }
+				body.velocity = v;
+				body.position += new Vector3(0f, y - box.min.y, 0f);
+			}
 		}
 
 		// ---- Trigger and collision messages -----------------------------------------------------
