@@ -98,12 +98,16 @@ namespace UnityEngine
 		// highest solid collider below their middle; resting, it stops.
 		internal static void ApplyGravity()
 		{
-			var live = new List<Collider>();
-			foreach (Collider c in Object.FindAllLive<Collider>())
-				if (c.enabled && !c.isTrigger) live.Add(c);
+			List<Collider> live = null;
 			foreach (Rigidbody body in Object.FindAllLive<Rigidbody>())
 			{
 				if (!body.useGravity || body.isKinematic) continue;
+				if (live == null)
+				{
+					live = new List<Collider>();
+					foreach (Collider c in Object.FindAllLive<Collider>())
+						if (c.enabled && !c.isTrigger) live.Add(c);
+				}
 				bool found = false;
 				Bounds box = new Bounds();
 				foreach (Collider c in live)
