@@ -46,7 +46,7 @@ public class GameDbTests : IDisposable
 		Assert.Equal("", Errors);
 		Assert.DoesNotContain("Warning", Out.ToString());
 		Assert.Contains("Got 1 Mobs, including 0 Bosses & 0 Elites", Out.ToString());
-		Assert.Contains("Got 6 Abilities, 1 TalentParts, 6 Enchantments, 7 Items", Out.ToString());
+		Assert.Contains("Got 6 Abilities, 1 TalentParts, 6 Enchantments, 8 Items", Out.ToString());
 
 		CClassDesc Warrior = Db.GetClass("Warrior");
 		Assert.Equal(new[] { "Protection", "Arms" }, Array.ConvertAll(Warrior.adq, Spec => Spec.Name));
