@@ -336,7 +336,7 @@ public class Issue14JobsTests : IDisposable
 			.Split("[TurnLeft]");
 		Assert.Equal(4, Screens.Length);
 		Assert.Contains("\"Longsword put in the inventory\"", Screens[1]);
-		Assert.Contains("\"IronKey added to the key ring\"", Screens[1]);
+		Assert.Contains("\"Iron key added to the key ring\"", Screens[1]);
 		Assert.Contains("[IronKeyCommon]", Screens[1]);
 		Assert.Contains("Texture 512,216,43,43 [LongswordCommon]", Screens[2]);
 		Assert.Contains("\"3.0 / 80.0kg\"", Screens[2]);

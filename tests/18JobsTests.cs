@@ -116,7 +116,7 @@ public class Issue18JobsTests : IDisposable
 			string.Concat(Enumerable.Repeat("click 1004 40\n", 6)) + "wait 2\nclick 342 302\nwait 2\nkey F7\nwait 2\n");
 		string[] printed = Run(Load + "key Alpha8\nwait 2\n" + Hover(303, 303) + Hover(343, 303));
 		Assert.Contains(printed, l => l.EndsWith("\"[Generic] Bone 1\""));
-		Assert.Contains(printed, l => l.EndsWith("\"[Targeted random] TR 1\\nToon 1\\nGear slot: SlotHead\""));
+		Assert.Contains(printed, l => l.EndsWith("\"[Targeted random] Random item 1\\nToon 1\\nGear slot: Head\""));
 	}
 
 	// E6: the Edit cells brush selects a painted cell, cuts it and pastes it two cells on (a paste over no cell, whose
