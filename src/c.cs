@@ -1,7 +1,7 @@
 namespace c
 {
 	// Text codes: member n is the code CMenuSys.m_AllCode[n], so this order must follow that table.
-	// Cn is the number of codes; ch (used by CMapEditor.GetTriggerWall) lies past the table. None is
+	// Cn is the number of codes; ch (used by CMapEditor.GetTriggerWall) is the centre's code, bn. None is
 	// the name CMenuSys uses for the first code. EText is this enum (EText.cs).
 	internal enum b : int
 	{
@@ -241,7 +241,7 @@ namespace c
 		Cm = 233,
 		CN = 234,
 		Cn = 235,
-		ch = 275,
+		ch = bn,
 		None = A,
 	}
 
