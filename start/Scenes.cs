@@ -66,9 +66,11 @@ static class Scenes
 		// The kinds of asset a name makes (CLevel.GetWallTypeFromName, GetPropTypeFromName, GetFieldTypeFromName): a door,
 		// a lever, a holder (an alcove), a trigger and a teleporter in the editor's environment "Default" and in "Stone",
 		// which takes the ones it lacks from Default; each after its folder's plain asset, so the asset numbers of the
-		// shipped levels stay.
+		// shipped levels stay. Then one blank asset for each other kind the names make, so that each can be painted.
 		foreach (string env in new[] { "Default", "Stone" })
-			foreach (string asset in new[] { "Wall/Wall", "Wall/Door", "Prop/Prop", "Prop/Lever", "Prop/Holder", "Field/Field", "Field/Trigger", "Field/Teleport" })
+			foreach (string asset in new[] { "Wall/Wall", "Wall/Door", "Prop/Prop", "Prop/Lever", "Prop/Holder", "Field/Field", "Field/Trigger", "Field/Teleport",
+				"Wall/Exit", "Wall/Grate", "Wall/FakeDoor", "Wall/Fake", "Wall/Bars", "Prop/Button", "Prop/Keyhole", "Field/Dialog",
+				"Field/Generator", "Field/Barrier", "Field/Effect", "Field/Bridge", "Field/Lift", "Field/Message" })
 				Host.RegisterPrefab("Env/" + env + "/" + asset, go => { });
 	}
 
