@@ -1016,6 +1016,9 @@ partial class CMapEditor : MonoBehaviour
                 Area.y += Area.height + 5;
             }
             if(CGui.Button(Area, global::c.b.B)) bjg = w.A;
+            // The next target's delay (tenths of a second), stepped along the delay table.
+            Area.y += Area.height + 5;
+            aF = StepToDelay(ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.ak) + ": " + DelayToString(aF), DelayToStep(aF), 0, DelayToStep(6000)));
         }
         // The next field is painted triggered or not (SetFromEditor), worded as its tooltip (AddFieldTip) shows it.
         if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }

@@ -140,7 +140,7 @@ internal partial class CMapEditor : MonoBehaviour {
 	int StatSel=-1;
 	internal static string[] bkw, bkx;	// dungeon names: the full list (built-in first, then user maps) and the cached built-in ones
 	internal static string[] bio, bip;	// names for the path picker and for the selected path's points
-	internal static int[] bod;	// delay slider table, pairs of (threshold, step) in tenths of a second; its values are not in src
+	internal static int[] bod={600, 100, 100, 10, 0, 1};	// delay slider table, pairs of (threshold, step) in tenths of a second: 0.1 s steps to 10 s, 1 s to 1', then 10 s
 	internal static c.b[] bia=CellTextIds;	// switch mode names from mode 5 on (SwitchModeToName): Add (5) to SetTo (22)
 	internal float bjq, bjr;	// grid cell width and height on the 1024x768 screen
 	internal int H, h;	// last visible row and column of the grid

@@ -78,7 +78,7 @@ class CSwitchLocation : CLocation {
 		}
 //-------------------------------------------------------- ToString
 	public override String ToString() {
-		return base.ToString() +" - "+ CMapEditor.SwitchModeToName(A);
+		return base.ToString() +" - "+ CMapEditor.SwitchModeToName(A) + (B > 0 ? ", "+ CMenuSys.GetText(c.b.ak,0) +" = "+ (B / 10f) + CMenuSys.GetText(c.b.aL,0) : "");
 		}
 };
 

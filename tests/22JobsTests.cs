@@ -9,8 +9,10 @@ public class Issue22JobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs22-test-" + Guid.NewGuid().ToString("N"));
 
-	// Register page "Back", main menu "Map Editor", Return lets the key field's focus go; a floor painted at 300 300.
-	const string Enter = "click 916 730\nclick 512 564\nwait 10\nkey Return\nkey Alpha1\nclick 300 300\nwait 2\n";
+	// Register page "Back", main menu "Map Editor", Return lets the key field's focus go.
+	const string Enter = "click 916 730\nclick 512 564\nwait 10\nkey Return\n";
+	// The Floor brush paints the cell at 300 300.
+	const string Floor = "key Alpha1\nclick 300 300\nwait 2\n";
 	// "Load dungeon" (the "Dungeon" brush's tools), then the dungeon saved in the home folder.
 	const string Load = "key Alpha0\nwait 2\nclick 921 170\nwait 2\nclick 921 125\nwait 5\n";
 
@@ -31,8 +33,21 @@ public class Issue22JobsTests : IDisposable
 	[Fact]
 	public void TheCentreTriggersTooltipNamesTheCentre()
 	{
-		Run("key Alpha6\nwait 2\nclick 900 121\nwait 2\nmove 299 309\nwait 2\nclick 299 309\nwait 2\nclick 921 380\nwait 2\nkey F7\nwait 2\n");
+		Run(Floor + "key Alpha6\nwait 2\nclick 900 121\nwait 2\nmove 299 309\nwait 2\nclick 299 309\nwait 2\nclick 921 380\nwait 2\nkey F7\nwait 2\n");
 		string[] printed = Run(Load + "key Alpha6\nwait 2\nmove 300 310\nwait 2\nscreen\n");
 		Assert.Contains(printed, l => l.EndsWith("\\nTriggering dir: Center\\nNot a remote trigger\""));
+	}
+
+	// A lift (Field brush, the list scrolled to its end) and a lever on the next cell's north side; painted, the lever is
+	// wired at once: its delay set to 1 s (ten steps of the delay bar under "Done"), a click on the lift, "Done". Saved
+	// and loaded back, the lever's tooltip shows the delay.
+	[Fact]
+	public void ALeverWiredToALiftWithADelay()
+	{
+		Run(Floor + "click 340 300\nclick 380 300\nwait 2\nkey Alpha6\nwait 2\nclick 1006 243\nwait 2\nclick 900 208\nwait 2\nmove 379 309\nwait 2\nclick 379 309\nwait 2\n" +
+			"key Alpha5\nwait 2\nclick 900 174\nwait 2\nclick 339 295\nwait 2\n" + string.Concat(Enumerable.Repeat("click 1008 359\n", 10)) +
+			"move 384 307\nwait 2\nclick 384 307\nwait 2\nclick 921 330\nwait 2\nkey F7\nwait 2\n");
+		string[] printed = Run(Load + "key Alpha5\nwait 2\nmove 339 295\nwait 2\nscreen\n");
+		Assert.Contains(printed, l => l.EndsWith("\"Lever\\n Targets :\\n-> L1 R16 C19 Up - Toggle, Delay = 1s\""));
 	}
 }
