@@ -1022,6 +1022,21 @@ partial class CMapEditor : MonoBehaviour
         }
         // The next field is painted triggered or not (SetFromEditor), worded as its tooltip (AddFieldTip) shows it.
         if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }
+        if(m_Type == CEnv.ELayer.Goal && bjg != w.a && CLevel.GetFieldTypeFromName(GetSelectedAssetName(m_Type)) == CLevel.g.H.B)
+        {
+            // The next trigger (CLevel.I.SetFromEditor): remote or not, and triggered by the item of the Item brush
+            // (SetTargetItem), any of its kind, level or sub id.
+            Area.y += Area.height + 5; bnh = CGui.ToggleGT(Area, bnh, "TriggerRemote");
+            Area.y += Area.height + 5; bkn = CGui.Toggle(Area, bkn, global::c.b.aO);
+            if(bkn)
+            {
+                Area.y += Area.height + 5; CGui.Text(GetSelectedItemDesc(), Area);
+                Area.y += Area.height + 5; if(CGui.Toggle(Area, m_ItemNum < 0, global::c.b.aS) != m_ItemNum < 0) m_ItemNum = m_ItemNum < 0 ? 0 : -1;
+                Area.y += Area.height + 5; bkk = CGui.Toggle(Area, bkk, global::c.b.@as);
+                Area.y += Area.height + 5; bkl = CGui.Toggle(Area, bkl, global::c.b.aT);
+                Area.y += Area.height + 5; bkj = CGui.Toggle(Area, bkj, global::c.b.ar);
+            }
+        }
         if(m_Type != (CEnv.p)9) return;
         Area.y += Area.height + 10;
         bhu.m_FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));

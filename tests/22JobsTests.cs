@@ -50,4 +50,24 @@ public class Issue22JobsTests : IDisposable
 		string[] printed = Run(Load + "key Alpha5\nwait 2\nmove 339 295\nwait 2\nscreen\n");
 		Assert.Contains(printed, l => l.EndsWith("\"Lever\\n Targets :\\n-> L1 R16 C19 Up - Toggle, Delay = 1s\""));
 	}
+
+	// A teleporter sent to the first cell; a trigger (the Field brush's "Triggered by item" on, the Item brush's bone, "Any
+	// sub id") sets it to 1. In the test game the party walks over the trigger and the teleporter stays shut (the map shows
+	// it three cells on); loaded back, the trigger's tooltip names its item.
+	[Fact]
+	public void ATriggerTriggeredOnlyByAnItem()
+	{
+		const string Map = "key M\nwait 2\nscreen\nkey M\n";
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		string[] printed = Run(Floor + "click 340 300\nclick 380 300\nclick 420 300\nwait 2\nkey Alpha8\nwait 2\nclick 900 172\nwait 2\n" +
+			"key Alpha6\nwait 2\nclick 900 149\nwait 2\nmove 419 309\nwait 2\nclick 419 309\nwait 2\nclick 921 305\nwait 2\nmove 299 295\nwait 2\nclick 299 295\nwait 2\n" +
+			"click 921 380\nwait 2\nclick 900 123\nwait 2\nclick 921 275\nwait 2\nclick 921 330\nwait 2\nclick 921 430\nwait 2\nmove 379 293\nwait 2\nclick 379 293\nwait 2\n" +
+			"click 834 285\nwait 2\nmove 423 305\nwait 2\nclick 423 305\nwait 2\nclick 921 380\nwait 2\nkey F7\nwait 2\n" +
+			"key Alpha0\nwait 2\nclick 299 292\nwait 2\nclick 921 270\nwait 30\n" + Map + "key D\nwait 40\nkey D\nwait 40\nkey D\nwait 60\n" + Map);
+		string[] at = printed.Where(l => l.EndsWith("[MapParty]")).ToArray();
+		Assert.Equal(2, at.Length);
+		Assert.NotEqual(at[0], at[1]);
+		printed = Run(Load + "key Alpha6\nwait 2\nmove 379 300\nwait 2\nscreen\n");
+		Assert.Contains(printed, l => l.Contains("\\nTriggered by 1X\\n[Generic] Bone 1 id. *\\n"));
+	}
 }
