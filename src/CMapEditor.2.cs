@@ -1022,7 +1022,9 @@ partial class CMapEditor : MonoBehaviour
         }
         // The next field is painted triggered or not (SetFromEditor), worded as its tooltip (AddFieldTip) shows it.
         if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }
-        if(m_Type == CEnv.ELayer.Goal && bjg != w.a && CLevel.GetFieldTypeFromName(GetSelectedAssetName(m_Type)) == CLevel.g.H.B)
+        // The kind of the next field painted (outside the target mode).
+        CLevel.g.H Kind = m_Type == CEnv.ELayer.Goal && bjg != w.a ? CLevel.GetFieldTypeFromName(GetSelectedAssetName(m_Type)) : CLevel.g.H.A;
+        if(Kind == CLevel.g.H.B)
         {
             // The next trigger (CLevel.I.SetFromEditor): remote or not, and triggered by the item of the Item brush
             // (SetTargetItem), any of its kind, level or sub id.
@@ -1036,6 +1038,13 @@ partial class CMapEditor : MonoBehaviour
                 Area.y += Area.height + 5; bkl = CGui.Toggle(Area, bkl, global::c.b.aT);
                 Area.y += Area.height + 5; bkj = CGui.Toggle(Area, bkj, global::c.b.ar);
             }
+        }
+        // The next dialog field's dialog (Dialog/<name>.txt) or message field's text (SetFromEditor).
+        if(Kind == CLevel.g.H.a || Kind == CLevel.g.H.E)
+        {
+            Area.y += Area.height + 5; CGui.Text(CMenuSys.GetText(global::c.b.bj), Area);
+            Area.y += Area.height + 5;
+            if(Kind == CLevel.g.H.a) bni = GUI.TextField(CGui.AutoGetLocal(Area), bni ?? ""); else bnl = GUI.TextField(CGui.AutoGetLocal(Area), bnl ?? "");
         }
         if(m_Type != (CEnv.p)9) return;
         Area.y += Area.height + 10;

@@ -70,4 +70,19 @@ public class Issue22JobsTests : IDisposable
 		printed = Run(Load + "key Alpha6\nwait 2\nmove 379 300\nwait 2\nscreen\n");
 		Assert.Contains(printed, l => l.Contains("\\nTriggered by 1X\\n[Generic] Bone 1 id. *\\n"));
 	}
+
+	// A dialog field (its file typed in the Field brush's "Dialog file") and, on the cell before it, a trigger painted
+	// triggered that sets it to 1 when the party walks in. In the test game a step right plays the dialog of
+	// data/Dialog; loaded back, the field's tooltip names its dialog.
+	[Fact]
+	public void ADialogFieldPlaysItsDialog()
+	{
+		string[] printed = Run(Floor + "click 340 300\nclick 380 300\nwait 2\nkey Alpha6\nwait 2\nclick 900 171\nwait 2\nclick 921 330\nwait 2\n" +
+			"type Guardians-Hall\nkey Return\nwait 2\nmove 379 309\nwait 2\nclick 379 309\nwait 2\nclick 900 121\nwait 2\nclick 921 275\nwait 2\n" +
+			"move 339 309\nwait 2\nclick 339 309\nwait 2\nclick 834 285\nwait 2\nclick 921 305\nwait 2\nmove 384 307\nwait 2\nclick 384 307\nwait 2\n" +
+			"click 921 380\nwait 2\nkey F7\nwait 2\nkey Alpha0\nwait 2\nclick 299 292\nwait 2\nclick 921 270\nwait 30\nkey D\nwait 60\nscreen\n");
+		Assert.Contains(printed, l => l.EndsWith("\"The air is cold, and something stirs far below.\""));
+		printed = Run(Load + "key Alpha6\nwait 2\nmove 380 310\nwait 2\nscreen\n");
+		Assert.Contains(printed, l => l.Contains("\"Dialog \\\"Guardians-Hall\\\"\\n"));
+	}
 }
