@@ -1039,6 +1039,20 @@ partial class CMapEditor : MonoBehaviour
                 Area.y += Area.height + 5; bkj = CGui.Toggle(Area, bkj, global::c.b.ar);
             }
         }
+        if(Kind == CLevel.g.H.C)
+        {
+            // The next generator (CLevel.J.SetFromEditor): the Mob brush's mobs (else the Item brush's items), active from
+            // the start (else once triggered), only while no mob is there; at most so many in all (the Mob brush's
+            // quantity for mobs; -1 no end) and alive at once (0 no limit), one every delay.
+            Area.y += Area.height + 5; blg = CGui.Toggle(Area, blg == CLevel.J.j.a, BrushTexts[(int)CEnv.ELayer.Mobs]) ? CLevel.J.j.a : CLevel.J.j.A;
+            Area.y += Area.height + 5; blo = CGui.Toggle(Area, blo, global::c.b.BH);
+            Area.y += Area.height + 5; blp = CGui.ToggleGT(Area, blp, "OnlyNotVisible");
+            Area.y += Area.height + 5;
+            if(blg == CLevel.J.j.a) m_NbMob = ArrowBarButton(ref Area, CMenuSys.GetText("GenMaxTotal") + ": " + m_NbMob, m_NbMob, -1, 99);
+            else bln = ArrowBarButton(ref Area, CMenuSys.GetText("GenMaxTotal") + ": " + bln, bln, -1, 99);
+            blj = ArrowBarButton(ref Area, CMenuSys.GetText("GenMaxAlive") + ": " + blj, blj, 0, 99);
+            blm = StepToDelay(ArrowBarButton(ref Area, CMenuSys.GetText("DelayAtStart") + ": " + DelayToString(blm), DelayToStep(blm), 0, DelayToStep(6000)));
+        }
         // The next dialog field's dialog (Dialog/<name>.txt) or message field's text (SetFromEditor).
         if(Kind == CLevel.g.H.a || Kind == CLevel.g.H.E)
         {

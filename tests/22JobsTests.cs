@@ -85,4 +85,22 @@ public class Issue22JobsTests : IDisposable
 		printed = Run(Load + "key Alpha6\nwait 2\nmove 380 310\nwait 2\nscreen\n");
 		Assert.Contains(printed, l => l.Contains("\"Dialog \\\"Guardians-Hall\\\"\\n"));
 	}
+
+	// A generator (Field brush) set to make the Mob brush's rat, active from the start, at most one alive, one each 0.5 s.
+	// In the test game the party, facing it two cells on, is stopped after one step by the rat it made; loaded back,
+	// the generator's tooltip shows its settings.
+	[Fact]
+	public void AGeneratorMakesMobs()
+	{
+		const string Map = "key M\nwait 2\nscreen\nkey M\n";
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		string[] printed = Run(Floor + "click 340 300\nclick 380 300\nwait 2\nkey Alpha7\nwait 2\nclick 900 120\nwait 2\nkey Alpha6\nwait 2\nclick 900 197\nwait 2\n" +
+			"click 921 305\nwait 2\nclick 921 330\nwait 2\nclick 1008 409\n" + string.Concat(Enumerable.Repeat("click 1008 434\n", 5)) +
+			"wait 2\nmove 379 309\nwait 2\nclick 379 309\nwait 2\nkey F7\nwait 2\nkey Alpha0\nwait 2\nclick 313 309\nwait 2\nclick 921 270\nwait 300\n" +
+			Map + "key W\nwait 40\nkey W\nwait 40\n" + Map);
+		int[] x = printed.Where(l => l.EndsWith("[MapParty]")).Select(l => int.Parse(l.Split(' ', ',')[1])).ToArray();
+		Assert.Equal(new[] { 384, 398 }, x);
+		printed = Run(Load + "key Alpha6\nwait 2\nmove 380 310\nwait 2\nscreen\n");
+		Assert.Contains(printed, l => l.EndsWith("\\n1x Rat / 1\\nMax total: 4\\nMax alive: 1\\nDelay at start: 0.5s\""));
+	}
 }
