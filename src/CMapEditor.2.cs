@@ -999,6 +999,18 @@ partial class CMapEditor : MonoBehaviour
             if(CGui.Button(Area, global::c.b.bC)) CopyCells(false);
             Area.y += Area.height + 5;
             if(CGui.Button(Area, global::c.b.bc)) CopyCells(true);
+            // The selected cells' floor (bmo) and ceiling (bmp) heights, in tenths of a metre, set or moved by them
+            // (SetCellsHeight).
+            Area.y += Area.height + 10;
+            bmo = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aY) + ": " + HeightToString(bmo), Mathf.RoundToInt(bmo * 10), -100, 100) * 0.1f;
+            if(CGui.Button(Area, global::c.b.bE)) SetCellsHeight(false, false);
+            Area.y += Area.height + 5;
+            if(CGui.Button(Area, global::c.b.be)) SetCellsHeight(true, false);
+            Area.y += Area.height + 10;
+            bmp = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aU) + ": " + HeightToString(bmp), Mathf.RoundToInt(bmp * 10), 1, 100) * 0.1f;
+            if(CGui.Button(Area, global::c.b.bF)) SetCellsHeight(false, true);
+            Area.y += Area.height + 5;
+            if(CGui.Button(Area, global::c.b.bf)) SetCellsHeight(true, true);
         }
         if(bjg == w.a)
         {

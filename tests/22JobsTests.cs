@@ -103,4 +103,20 @@ public class Issue22JobsTests : IDisposable
 		printed = Run(Load + "key Alpha6\nwait 2\nmove 380 310\nwait 2\nscreen\n");
 		Assert.Contains(printed, l => l.EndsWith("\\n1x Rat / 1\\nMax total: 4\\nMax alive: 1\\nDelay at start: 0.5s\""));
 	}
+
+	// The Edit cells brush selects the cell east of the start; its floor set 1 m higher ("Set cell height"). In the test
+	// game the party, facing it, can't step up onto it; loaded back, the cell's tooltip shows its height.
+	[Fact]
+	public void ACellRaisedBySetCellsHeight()
+	{
+		const string Map = "key M\nwait 2\nscreen\nkey M\n";
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		string[] printed = Run(Floor + "click 340 300\nwait 2\nkey Alpha9\nwait 2\nclick 340 300\nwait 2\n" + string.Concat(Enumerable.Repeat("click 1008 134\n", 10)) +
+			"click 921 155\nwait 2\nkey F7\nwait 2\nkey Alpha0\nwait 2\nclick 313 309\nwait 2\nclick 921 270\nwait 30\n" + Map + "key W\nwait 40\n" + Map);
+		string[] at = printed.Where(l => l.EndsWith("[MapParty]")).ToArray();
+		Assert.Equal(2, at.Length);
+		Assert.Equal(at[0], at[1]);
+		printed = Run(Load + "key Alpha9\nwait 2\nmove 341 301\nwait 2\nscreen\n");
+		Assert.Contains(printed, l => l.EndsWith("\"Floor - \\n1.0m\""));
+	}
 }
