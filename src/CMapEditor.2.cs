@@ -1109,5 +1109,7 @@ partial class CMapEditor : MonoBehaviour
             Game.StartFromEditor(bhu.m_Name);
         }
         Area.y += Area.height + 5;
+        // The level edited and the other level shown under it.
+        CurrentLevel(ref Area);
     }
 }

@@ -119,4 +119,17 @@ public class Issue22JobsTests : IDisposable
 		printed = Run(Load + "key Alpha9\nwait 2\nmove 341 301\nwait 2\nscreen\n");
 		Assert.Contains(printed, l => l.EndsWith("\"Floor - \\n1.0m\""));
 	}
+
+	// The Dungeon tools' level arrows: a level added after level 1 is shown; "<" goes back to level 1 and the "see
+	// other" arrow shows level 2 under it (the grid's corner). Saved there, the dungeon loads back on level 1.
+	[Fact]
+	public void TheLevelArrows()
+	{
+		string[] printed = Run("key Alpha0\nwait 2\nclick 921 220\nclick 921 75\nwait 2\nclick 834 304\nwait 2\nclick 1008 334\nwait 2\nscreen\nkey F7\nwait 2\n");
+		Assert.Contains("Label 19,723,12,40 \"1\\n2\"", printed);
+		Assert.Contains("Button 829,320,184,10 \"See other: 2\"", printed);
+		printed = Run(Load + "screen\n");
+		Assert.Contains("Label 863,285,120,23 \"Dungeon level 1\"", printed);
+		Assert.Contains("Label 15,723,19,40 \"1\\n--\"", printed);
+	}
 }
