@@ -1031,6 +1031,9 @@ partial class CMapEditor : MonoBehaviour
             // The next target's delay (tenths of a second), stepped along the delay table.
             Area.y += Area.height + 5;
             aF = StepToDelay(ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.ak) + ": " + DelayToString(aF), DelayToStep(aF), 0, DelayToStep(6000)));
+            // Its constraint (acts on activation, deactivation, once ...) and, for a repeating mode, its count (0: always).
+            bmr = (b.x)ArrowBarButton(ref Area, LightTexts[(int)bmr], (int)bmr, 0, LightTexts.Length - 1);
+            if(CLevel.IsRepeatableSwitch(bmq)) aE = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.al) + ": " + (aE > 0 ? aE + " " + CMenuSys.GetText(global::c.b.aM) : CMenuSys.GetText(global::c.b.am)), aE, 0, 99);
         }
         // The next field is painted triggered or not (SetFromEditor), worded as its tooltip (AddFieldTip) shows it.
         if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }
