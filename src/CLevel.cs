@@ -4055,6 +4055,9 @@ internal class CLevel
 				return bdr;
 			if (Wall == global::b.v.c && bds is CLevel.I)
 				return ((CLevel.I)bds).A;
+			// A mob group's events (aggro, death, battle) from E on.
+			if (Wall >= global::b.v.E && bdz != null && Wall - global::b.v.E < bdz.bvc.Length)
+				return bdz.bvc[Wall - global::b.v.E];
 			return null;
 		}
 

@@ -989,6 +989,13 @@ partial class CMapEditor : MonoBehaviour
             N = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.bV) + ": " + GetRoamDistValue(N, false), N, -2, Mathf.Max(Level.ayv, Level.ayw));
             n = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.bv) + ": " + GetRoamDistValue(n, true), n, -2, bhu.m_NbLevel);
             bkr = CGui.Toggle(Area, bkr, global::c.b.bW);
+            // The group last painted (row I, column i) gets the targets of its aggro, death or battle: the target mode.
+            CLevel.m Cell = Level.GetCell(I, i);
+            for(int k = 0; k < 3; k++)
+            {
+                Area.y += Area.height + 5;
+                if(CGui.Button(Area, (global::c.b)((int)global::c.b.aZ + k)) && Cell != null && Cell.bdz != null) { Cell.bdz.InitEvent((CMobGroup.F)k); SetOverMode(w.a, Cell, I, i, (int)global::b.v.E + k); }
+            }
         }
         // Items go on the floor, or as loot on the monsters of the cell.
         if(m_Type == CEnv.ELayer.Items) { Area.y += Area.height + 10; Area.height = 20; bkp = CGui.Toggle(Area, bkp, global::c.b.Bc); }
