@@ -208,7 +208,7 @@ internal class CLevel
 	/// The kind of a wall prop, from its name: "Button...", "Lever...", "Holder..." or
 	/// "Alcove..." (items are put on it), "Keyhole...", anything else a decoration.
 	/// </summary>
-	static CLevel.c.D GetPropTypeFromName(string Name)
+	internal static CLevel.c.D GetPropTypeFromName(string Name)
 	{
 		if (Name.StartsWith("Button"))
 			return CLevel.c.D.B;

@@ -996,6 +996,8 @@ partial class CMapEditor : MonoBehaviour
                 Area.y += Area.height + 5;
                 if(CGui.Button(Area, (global::c.b)((int)global::c.b.aZ + k)) && Cell != null && Cell.bdz != null) { Cell.bdz.InitEvent((CMobGroup.F)k); SetOverMode(w.a, Cell, I, i, (int)global::b.v.E + k); }
             }
+            // The experience of the level's mobs (CalculateTotalXpInCurrentLevel).
+            Area.y += Area.height + 5; CGui.Text(CMenuSys.GetText(global::c.b.u) + ": " + (q + Q), Area);
         }
         // Items go on the floor, or as loot on the monsters of the cell.
         if(m_Type == CEnv.ELayer.Items) { Area.y += Area.height + 10; Area.height = 20; bkp = CGui.Toggle(Area, bkp, global::c.b.Bc); }
@@ -1018,6 +1020,9 @@ partial class CMapEditor : MonoBehaviour
             if(CGui.Button(Area, global::c.b.bF)) SetCellsHeight(false, true);
             Area.y += Area.height + 5;
             if(CGui.Button(Area, global::c.b.bf)) SetCellsHeight(true, true);
+            // A paste moves the selection onto the pasted cells or not; the cells selected, and none copied yet.
+            Area.y += Area.height + 10; bml = CGui.Toggle(Area, bml, global::c.b.bd);
+            Area.y += Area.height + 5; CGui.Text(CMenuSys.GetText(global::c.b.ac) + ": " + aA + (bmj ? "" : "\n" + CMenuSys.GetText(global::c.b.bD)), Area);
         }
         if(bjg == w.a)
         {
@@ -1046,13 +1051,16 @@ partial class CMapEditor : MonoBehaviour
         if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }
         // The kind of the next field painted (outside the target mode).
         CLevel.g.H Kind = m_Type == CEnv.ELayer.Goal && bjg != w.a ? CLevel.GetFieldTypeFromName(GetSelectedAssetName(m_Type)) : CLevel.g.H.A;
-        if(Kind == CLevel.g.H.B)
+        // A keyhole or holder painted next takes the item set (CLevel.NewSwitchTarget), and is wired then.
+        bool ItemProp = m_Type == CEnv.ELayer.Props && bjg != w.a && CLevel.IsTriggeredByItem(CLevel.GetPropTypeFromName(GetSelectedAssetName(m_Type)));
+        if(ItemProp) { Area.y += Area.height + 10; Area.height = 20; bkm = CGui.Toggle(Area, bkm, global::c.b.aO); }
+        if(Kind == CLevel.g.H.B || ItemProp)
         {
             // The next trigger (CLevel.I.SetFromEditor): remote or not, and triggered by the item of the Item brush
             // (SetTargetItem), any of its kind, level or sub id.
-            Area.y += Area.height + 5; bnh = CGui.ToggleGT(Area, bnh, "TriggerRemote");
-            Area.y += Area.height + 5; bkn = CGui.Toggle(Area, bkn, global::c.b.aO);
-            if(bkn)
+            if(!ItemProp) { Area.y += Area.height + 5; bnh = CGui.ToggleGT(Area, bnh, "TriggerRemote"); }
+            if(!ItemProp) { Area.y += Area.height + 5; bkn = CGui.Toggle(Area, bkn, global::c.b.aO); }
+            if(ItemProp ? bkm : bkn)
             {
                 Area.y += Area.height + 5; CGui.Text(GetSelectedItemDesc(), Area);
                 Area.y += Area.height + 5; if(CGui.Toggle(Area, m_ItemNum < 0, global::c.b.aS) != m_ItemNum < 0) m_ItemNum = m_ItemNum < 0 ? 0 : -1;
@@ -1074,6 +1082,7 @@ partial class CMapEditor : MonoBehaviour
             else bln = ArrowBarButton(ref Area, CMenuSys.GetText("GenMaxTotal") + ": " + bln, bln, -1, 99);
             blj = ArrowBarButton(ref Area, CMenuSys.GetText("GenMaxAlive") + ": " + blj, blj, 0, 99);
             blm = StepToDelay(ArrowBarButton(ref Area, CMenuSys.GetText("DelayAtStart") + ": " + DelayToString(blm), DelayToStep(blm), 0, DelayToStep(6000)));
+            CGui.Text(blg == CLevel.J.j.a ? GetSelectedMobDesc() : GetSelectedItemDesc(), Area);
         }
         // The next dialog field's dialog (Dialog/<name>.txt) or message field's text (SetFromEditor).
         if(Kind == CLevel.g.H.a || Kind == CLevel.g.H.E)
