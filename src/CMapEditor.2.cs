@@ -1051,6 +1051,13 @@ partial class CMapEditor : MonoBehaviour
         if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }
         // The kind of the next field painted (outside the target mode).
         CLevel.g.H Kind = m_Type == CEnv.ELayer.Goal && bjg != w.a ? CLevel.GetFieldTypeFromName(GetSelectedAssetName(m_Type)) : CLevel.g.H.A;
+        // The switch last clicked (a Shift-click copies it without painting) has its targets edited again.
+        CLevel.m Last = Level.GetCell(I, i);
+        if((m_Type == CEnv.p.B || m_Type == CEnv.p.C) && bjg != w.a && J < 4 && Last != null && Last.GetSwitchTarget((b.v)J) != null)
+        {
+            Area.y += Area.height + 10; Area.height = 20;
+            if(CGui.Button(Area, global::c.b.aJ)) SetOverMode(w.a, Last, I, i, J);
+        }
         // A keyhole or holder painted next takes the item set (CLevel.NewSwitchTarget), and is wired then.
         bool ItemProp = m_Type == CEnv.ELayer.Props && bjg != w.a && CLevel.IsTriggeredByItem(CLevel.GetPropTypeFromName(GetSelectedAssetName(m_Type)));
         if(ItemProp) { Area.y += Area.height + 10; Area.height = 20; bkm = CGui.Toggle(Area, bkm, global::c.b.aO); }
