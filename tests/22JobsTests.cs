@@ -38,17 +38,24 @@ public class Issue22JobsTests : IDisposable
 		Assert.Contains(printed, l => l.EndsWith("\\nTriggering dir: Center\\nNot a remote trigger\""));
 	}
 
-	// A lift (Field brush, the list scrolled to its end) and a lever on the next cell's north side; painted, the lever is
-	// wired at once: its delay set to 1 s (ten steps of the delay bar under "Done"), a click on the lift, "Done". Saved
-	// and loaded back, the lever's tooltip shows the delay.
+	// A lift (Field brush, the list scrolled to its end), a door on the start cell's north side (Wall brush) and a lever
+	// on the next cell's; painted, the lever is wired at once: its delay set to 3 s (the delay bar under "Done"), a click
+	// on the door's side and one on the lift, "Done". In the test game the lever is pulled and the door opens only after
+	// the delay (the party, stopped at first, goes through later); loaded back, the lever's tooltip shows the delays.
 	[Fact]
 	public void ALeverWiredToALiftWithADelay()
 	{
-		Run(Floor + "click 340 300\nclick 380 300\nwait 2\nkey Alpha6\nwait 2\nclick 1006 243\nwait 2\nclick 900 208\nwait 2\nmove 379 309\nwait 2\nclick 379 309\nwait 2\n" +
-			"key Alpha5\nwait 2\nclick 900 174\nwait 2\nclick 339 295\nwait 2\n" + string.Concat(Enumerable.Repeat("click 1008 359\n", 10)) +
-			"move 384 307\nwait 2\nclick 384 307\nwait 2\nclick 921 330\nwait 2\nkey F7\nwait 2\n");
-		string[] printed = Run(Load + "key Alpha5\nwait 2\nmove 339 295\nwait 2\nscreen\n");
-		Assert.Contains(printed, l => l.EndsWith("\"Lever\\n Targets :\\n-> L1 R16 C19 Up - Toggle, Delay = 1s\""));
+		const string Map = "key M\nwait 2\nscreen\nkey M\n";
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		string[] printed = Run(Floor + "click 340 300\nclick 380 300\nclick 300 260\nwait 2\nkey Alpha6\nwait 2\nclick 1006 243\nwait 2\nclick 900 208\nwait 2\n" +
+			"move 379 309\nwait 2\nclick 379 309\nwait 2\nkey Alpha3\nwait 2\nclick 900 199\nwait 2\nclick 299 295\nwait 2\nkey Alpha5\nwait 2\nclick 900 174\nwait 2\n" +
+			"click 339 295\nwait 2\n" + string.Concat(Enumerable.Repeat("click 1008 359\n", 30)) + "move 299 295\nwait 2\nclick 299 295\nwait 2\n" +
+			"move 384 307\nwait 2\nclick 384 307\nwait 2\nclick 921 330\nwait 2\nkey F7\nwait 2\nkey Alpha0\nwait 2\nclick 299 292\nwait 2\nclick 921 270\nwait 30\n" +
+			"key D\nwait 40\nclick 512 489\nwait 10\nkey A\nwait 40\nkey W\nwait 40\n" + Map + "wait 120\nkey W\nwait 40\n" + Map);
+		int[] y = printed.Where(l => l.EndsWith("[MapParty]")).Select(l => int.Parse(l.Split(' ', ',')[2])).ToArray();
+		Assert.Equal(new[] { 402, 388 }, y);
+		printed = Run(Load + "key Alpha5\nwait 2\nmove 339 295\nwait 2\nscreen\n");
+		Assert.Contains(printed, l => l.EndsWith("\"Lever\\n Targets :\\n-> L1 R16 C19 Up - Toggle, Delay = 3s\\n-> L1 R16 C17 North - Toggle, Delay = 3s\""));
 	}
 
 	// A teleporter sent to the first cell; a trigger (the Field brush's "Triggered by item" on, the Item brush's bone, "Any
