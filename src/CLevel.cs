@@ -208,7 +208,7 @@ internal class CLevel
 	/// The kind of a wall prop, from its name: "Button...", "Lever...", "Holder..." or
 	/// "Alcove..." (items are put on it), "Keyhole...", anything else a decoration.
 	/// </summary>
-	static CLevel.c.D GetPropTypeFromName(string Name)
+	internal static CLevel.c.D GetPropTypeFromName(string Name)
 	{
 		if (Name.StartsWith("Button"))
 			return CLevel.c.D.B;
@@ -4065,6 +4065,9 @@ internal class CLevel
 				return bdr;
 			if (Wall == global::b.v.c && bds is CLevel.I)
 				return ((CLevel.I)bds).A;
+			// A mob group's events (aggro, death, battle) from E on.
+			if (Wall >= global::b.v.E && bdz != null && Wall - global::b.v.E < bdz.bvc.Length)
+				return bdz.bvc[Wall - global::b.v.E];
 			return null;
 		}
 

@@ -989,6 +989,15 @@ partial class CMapEditor : MonoBehaviour
             N = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.bV) + ": " + GetRoamDistValue(N, false), N, -2, Mathf.Max(Level.ayv, Level.ayw));
             n = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.bv) + ": " + GetRoamDistValue(n, true), n, -2, bhu.m_NbLevel);
             bkr = CGui.Toggle(Area, bkr, global::c.b.bW);
+            // The group last painted (row I, column i) gets the targets of its aggro, death or battle: the target mode.
+            CLevel.m Cell = Level.GetCell(I, i);
+            for(int k = 0; k < 3; k++)
+            {
+                Area.y += Area.height + 5;
+                if(CGui.Button(Area, (global::c.b)((int)global::c.b.aZ + k)) && Cell != null && Cell.bdz != null) { Cell.bdz.InitEvent((CMobGroup.F)k); SetOverMode(w.a, Cell, I, i, (int)global::b.v.E + k); }
+            }
+            // The experience of the level's mobs (CalculateTotalXpInCurrentLevel).
+            Area.y += Area.height + 5; CGui.Text(CMenuSys.GetText(global::c.b.u) + ": " + (q + Q), Area);
         }
         // Items go on the floor, or as loot on the monsters of the cell.
         if(m_Type == CEnv.ELayer.Items) { Area.y += Area.height + 10; Area.height = 20; bkp = CGui.Toggle(Area, bkp, global::c.b.Bc); }
@@ -999,6 +1008,21 @@ partial class CMapEditor : MonoBehaviour
             if(CGui.Button(Area, global::c.b.bC)) CopyCells(false);
             Area.y += Area.height + 5;
             if(CGui.Button(Area, global::c.b.bc)) CopyCells(true);
+            // The selected cells' floor (bmo) and ceiling (bmp) heights, in tenths of a metre, set or moved by them
+            // (SetCellsHeight).
+            Area.y += Area.height + 10;
+            bmo = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aY) + ": " + HeightToString(bmo), Mathf.RoundToInt(bmo * 10), -100, 100) * 0.1f;
+            if(CGui.Button(Area, global::c.b.bE)) SetCellsHeight(false, false);
+            Area.y += Area.height + 5;
+            if(CGui.Button(Area, global::c.b.be)) SetCellsHeight(true, false);
+            Area.y += Area.height + 10;
+            bmp = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aU) + ": " + HeightToString(bmp), Mathf.RoundToInt(bmp * 10), 1, 100) * 0.1f;
+            if(CGui.Button(Area, global::c.b.bF)) SetCellsHeight(false, true);
+            Area.y += Area.height + 5;
+            if(CGui.Button(Area, global::c.b.bf)) SetCellsHeight(true, true);
+            // A paste moves the selection onto the pasted cells or not; the cells selected, and none copied yet.
+            Area.y += Area.height + 10; bml = CGui.Toggle(Area, bml, global::c.b.bd);
+            Area.y += Area.height + 5; CGui.Text(CMenuSys.GetText(global::c.b.ac) + ": " + aA + (bmj ? "" : "\n" + CMenuSys.GetText(global::c.b.bD)), Area);
         }
         if(bjg == w.a)
         {
@@ -1016,9 +1040,64 @@ partial class CMapEditor : MonoBehaviour
                 Area.y += Area.height + 5;
             }
             if(CGui.Button(Area, global::c.b.B)) bjg = w.A;
+            // The next target's delay (tenths of a second), stepped along the delay table.
+            Area.y += Area.height + 5;
+            aF = StepToDelay(ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.ak) + ": " + DelayToString(aF), DelayToStep(aF), 0, DelayToStep(6000)));
+            // Its constraint (acts on activation, deactivation, once ...) and, for a repeating mode, its count (0: always).
+            bmr = (b.x)ArrowBarButton(ref Area, LightTexts[(int)bmr], (int)bmr, 0, LightTexts.Length - 1);
+            if(CLevel.IsRepeatableSwitch(bmq)) aE = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.al) + ": " + (aE > 0 ? aE + " " + CMenuSys.GetText(global::c.b.aM) : CMenuSys.GetText(global::c.b.am)), aE, 0, 99);
         }
         // The next field is painted triggered or not (SetFromEditor), worded as its tooltip (AddFieldTip) shows it.
         if(m_Type == CEnv.ELayer.Goal) { Area.y += Area.height + 10; Area.height = 20; bna = CGui.Toggle(Area, bna, global::c.b.BB); }
+        // The kind of the next field painted (outside the target mode).
+        CLevel.g.H Kind = m_Type == CEnv.ELayer.Goal && bjg != w.a ? CLevel.GetFieldTypeFromName(GetSelectedAssetName(m_Type)) : CLevel.g.H.A;
+        // The switch last clicked (a Shift-click copies it without painting) has its targets edited again.
+        CLevel.m Last = Level.GetCell(I, i);
+        if((m_Type == CEnv.p.B || m_Type == CEnv.p.C) && bjg != w.a && J < 4 && Last != null && Last.GetSwitchTarget((b.v)J) != null)
+        {
+            Area.y += Area.height + 10; Area.height = 20;
+            if(CGui.Button(Area, global::c.b.aJ)) SetOverMode(w.a, Last, I, i, J);
+        }
+        // A keyhole or holder painted next takes the item set (CLevel.NewSwitchTarget), and is wired then.
+        bool ItemProp = m_Type == CEnv.ELayer.Props && bjg != w.a && CLevel.IsTriggeredByItem(CLevel.GetPropTypeFromName(GetSelectedAssetName(m_Type)));
+        if(ItemProp) { Area.y += Area.height + 10; Area.height = 20; bkm = CGui.Toggle(Area, bkm, global::c.b.aO); }
+        if(Kind == CLevel.g.H.B || ItemProp)
+        {
+            // The next trigger (CLevel.I.SetFromEditor): remote or not, and triggered by the item of the Item brush
+            // (SetTargetItem), any of its kind, level or sub id.
+            if(!ItemProp) { Area.y += Area.height + 5; bnh = CGui.ToggleGT(Area, bnh, "TriggerRemote"); }
+            if(!ItemProp) { Area.y += Area.height + 5; bkn = CGui.Toggle(Area, bkn, global::c.b.aO); }
+            if(ItemProp ? bkm : bkn)
+            {
+                Area.y += Area.height + 5; CGui.Text(GetSelectedItemDesc(), Area);
+                Area.y += Area.height + 5; if(CGui.Toggle(Area, m_ItemNum < 0, global::c.b.aS) != m_ItemNum < 0) m_ItemNum = m_ItemNum < 0 ? 0 : -1;
+                Area.y += Area.height + 5; bkk = CGui.Toggle(Area, bkk, global::c.b.@as);
+                Area.y += Area.height + 5; bkl = CGui.Toggle(Area, bkl, global::c.b.aT);
+                Area.y += Area.height + 5; bkj = CGui.Toggle(Area, bkj, global::c.b.ar);
+            }
+        }
+        if(Kind == CLevel.g.H.C)
+        {
+            // The next generator (CLevel.J.SetFromEditor): the Mob brush's mobs (else the Item brush's items), active from
+            // the start (else once triggered), only while no mob is there; at most so many in all (the Mob brush's
+            // quantity for mobs; -1 no end) and alive at once (0 no limit), one every delay.
+            Area.y += Area.height + 5; blg = CGui.Toggle(Area, blg == CLevel.J.j.a, BrushTexts[(int)CEnv.ELayer.Mobs]) ? CLevel.J.j.a : CLevel.J.j.A;
+            Area.y += Area.height + 5; blo = CGui.Toggle(Area, blo, global::c.b.BH);
+            Area.y += Area.height + 5; blp = CGui.ToggleGT(Area, blp, "OnlyNotVisible");
+            Area.y += Area.height + 5;
+            if(blg == CLevel.J.j.a) m_NbMob = ArrowBarButton(ref Area, CMenuSys.GetText("GenMaxTotal") + ": " + m_NbMob, m_NbMob, -1, 99);
+            else bln = ArrowBarButton(ref Area, CMenuSys.GetText("GenMaxTotal") + ": " + bln, bln, -1, 99);
+            blj = ArrowBarButton(ref Area, CMenuSys.GetText("GenMaxAlive") + ": " + blj, blj, 0, 99);
+            blm = StepToDelay(ArrowBarButton(ref Area, CMenuSys.GetText("DelayAtStart") + ": " + DelayToString(blm), DelayToStep(blm), 0, DelayToStep(6000)));
+            CGui.Text(blg == CLevel.J.j.a ? GetSelectedMobDesc() : GetSelectedItemDesc(), Area);
+        }
+        // The next dialog field's dialog (Dialog/<name>.txt) or message field's text (SetFromEditor).
+        if(Kind == CLevel.g.H.a || Kind == CLevel.g.H.E)
+        {
+            Area.y += Area.height + 5; CGui.Text(CMenuSys.GetText(global::c.b.bj), Area);
+            Area.y += Area.height + 5;
+            if(Kind == CLevel.g.H.a) bni = GUI.TextField(CGui.AutoGetLocal(Area), bni ?? ""); else bnl = GUI.TextField(CGui.AutoGetLocal(Area), bnl ?? "");
+        }
         if(m_Type != (CEnv.p)9) return;
         Area.y += Area.height + 10;
         string FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));
@@ -1058,5 +1137,7 @@ partial class CMapEditor : MonoBehaviour
             Game.StartFromEditor(bhu.m_FileName);
         }
         Area.y += Area.height + 5;
+        // The level edited and the other level shown under it.
+        CurrentLevel(ref Area);
     }
 }
