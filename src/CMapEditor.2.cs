@@ -1098,6 +1098,14 @@ partial class CMapEditor : MonoBehaviour
             Area.y += Area.height + 5;
             if(Kind == CLevel.g.H.a) bni = GUI.TextField(CGui.AutoGetLocal(Area), bni ?? ""); else bnl = GUI.TextField(CGui.AutoGetLocal(Area), bnl ?? "");
         }
+        // The next lift (CLevel.l.SetFromEditor): its speed (bno), the number of its stops (ag) and their heights (ScriptParams).
+        if(Kind == CLevel.g.H.e)
+        {
+            Area.y += Area.height + 5; CGui.Text(CMenuSys.GetText("LiftSpeed"), Area);
+            Area.y += Area.height + 5; bno = GUI.TextField(CGui.AutoGetLocal(Area), bno ?? "1");
+            Area.y += Area.height + 5; ag = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.z) + ": " + ag, ag, 1, 8);
+            for(int k = 0; k < ag; k++) { ScriptParams[k] = GUI.TextField(CGui.AutoGetLocal(Area), ScriptParams[k]); Area.y += Area.height + 5; }
+        }
         if(m_Type != (CEnv.p)9) return;
         Area.y += Area.height + 10;
         string FileName = CLevel.CleanName(GUI.TextField(CGui.AutoGetLocal(Area), bhu.m_FileName));

@@ -58,6 +58,24 @@ public class Issue22JobsTests : IDisposable
 		Assert.Contains(printed, l => l.EndsWith("\"Lever\\n Targets :\\n-> L1 R16 C19 Up - Toggle, Delay = 3s\\n-> L1 R16 C17 North - Toggle, Delay = 3s\""));
 	}
 
+	// A lift two cells east of the start, given two stops (0 and 2 m: the Field brush's stop count, the second stop
+	// typed) and a lever on the cell between, wired to it. In the test game the party steps onto the lift, but once the
+	// lever is pulled the lift is up at its second stop and the party stays on the lever's cell.
+	[Fact]
+	public void ALeverRaisesALiftToItsNextStop()
+	{
+		const string Map = "key M\nwait 2\nscreen\nkey M\n";
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		string Paint = Floor + "click 340 300\nclick 380 300\nwait 2\nkey Alpha6\nwait 2\nclick 1006 243\nwait 2\nclick 900 208\nwait 2\n" +
+			"click 1008 359\nclick 1008 359\nwait 2\nclick 900 405\nkey Backspace\ntype 2\nkey Return\nwait 2\nmove 379 309\nwait 2\nclick 379 309\nwait 2\n" +
+			"key Alpha5\nwait 2\nclick 900 174\nwait 2\nclick 339 295\nwait 2\nmove 384 307\nwait 2\nclick 384 307\nwait 2\nclick 921 330\nwait 2\n" +
+			"key Alpha0\nwait 2\nclick 299 292\nwait 2\nclick 921 270\nwait 30\nkey D\nwait 40\n";
+		int[] Walk(string lever) => Run(Paint + lever + "wait 300\nkey D\nwait 60\n" + Map)
+			.Where(l => l.EndsWith("[MapParty]")).Select(l => int.Parse(l.Split(' ', ',')[1])).ToArray();
+		Assert.Equal(new[] { 412 }, Walk(""));
+		Assert.Equal(new[] { 398 }, Walk("click 512 489\n"));
+	}
+
 	// A teleporter sent to the first cell; a trigger (the Field brush's "Triggered by item" on, the Item brush's bone, "Any
 	// sub id") sets it to 1. In the test game the party walks over the trigger and the teleporter stays shut (the map shows
 	// it three cells on); loaded back, the trigger's tooltip names its item.
