@@ -15,28 +15,12 @@ public class Issue14JobsTests : IDisposable
 
 	public Issue14JobsTests()
 	{
-		Host.Reset();
-		HostInput.Reset();
-		Host.SetScreenSize(1024, 768);
-		// What the mouse is over or drags, as a former test may have left it.
-		CGuiEntity.A = null;
-		CGuiItem.A = null;
-		CGuiItem.awc = null;
-		Directory.CreateDirectory(m_Home);
-		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = StartProcess.DataFolder();
-		UnityEngine.Random.seed = 7;
-		Scenes.Register();
+		InProcessGame.Begin(m_Home);
 	}
 
 	public void Dispose()
 	{
-		CTooIni.Section Game = CGame.ajn != null ? CGame.ajn.FindSection("Game", false, false) : null;
-		CTooIni.Entry LastSave = Game != null ? Game.FindEntry("LastSave") : null;
-		if (LastSave != null)
-			CGame.ajn.RemoveEntry(LastSave);
-		HostInput.Reset();
-		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
+		InProcessGame.End(m_Home);
 	}
 
 	static void Run(int Frames)

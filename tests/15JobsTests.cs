@@ -14,23 +14,12 @@ public class Jobs15Tests : IDisposable
 
 	public Jobs15Tests()
 	{
-		Host.Reset();
-		// Keys and buttons other tests left held.
-		HostInput.Reset();
-		Directory.CreateDirectory(m_Home);
-		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = StartProcess.DataFolder();
-		UnityEngine.Random.seed = 7;
-		Scenes.Register();
+		InProcessGame.Begin(m_Home);
 	}
 
 	public void Dispose()
 	{
-		CTooIni.Section Game = CGame.ajn != null ? CGame.ajn.FindSection("Game", false, false) : null;
-		CTooIni.Entry LastSave = Game != null ? Game.FindEntry("LastSave") : null;
-		if (LastSave != null)
-			CGame.ajn.RemoveEntry(LastSave);
-		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
+		InProcessGame.End(m_Home);
 	}
 
 	static void Run(int Frames)

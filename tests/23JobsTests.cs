@@ -14,23 +14,12 @@ public class Issue23JobsTests : IDisposable
 
 	public Issue23JobsTests()
 	{
-		Host.Reset();
-		HostInput.Reset();
-		Host.SetScreenSize(1024, 768);
-		// What the mouse is over or drags, as a former test may have left it.
-		CGuiEntity.A = null;
-		CGuiItem.A = null;
-		CGuiItem.awc = null;
-		Directory.CreateDirectory(m_Home);
-		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = StartProcess.DataFolder();
-		Scenes.Register();
+		InProcessGame.Begin(m_Home);
 	}
 
 	public void Dispose()
 	{
-		HostInput.Reset();
-		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
+		InProcessGame.End(m_Home);
 	}
 
 	static void Run(int Frames)

@@ -13,23 +13,12 @@ public class Jobs24Tests : IDisposable
 
 	public Jobs24Tests()
 	{
-		Host.Reset();
-		HostInput.Reset();
-		Directory.CreateDirectory(m_Home);
-		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = StartProcess.DataFolder();
-		UnityEngine.Random.seed = 7;
-		Scenes.Register();
+		InProcessGame.Begin(m_Home);
 	}
 
 	public void Dispose()
 	{
-		CTooIni.Section Game = CGame.ajn != null ? CGame.ajn.FindSection("Game", false, false) : null;
-		CTooIni.Entry LastSave = Game != null ? Game.FindEntry("LastSave") : null;
-		if (LastSave != null)
-			CGame.ajn.RemoveEntry(LastSave);
-		HostInput.Reset();
-		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
+		InProcessGame.End(m_Home);
 	}
 
 	// From the main menu, the difficulty button at Y and the default party; then the commands.
