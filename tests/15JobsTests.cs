@@ -29,13 +29,7 @@ public class Jobs15Tests : IDisposable
 
 	void StartGame()
 	{
-		CGameState.B = "Guardians";
-		CGameState.arv = -1;
-		CGameState.m_SaveName = null;
-		CGame.ajd = null;
-		Time.timeScale = 1f;
-		Host.LoadScene("Game");
-		Host.Frame();
+		InProcessGame.LoadGame();
 		// CGame.Start seeds the random numbers from the clock: the test's seed makes each run the same.
 		UnityEngine.Random.seed = 7;
 		m_Game = CGame.Get();

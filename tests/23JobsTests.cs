@@ -53,12 +53,7 @@ public class Issue23JobsTests : IDisposable
 	// party in the hall's cell (2,1) facing east.
 	void StartGameWithTheSword()
 	{
-		CGameState.B = "Guardians";
-		CGameState.arv = -1;
-		CGameState.m_SaveName = null;
-		CGame.ajd = null;
-		Host.LoadScene("Game");
-		Host.Frame();
+		InProcessGame.LoadGame();
 		m_Game = CGame.Get();
 		m_Game.alm = a.z.A;
 		Run(30);

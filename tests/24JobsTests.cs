@@ -102,12 +102,7 @@ public class Jobs24Tests : IDisposable
 	[Fact]
 	public void EachRankOfToughnessAddsStamina()
 	{
-		CGameState.B = "Guardians";
-		CGameState.arv = -1;
-		CGameState.m_SaveName = null;
-		CGame.ajd = null;
-		Host.LoadScene("Game");
-		Host.Frame();
+		InProcessGame.LoadGame();
 		Run(60);
 		Click(512, 354);
 		Run(60);

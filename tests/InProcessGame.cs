@@ -21,6 +21,19 @@ static class InProcessGame
 		Scenes.Register();
 	}
 
+	// The game scene on the shipped dungeon, a new game (no save to load), its settings and tables made again as by the first
+	// game of a process; its first frame run.
+	internal static void LoadGame()
+	{
+		CGameState.B = "Guardians";
+		CGameState.arv = -1;
+		CGameState.m_SaveName = null;
+		CGame.ajd = null;
+		UnityEngine.Time.timeScale = 1f;
+		Host.LoadScene("Game");
+		Host.Frame();
+	}
+
 	internal static void End(string home)
 	{
 		CTooIni.Section Game = CGame.ajn != null ? CGame.ajn.FindSection("Game", false, false) : null;

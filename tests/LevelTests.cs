@@ -50,14 +50,7 @@ public class LevelTests : IDisposable
 	// party creation menu stays shut.
 	void StartGame()
 	{
-		CGameState.B = "Guardians";
-		CGameState.arv = -1;
-		CGameState.m_SaveName = null;
-		// The settings, the database and the static tables are made by the first game to start in
-		// the process: this one, whatever other tests left behind.
-		CGame.ajd = null;
-		Host.LoadScene("Game");
-		Host.Frame();
+		InProcessGame.LoadGame();
 		// CGame.Start seeds the random numbers from the clock: the test's seed makes each run the same.
 		UnityEngine.Random.seed = 7;
 		m_Game = CGame.Get();
