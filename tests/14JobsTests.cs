@@ -33,8 +33,6 @@ public class Issue14JobsTests : IDisposable
 	void StartGame(bool MakeParty = false)
 	{
 		InProcessGame.LoadGame();
-		// CGame.Start seeds the random numbers from the clock: the test's seed makes each run the same.
-		UnityEngine.Random.seed = 7;
 		m_Game = CGame.Get();
 		m_Map = m_Game.akp;
 		if (MakeParty)

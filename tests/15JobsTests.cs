@@ -30,8 +30,6 @@ public class Jobs15Tests : IDisposable
 	void StartGame()
 	{
 		InProcessGame.LoadGame();
-		// CGame.Start seeds the random numbers from the clock: the test's seed makes each run the same.
-		UnityEngine.Random.seed = 7;
 		m_Game = CGame.Get();
 		m_Map = m_Game.akp;
 		// The party creation menu opens: the default party, as the start's click makes it.

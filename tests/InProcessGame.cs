@@ -22,7 +22,8 @@ static class InProcessGame
 	}
 
 	// The game scene on the shipped dungeon, a new game (no save to load), its settings and tables made again as by the first
-	// game of a process; its first frame run.
+	// game of a process; its first frame run. CGame.Start seeds the random numbers from the clock: the test's seed makes each
+	// run the same.
 	internal static void LoadGame()
 	{
 		CGameState.B = "Guardians";
@@ -32,6 +33,7 @@ static class InProcessGame
 		UnityEngine.Time.timeScale = 1f;
 		Host.LoadScene("Game");
 		Host.Frame();
+		UnityEngine.Random.seed = 7;
 	}
 
 	internal static void End(string home)

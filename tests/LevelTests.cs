@@ -16,12 +16,7 @@ public class LevelTests : IDisposable
 
 	public LevelTests()
 	{
-		Host.Reset();
-		Directory.CreateDirectory(m_Home);
-		CTooFile.m_BasePath = m_Home;
-		CTooFile.m_DataPath = StartProcess.DataFolder();
-		UnityEngine.Random.seed = 7;
-		Scenes.Register();
+		InProcessGame.Begin(m_Home);
 		// The rat's model, as the engine's prefab holds it: an animation and a body.
 		Host.RegisterPrefab("Models/Mob/Rat", go => {
 			go.AddComponent<Animation>();
@@ -34,11 +29,7 @@ public class LevelTests : IDisposable
 	// (the level autosaves too) leave no last save behind them.
 	public void Dispose()
 	{
-		CTooIni.Section Game = CGame.ajn != null ? CGame.ajn.FindSection("Game", false, false) : null;
-		CTooIni.Entry LastSave = Game != null ? Game.FindEntry("LastSave") : null;
-		if (LastSave != null)
-			CGame.ajn.RemoveEntry(LastSave);
-		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
+		InProcessGame.End(m_Home);
 	}
 
 	static void Run(int Frames)
@@ -51,8 +42,6 @@ public class LevelTests : IDisposable
 	void StartGame()
 	{
 		InProcessGame.LoadGame();
-		// CGame.Start seeds the random numbers from the clock: the test's seed makes each run the same.
-		UnityEngine.Random.seed = 7;
 		m_Game = CGame.Get();
 		m_Map = m_Game.akp;
 		m_Game.alm = a.z.A;
