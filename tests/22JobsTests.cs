@@ -23,6 +23,15 @@ public class Issue22JobsTests : IDisposable
 		if (Directory.Exists(m_Home)) Directory.Delete(m_Home, true);
 	}
 
+	// The automap (M) printed, then shut: the party's mark [MapParty] tells where it stands.
+	const string Map = "key M\nwait 2\nscreen\nkey M\n";
+
+	// The settings map the cells the party sees, so the automap shows them.
+	void AutoMapping()
+	{
+		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+	}
+
 	string[] Run(string commands)
 	{
 		return StartProcess.Run(m_Home, Enter + commands + "quit\n");
@@ -45,8 +54,7 @@ public class Issue22JobsTests : IDisposable
 	[Fact]
 	public void ALeverWiredToALiftWithADelay()
 	{
-		const string Map = "key M\nwait 2\nscreen\nkey M\n";
-		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		AutoMapping();
 		string[] printed = Run(Floor + "click 340 300\nclick 380 300\nclick 300 260\nwait 2\nkey Alpha6\nwait 2\nclick 1006 243\nwait 2\nclick 900 208\nwait 2\n" +
 			"move 379 309\nwait 2\nclick 379 309\nwait 2\nkey Alpha3\nwait 2\nclick 900 199\nwait 2\nclick 299 295\nwait 2\nkey Alpha5\nwait 2\nclick 900 174\nwait 2\n" +
 			"click 339 295\nwait 2\n" + string.Concat(Enumerable.Repeat("click 1008 359\n", 30)) + "move 299 295\nwait 2\nclick 299 295\nwait 2\n" +
@@ -64,8 +72,7 @@ public class Issue22JobsTests : IDisposable
 	[Fact]
 	public void ALeverRaisesALiftToItsNextStop()
 	{
-		const string Map = "key M\nwait 2\nscreen\nkey M\n";
-		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		AutoMapping();
 		string Paint = Floor + "click 340 300\nclick 380 300\nwait 2\nkey Alpha6\nwait 2\nclick 1006 243\nwait 2\nclick 900 208\nwait 2\n" +
 			"click 1008 359\nclick 1008 359\nwait 2\nclick 900 405\nkey Backspace\ntype 2\nkey Return\nwait 2\nmove 379 309\nwait 2\nclick 379 309\nwait 2\n" +
 			"key Alpha5\nwait 2\nclick 900 174\nwait 2\nclick 339 295\nwait 2\nmove 384 307\nwait 2\nclick 384 307\nwait 2\nclick 921 330\nwait 2\n" +
@@ -82,8 +89,7 @@ public class Issue22JobsTests : IDisposable
 	[Fact]
 	public void ATriggerTriggeredOnlyByAnItem()
 	{
-		const string Map = "key M\nwait 2\nscreen\nkey M\n";
-		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		AutoMapping();
 		string[] printed = Run(Floor + "click 340 300\nclick 380 300\nclick 420 300\nwait 2\nkey Alpha8\nwait 2\nclick 900 172\nwait 2\n" +
 			"key Alpha6\nwait 2\nclick 900 149\nwait 2\nmove 419 309\nwait 2\nclick 419 309\nwait 2\nclick 921 305\nwait 2\nmove 299 295\nwait 2\nclick 299 295\nwait 2\n" +
 			"click 921 380\nwait 2\nclick 900 123\nwait 2\nclick 921 275\nwait 2\nclick 921 330\nwait 2\nclick 921 430\nwait 2\nmove 379 293\nwait 2\nclick 379 293\nwait 2\n" +
@@ -117,8 +123,7 @@ public class Issue22JobsTests : IDisposable
 	[Fact]
 	public void AGeneratorMakesMobs()
 	{
-		const string Map = "key M\nwait 2\nscreen\nkey M\n";
-		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		AutoMapping();
 		string[] printed = Run(Floor + "click 340 300\nclick 380 300\nwait 2\nkey Alpha7\nwait 2\nclick 900 120\nwait 2\nkey Alpha6\nwait 2\nclick 900 197\nwait 2\n" +
 			"click 921 305\nwait 2\nclick 921 330\nwait 2\nclick 1008 409\n" + string.Concat(Enumerable.Repeat("click 1008 434\n", 5)) +
 			"wait 2\nmove 379 309\nwait 2\nclick 379 309\nwait 2\nkey F7\nwait 2\nkey Alpha0\nwait 2\nclick 313 309\nwait 2\nclick 921 270\nwait 300\n" +
@@ -134,8 +139,7 @@ public class Issue22JobsTests : IDisposable
 	[Fact]
 	public void ACellRaisedBySetCellsHeight()
 	{
-		const string Map = "key M\nwait 2\nscreen\nkey M\n";
-		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
+		AutoMapping();
 		string[] printed = Run(Floor + "click 340 300\nwait 2\nkey Alpha9\nwait 2\nclick 340 300\nwait 2\n" + string.Concat(Enumerable.Repeat("click 1008 134\n", 10)) +
 			"click 921 155\nwait 2\nkey F7\nwait 2\nkey Alpha0\nwait 2\nclick 313 309\nwait 2\nclick 921 270\nwait 30\n" + Map + "key W\nwait 40\n" + Map);
 		string[] at = printed.Where(l => l.EndsWith("[MapParty]")).ToArray();
