@@ -974,9 +974,9 @@ partial class CMapEditor : MonoBehaviour
 	    return Array;
     }
 
-    // The tools under the panel: the Mob, Item, Edit cells and Field brushes' settings below; the Dungeon
-    // brush's dungeon file name, save or reload this level, save, load or test the dungeon, and the
-    // level pages of GuiConfirmMenu.
+    // The tools under the panel: the Mob, Item, Edit cells, Prop and Field brushes' settings and the wiring of a
+    // switch's targets below; the Dungeon brush's dungeon file name, save or reload this level, save, load or test the
+    // dungeon, the level pages of GuiConfirmMenu and the level arrows.
     void GuiExtraTool(ref Rect Area, Rect Panel, CLevel Level, CEnv Env)
     {
         if(m_Type == CEnv.ELayer.Mobs)
