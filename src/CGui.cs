@@ -758,10 +758,11 @@ class CGui : MonoBehaviour
 		DrawTexture(Zone, GetTexture(Icon, State));
 	}
 
-	// A box of the style, its background stretched by its border (nine cells).
+	// The style's background stretched by its border (nine cells); drawn as a label, which takes no control id (pages
+	// draw it in the repaint pass only).
 	internal static void Draw9Cell(Rect Zone, GUIStyle Style)
 	{
-		GUI.Box(AutoGetLocal(Zone), string.Empty, Style);
+		GUI.Label(AutoGetLocal(Zone), string.Empty, Style);
 	}
 
 	internal static void DrawLine(Vector2 From, Vector2 To, Color Col, float Width)
