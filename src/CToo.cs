@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 /// <summary>
@@ -267,9 +268,9 @@ internal class CToo
 	}
 
 	/// <summary>
-	/// Str cut into lines of at most MaxChar characters, also appended to Sb when given. Lines are
-	/// cut at spaces (a run of spaces counts as one); a word longer than MaxChar keeps a line of its
-	/// own; the line breaks of Str stay.
+	/// Str cut into lines of at most MaxChar shown characters (rich-text tags are not counted), also
+	/// appended to Sb when given. Lines are cut at spaces (a run of spaces counts as one); a word
+	/// longer than MaxChar keeps a line of its own; the line breaks of Str stay.
 	/// </summary>
 	internal static string BreakLine(string Str, int MaxChar = 40, CStringBuilder Sb = null)
 	{
@@ -282,9 +283,10 @@ internal class CToo
 			int LineLength = 0;
 			foreach (string Word in Paragraphs[p].Split(' ', StringSplitOptions.RemoveEmptyEntries))
 			{
+				int Shown = Regex.Replace(Word, "<[^<>]*>", string.Empty).Length;
 				if (LineLength > 0)
 				{
-					if (LineLength + 1 + Word.Length > MaxChar)
+					if (LineLength + 1 + Shown > MaxChar)
 					{
 						Result.Append('\n');
 						LineLength = 0;
@@ -296,7 +298,7 @@ internal class CToo
 					}
 				}
 				Result.Append(Word);
-				LineLength += Word.Length;
+				LineLength += Shown;
 			}
 		}
 		string Broken = Result.ToString();
