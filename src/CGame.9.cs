@@ -500,6 +500,11 @@ internal partial class CGame : MonoBehaviour {
                 targetPos = ((!AllStack) ? (targetPos + dir * 3f * 0.25f * (additionalDis + Mathf.Lerp(1f, -1f, Mathf.Clamp01(CGui.aur.x / 1024f)))) : (targetPos + dir * 3f * 0.25f * (additionalDis + (float)(nbDrop - i) / (float)nbDrop)));
                 Item.SetGravity();
                 Item.SetPosition(targetPos);
+                // A triggered trigger field of the cell is set off, as by the party, by an item its switch takes.
+                CLevel.I Trigger = ako.asr.bds as CLevel.I;
+                if (Trigger != null && Trigger.Triggered() && Trigger.A.IsTriggering(Item)) {
+                    akp.Clicked(Trigger.A, ako.aso, b.v.c, true, true, C.P.B);
+                }
             } else if (ako.asr.bdn[(int)ako.aso.bek].GetType() == CLevel.e.F.D) {
                 CSoundEngine.Play2D(Item.axi.axu, "Equip", "Action");
             } else if (ako.asr.bdn[(int)ako.aso.bek].bax.bar == CLevel.c.D.C) {
