@@ -156,7 +156,7 @@ internal partial class CMapEditor : MonoBehaviour {
 	internal bool bmi, bkp, bkr, bks;	// drag selects or unselects; loot mode; monsters can fall; pasting
 	internal bool bkm, bki, bkj, bkk, bkl;	// item switch settings: item set, triggering, bit 8, any level, any sub id
 	internal int ae;	// switch position index / number of items held
-	internal global::b.v bms, bmt;	// copied cell sides (bdv, bdw)
+	internal global::b.v bms = global::b.v.C, bmt = global::b.v.C;	// copied cell sides (bdv, bdw), as an empty cell's
 	internal float bmv, bmx;	// copied floor and room heights
 	internal bool bmj, bmk, bml, bmy;	// cells copied; cut; move on paste; undo already pushed
 	internal int aA, aa, aB, ab, aC, ac, aD;	// selection count and level; copied rows aB..aC, columns ab..ac, level aD
