@@ -1098,6 +1098,8 @@ partial class CMapEditor : MonoBehaviour
             Area.y += Area.height + 5;
             if(Kind == CLevel.g.H.a) bni = GUI.TextField(CGui.AutoGetLocal(Area), bni ?? ""); else bnl = GUI.TextField(CGui.AutoGetLocal(Area), bnl ?? "");
         }
+        // The next bridge's height (CLevel.L.SetFromEditor), in tenths of a metre.
+        if(Kind == CLevel.g.H.d) { Area.y += Area.height + 5; bnm = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aY) + ": " + HeightToString(bnm), Mathf.RoundToInt(bnm * 10), 0, 100) * 0.1f; }
         // The next lift (CLevel.l.SetFromEditor): its speed (bno), the number of its stops (ag) and their heights (ScriptParams).
         if(Kind == CLevel.g.H.e)
         {
