@@ -3202,8 +3202,10 @@ internal class CLevel
 			return B != 0;
 		}
 
+		// "*" (F < 0) makes any one of the kind: a mob or item of it picked at random.
 		void MakeMobs(int Count)
 		{
+			int F = this.F < 0 ? UnityEngine.Random.Range(0, CGame.ajd.aqz.Length) : this.F;
 			CMobGroup Group = m_Cell.bdz;
 			if (Group == null)
 			{
@@ -3227,7 +3229,7 @@ internal class CLevel
 
 		void MakeItems(int Count)
 		{
-			CItemDesc Desc = CGame.ajd.arf[(int)m_ItemType][F];
+			CItemDesc Desc = CGame.ajd.arf[(int)m_ItemType][F < 0 ? UnityEngine.Random.Range(0, CGame.ajd.arf[(int)m_ItemType].Length) : F];
 			for (int i = 0; i < Count; i++)
 			{
 				if (m_ItemType == CItemDesc.Z.D)
@@ -3334,7 +3336,7 @@ internal class CLevel
 			D = Fp.ReadInt();
 			d = Fp.ReadInt();
 			F = Fp.ReadInt();
-			if (bca == CLevel.J.j.a)
+			if (bca == CLevel.J.j.a && F >= 0)
 				F = CLevel.baf.m_MobIndex[F];
 			bbs = Fp.ReadBool();
 			m_AtLocationFix = Fp.ReadBool();
@@ -3343,7 +3345,7 @@ internal class CLevel
 			m_GenerationChance = Fp.ReadInt();
 			m_GenUpgrade = (CItemDesc.cb)Fp.ReadByte();
 			m_ItemType = (CItemDesc.Z)(sbyte)Fp.ReadByte();
-			if (bca == CLevel.J.j.A)
+			if (bca == CLevel.J.j.A && F >= 0)
 				F = CLevel.baf.m_ItemIndex[(int)m_ItemType][F];
 			m_ItemUsage = Fp.ReadInt();
 			m_ItemUsageValue = Fp.ReadInt();

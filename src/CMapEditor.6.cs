@@ -853,7 +853,8 @@ internal partial class CMapEditor : MonoBehaviour
       if (Cell.bds != null && Cell.bds.bbj == CLevel.g.H.C)
       {
         CLevel.J bds = (CLevel.J) Cell.bds;
-        if (bds.bca == CLevel.J.j.a && (int) bds.B > 0)
+        // A "*" generator's mob (F < 0) is picked only as it makes one: it counts no XP here.
+        if (bds.bca == CLevel.J.j.a && (int) bds.B > 0 && bds.F >= 0)
         {
           CMobDesc cmobDesc = CGame.ajd.aqz[(int) bds.F];
           // Round the remaining spawn count up to a whole multiple of the group size D. Example:
