@@ -119,6 +119,8 @@ class CItem : CEntity
 		OnHolder(Cell);
 		afp.localPosition = afu;
 		afp.localRotation = CLevel.GetRotation(axo.bek);
+		if (Obj.GetComponent<Rigidbody>() != null)
+			Obj.AddComponent<CDontGoThroughStuff>().Init(this);
 	}
 
 	/// <summary>
@@ -211,6 +213,7 @@ class CItem : CEntity
 		}
 		if (Loc != null && Loc != axo)
 			axo.Set(Loc.bej, Loc.a, Loc.B, axo.bek);
+		afp.GetComponent<CDontGoThroughStuff>().UpdateCurrentHeights();
 	}
 
 	/// <summary>

@@ -61,7 +61,6 @@ class CWeaponDesc : CItemDesc
 	internal CProjectileDesc clh;		// Projectile
 	internal float D;					// Range
 	internal bool bIsSaber;
-	internal bool m_Throwback;
 	internal EHandSlot slotPos;
 	internal ESlotNum slotNum;
 
@@ -69,6 +68,7 @@ class CWeaponDesc : CItemDesc
 	internal ce hand { get { return ckz; } }
 	internal E m_Hand { get { return (E)ckz; } }
 	internal CKind m_Kind { get { return (CKind)ckw; } }
+	internal bool m_Throwback { get { return cky; } }
 
 	internal CWeaponDesc()
 	{

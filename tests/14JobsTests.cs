@@ -207,10 +207,10 @@ public class Issue14JobsTests : IDisposable
 		Assert.Same(Sword, m_Game.ako.InventorySlots[0].A);
 	}
 
-	// J8: the sword dragged with the left button along into the party's cell and let go there: it
-	// lies in the party's cell, no longer in its own.
+	// J8: the sword dragged with the left button (listed in the party's cell while it is held) and
+	// let go over its own cell: it falls there and is listed there, not in the party's cell.
 	[Fact]
-	public void ADraggedItemDroppedOnTheFloorLiesInThePartysCell()
+	public void ADraggedItemDroppedOnTheFloorLiesInTheCellItFallsInto()
 	{
 		StartGame();
 		FaceTheButton();
@@ -225,12 +225,13 @@ public class Issue14JobsTests : IDisposable
 		Assert.Same(Sword.afv, CGuiItem.A);
 		HostInput.MouseMove(P.x, P.y + 100f);
 		Run(3);
+		Assert.Same(Sword, Cell(0, 2, 1).bdp.A);
 		HostInput.MouseUp(0);
 		Run(30);
 		Assert.Null(CGuiItem.A);
-		Assert.Equal(0, Cell(0, 2, 2).bdp.Count);
-		Assert.Same(Sword, Cell(0, 2, 1).bdp.A);
-		Assert.Equal(1, Sword.axo.B);
+		Assert.Equal(0, Cell(0, 2, 1).bdp.Count);
+		Assert.Same(Sword, Cell(0, 2, 2).bdp.A);
+		Assert.Equal(2, Sword.axo.B);
 	}
 
 	// J9: on the character sheet (key C) the sword is dragged from the inventory onto the main hand
