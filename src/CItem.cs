@@ -99,7 +99,8 @@ class CItem : CEntity
 	}
 
 	/// <summary>
-	/// The item's object in Cell, on the item layer, picked up with the mouse through its CGuiItem.
+	/// The item's object in Cell, on the item layer, picked up with the mouse through its CGuiItem; one
+	/// with a body keeps to the cells it falls or flies into (CDontGoThroughStuff).
 	/// </summary>
 	void Create3dObj(CLevel.m Cell)
 	{
@@ -194,7 +195,7 @@ class CItem : CEntity
 
 	/// <summary>
 	/// Moved to another cell (dragged along with the party, fallen, teleported): it leaves the old
-	/// cell's item list for the new one's and takes the new cell's place, keeping its corner.
+	/// cell's item list for the new one's and takes the new cell's place and heights, keeping its corner.
 	/// </summary>
 	internal override void SetCell(CLevel.m Cell, CLocation Loc = null)
 	{
