@@ -30,7 +30,7 @@ class CAbilityDesc
   internal static string[] CriticalModeNames = new string[] { "Normal", "Always", "Never", "SameParent" };
   internal static string[] DeflectTargetNames = new string[] { "All", "Projectile", "Spell", "Melee" };
   internal static string[] FxLinkNames = new string[] { "Base", "FSP", "FspToTarget", "FrontCell" };
-  internal static bool[] MemberPercent = new bool[] { false, false, false, false, false, true, false, true, true, false, false, false, true, true, true, true };
+  internal static bool[] MemberPercent = new bool[] { false, false, false, false, false, true, false, true, true, false, false, false, true, true, true, true, true, false };
 
   internal float m_BaseRange;
   internal float m_Range;

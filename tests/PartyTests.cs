@@ -376,4 +376,18 @@ public class PartyTests : IDisposable
 		Toon.abo = 0;
 		Assert.False(Toon.Enqueue(Taunt, Rat, null));
 	}
+
+	// A talent's text shows an absolute chance effect in percent: Guard's 0.05 more blocked chance is 5%.
+	[Fact]
+	public void ABlockedChanceEffectShowsInPercentInATalentsText()
+	{
+		string Ini = Path.Combine(m_Home, "Ini");
+		Directory.CreateDirectory(Ini);
+		File.WriteAllText(Path.Combine(Ini, "Abilities.ini"), File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Ini", "Abilities.ini"))
+			+ "\r\n[Guard]\r\nEffect = Ability:Strike BlockedChance\r\nEffect+ = 0.05\r\n");
+		File.WriteAllText(Path.Combine(Ini, "TalentParts.ini"), "[Toughness]\r\nApply = Sturdiness\r\n[Guarded]\r\nApply = Guard\r\n");
+		File.WriteAllText(Path.Combine(Ini, "SpecWarrior-ArmsTalents"), "[Toughness]\r\nPart = Toughness 2, Guarded\r\n");
+		CSpecialization.Talent Toughness = (CGame.ajd = new CGameDb()).GetClass("Warrior").adq[1].Talents[0];
+		Assert.Equal(CGui.ColorTag("5%", false), Toughness.FormatDescriptionSub("{Guard}", 1, m_Party.bvt[1]));
+	}
 }
