@@ -70,9 +70,9 @@ public class CDontGoThroughStuff : MonoBehaviour
                 if ((m_Owner.m_Desc.m_Type == CItemDesc.Z.B) && ((CWeaponDesc)m_Owner.m_Desc).m_Throwback)
                     DirToUse = -DirToUse;
 
-                // Blend factor grows with how far the threshold is exceeded, capped at 1; a step
-                // exactly at the threshold gives 0 and no turn.
-                m_Rigidbody.rotation = Quaternion.Lerp(m_Rigidbody.rotation, Quaternion.LookRotation(DirToUse), kRotationLerpFactor * Mathf.Min(1.0f, (sqrAdvanceMagnitude / kRotationSqrmaginute - 1)));
+                // Blend factor grows with how far the threshold is exceeded, capped at 1; a
+                // speed exactly at the threshold gives 0 and no turn.
+                m_Rigidbody.rotation = Quaternion.Lerp(m_Rigidbody.rotation, Quaternion.LookRotation(DirToUse), kRotationLerpFactor * Mathf.Min(1.0f, (m_Rigidbody.velocity.sqrMagnitude / kRotationSqrmaginute - 1)));
             }
 
             // Only downward steps longer than the item are checked; short steps are left to the
