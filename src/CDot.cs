@@ -127,7 +127,7 @@ class CDot : CChainElement
         if (Owner != null && Owner.afr >= CEntity.T.b)
         {
             var Ancestor = Owner as CAncestor;
-            Ab.GetDotDamage(Ancestor, m_NbStack);
+            Ab.GetDotDamage(Ancestor, NbStack);
             m_Variables = new Dictionary<string, double>(Ancestor.GetVariables());
         }
         else if (Variables != null)
@@ -251,7 +251,7 @@ class CDot : CChainElement
         {
             if (Ab.m_Effects[i].m_Kind == CAbilityDesc.EffectType.ManaUse || Ab.m_Effects[i].m_Kind == CAbilityDesc.EffectType.Stun)
             {
-                if (Ab.m_Effects[i].m_ManaTick != null)
+                if (Ab.m_Effects[i].m_ManaTick != null && Owner != null)
                 {
                     float ManaCost = Owner.Eval(Ab.m_Effects[i].m_ManaTick);
 
