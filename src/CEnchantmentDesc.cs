@@ -195,7 +195,7 @@ class CEnchantmentDesc : CDictionary
 
         CClassDesc.CRole RoleRoot = CClassDesc.GetRoot(Role);
 
-        for (int i = 0; i < m_Roles.Length; ++i)
+        for (int i = 0; m_Roles != null && i < m_Roles.Length; ++i)
         {
             CClassDesc.CRole ItemRole = m_Roles[i];
 

@@ -149,6 +149,18 @@ public class GameDbTests : IDisposable
 		Assert.Equal("Arms", Read.ada.Name);
 	}
 
+	// An enchantment of role None (Enchantments.ini) fits no role: loot drawn for a role passes it over.
+	[Fact]
+	public void AnEnchantmentOfNoRoleIsNotDrawnForARole()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "Enchantments.ini"), "[Plain]\r\nAtt = Str\r\nRole = None\r\n");
+		CGameDb Db = NewDb();
+		CGearDesc Cap = Db.GetGear("LeatherCap");
+		Assert.Null(CEnchantmentDesc.FindMatch(Cap, 10, CItemDesc.cb.a, CClassDesc.x.A));
+		Assert.Same(Db.GetEnchantment("Plain"), CEnchantmentDesc.FindMatch(Cap, 10, CItemDesc.cb.a, (CClassDesc.x)CClassDesc.CRole.All));
+	}
+
 	/// <summary>
 	/// Runs Action and returns what it wrote to the error log.
 	/// </summary>
