@@ -17,8 +17,8 @@ public class CFxDelayedSpawn : MonoBehaviour
 		GameObject go = Instantiate(ObjectToSpawn, transform.position, Quaternion.identity) as GameObject;
 		if (SpawnAsChild)
 		{
-			// false keeps the world position set at instantiation when joining the parent.
-			go.transform.SetParent(transform.parent, false);
+			// true keeps the world position set at instantiation when joining the parent.
+			go.transform.SetParent(transform.parent, true);
 		}
 	}
 }

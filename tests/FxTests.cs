@@ -101,6 +101,23 @@ public class FxTests
 	}
 
 	[Fact]
+	public void DelayedSpawnAsChildKeepsTheSpawnPointUnderAMovedParent()
+	{
+		var holder = new GameObject("Holder");
+		holder.transform.position = new Vector3(10, 0, 0);
+		var spawner = new GameObject("Spawner");
+		spawner.transform.parent = holder.transform;
+		spawner.transform.position = new Vector3(1, 2, 3);
+		var spawn = spawner.AddComponent<CFxDelayedSpawn>();
+		spawn.ObjectToSpawn = new GameObject("Spark");
+		spawn.Delay = 0.5f;
+		spawn.SpawnAsChild = true;
+
+		Host.RunFrames(40);
+		Assert.Equal(new Vector3(1, 2, 3), holder.transform.GetChild(1).position);
+	}
+
+	[Fact]
 	public void ShaderAlphaFadeKeepsColourAndDestroysItsMaterialWithTheObject()
 	{
 		var go = new GameObject("Glow");
