@@ -77,7 +77,7 @@ public class CFxFade : MonoBehaviour {
     // Fixed 1/60 step, so phase times are counted in 60 Hz ticks whatever the physics rate is.
     StateTime += 1 / 60f;
     // Loops so zero-length phases are passed through in a single tick.
-    while (StateTime >= StateDuration) {
+    while (enabled && StateTime >= StateDuration) {
       if (CurrentState == FadeState.FadeOut) {
         StateTime = StateDuration;
         enabled = false;

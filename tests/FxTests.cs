@@ -37,6 +37,21 @@ public class FxTests
 	}
 
 	[Fact]
+	public void FadeWithNegativeHoldStaysAtFullAfterFadeIn()
+	{
+		var go = new GameObject("Fx");
+		var fade = go.AddComponent<CFxFadeScale>();
+		fade.FadeInTime = 0.5f;
+		fade.HoldTime = -1f;
+		fade.FadeOutTime = 0.5f;
+
+		// A negative hold freezes the effect at its full value once the fade-in ends.
+		Host.RunFrames(60);
+		Assert.False(fade.enabled);
+		Assert.Equal(1f, go.transform.localScale.x, 3);
+	}
+
+	[Fact]
 	public void FadeCountsFixedStepsInScaledTime()
 	{
 		var go = new GameObject("Fx");
