@@ -148,18 +148,21 @@ internal partial class CGame : MonoBehaviour
 				file.SetPosition(position);
 			}
 
+			long start = position;
 			try
 			{
 				LoadChunkWithPos(file, out position, EChunk.None, null, null, EChunk.None, 0);
 			}
 			catch (Exception)
 			{
-				// A chunk that throws leaves the file at the position from before the call, the
-				// error is logged and the flag is set; the loop then tests the same position
-				// again.
+				// A chunk that throws after its header was read has set position to its end, so
+				// the loop goes on with the next chunk; a header cut off by the end of the file
+				// leaves position unchanged, and the loop stops. The error is logged and the flag set.
 				file.SetPosition(position);
 				UnityEngine.Debug.LogError(string.Format("LoadChunk Failed Crashed!"));
 				s = true;
+				if (position == start)
+					break;
 			}
 		}
 

@@ -198,6 +198,21 @@ public class LevelTests : IDisposable
 		Assert.Equal(1, Cell(1, 3, 4).bdz.bun.Count);
 	}
 
+	// A save with a few bytes past its last chunk, too few for another, is loaded all the same: the
+	// load does not hang on the cut-off chunk, and the door opened before saving is open again.
+	[Fact]
+	public void ASaveWithACutOffChunkAtItsEndIsLoaded()
+	{
+		StartGame();
+		m_Map.Clicked(Cell(0, 2, 1).bdn[(int)b.v.B].bax.bas.bau.GetComponent<CGuiClickable>());
+		m_Game.Save("Level", CGame.h.B);
+		File.AppendAllText(Path.Combine(m_Home, "Saves", "Level.sav"), "end");
+
+		Assert.True(System.Threading.Tasks.Task.Run(() => { m_Game.Load("Level", false, null); Run(60); }).Wait(30000), "the load hangs");
+		m_Map = m_Game.akp;
+		Assert.Equal(b.X.B, Cell(0, 2, 1).bdn[(int)b.v.a].bay.GetState());
+	}
+
 	[Fact]
 	public void AMissingOrForeignLevelFileGivesAnEmptyLevel()
 	{
