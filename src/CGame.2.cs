@@ -468,7 +468,7 @@ internal partial class CGame: MonoBehaviour {
 			// ajz*0.5 degrees. For ajz 0.9, that is 10% of the gap or 0.55°, whichever is more.
 			Quaternion P2 = Quaternion.RotateTowards(aog, RotDest, 1f - ajz*0.5f);
 
-			if(Quaternion.Angle(RotDest, P1) > Quaternion.Angle(RotDest, P2)) aog = P1;
+			if(Quaternion.Angle(RotDest, P1) < Quaternion.Angle(RotDest, P2)) aog = P1;
 			else aog = P2;
 
 			transform.rotation = ako.asu*aog;
