@@ -208,7 +208,7 @@ internal partial class CGame : MonoBehaviour
 				// Combo pips split the bar width into GetMaxCombo steps and stay square, capped at
 				// the bar height. For example, 60 px across 5 steps gives 12 px pips, each centred
 				// in its step.
-				float comboStep = bar.width / (float)maxCombo;
+				float comboStep = 60f / (float)maxCombo;
 				float comboSize = Mathf.Min(comboStep, bar.height);
 				comboRect.width = comboSize;
 				comboRect.height = comboSize;
@@ -232,7 +232,7 @@ internal partial class CGame : MonoBehaviour
 			}
 			bar.y -= 15f;
 			CGui.Text(string.Concat(ceo.abo, "/", ceo.m_MaxHp), bar, true, CGui.S.A, CGui.S.A, null, 5f);
-			Texture2D stunTexture = (!ceo.Is(CAncestor.U.B)) ? null : CGui.GetTexture(CGui.q.S, CGui.r.A);
+			Texture2D stunTexture = null;
 			bool tipShown = false;
 			CDot curDot = lastDot;
 			dotRect.x = bar.x;
@@ -301,6 +301,10 @@ internal partial class CGame : MonoBehaviour
 					}
 				}
 				curDot = ((CChainElement)curDot).A as CDot;
+			}
+			if (stunTexture == null && ceo.Is(CAncestor.U.B))
+			{
+				stunTexture = CGui.GetTexture(CGui.q.S, CGui.r.A);
 			}
 			if (stunTexture != null)
 			{
