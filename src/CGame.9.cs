@@ -417,13 +417,13 @@ internal partial class CGame : MonoBehaviour {
                         } else if (ako.InventorySlots[overItem].A.axi.CanWield(gearSlot3, anv)) {
                             // A single item can swap places with the gear piece. For a stack, the
                             // worn item is added to the bag first, and one item is then taken from
-                            // the dragged slot.
+                            // that stack.
                             if (ako.InventorySlots[overItem].xy <= 1) {
                                 CItem itemInStorge = ako.RemoveFromInventory(overItem);
                                 ako.PutInInventory(anv.cih[slotIndex], overItem);
                                 anv.cih[slotIndex] = itemInStorge;
                             } else if (ako.AddToInventory(anv.cih[slotIndex], false)) {
-                                anv.cih[slotIndex] = ako.RemoveFromInventory(alw);
+                                anv.cih[slotIndex] = ako.RemoveFromInventory(overItem);
                             }
                         } else if (ako.AddToInventory(anv.cih[slotIndex])) {
                             anv.cih[slotIndex] = null;

@@ -374,6 +374,36 @@ public class Issue14JobsTests : IDisposable
 		Assert.Same(Bow, m_Game.ako.InventorySlots[0].A);
 	}
 
+	// A sword worn in the main hand dragged on the sheet onto the inventory's stack of two like it (the home's
+	// Weapons.ini stacks them): the worn one goes into the bag, one of the stack into the hand.
+	[Fact]
+	public void AWornSwordDraggedOntoAStackOfSwordsTakesOneOfThem()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "Weapons.ini"), File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Ini", "Weapons.ini"))
+			+ "\n[Shortsword]\nKind\t\t=\tSword\nHand\t\t=\tMain\nAbility\t\t=\tAttack\nStack\t\t=\t2\n");
+		StartGame();
+		Func<CItem> Sword = () => new CItem(CGame.ajd.GetItem(CItemDesc.Z.B, "Shortsword"), 1, CItemDesc.cb.a, 0, -1, 0, 0, null, CItemDesc.AffixTable.e);
+		Assert.True(m_Game.DropToInventory(Sword(), true));
+		Key(KeyCode.C);
+		Run(3);
+		DragTheFirstItemOntoTheMainHand();
+		Run(3);
+		Assert.True(m_Game.DropToInventory(Sword(), true) && m_Game.DropToInventory(Sword(), true));
+		Assert.Equal(2, m_Game.ako.InventorySlots[0].xy);
+
+		HostInput.MouseMove(313f, 467f);
+		HostInput.MouseDown(0);
+		Run(2);
+		HostInput.MouseMove(533f, 237f);
+		Run(2);
+		HostInput.MouseUp(0);
+		Run(3);
+		Assert.NotNull(m_Game.anv.cih[(int)b.c.F]);
+		Assert.Equal(1, m_Game.ako.InventorySlots[0].xy);
+		Assert.Equal(1, m_Game.ako.InventorySlots[1].xy);
+	}
+
 	// J9: a potion in the inventory, right-clicked on the character sheet, is drunk by the toon whose portrait is
 	// clicked next (the third).
 	[Fact]
