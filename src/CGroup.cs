@@ -680,7 +680,7 @@ class CGroup : CChainElement
 			CLevel Level;
 			c.K Reachable; float DeltaHeight;
 			if (Target.GetNextReachableCell(Dir, out dr, out dc, out Level, out Reachable, out DeltaHeight, true) != null)
-				if (Mathf.Abs(DeltaHeight) < .3f)
+				if ((Reachable == c.K.e) && (Mathf.Abs(DeltaHeight) < .3f))
 					{
 					C.P NoTrigger = NoTriggerType();
 
