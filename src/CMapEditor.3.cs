@@ -1,5 +1,7 @@
 internal partial class CMapEditor : global::UnityEngine.MonoBehaviour
 {
+    private static int m_NbPlayableBuiltIn;
+
     private int GetNbDelayTotalStep(
       int n)
     {
@@ -109,7 +111,9 @@ internal partial class CMapEditor : global::UnityEngine.MonoBehaviour
             {
                 global::CMapEditor.bkx = new string[0];
             }
+            global::CMapEditor.m_NbPlayableBuiltIn = NbPlayableDungeon;
         }
+        NbPlayableDungeon = global::CMapEditor.m_NbPlayableBuiltIn;
         string[] array = global::CTooFile.FindFiles("Maps", "*.Ini");
         if (array == null || array.Length == 0)
         {

@@ -162,6 +162,20 @@ public class FilesTests : IDisposable
 		read.Close();
 	}
 
+	// A dungeon dropped in Maps/ is listed after the built-in ones, and each listing (the main menu's, then the
+	// editor's "Load dungeon") counts the playable built-in one with it.
+	[Fact]
+	public void AUserMapIsCountedWithTheBuiltInDungeonsAtEachListing()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Maps"));
+		File.WriteAllText(Path.Combine(m_Home, "Maps", "Mine.ini"), "[Desc]\r\nNbLevel = 1\r\n");
+		CMapEditor.bkx = null;
+		CMapEditor.FindAllDungeon(out int first);
+		Assert.Equal(new[] { "DG-Menu", "Guardians", "Mine" }, CMapEditor.FindAllDungeon(out int again));
+		Assert.Equal(2, first);
+		Assert.Equal(2, again);
+	}
+
 	// J20: no key is made and nothing passes the check; the version server is never reached.
 	[Fact]
 	public void WithOrWithoutAKeyFileTheGameIsATrialAndTheVersionCheckFails()
