@@ -2397,7 +2397,7 @@ internal partial class CMapEditor : MonoBehaviour
 								{
 									int newRow = this.bme[movedIndex].boh.a + rowShift;
 									int newCol = this.bme[movedIndex].boh.B + colShift;
-									this.bme[movedIndex].Select(this.C, newRow + level.ayz, newCol + level.d);
+									this.bme[movedIndex].Select(this.C, newRow, newCol);
 								}
 								else
 								{

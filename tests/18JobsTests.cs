@@ -134,6 +134,16 @@ public class Issue18JobsTests : IDisposable
 		Assert.DoesNotContain(printed, l => l.EndsWith("\"Floor - \"") && l != Tip);
 	}
 
+	// On the shipped dungeon, whose level 1 starts at row 3: a hall cell selected, copied with "Select on paste" and
+	// pasted one row up and one column on; the selection is the pasted cell alone (the click over it adds none).
+	[Fact]
+	public void APasteWithSelectOnPasteSelectsThePastedCell()
+	{
+		string[] printed = Run(DungeonTools + "wait 2\nclick 921 170\nwait 2\nclick 921 100\nwait 5\nkey Alpha9\nwait 2\nclick 100 700\nwait 2\n" +
+			"click 834 290\nwait 2\nclick 921 75\nwait 2\nclick 1004 40\nwait 2\nmove 140 660\nwait 2\nclick 140 660\nwait 2\nscreen\n");
+		Assert.Contains(printed, l => l.EndsWith("\"Edited cells: 1\\nNo copied cell\""));
+	}
+
 	// The printed screens, each from its Undo button on (every editor screen has one).
 	static string[][] Screens(string[] printed)
 	{
