@@ -275,14 +275,14 @@ internal partial class CMapEditor : MonoBehaviour
 		/// </summary>
 		internal void Paste (CLocation location, bool move = false, bool skipItemInit = false)
 		{
-			// The flag stays raised for the whole paste and is cleared on the normal exit at the
-			// end.
+			// The flag stays raised for the whole paste and is cleared on each exit.
 			Game.amu.bks = true;
 			CLevel level = bhu.GetLevel(location.bej);
 			CLevel.m cell = bhu.GetCell(location);
 			// An empty target gets a new cell only when there is something to paste.
 			if (!(CLevel.Valid(cell))) {
 				if (!(CLevel.Valid(bog))) {
+					Game.amu.bks = false;
 					return;
 				}
 				cell = new CLevel.m();
