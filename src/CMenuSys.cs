@@ -526,7 +526,11 @@ internal class CMenuSys
               if (Default)
                 codeText.EnglishText[alt] = altText;
               else
+              {
+                if (object.ReferenceEquals(codeText.Text, codeText.EnglishText))
+                  codeText.Text = new string[2];
                 codeText.Text[alt] = altText;
+              }
             }
           }
         }
