@@ -2365,7 +2365,7 @@ internal class CParty : CGroup
 						{
 							for (int k = 0; k < CSoundEngine.bzc[num2].Length; k++)
 							{
-								if (CSoundEngine.bzc[num2][k] == cToon.ciq)
+								if (CSoundEngine.bzc[num2][k] == cToon2.ciq)
 								{
 									array[num2][k] = true;
 									break;

@@ -390,4 +390,19 @@ public class PartyTests : IDisposable
 		CSpecialization.Talent Toughness = (CGame.ajd = new CGameDb()).GetClass("Warrior").adq[1].Talents[0];
 		Assert.Equal(CGui.ColorTag("5%", false), Toughness.FormatDescriptionSub("{Guard}", 1, m_Party.bvt[1]));
 	}
+
+	// The voice a made character was given (the character page) is not given again to a
+	// member of its gender whose voice is chosen automatically; Sound.ini has one male voice.
+	[Fact]
+	public void AGivenVoiceIsNotGivenAgainAutomatically()
+	{
+		CCharacter Voiced = new CCharacter(CGame.ajd.GetCharacter("Corwin"));
+		Voiced.B = CSoundEngine.bzc[0][0];
+		m_Party.bvt[0].SetCharacter(Voiced, false);
+		m_Party.bvt[1].SetCharacter(CGame.ajd.GetCharacter("Aldric"), false);
+
+		m_Party.AutoAssignVoices();
+		Assert.Equal(CSoundEngine.bzc[0][0], m_Party.bvt[0].ciq);
+		Assert.Null(m_Party.bvt[1].ciq);
+	}
 }
