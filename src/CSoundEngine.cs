@@ -69,6 +69,8 @@ class CSoundEngine
             if (ASource.clip.loadState == AudioDataLoadState.Loading ||
                     ASource.clip.loadState == AudioDataLoadState.Unloaded)
             {
+                if (ASource.clip.loadState == AudioDataLoadState.Unloaded)
+                    ASource.clip.LoadAudioData();
 				CGame.Get().StartCoroutine(PlayOnceLoaded(Pauseable));
             }
             else
@@ -644,7 +646,7 @@ class CSoundEngine
 
             // Swapping back to a track that is still fading out keeps its current level instead of
             // jumping back to 0.
-            if (null != Fade.ASource.clip && Fade.ASource.clip.name == ClipName)
+            if (null != Fade.ASource.clip && System.IO.Path.GetFileNameWithoutExtension(Fade.ASource.clip.name) == ClipName)
             {
                             FadeVol         = Fade.ASource.volume;
             }
@@ -691,15 +693,16 @@ class CSoundEngine
         // the game is paused.
         float       fadeOutRate             = (0.0f - fadeVol   ) / 3.0f;
 
-        To.volume                           = diffToMultiply;
+        To.volume                           = diffToMultiply * GetCurrentTrackVolume();
         From.volume                         = fadeVol;
         for (;;)
         {
             // The fade ends when the incoming side reaches 1; the volume is then set to the real
             // target.
-            To.volume                       += Time.unscaledDeltaTime * fadeInRate;
-            if (To.volume >= 1)
+            diffToMultiply                  += Time.unscaledDeltaTime * fadeInRate;
+            if (diffToMultiply >= 1)
                 break;
+            To.volume                       = diffToMultiply * GetCurrentTrackVolume();
             From.volume                     += Time.unscaledDeltaTime * fadeOutRate;
 
             yield return null;
@@ -804,7 +807,7 @@ class CSoundEngine
             sound.ASource.volume                            = Volume;
             sound.BoundToObj.Set(                           BoundToObj);
             // Looping is decided by the clip name, so file names ending in "Loop" repeat.
-            sound.ASource.loop                              = Clip.name.EndsWith("Loop");
+            sound.ASource.loop                              = System.IO.Path.GetFileNameWithoutExtension(Clip.name).EndsWith("Loop");
             sound.Play(CanPause);
         }
     }

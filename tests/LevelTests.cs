@@ -232,4 +232,22 @@ public class LevelTests : IDisposable
 			Assert.All(Level.azb, Cell => Assert.Null(Cell));
 		}
 	}
+
+	// A speaker mode chosen on the Audio page in the game restarts the level's ambience with a
+	// crossfade; the ambience fades in at most to its volume (AmbienceVol of the ambience rate).
+	[Fact]
+	public void TheAmbienceRestartedByTheSpeakerModeFadesInNoLouderThanItsVolume()
+	{
+		StartGame();
+		AudioSource Track = CSoundEngine.GetTrack().ASource;
+		Assert.True(Track.isPlaying);
+		float Volume = CSoundEngine.GetCurrentTrackVolume();
+
+		CSoundEngine.SetSpeakerMode(0);
+		for (int i = 0; i < 200; i++) {
+			Run(1);
+			Assert.InRange(CSoundEngine.GetTrack().ASource.volume, 0f, Volume);
+		}
+		Assert.Equal(Volume, CSoundEngine.GetTrack().ASource.volume);
+	}
 }

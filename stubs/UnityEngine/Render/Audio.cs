@@ -64,6 +64,13 @@ namespace UnityEngine
 
 		public float length { get { return seconds; } }
 		public AudioDataLoadState loadState { get { return state; } }
+
+		public bool LoadAudioData()
+		{
+			if (state == AudioDataLoadState.Unloaded)
+				state = AudioDataLoadState.Loaded;
+			return state == AudioDataLoadState.Loaded;
+		}
 	}
 
 	public sealed class AudioListener : Behaviour
