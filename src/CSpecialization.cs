@@ -86,7 +86,7 @@ class CSpecialization
 							// expression.
 							result += CInterpreter.Eval(tag.Substring(5), Toon.GetVariables());
 						}
-						else if (tokens[0] == "TalentX")
+						else if (tokens[0] == "TalentX" && Parts != null)
 						{
 							int scalerIndex = 0;
 							if (tokens.Length > 2)
@@ -107,7 +107,7 @@ class CSpecialization
 							}
 							else result += "{Err: There are less than '" + (scalerIndex + 1) + "' effect scalers (from '" + tag + "' in Talent '" + Name + "')}";
 						}
-						else if (tokens[0] == "Talent")
+						else if (tokens[0] == "Talent" && Parts != null)
 						{
 							if (tokens.Length > 1)
 							{

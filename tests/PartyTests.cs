@@ -405,4 +405,14 @@ public class PartyTests : IDisposable
 		Assert.Equal(CSoundEngine.bzc[0][0], m_Party.bvt[0].ciq);
 		Assert.Null(m_Party.bvt[1].ciq);
 	}
+
+	// A talent with abilities but no part (SpecWarrior-ArmsTalents) shows its TalentX tag as an error text.
+	[Fact]
+	public void ATalentWithNoPartShowsItsTalentXTag()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "SpecWarrior-ArmsTalents"), "[Toughness]\r\nPart = Toughness 2\r\n[Rage]\r\nAbility = Strike\r\n");
+		CSpecialization.Talent Rage = new CGameDb().GetClass("Warrior").adq[1].Talents[1];
+		Assert.Equal("+{Talent 'Rage' doesn't have any part!}", Rage.FormatDescriptionSub("+{TalentX}", 1, m_Party.bvt[1]));
+	}
 }
