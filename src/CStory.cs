@@ -973,7 +973,7 @@ using UnityEngine;
 						CTooIni ini = story.ini;
 						bool condition;
 						float leftValue, rightValue;
-						CTooIni.Entry entry;
+						string[] names;
 						string[] trackParams;
 						bool loop;
 						string[] soundParams;
@@ -1010,7 +1010,7 @@ using UnityEngine;
 								// Non-numeric strings evaluate to 0, so two different strings
 								// would compare equal unless they are both numbers starting with
 								// '0'.
-								if(leftValue==0 && rightValue==0 && (left[0]!='0' || right[0]!='0')) {
+								if(leftValue==0 && rightValue==0 && (!left.StartsWith("0") || !right.StartsWith("0"))) {
 									// both strings evaluate to 0 but aren't both numbers, they are different
 									condition = false;
 								} else {
@@ -1068,13 +1068,13 @@ using UnityEngine;
 
 						case Command.SetValue:
 						case Command.SetString:
-							left = ini.GetString(CToo.GetString(code, ref pos, true, false), string.Empty, 0);
+							left = CToo.GetString(code, ref pos, true, false);
 							right = code.Substring(pos).TrimStart();
-							entry = story.ini.FindEntry(left, false);
+							names = CTooIni.GetNames(left);
 							if(lines[currentLine].command==Command.SetValue) {
-								entry.SetValue((double)Eval(right));
+								ini.SetValue(names[0], names[1], (double)Eval(right));
 							} else {
-								entry.SetValue(Format(right));
+								ini.SetValue(names[0], names[1], Format(right));
 							}
 							break;
 
@@ -1698,9 +1698,9 @@ using UnityEngine;
 				if(anim != null) {
 					anim.enabled = false;
 				}
-				// Reparenting removes a child from target, so after each move the next child
-				// shifts down to the same index.
-				for(int i = 0; i < target.childCount; i++) {
+				// Reparenting removes a child from target, so the children are moved from the last
+				// one down.
+				for(int i = target.childCount - 1; i >= 0; i--) {
 					target.GetChild(i).parent = parent;
 				}
 			}
@@ -2114,7 +2114,7 @@ using UnityEngine;
 							// variable, optionally preceded by the talker or section giving the gender
 							colon = tag.IndexOf(':', 1);
 							if(colon >= 0) {
-								if(colon > 1) {
+								if(colon > 0) {
 									int index;
 									string section = tag.Substring(0, colon);
 									if(Talkers.TryGetValue(section, out index)) {

@@ -301,4 +301,36 @@ public class Issue16JobsTests : IDisposable
 		Assert.NotNull(Drawn("Start Game"));
 		Assert.Null(Drawn("Thank you for playing"));
 	}
+
+	// JumpIf on a script variable not set yet, compared with 0, does not stop the dialog: an
+	// unset variable is not the number 0, so the next line shows.
+	[Fact]
+	public void AScriptTestsAVariableNotSetYet()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Dialog"));
+		File.WriteAllText(Path.Combine(m_Home, "Dialog", "Guardians-Hall.txt"), "JumpIf zero Quest.Done 0\nP Not zero.\nEnd\n:zero\nP Zero.\nEnd\n");
+		WalkToTheDialogField();
+		Assert.NotNull(Drawn("Not zero."));
+	}
+
+	// SetValue sets the script variable it names, which the next line shows.
+	[Fact]
+	public void AScriptSetsAVariable()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Dialog"));
+		File.WriteAllText(Path.Combine(m_Home, "Dialog", "Guardians-Hall.txt"), "SetValue Quest.Count 2\nP Count {Quest.Count}.\nEnd\n");
+		WalkToTheDialogField();
+		Assert.NotNull(Drawn("Count 2."));
+	}
+
+	// A variable tag after a one-letter talker takes that talker's gender: the player (Aldric)
+	// speaks of the fourth member (Dara) with the female variant of "SexGender".
+	[Fact]
+	public void AVariableTagTakesTheGenderOfItsOneLetterTalker()
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Dialog"));
+		File.WriteAllText(Path.Combine(m_Home, "Dialog", "Guardians-Hall.txt"), "P She is {G:>SexGender}.\nEnd\n");
+		WalkToTheDialogField();
+		Assert.NotNull(Drawn("She is female."));
+	}
 }
