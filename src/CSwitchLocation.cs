@@ -131,6 +131,7 @@ class CSwitchTarget : CChainList {
 			AddEnd(new CSwitchLocation(Loc));
 			}
 		Op = Src.Op;
+		ceh = Src.ceh;
 		triggItemTp = Src.triggItemTp;
 		triggKind = Src.triggKind;
 		Hold = Src.Hold;
@@ -498,6 +499,8 @@ internal class CTalentDesc
                 // A condition name with no value after it (or after "Not") runs past the token
                 // array.
                 String Value = AttrArray[Start];
+                String Expr = CondArray[Cond].Substring(AttrArray[0].Length).TrimStart();
+                if (Start == 2) Expr = Expr.Substring(AttrArray[1].Length).TrimStart();
                 switch (Condi) {
                 case CondKind.OtherAbilityActive:
                     AbilityTrigg = Db.GetAbility(Value, null);
@@ -506,21 +509,20 @@ internal class CTalentDesc
                     AbilityFamilyName = Value;
                     break;
                 case CondKind.HpRatio:
-                    // The expression is everything after the condition name, so "Not" is parsed as
-                    // part of it.
-                    NumHpCompare = CInterpreter.EvalTree(CondArray[Cond].Substring(AttrArray[0].Length).TrimStart());
+                    // The expression is everything after the condition name and its optional "Not".
+                    NumHpCompare = CInterpreter.EvalTree(Expr);
                     break;
                 case CondKind.ManaRatio:
-                    NumMpCompare = CInterpreter.EvalTree(CondArray[Cond].Substring(AttrArray[0].Length).TrimStart());
+                    NumMpCompare = CInterpreter.EvalTree(Expr);
                     break;
                 case CondKind.Random:
-                    NumRandCompare = CInterpreter.EvalTree(CondArray[Cond].Substring(AttrArray[0].Length).TrimStart());
+                    NumRandCompare = CInterpreter.EvalTree(Expr);
                     break;
                 case CondKind.Wield:
                     WeaponTrigg = CWeaponDesc.GetKind(Value, null);
                     break;
                 case CondKind.Boolean:
-                    WieldBoolean = CInterpreter.EvalTree(CondArray[Cond].Substring(AttrArray[0].Length).TrimStart());
+                    WieldBoolean = CInterpreter.EvalTree(Expr);
                     break;
                     }
                 }
@@ -716,9 +718,9 @@ internal class CTalentDesc
         for (int T = 0; T < 2; T++) {	// apply to both attacker(0) and defender(1)
             CAncestor		acstX = null;
             if (T == 0) {
-                if ((this.Target == 0) || (this.Target == CTalentDesc.CondTarget.Self))
+                if ((this.Target == 0) || ((this.Target & CTalentDesc.CondTarget.Self) != 0))
                     acstX = Attacker;
-                } else if ((this.Target == 0) || (this.Target == CTalentDesc.CondTarget.Target))
+                } else if ((this.Target == 0) || ((this.Target & CTalentDesc.CondTarget.Target) != 0))
                     acstX = Target;
             if (acstX == null)
                 continue;

@@ -415,4 +415,34 @@ public class PartyTests : IDisposable
 		CSpecialization.Talent Rage = new CGameDb().GetClass("Warrior").adq[1].Talents[1];
 		Assert.Equal("+{Talent 'Rage' doesn't have any part!}", Rage.FormatDescriptionSub("+{TalentX}", 1, m_Party.bvt[1]));
 	}
+
+	// A talent part's condition (TalentParts.ini) takes "Not" before its value: Weak holds below half health.
+	[Fact]
+	public void ATalentConditionIsNegatedByNot()
+	{
+		CTalentDesc Weak = PartWith("Condition = HpRatio Not 0.5");
+		CToon Hurt = m_Party.bvt[0], Whole = m_Party.bvt[1];
+		Hurt.abo = Hurt.m_MaxHp / 4;
+		Assert.True(Weak.Match(Hurt, null, null, default, Whole, null));
+		Assert.False(Weak.Match(Whole, null, null, default, Hurt, null));
+	}
+
+	// A condition on both sides (CondTgt = Self, Target) holds when either side meets it.
+	[Fact]
+	public void ATalentConditionOnBothSidesHoldsForEither()
+	{
+		CTalentDesc EitherWeak = PartWith("Condition = HpRatio -0.5\r\nCondTgt = Self, Target");
+		CToon Hurt = m_Party.bvt[0], Whole = m_Party.bvt[1];
+		Hurt.abo = Hurt.m_MaxHp / 4;
+		Assert.True(EitherWeak.Match(Whole, null, null, default, Hurt, null));
+		Assert.False(EitherWeak.Match(Whole, null, null, default, Whole, null));
+	}
+
+	// The user's TalentParts.ini: the shipped Toughness and a part with the given lines, the database made again.
+	CTalentDesc PartWith(string Lines)
+	{
+		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
+		File.WriteAllText(Path.Combine(m_Home, "Ini", "TalentParts.ini"), "[Toughness]\r\nApply = Sturdiness\r\n[Test]\r\nApply = Sturdiness\r\n" + Lines + "\r\n");
+		return (CGame.ajd = new CGameDb()).GetTalentPart("Test");
+	}
 }
