@@ -55,8 +55,7 @@ public class CTooIni {
             while (entry != null) {
                 int compare = string.CompareOrdinal(EntryName, entry.Name);
                 if (compare < 0) {
-                    result = null;
-                    return result;
+                    break;
                 }
                 if (compare == 0) {
                     result = entry;
