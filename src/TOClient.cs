@@ -390,7 +390,7 @@ class CProjectile : MonoBehaviour
 			// RndSpread degrees at a random angle around the flight direction.
 			Quaternion Q2 = Quaternion.FromToRotation(Vector3.up,G2.Heading);
 	
-			Vector3 D2 = Quaternion.Euler(G2.Desc.RndSpread,0.0f,CGame.GetRand(360.0f)) * Vector3.up;
+			Vector3 D2 = Quaternion.Euler(G2.Desc.RndSpread,CGame.GetRand(360.0f),0.0f) * Vector3.up;
 	
 			G2.Heading = Q2 * D2;
 		}
