@@ -62,7 +62,7 @@ class CGui : MonoBehaviour
 	internal Camera atd;
 	// Set in the main-menu scene.
 	public bool m_MenuMode;
-	// Read by the obfuscated callers; the same flag as m_MenuMode (see CGame.2.cs:228, CMenuManager.cs:1482).
+	// Read by the obfuscated callers; the same flag as m_MenuMode (see CGame.Update.cs:228, CMenuManager.cs:1482).
 	internal bool ate {
 		get { return m_MenuMode; }
 		set { m_MenuMode = value; }
