@@ -101,7 +101,7 @@ class CGui : MonoBehaviour
 	// Left (aun) and right (e) edges of the screen in the virtual frame (CStory.cs:2481).
 	internal static float aun;
 	internal static float e;
-	// Font size factor of the panel being drawn: a panel shrunk to fit keeps its text size (CGame.3.cs:763).
+	// Font size factor of the panel being drawn: a panel shrunk to fit keeps its text size (CGame.MouseAndGui.cs:763).
 	internal static float h = 1f;
 	// The GUI matrix the engine gave this pass, restored after a rotation.
 	internal static Matrix4x4 auo = Matrix4x4.identity;
