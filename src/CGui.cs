@@ -14,7 +14,7 @@ using UnityEngine;
 class CGui : MonoBehaviour
 {
 	// Icon and panel textures, obtained with GetTexture(q, r). The values are the obfuscator's order
-	// (A=0, a=1, B=2, ... z=51, aA=52, aa=53 ...): CGame.4.cs indexes CParty.bvr with d=7 and E=8,
+	// (A=0, a=1, B=2, ... z=51, aA=52, aa=53 ...): CGame.LogsAndIcons.cs indexes CParty.bvr with d=7 and E=8,
 	// and GuiArrows draws the six arrows a to D (1-6).
 	internal enum q : int
 	{
