@@ -399,7 +399,7 @@ class CGui : MonoBehaviour
 		return new Rect(GetVirtualX(Zone.x), (Zone.y - m_Frame.Origin.y) / m_Frame.Scale, GetVirtualW(Zone.width), GetVirtualH(Zone.height));
 	}
 
-	// The same conversion under the name CGame.10.cs:328 uses.
+	// The same conversion under the name CGame.MapView.cs:328 uses.
 	internal static Rect GetAutoVirtualRect(Rect Zone)
 	{
 		return AutoGetVirtualRect(Zone);
