@@ -32,7 +32,7 @@ internal class CEnv : CChainElement
 		L = 22,	// by the A=0, a=1, ... order; the editor's "no last brush" mark while targeting switches
 	}
 	/// <summary>
-	/// Brush types under the names the editor's asset panel (CMapEditor.2.cs) gives them; same values as p
+	/// Brush types under the names the editor's asset panel (CMapEditor.AssetPanel.cs) gives them; same values as p
 	/// (Floor 0, Ceiling 1, Wall 2, Corner 3, Prop 4, Field 5, Mob 6, Item 7, EditCells 8, Dungeon 9). Tile layers
 	/// are the first six. Ground is the wall brush (the only one with wall parts), Complements the cell edit brush.
 	/// </summary>

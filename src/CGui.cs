@@ -35,13 +35,13 @@ class CGui : MonoBehaviour
 		A = 0, a = 1, B = 2, b = 3, C = 4, k = 21, m = 25,
 	}
 
-	// Text alignment: A centre, a left (top), B right (bottom); CMapEditor.2.cs names it EAlign.
+	// Text alignment: A centre, a left (top), B right (bottom); CMapEditor.AssetPanel.cs names it EAlign.
 	internal enum S : int
 	{
 		A = 0, a = 1, B = 2,
 	}
 
-	// The same alignment under the names of CMapEditor.2.cs, with S's values.
+	// The same alignment under the names of CMapEditor.AssetPanel.cs, with S's values.
 	internal enum EAlign : int
 	{
 		Left = 1, Right = 2,
@@ -118,7 +118,7 @@ class CGui : MonoBehaviour
 	internal static Rect avh;
 	internal static GUIContent avn = new GUIContent();
 
-	// The names CMapEditor.2.cs gives to atf, aun and aur.
+	// The names CMapEditor.AssetPanel.cs gives to atf, aun and aur.
 	internal static CCamera mouse_browsing {
 		get { return atf; }
 		set { atf = value; }

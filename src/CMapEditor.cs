@@ -226,7 +226,7 @@ internal partial class CMapEditor : MonoBehaviour {
 			ItemSlotIndex=SlotIndex[(int)value];
 		}
 	}
-	// The names the asset panel (CMapEditor.2.cs) gives to the brush state above.
+	// The names the asset panel (CMapEditor.AssetPanel.cs) gives to the brush state above.
 	internal CEnv.p m_Type { get { return biv; } set { biv=value; } }
 	internal CEnv.p m_TypeNeeded { get { return NextBrushType; } set { NextBrushType=value; } }
 	internal int[][] m_Selection { get { return SelectedAssets; } }
