@@ -7,7 +7,7 @@ using Xunit;
 // Issue 12's jobs from the program's start, typed as a player types them, each in a process of its own
 // (the settings are read once a process, and quitting is what writes them): start a new game (J1), make
 // the party (J2), choose the dungeon and its start level (J3), move (J4), quit (J22).
-public class Issue12JobsTests : IDisposable
+public class NewGameJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs12-test-" + Guid.NewGuid().ToString("N"));
 
@@ -18,7 +18,7 @@ public class Issue12JobsTests : IDisposable
 	const string NewGameDev = MainMenu + "click 512 309\nclick 512 405\nwait 30\n";
 	const string DefaultParty = "click 512 354\nwait 10\n";
 
-	public Issue12JobsTests()
+	public NewGameJobsTests()
 	{
 		Directory.CreateDirectory(m_Home);
 	}
