@@ -9,13 +9,13 @@ using Xunit;
 
 // Issue 13's jobs from the program's start, as a player types them: save a game (J5) and load it back
 // (J6), on a new game of the default dungeon with the default party.
-public class Issue13JobsTests : IDisposable
+public class SaveLoadJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs13-test-" + Guid.NewGuid().ToString("N"));
 	readonly StringWriter m_Log = new StringWriter();
 	readonly TextWriter m_Out = Console.Out, m_Err = Console.Error;
 
-	public Issue13JobsTests()
+	public SaveLoadJobsTests()
 	{
 		// The menus live as long as the process: the ones a former test left open are closed.
 		if (CGame.akf != null && CGame.akf.Active()) CGame.akf.MenuExit();
