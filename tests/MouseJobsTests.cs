@@ -7,13 +7,13 @@ using UnityEngine.StandIn;
 using Xunit;
 
 // Issue 14's jobs on the shipped dungeon "Guardians", driven with the mouse as the player does it.
-public class Issue14JobsTests : IDisposable
+public class MouseJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs14-test-" + Guid.NewGuid().ToString("N"));
 	CGame m_Game;
 	CMap m_Map;
 
-	public Issue14JobsTests()
+	public MouseJobsTests()
 	{
 		InProcessGame.Begin(m_Home);
 	}
