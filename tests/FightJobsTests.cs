@@ -6,13 +6,13 @@ using Xunit;
 
 // Issue 15's jobs (J10 fight, J11 talents, J21 achievements and stats) on the shipped dungeon
 // "Guardians", in the game scene the start builds: level 2 holds a rat at row 3, column 4.
-public class Jobs15Tests : IDisposable
+public class FightJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs15-test-" + Guid.NewGuid().ToString("N"));
 	CGame m_Game;
 	CMap m_Map;
 
-	public Jobs15Tests()
+	public FightJobsTests()
 	{
 		InProcessGame.Begin(m_Home);
 	}
