@@ -7,11 +7,11 @@ using Xunit;
 
 // Issue 16's jobs from the program's start, as a player types them: the automap and its notes (J12),
 // the HUD panels and the toon selection (J13), the dialogs and the credits (J14), the chat log (J15).
-public class Issue16JobsTests : IDisposable
+public class HudJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs16-test-" + Guid.NewGuid().ToString("N"));
 
-	public Issue16JobsTests()
+	public HudJobsTests()
 	{
 		StartProgram();
 	}
