@@ -7,11 +7,11 @@ using Xunit;
 // Issue 17 (J16-J20, J23, J24): options, key bindings, language, screenshot, registration and trial, data folder,
 // developer mode; each run from the start (Start.dll in a process of its own: Dungeon.ini, the language and the
 // licence state are read once a process), typed commands in, the printed screen, the log and the files out.
-public class Issue17JobsTests : IDisposable
+public class OptionsJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs17-test-" + Guid.NewGuid().ToString("N"));
 
-	public Issue17JobsTests() { Directory.CreateDirectory(m_Home); }
+	public OptionsJobsTests() { Directory.CreateDirectory(m_Home); }
 
 	public void Dispose()
 	{
