@@ -6,7 +6,7 @@ using Xunit;
 
 // Issue 18 (E1-E9): the map editor, entered from the main menu's "Map Editor" button; each run from the start
 // (Start.dll in a process of its own), typed commands in, the printed screen, the log and the files out.
-public class Issue18JobsTests : IDisposable
+public class MapEditorJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs18-test-" + Guid.NewGuid().ToString("N"));
 
@@ -23,7 +23,7 @@ public class Issue18JobsTests : IDisposable
 		return "move " + X + " " + Y + "\nwait 2\nscreen\n";
 	}
 
-	public Issue18JobsTests() { Directory.CreateDirectory(m_Home); }
+	public MapEditorJobsTests() { Directory.CreateDirectory(m_Home); }
 
 	public void Dispose()
 	{
