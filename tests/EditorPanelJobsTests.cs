@@ -5,7 +5,7 @@ using Xunit;
 
 // Issue 22: the map editor's panel settings, the kinds of asset, the centre trigger's tooltip; each run from the start
 // (Start.dll in a process of its own), typed commands in, the printed screen out.
-public class Issue22JobsTests : IDisposable
+public class EditorPanelJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs22-test-" + Guid.NewGuid().ToString("N"));
 
@@ -16,7 +16,7 @@ public class Issue22JobsTests : IDisposable
 	// "Load dungeon" (the "Dungeon" brush's tools), then the dungeon saved in the home folder.
 	const string Load = "key Alpha0\nwait 2\nclick 921 170\nwait 2\nclick 921 125\nwait 5\n";
 
-	public Issue22JobsTests() { Directory.CreateDirectory(m_Home); }
+	public EditorPanelJobsTests() { Directory.CreateDirectory(m_Home); }
 
 	public void Dispose()
 	{
