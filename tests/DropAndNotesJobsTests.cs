@@ -6,13 +6,13 @@ using Xunit;
 
 // Issue 23's jobs on the shipped dungeon "Guardians": an item let go through the character sheet's "drop in the world" icon
 // falls to its cell's floor (and onto the plate there); two map notes edited one after the other keep their text.
-public class Issue23JobsTests : IDisposable
+public class DropAndNotesJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs23-test-" + Guid.NewGuid().ToString("N"));
 	CGame m_Game;
 	CItem m_Sword;
 
-	public Issue23JobsTests()
+	public DropAndNotesJobsTests()
 	{
 		InProcessGame.Begin(m_Home);
 	}
