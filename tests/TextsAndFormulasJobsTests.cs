@@ -7,11 +7,11 @@ using UnityEngine.StandIn;
 using Xunit;
 
 // Issue 24: the shipped data's texts and formulas as the player meets them on the dungeon "Guardians".
-public class Jobs24Tests : IDisposable
+public class TextsAndFormulasJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs24-test-" + Guid.NewGuid().ToString("N"));
 
-	public Jobs24Tests()
+	public TextsAndFormulasJobsTests()
 	{
 		InProcessGame.Begin(m_Home);
 	}
