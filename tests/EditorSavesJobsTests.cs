@@ -5,7 +5,7 @@ using Xunit;
 
 // Issue 25: the map editor's undo, level and dungeon saves and names, levels and the party start; each run from the
 // start (Start.dll in a process of its own), typed commands in, the printed screen, the log and the files out.
-public class Issue25JobsTests : IDisposable
+public class EditorSavesJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs25-test-" + Guid.NewGuid().ToString("N"));
 
@@ -26,7 +26,7 @@ public class Issue25JobsTests : IDisposable
 		return DungeonTools + "click 921 70\n" + string.Concat(Enumerable.Repeat("key Backspace\n", 14)) + "type " + Name + "\nkey Return\n";
 	}
 
-	public Issue25JobsTests() { Directory.CreateDirectory(m_Home); }
+	public EditorSavesJobsTests() { Directory.CreateDirectory(m_Home); }
 
 	public void Dispose()
 	{
