@@ -5,13 +5,13 @@ using UnityEngine.StandIn;
 using Xunit;
 
 // Issue 28 on the shipped dungeon "Guardians": an item let go is listed in the cell it falls or is sent into.
-public class Issue28JobsTests : IDisposable
+public class ItemCellJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs28-test-" + Guid.NewGuid().ToString("N"));
 	readonly StringWriter m_Log = new StringWriter();
 	readonly TextWriter m_Err = Console.Error;
 
-	public Issue28JobsTests()
+	public ItemCellJobsTests()
 	{
 		InProcessGame.Begin(m_Home);
 	}
