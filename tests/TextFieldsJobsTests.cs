@@ -4,11 +4,11 @@ using Xunit;
 
 // Issue 29: the menu pages' text fields drawn focused behind their repaint-only background; a coloured description
 // wrapped by its shown text. Each run from the start (Start.dll in a process of its own), the printed screen out.
-public class Issue29JobsTests : IDisposable
+public class TextFieldsJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs29-test-" + Guid.NewGuid().ToString("N"));
 
-	public Issue29JobsTests() { Directory.CreateDirectory(m_Home); }
+	public TextFieldsJobsTests() { Directory.CreateDirectory(m_Home); }
 
 	public void Dispose()
 	{
