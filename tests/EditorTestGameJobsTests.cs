@@ -5,7 +5,7 @@ using Xunit;
 
 // Issue 30: the map editor's item trigger, lift, bridge and generator in the test game; each run from the start
 // (Start.dll in a process of its own), typed commands in, the printed screen out.
-public class Issue30JobsTests : IDisposable
+public class EditorTestGameJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs30-test-" + Guid.NewGuid().ToString("N"));
 
@@ -20,7 +20,7 @@ public class Issue30JobsTests : IDisposable
 	// The automap (M) printed, then shut: the party's mark [MapParty] tells where it stands.
 	const string Map = "key M\nwait 2\nscreen\nkey M\n";
 
-	public Issue30JobsTests()
+	public EditorTestGameJobsTests()
 	{
 		Directory.CreateDirectory(m_Home);
 		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
