@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 23's jobs on the shipped dungeon "Guardians": an item let go through the character sheet's "drop in the world" icon
+// The player's jobs on the shipped dungeon "Guardians": an item let go through the character sheet's "drop in the world" icon
 // falls to its cell's floor (and onto the plate there); two map notes edited one after the other keep their text.
 public class DropAndNotesJobsTests : IDisposable
 {
@@ -131,7 +131,7 @@ public class DropAndNotesJobsTests : IDisposable
 		Assert.Equal(b.X.A, Door.GetState());
 	}
 
-	// J12: in the map, a note "Lever here" and a note "Door" typed, then each edited in turn: the typed text goes to
+	// In the map, a note "Lever here" and a note "Door" typed, then each edited in turn: the typed text goes to
 	// the end of each one's own text.
 	[Fact]
 	public void TwoNotesEditedOneAfterTheOtherKeepTheirText()

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Issue 22: the map editor's panel settings, the kinds of asset, the centre trigger's tooltip; each run from the start
+// The map editor's panel settings, the kinds of asset, the centre trigger's tooltip; each run from the start
 // (Start.dll in a process of its own), typed commands in, the printed screen out.
 public class EditorPanelJobsTests : IDisposable
 {

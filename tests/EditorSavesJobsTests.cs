@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Issue 25: the map editor's undo, level and dungeon saves and names, levels and the party start; each run from the
+// The map editor's undo, level and dungeon saves and names, levels and the party start; each run from the
 // start (Start.dll in a process of its own), typed commands in, the printed screen, the log and the files out.
 public class EditorSavesJobsTests : IDisposable
 {
@@ -38,7 +38,7 @@ public class EditorSavesJobsTests : IDisposable
 		return StartProcess.Run(m_Home, Enter + commands + "quit\n");
 	}
 
-	// 1 and 2: a cell cut and pasted two cells on; a first Undo takes the pasted cell away, a second brings the cut one
+	// A cell cut and pasted two cells on; a first Undo takes the pasted cell away, a second brings the cut one
 	// back. F6 on the level never saved writes Maps/Level01.lvl and says so; saved (F7), the dungeon loads the cell back.
 	[Fact]
 	public void UndoBringsTheCutCellBackAndSaveLevelNamesItsFile()
@@ -52,7 +52,7 @@ public class EditorSavesJobsTests : IDisposable
 		Assert.DoesNotContain(printed, l => l.EndsWith("\"Floor - \"") && l != Tip);
 	}
 
-	// 3 and 4: "Alpha" saved, then a new dungeon named "Beta" tested at once (F5): the test game runs Beta, whose level
+	// "Alpha" saved, then a new dungeon named "Beta" tested at once (F5): the test game runs Beta, whose level
 	// has a file of its own; Alpha's level file is left as it was.
 	[Fact]
 	public void TestTheNamedDungeonAndANewNameGetsLevelFilesOfItsOwn()
@@ -66,7 +66,7 @@ public class EditorSavesJobsTests : IDisposable
 		Assert.Equal(alpha, File.ReadAllBytes(Path.Combine(m_Home, "Maps", "Alpha01.lvl")));
 	}
 
-	// 5: the last level shown (PageDown to it) deleted, then on level 2 of two a one-level dungeon loaded: the grid stays,
+	// The last level shown (PageDown to it) deleted, then on level 2 of two a one-level dungeon loaded: the grid stays,
 	// on level 1 with no other level shown (the corner of the grid).
 	[Fact]
 	public void TheGridStaysAfterDeletingTheLastLevelAndLoadingAShorterDungeon()
@@ -78,7 +78,7 @@ public class EditorSavesJobsTests : IDisposable
 		Assert.Equal(new[] { "2\\n--", "1\\n--", "2\\n--", "1\\n--" }, corners.Select(l => l.Split('"')[1]).ToArray());
 	}
 
-	// 6: the party start set on a floor of level 1; the level moved two columns with the arrows, then a level added before
+	// The party start set on a floor of level 1; the level moved two columns with the arrows, then a level added before
 	// it: the test game starts the party on its cell, now of level 2, two columns on.
 	[Fact]
 	public void ThePartyStartFollowsItsLevelMovedAndRenumbered()

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Issue 30: the map editor's item trigger, lift, bridge and generator in the test game; each run from the start
+// The map editor's item trigger, lift, bridge and generator in the test game; each run from the start
 // (Start.dll in a process of its own), typed commands in, the printed screen out.
 public class EditorTestGameJobsTests : IDisposable
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 15's jobs (J10 fight, J11 talents, J21 achievements and stats) on the shipped dungeon
+// The player's jobs (fight, talents, achievements and stats) on the shipped dungeon
 // "Guardians", in the game scene the start builds: level 2 holds a rat at row 3, column 4.
 public class FightJobsTests : IDisposable
 {
@@ -81,7 +81,7 @@ public class FightJobsTests : IDisposable
 		return Lost;
 	}
 
-	// J10: the rat sees the party two cells away and comes to bite; Tab targets it (its frame
+	// The rat sees the party two cells away and comes to bite; Tab targets it (its frame
 	// shows), the attack icon sets the party on it, the action bar's first hotkey casts the first
 	// toon's Taunt; the front toons' swings kill it, and each toon gets its experience.
 	[Fact]
@@ -112,7 +112,7 @@ public class FightJobsTests : IDisposable
 		Assert.True(Drawn("5 experience for Rat (level 1)"));
 	}
 
-	// J10: with nothing to hit back, the rat's bites fell every toon, and the game over screen
+	// With nothing to hit back, the rat's bites fell every toon, and the game over screen
 	// follows.
 	[Fact]
 	public void EveryoneDeadEndsInTheGameOverScreen()
@@ -125,7 +125,7 @@ public class FightJobsTests : IDisposable
 		Assert.True(Drawn("Game Over"));
 	}
 
-	// J10/J11: the first level gained opens its dialog (its Ok closes it); the talent panel (key T)
+	// The first level gained opens its dialog (its Ok closes it); the talent panel (key T)
 	// shows the toon's new point and its talents' ranks.
 	[Fact]
 	public void AFirstLevelUpOpensItsDialogAndItsPointIsSpentInTheTalentPanel()
@@ -173,7 +173,7 @@ public class FightJobsTests : IDisposable
 		return Group;
 	}
 
-	// J10: a right click on the rat (its lower half, in front of the party) targets it and sets
+	// A right click on the rat (its lower half, in front of the party) targets it and sets
 	// the party on it; with a second rat in the group Shift+Tab steps back to the other one; the
 	// attack icon stops the attack.
 	[Fact]
@@ -198,7 +198,7 @@ public class FightJobsTests : IDisposable
 		Assert.False(Drawn("[StopAttack]"));
 	}
 
-	// J10: a click on Strike in the second toon's bar queues it, twice; a right click (the
+	// A click on Strike in the second toon's bar queues it, twice; a right click (the
 	// secondary use) takes one back, and its hotkey (Shift+1) with the SecondaryUse key (Alt) the
 	// other.
 	[Fact]
@@ -226,7 +226,7 @@ public class FightJobsTests : IDisposable
 		Assert.Equal(CAncestor.t.A, Toon.GetQueuedAbility(0));
 	}
 
-	// J10: Taunt costs 10 mana: with 9 left its click is refused ("Not enough mana"), with 10
+	// Taunt costs 10 mana: with 9 left its click is refused ("Not enough mana"), with 10
 	// it is queued.
 	[Fact]
 	public void AnAbilityIsRefusedWithoutEnoughMana()
@@ -244,7 +244,7 @@ public class FightJobsTests : IDisposable
 		Assert.Equal(Tank.GetAbilityIndex(CGame.ajd.GetAbility("Taunt")), Tank.GetQueuedAbility(0));
 	}
 
-	// J10: the quick consumable key (R) takes the potion picked up; a click on the third toon's
+	// The quick consumable key (R) takes the potion picked up; a click on the third toon's
 	// portrait drinks it on that toon, who is healed.
 	[Fact]
 	public void AQuickConsumableIsDrunkByTheToonChosen()
@@ -259,7 +259,7 @@ public class FightJobsTests : IDisposable
 		Assert.Equal(70, Toon.abo);
 	}
 
-	// J11: on the talent panel (key T) Taunt is dragged from the Protection tree onto the first
+	// On the talent panel (key T) Taunt is dragged from the Protection tree onto the first
 	// toon's third bar slot; the closed panel leaves it drawn there and its hotkey (3) casts it.
 	[Fact]
 	public void J11_AnAbilityDraggedFromTheTalentPanelOntoTheBarIsCastByItsHotkey()
@@ -285,7 +285,7 @@ public class FightJobsTests : IDisposable
 		Assert.Equal(Taunt, Tank.GetQueuedAbility(0));
 	}
 
-	// J10: Space freezes the fight (time stands, the rat bites no more), Space again resumes it.
+	// Space freezes the fight (time stands, the rat bites no more), Space again resumes it.
 	[Fact]
 	public void ActivePauseFreezesTheFightAndResumesIt()
 	{
@@ -302,7 +302,7 @@ public class FightJobsTests : IDisposable
 		Assert.True(Hurt() > Lost);
 	}
 
-	// J10: Strike leaves a bleed on the rat (a dot of 3 ticks in the game's dot list) that hurts
+	// Strike leaves a bleed on the rat (a dot of 3 ticks in the game's dot list) that hurts
 	// it after the blow.
 	[Fact]
 	public void StrikeLeavesADotThatHurtsTheRatOverTime()
@@ -321,7 +321,7 @@ public class FightJobsTests : IDisposable
 		Assert.True(Rat.abo < Hp);
 	}
 
-	// J10: the loot the rat carries falls into its cell when it dies.
+	// The loot the rat carries falls into its cell when it dies.
 	[Fact]
 	public void AKilledMobDropsItsLoot()
 	{
@@ -338,7 +338,7 @@ public class FightJobsTests : IDisposable
 		Assert.Equal("Bone", (Cell.bdp.A as CItem).axi.axu);
 	}
 
-	// J21: the kill reaches the achievements (first blood unlocked, one kill counted; with no
+	// The kill reaches the achievements (first blood unlocked, one kill counted; with no
 	// Steam they stay in the session) and the party's own count of hits is in its save.
 	[Fact]
 	public void AKillUnlocksItsAchievementAndThePartysStatsAreSaved()
@@ -371,7 +371,7 @@ public class FightJobsTests : IDisposable
 		File.WriteAllText(Path.Combine(m_Home, "Ini", Name), File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Ini", Name)) + Text);
 	}
 
-	// J10: an archer (the home's Mobs.ini and Abilities.ini: the rat's model, a shot of the
+	// An archer (the home's Mobs.ini and Abilities.ini: the rat's model, a shot of the
 	// shipped Arrow), put in the rat's place as the editor and a script's SpawnMob place a group,
 	// shoots the party two cells away: the arrow flies to it and hurts the toon whose trigger it
 	// enters.
@@ -400,7 +400,7 @@ public class FightJobsTests : IDisposable
 		Assert.True(Hurt() > 0);
 	}
 
-	// J10: with Strike asking for an axe (the home's Abilities.ini), the second toon's click on it
+	// With Strike asking for an axe (the home's Abilities.ini), the second toon's click on it
 	// with a sword is refused ("Requires Axe") and queues nothing.
 	[Fact]
 	public void AnAbilityIsRefusedForTheWrongWeapon()

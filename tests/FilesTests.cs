@@ -68,7 +68,7 @@ public class FilesTests : IDisposable
 		Assert.True(next.GetBool("Game", "ShowFps", false));
 	}
 
-	// J18: the Language page lists Menu/Lang_*.txt and parses the chosen one.
+	// The Language page lists Menu/Lang_*.txt and parses the chosen one.
 	[Fact]
 	public void ChoosingALanguageChangesTheTexts()
 	{
@@ -128,7 +128,7 @@ public class FilesTests : IDisposable
 		Assert.Equal(new[] { "intro.TXT", "Other.txt" }, found);
 	}
 
-	// A locked save (J20) is found by the lock bytes after the header, patched in place in the
+	// A locked save is found by the lock bytes after the header, patched in place in the
 	// file, which keeps its time; without a key nothing unlocks it.
 	[Fact]
 	public void SavesAreLockedInPlaceAndStayLockedWithoutAKey()
@@ -176,7 +176,7 @@ public class FilesTests : IDisposable
 		Assert.Equal(2, again);
 	}
 
-	// J20: no key is made and nothing passes the check; the version server is never reached.
+	// No key is made and nothing passes the check; the version server is never reached.
 	[Fact]
 	public void WithOrWithoutAKeyFileTheGameIsATrialAndTheVersionCheckFails()
 	{

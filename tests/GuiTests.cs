@@ -144,7 +144,7 @@ public class GuiTests : IDisposable
 		Assert.Equal(1024f - 32f - 200f * 1.25f, CGui.GetUnityScreenY(200f), 3);
 	}
 
-	// HUD panels (J13): in a panel's frame the icons answer a release of the left button on them, once a click.
+	// HUD panels: in a panel's frame the icons answer a release of the left button on them, once a click.
 	[Fact]
 	public void APanelsIconAnswersAClickInItsFrameOnce()
 	{
@@ -169,7 +169,7 @@ public class GuiTests : IDisposable
 		Assert.Equal(1, clicks);
 	}
 
-	// Options (J16): a bar's arrows step its value within its bounds, a click on its label gives the default, and the next bar goes below.
+	// Options: a bar's arrows step its value within its bounds, a click on its label gives the default, and the next bar goes below.
 	[Fact]
 	public void AnArrowBarStepsWithinItsBoundsAndItsLabelGivesTheDefault()
 	{
@@ -274,7 +274,7 @@ public class GuiTests : IDisposable
 		Assert.True(Host.Quitting);
 	}
 
-	// J16: the options pages change their values, and Dungeon.ini holds them once the game is left.
+	// The options pages change their values, and Dungeon.ini holds them once the game is left.
 	[Fact]
 	public void OptionsChangedOnTheirPagesAreInDungeonIniAfterQuitting()
 	{
@@ -297,7 +297,7 @@ public class GuiTests : IDisposable
 		Assert.True(ini.GetBool("Controls", "InvertMouseY", false));
 	}
 
-	// J17: a key is rebound on the Key Bindings page, swapped with the action that had it, saved in
+	// A key is rebound on the Key Bindings page, swapped with the action that had it, saved in
 	// Dungeon.ini and read back at the next start.
 	[Fact]
 	public void AKeyReboundOnItsPageSwapsWithItsOwnerAndIsReadBackAtTheNextStart()
@@ -325,7 +325,7 @@ public class GuiTests : IDisposable
 		Assert.False(CInput.GetKeyDown(b.t.b));
 	}
 
-	// J13: in the game, the HUD panels open and close by their key and by the icons of the bottom bar,
+	// In the game, the HUD panels open and close by their key and by the icons of the bottom bar,
 	// and a member's key selects that member alone, then the whole party again.
 	[Fact]
 	public void HudPanelsOpenAndCloseByKeyAndIconAndMembersAreSelected()

@@ -5,8 +5,8 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 16's jobs from the program's start, as a player types them: the automap and its notes (J12),
-// the HUD panels and the toon selection (J13), the dialogs and the credits (J14), the chat log (J15).
+// Jobs from the program's start, as a player types them: the automap and its notes,
+// the HUD panels and the toon selection, the dialogs and the credits, the chat log.
 public class HudJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs16-test-" + Guid.NewGuid().ToString("N"));
@@ -110,7 +110,7 @@ public class HudJobsTests : IDisposable
 		return CGame.Get();
 	}
 
-	// J12: the map shows the cells walked ([Game] AutoMapping on); a note is added in the second
+	// The map shows the cells walked ([Game] AutoMapping on); a note is added in the second
 	// colour and typed, dragged by its pin, edited, deleted by a right-click;
 	// once the party has seen level 2, the wheel shows its map.
 	[Fact]
@@ -177,7 +177,7 @@ public class HudJobsTests : IDisposable
 		return Icon(Background) != null;
 	}
 
-	// J13: each panel opens by its key and the same key shuts it; the icons open them, the close icon
+	// Each panel opens by its key and the same key shuts it; the icons open them, the close icon
 	// shuts them; the menu key shuts a panel, then opens the game menu; toons are selected by key and
 	// by portrait, and a right-click on the select-all icon locks the selection.
 	[Fact]
@@ -241,8 +241,8 @@ public class HudJobsTests : IDisposable
 		return Game;
 	}
 
-	// J14: the dialog field starts the shipped dialog data/Dialog/Guardians-Hall.txt; a click brings
-	// its second line, the last click ends it. The same click-through is in the chat log (J15), also
+	// The dialog field starts the shipped dialog data/Dialog/Guardians-Hall.txt; a click brings
+	// its second line, the last click ends it. The same click-through is in the chat log, also
 	// after the game is saved and loaded again in a new start.
 	[Fact]
 	public void J14_J15_TheDialogFieldsDialogAdvancesByClickAndItsLinesAreInTheChatLogAfterALoad()
@@ -269,7 +269,7 @@ public class HudJobsTests : IDisposable
 		Assert.NotNull(Drawn("A lever, a door, a plate: this hall was made to be opened."));
 	}
 
-	// J14: a choice, one of whose options is typed: the user's Dialog folder holds the hall's dialog;
+	// A choice, one of whose options is typed: the user's Dialog folder holds the hall's dialog;
 	// the typed name is read back by the line the choice jumps to.
 	[Fact]
 	public void J14_AChoiceTakesATypedAnswer()
@@ -288,7 +288,7 @@ public class HudJobsTests : IDisposable
 		Assert.NotNull(Drawn("Bran, then."));
 	}
 
-	// J14: "Credits" on the main menu rolls data/Dialog/Credits.txt; the menu key skips to its end,
+	// "Credits" on the main menu rolls data/Dialog/Credits.txt; the menu key skips to its end,
 	// which opens the main menu again.
 	[Fact]
 	public void J14_TheCreditsRollAndTheMenuKeySkipsThemBackToTheMainMenu()

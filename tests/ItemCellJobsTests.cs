@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 28 on the shipped dungeon "Guardians": an item let go is listed in the cell it falls or is sent into.
+// On the shipped dungeon "Guardians": an item let go is listed in the cell it falls or is sent into.
 public class ItemCellJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs28-test-" + Guid.NewGuid().ToString("N"));

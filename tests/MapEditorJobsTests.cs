@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Issue 18 (E1-E9): the map editor, entered from the main menu's "Map Editor" button; each run from the start
+// The map editor, entered from the main menu's "Map Editor" button; each run from the start
 // (Start.dll in a process of its own), typed commands in, the printed screen, the log and the files out.
 public class MapEditorJobsTests : IDisposable
 {
@@ -41,7 +41,7 @@ public class MapEditorJobsTests : IDisposable
 		return printed.Where(l => l.StartsWith("Label ") && l.EndsWith("\\n--\"") || System.Text.RegularExpressions.Regex.IsMatch(l, "^Label .*\"\\d+\\\\n\\d+\"$")).ToArray();
 	}
 
-	// E1: the editor opens on an empty level 1; "Add level" / "After the level 1" makes a level 2 and shows it (with
+	// The editor opens on an empty level 1; "Add level" / "After the level 1" makes a level 2 and shows it (with
 	// level 1 under it), PageDown goes on past the last level back to level 1, and two Right arrows pan two columns.
 	[Fact]
 	public void E1_EnterTheEditorAddAndChangeLevelAndPan()
@@ -54,7 +54,7 @@ public class MapEditorJobsTests : IDisposable
 		Assert.EndsWith("\"1\"", printed.Last(l => l.StartsWith("HorizontalSlider")));
 	}
 
-	// E2: the Floor brush (key 1, its asset "Floor" chosen) paints the cells clicked on the grid; the saved level
+	// The Floor brush (key 1, its asset "Floor" chosen) paints the cells clicked on the grid; the saved level
 	// (F7 saves the dungeon) holds them: it is larger than the same level saved unpainted.
 	[Fact]
 	public void E2_TheFloorBrushPaintsTheClickedCells()
@@ -72,7 +72,7 @@ public class MapEditorJobsTests : IDisposable
 		}
 	}
 
-	// E8 and E9: the name field keeps only letters, digits, '-' and '_' ("My Dungeon!" -> MyDungeon); "Save dungeon"
+	// The name field keeps only letters, digits, '-' and '_' ("My Dungeon!" -> MyDungeon); "Save dungeon"
 	// writes Maps/MyDungeon.ini (2 levels, the editor's view) and its level files and says so; the next start lists it
 	// under "Load dungeon" and loading it gives its 2 levels back, on the level it was saved on.
 	[Fact]
@@ -93,7 +93,7 @@ public class MapEditorJobsTests : IDisposable
 		Assert.Equal("2\\n--", Corners(printed).Last().Split('"')[1]);
 	}
 
-	// E3: the Mob brush (Rat, Quantity 4, Level 1) set to Patrol on a path made on the path page (two points) and to
+	// The Mob brush (Rat, Quantity 4, Level 1) set to Patrol on a path made on the path page (two points) and to
 	// random loot places four level-1 rats; the Item brush in "Item loot" gives a bone to the rat of one corner. The
 	// saved dungeon loads them back.
 	[Fact]
@@ -107,7 +107,7 @@ public class MapEditorJobsTests : IDisposable
 		Assert.Contains(printed, l => l.EndsWith("\"-> Rat°1\\n[Generic] Bone 1\""));
 	}
 
-	// E4: the Item brush puts a bone on a floor slot, then (item type Targeted random) a random item for toon 1's head
+	// The Item brush puts a bone on a floor slot, then (item type Targeted random) a random item for toon 1's head
 	// on the next cell; the saved dungeon loads both back.
 	[Fact]
 	public void E4_PlaceAnItemAndATargetedRandomItem()
@@ -119,7 +119,7 @@ public class MapEditorJobsTests : IDisposable
 		Assert.Contains(printed, l => l.EndsWith("\"[Targeted random] Random item 1\\nToon 1\\nGear slot: Head\""));
 	}
 
-	// E6: the Edit cells brush selects a painted cell, cuts it and pastes it two cells on (a paste over no cell, whose
+	// The Edit cells brush selects a painted cell, cuts it and pastes it two cells on (a paste over no cell, whose
 	// undo entry is no cell); Undo takes the pasted cell away, Redo brings it back; saved, the cell is only there.
 	[Fact]
 	public void E6_CutAndPasteACellThenUndoAndRedo()
@@ -151,7 +151,7 @@ public class MapEditorJobsTests : IDisposable
 		return starts.Select((s, k) => printed.Skip(s).Take((k + 1 < starts.Count ? starts[k + 1] : printed.Length) - s).ToArray()).ToArray();
 	}
 
-	// E7: a party start set on a floor of level 1; two levels added after it, one deleted; the last row of level 2 cut
+	// A party start set on a floor of level 1; two levels added after it, one deleted; the last row of level 2 cut
 	// by two, the level moved one row and its base height one lower (the arrows step it now), the pits applied. Saved,
 	// the dungeon has 2 levels and loads them back as they were.
 	[Fact]
@@ -170,7 +170,7 @@ public class MapEditorJobsTests : IDisposable
 		Assert.Contains("Button 829,285,184,10 \"Base height: -10\"", printed);
 	}
 
-	// E8 "Test dungeon" runs the dungeon in the game once its start cell has a floor (a start on no cell is the game's
+	// "Test dungeon" runs the dungeon in the game once its start cell has a floor (a start on no cell is the game's
 	// own "Group isn't in a valid cell" assert); the test game's BackToEditor key (F8) reopens the editor on it.
 	[Fact]
 	public void E8_TestTheDungeonAndGoBackToTheEditor()
@@ -181,7 +181,7 @@ public class MapEditorJobsTests : IDisposable
 		Assert.Contains(printed, l => l.EndsWith("\"Floor - \""));
 	}
 
-	// E5: a door (Wall brush) on a cell's north side and a lever (Prop brush) on the next cell's; painted, the lever is
+	// A door (Wall brush) on a cell's north side and a lever (Prop brush) on the next cell's; painted, the lever is
 	// wired at once (target mode): a click on the door's side, then "Done". A teleporter (Field brush) sent to the first
 	// cell, triggered by the party; a trigger painted triggered (the Field brush's toggle: an untriggered one is skipped)
 	// sets the teleporter to 1 (a Toggle target follows the trigger and is off again once the party steps off it). In the
@@ -212,7 +212,7 @@ public class MapEditorJobsTests : IDisposable
 		Assert.Contains(printed, l => l.Contains("\"Teleport\\n") && l.EndsWith("\\n-> L1 R16 C17 North\""));
 	}
 
-	// E5: a teleporter painted triggered (the Field brush's toggle on) is open in the test game: three steps right take
+	// A teleporter painted triggered (the Field brush's toggle on) is open in the test game: three steps right take
 	// the party onto it and it is sent back to its start cell.
 	[Fact]
 	public void E5_ATeleporterPaintedTriggeredSendsThePartyInTheTestGame()
@@ -228,7 +228,7 @@ public class MapEditorJobsTests : IDisposable
 		Assert.Equal(at[0], at[1]);
 	}
 
-	// E4 into an alcove: a bone placed by the Item brush on the side slot of a holder painted on a wall rests on the
+	// Items in an alcove: a bone placed by the Item brush on the side slot of a holder painted on a wall rests on the
 	// holder's base in the test game (the party a step on, the mouse on the alcove finds it).
 	[Fact]
 	public void E4_AnItemPlacedInAnAlcoveRestsThereInTheTestGame()

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 14's jobs on the shipped dungeon "Guardians", driven with the mouse as the player does it.
+// The player's jobs on the shipped dungeon "Guardians", driven with the mouse as the player does it.
 public class MouseJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs14-test-" + Guid.NewGuid().ToString("N"));
@@ -115,7 +115,7 @@ public class MouseJobsTests : IDisposable
 		return Cell(0, 2, 1).bdn[(int)b.v.B].bax.bas.bau;
 	}
 
-	// J7: a click on the wall's button opens the door east of the hall; the party goes through.
+	// A click on the wall's button opens the door east of the hall; the party goes through.
 	[Fact]
 	public void AClickOnTheWallButtonOpensTheDoor()
 	{
@@ -132,7 +132,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Equal(2, m_Game.ako.aso.B);
 	}
 
-	// J7: a click on the bare wall beside the button plays the "Check" "Wall" sound (its clip, Sounds/CheckWall, on a
+	// A click on the bare wall beside the button plays the "Check" "Wall" sound (its clip, Sounds/CheckWall, on a
 	// channel); a click on the button before does not.
 	[Fact]
 	public void AClickOnABareWallPlaysCheckWall()
@@ -150,7 +150,7 @@ public class MouseJobsTests : IDisposable
 		Assert.True(Played());
 	}
 
-	// J7: the hall's button given, as a level file carries it, a timed switch on itself (TimedSwitch, delay 2 s, once):
+	// The hall's button given, as a level file carries it, a timed switch on itself (TimedSwitch, delay 2 s, once):
 	// the click opens the door, 2 s on the timer runs the button's list again and the door shuts, and it stays shut.
 	[Fact]
 	public void J7_ATimedSwitchShutsTheDoorAgainAfterItsDelayOnce()
@@ -176,7 +176,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Equal(0, m_Game.m_SwitchList.Count);
 	}
 
-	// J8: right-click on the sword lying beyond the open door: into the inventory, off the floor,
+	// Right-click on the sword lying beyond the open door: into the inventory, off the floor,
 	// its weight carried, the notification shown; the key further on goes to the key ring.
 	[Fact]
 	public void RightClickPicksUpTheSwordIntoTheInventoryAndTheKeyOntoTheKeyRing()
@@ -207,7 +207,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Same(Sword, m_Game.ako.InventorySlots[0].A);
 	}
 
-	// J8: the sword dragged with the left button (listed in the party's cell while it is held) and
+	// The sword dragged with the left button (listed in the party's cell while it is held) and
 	// let go over its own cell: it falls there and is listed there, not in the party's cell.
 	[Fact]
 	public void ADraggedItemDroppedOnTheFloorLiesInTheCellItFallsInto()
@@ -234,7 +234,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Equal(2, Sword.axo.B);
 	}
 
-	// J9: on the character sheet (key C) the sword is dragged from the inventory onto the main hand
+	// On the character sheet (key C) the sword is dragged from the inventory onto the main hand
 	// of the selected toon, then a right-click on that slot takes it back into the inventory.
 	[Fact]
 	public void TheSwordIsEquippedByDragAndUnequippedByRightClick()
@@ -271,7 +271,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Contains("Texture " + Square + ",14,14 [MapParty]", Screen);
 	}
 
-	// J7 by the keys: the button opens the hall, the sword is picked up and, from the sheet's inventory, laid on the
+	// By the keys: the button opens the hall, the sword is picked up and, from the sheet's inventory, laid on the
 	// plate in front (2,3) through the "to the world" icon; walking over the plate and on, the door it holds stays open
 	// and the teleporter (2,5) sends the party to level 2 (3,3). Back west to the lift (3,1), its button takes the
 	// party up, a step back (south) is the hall's cell (2,1) of level 1.
@@ -290,7 +290,7 @@ public class MouseJobsTests : IDisposable
 		AssertOnTheMap(Maps[2], 1, "484,345");
 	}
 
-	// J7: the HUD's arrows clicked in their middles move and turn the party as the keys do: forward, turn left, forward
+	// The HUD's arrows clicked in their middles move and turn the party as the keys do: forward, turn left, forward
 	// is the pit north of (2,1), down to the lift's cell (3,1) of level 2.
 	[Fact]
 	public void J7_TheHudArrowsWalkThePartyIntoThePit()
@@ -301,7 +301,7 @@ public class MouseJobsTests : IDisposable
 	// The hall opened by its button, the party facing east in its cell (2,1), the sword ahead.
 	const string OpenTheHall = "key W\nwait 40\nkey E\nwait 40\nclick 512 489\nwait 40\nkey Q\nwait 40\n";
 
-	// J8 by the mouse: the sword dragged from the floor onto the drop zone (bottom right) goes into the inventory, the
+	// By the mouse: the sword dragged from the floor onto the drop zone (bottom right) goes into the inventory, the
 	// key right-clicked from the plate goes onto the key ring (the map shows it); from the sheet's inventory, the sword
 	// let go on the "drop in the world" icon leaves it, its weight with it.
 	[Fact]
@@ -321,7 +321,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Contains("\"0.0 / 80.0kg\"", Screens[3]);
 	}
 
-	// J8 into an alcove: in the map editor two floors, a holder on the far one's north wall, a bone on its near corner,
+	// Items in an alcove: in the map editor two floors, a holder on the far one's north wall, a bone on its near corner,
 	// the party start on the other, "Test dungeon". The bone right-clicked into the inventory, a step on, dragged from
 	// the sheet out to the world and let go on the holder, dragged off it and back: it rests there (the mouse finds it on
 	// the holder's base) and the inventory is empty; a right-click takes it back.
@@ -342,7 +342,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Contains("\"0.5 / 80.0kg\"", Screens[3]);
 	}
 
-	// J9: with the rat of level 2 at the party (fallen down the pit, a step toward it), the sword dragged from the
+	// With the rat of level 2 at the party (fallen down the pit, a step toward it), the sword dragged from the
 	// sheet's inventory onto the main hand is refused: weapons are not changed in combat.
 	[Fact]
 	public void J9_InCombatTheSwordIsNotWielded()
@@ -353,7 +353,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Contains("Texture 512,216,43,43 [LongswordCommon]", Screen);
 	}
 
-	// J9: a bow, a kind the warrior's "Melee" (Classes.ini, BaseSys.ini's WeaponRequirement) leaves out, loaded by the game
+	// A bow, a kind the warrior's "Melee" (Classes.ini, BaseSys.ini's WeaponRequirement) leaves out, loaded by the game
 	// from the home's Weapons.ini; dragged on the sheet from the inventory onto the main hand it is refused, "GearRestricted".
 	[Fact]
 	public void J9_AWarriorIsRefusedABow()
@@ -404,7 +404,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Equal(1, m_Game.ako.InventorySlots[1].xy);
 	}
 
-	// J9: a potion in the inventory, right-clicked on the character sheet, is drunk by the toon whose portrait is
+	// A potion in the inventory, right-clicked on the character sheet, is drunk by the toon whose portrait is
 	// clicked next (the third).
 	[Fact]
 	public void J9_APotionRightClickedInTheInventoryHealsTheToonClicked()
@@ -422,7 +422,7 @@ public class MouseJobsTests : IDisposable
 		Assert.Null(m_Game.ako.InventorySlots[0].A);
 	}
 
-	// J11 (issue 8): a point learnt in Toughness is taken back by a right click; the reroll takes every point back and
+	// A point learnt in Toughness is taken back by a right click; the reroll takes every point back and
 	// Cancel returns them; rerolled again, a point in Arms confirmed makes Arms the toon's specialization (Strike for
 	// Taunt).
 	[Fact]

@@ -4,9 +4,9 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Issue 12's jobs from the program's start, typed as a player types them, each in a process of its own
-// (the settings are read once a process, and quitting is what writes them): start a new game (J1), make
-// the party (J2), choose the dungeon and its start level (J3), move (J4), quit (J22).
+// Jobs from the program's start, typed as a player types them, each in a process of its own
+// (the settings are read once a process, and quitting is what writes them): start a new game, make
+// the party, choose the dungeon and its start level, move, quit.
 public class NewGameJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs12-test-" + Guid.NewGuid().ToString("N"));

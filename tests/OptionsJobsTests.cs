@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Issue 17 (J16-J20, J23, J24): options, key bindings, language, screenshot, registration and trial, data folder,
+// Options, key bindings, language, screenshot, registration and trial, data folder,
 // developer mode; each run from the start (Start.dll in a process of its own: Dungeon.ini, the language and the
 // licence state are read once a process), typed commands in, the printed screen, the log and the files out.
 public class OptionsJobsTests : IDisposable
@@ -31,7 +31,7 @@ public class OptionsJobsTests : IDisposable
 		Assert.Matches("(?m)^" + key + "\\t*=\\t" + System.Text.RegularExpressions.Regex.Escape(value) + "\\r?$", ini);
 	}
 
-	// J16: Video, Controls, GameOptions, Interface and Audio change their values, Dungeon.ini holds them after the
+	// Video, Controls, GameOptions, Interface and Audio change their values, Dungeon.ini holds them after the
 	// game is left, the next start shows them, and a page's "Default" resets its own.
 	[Fact]
 	public void J16_OptionsAreSavedInTheIniReadAtTheNextStartAndDefaultResetsThem()
@@ -61,7 +61,7 @@ public class OptionsJobsTests : IDisposable
 		AssertIniValue(Ini, "MusicVol", "1");
 	}
 
-	// J17: a key given to an action that another action of its page had swaps the two; a right click clears a key
+	// A key given to an action that another action of its page had swaps the two; a right click clears a key
 	// (the button is not pressed by it); "Default" after its confirmation gives the defaults back; saved and read back.
 	[Fact]
 	public void J17_RebindSwapsClearsAndDefaultsAndTheIniKeepsThem()
@@ -92,7 +92,7 @@ public class OptionsJobsTests : IDisposable
 		AssertIniValue(ini, "Toon1Ability1", "49 0 0 0");
 	}
 
-	// J18: the list holds the shipped languages; a choice changes the texts at once, [Menu] Lang keeps it and the next
+	// The list holds the shipped languages; a choice changes the texts at once, [Menu] Lang keeps it and the next
 	// start opens in it.
 	[Fact]
 	public void J18_ChoosingALanguageChangesTheTextsAndTheNextStartKeepsIt()
@@ -109,7 +109,7 @@ public class OptionsJobsTests : IDisposable
 		Assert.DoesNotContain(printed, l => l.EndsWith("\"Start Game\""));
 	}
 
-	// J19: the screenshot key writes the next numbered picture in the user's folder, a blank one of the screen's size,
+	// The screenshot key writes the next numbered picture in the user's folder, a blank one of the screen's size,
 	// and the game tells where.
 	[Fact]
 	public void J19_TheScreenshotKeyWritesNumberedPicturesOfTheScreensSize()
@@ -122,7 +122,7 @@ public class OptionsJobsTests : IDisposable
 		Assert.Equal(new byte[] { 0, 0, 4, 0, 0, 0, 3, 0 }, png.Skip(16).Take(8).ToArray());
 	}
 
-	// J20: with no key the game is a trial (Register page first, "Register" in GameOptions); an empty id can't be sent;
+	// With no key the game is a trial (Register page first, "Register" in GameOptions); an empty id can't be sent;
 	// a request that no server answers ends on the warning; a locked save opens the Locked page and stays locked; no key file.
 	[Fact]
 	public void J20_TrialRegisterErrorPathAndALockedSaveOpensTheLockedPage()
@@ -152,7 +152,7 @@ public class OptionsJobsTests : IDisposable
 		Assert.False(File.Exists(Path.Combine(m_Home, "Key.txt")));
 	}
 
-	// J23: "Show the data folder" opens the user's folder through the system's opener; with none, the folder is logged
+	// "Show the data folder" opens the user's folder through the system's opener; with none, the folder is logged
 	// and the page goes on.
 	[Fact]
 	public void J23_ShowTheDataFolderOpensOrLogsTheUsersFolder()
@@ -164,7 +164,7 @@ public class OptionsJobsTests : IDisposable
 		if (!opener) Assert.Contains(printed, l => l == "No opener for the folder: " + m_Home + "/");
 	}
 
-	// J24: with [Game] AllowDev the GameOptions page offers developer and ghost mode; on, they are saved and the game
+	// With [Game] AllowDev the GameOptions page offers developer and ghost mode; on, they are saved and the game
 	// shows the developer overlay (level, cell, facing, time, FPS).
 	[Fact]
 	public void J24_DeveloperModeFromGameOptionsIsSavedAndShowsTheOverlay()

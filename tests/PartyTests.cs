@@ -60,7 +60,7 @@ public class PartyTests : IDisposable
 		return -1;
 	}
 
-	// J2: a character made in the creation pages takes a place in the party (the character page
+	// A character made in the creation pages takes a place in the party (the character page
 	// sets it on the toon) and is kept in the user's Characters.ini when the party is made.
 	[Fact]
 	public void ACharacterMadeInTheGameJoinsThePartyAndIsKept()
@@ -100,7 +100,7 @@ public class PartyTests : IDisposable
 		Assert.DoesNotContain("Edda", File.ReadAllText(Path.Combine(m_Home, "Characters.ini")));
 	}
 
-	// J9: gear goes from the inventory onto a toon and back (a swapped piece returns to the
+	// Gear goes from the inventory onto a toon and back (a swapped piece returns to the
 	// inventory), weapons stay in hand while the party fights, a potion heals the toon it is used
 	// on; the carried weight follows.
 	[Fact]
@@ -157,7 +157,7 @@ public class PartyTests : IDisposable
 		return m_Game.alu[(m_Game.alv + 99) % 100];
 	}
 
-	// J10: the rat's bites cost a toon the health their combat events tell until it falls and
+	// The rat's bites cost a toon the health their combat events tell until it falls and
 	// leaves the party's living; when the last one falls the game is over.
 	[Fact]
 	public void TheRatsBitesFellTheToonsUntilTheGameIsOver()
@@ -213,7 +213,7 @@ public class PartyTests : IDisposable
 		Assert.Equal(4, Toon.cjv.ckl);
 	}
 
-	// J11's rules: a point goes only into a talent below its ranks and only while points are
+	// The talents' rules: a point goes only into a talent below its ranks and only while points are
 	// left; confirming makes the edited points the toon's; a reroll takes all points back and
 	// cancelling restores them, while confirming it loses the specialization, its passive talent
 	// (Sturdiness raises Sta) and the ability its points opened; a level lost takes the free

@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 13's jobs from the program's start, as a player types them: save a game (J5) and load it back
-// (J6), on a new game of the default dungeon with the default party.
+// Jobs from the program's start, as a player types them: save a game and load it back
+// on a new game of the default dungeon with the default party.
 public class SaveLoadJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs13-test-" + Guid.NewGuid().ToString("N"));
@@ -125,7 +125,7 @@ public class SaveLoadJobsTests : IDisposable
 		return new CItem(CGame.ajd.GetItem(Type, Name), 1, CItemDesc.cb.a, 0, -1, 0, 0, null, CItemDesc.AffixTable.e);
 	}
 
-	// J5: a named save (an empty name is not taken), its overwrite after the confirm, the quick-save key;
+	// A named save (an empty name is not taken), its overwrite after the confirm, the quick-save key;
 	// each file starts with the header and the last save is in the settings.
 	[Fact]
 	public void TheGameIsSavedUnderItsNameOverwrittenAfterTheConfirmAndByTheQuickSaveKey()
@@ -159,7 +159,7 @@ public class SaveLoadJobsTests : IDisposable
 		Assert.Contains("Saving game to " + SavePath("Quick"), m_Log.ToString());
 	}
 
-	// J5: with the whole party dead CanSave says no: no "Save Game" in the menu and the key saves nothing.
+	// With the whole party dead CanSave says no: no "Save Game" in the menu and the key saves nothing.
 	[Fact]
 	public void ADeadPartyCannotSave()
 	{
@@ -176,7 +176,7 @@ public class SaveLoadJobsTests : IDisposable
 		Assert.Null(Drawn("Save Game"));
 	}
 
-	// J6: the LoadGame list, "Resume Game" from the main menu and the quick-load key bring back the
+	// The LoadGame list, "Resume Game" from the main menu and the quick-load key bring back the
 	// party's place, members and gear as saved.
 	[Fact]
 	public void ASaveLoadedFromTheListResumedOrQuickLoadedGivesBackThePartyAsSaved()
@@ -218,7 +218,7 @@ public class SaveLoadJobsTests : IDisposable
 		Assert.Equal(Saved, State());
 	}
 
-	// J6: a file whose header is not the game's is refused with its message; a new game starts instead.
+	// A file whose header is not the game's is refused with its message; a new game starts instead.
 	[Fact]
 	public void ASaveWithAWrongHeaderIsRefused()
 	{
@@ -232,7 +232,7 @@ public class SaveLoadJobsTests : IDisposable
 		Assert.NotNull(Drawn("Default party"));
 	}
 
-	// J6: with every member dead the game-over page opens; its "Load Last Game" brings the party back
+	// With every member dead the game-over page opens; its "Load Last Game" brings the party back
 	// alive where it was saved.
 	[Fact]
 	public void LoadLastGameAfterTheGameOverBringsThePartyBackAlive()
@@ -267,7 +267,7 @@ public class SaveLoadJobsTests : IDisposable
 		return Chunks;
 	}
 
-	// J6: a save (made in the active pause, so the game's time stands still) quick-loaded and
+	// A save (made in the active pause, so the game's time stands still) quick-loaded and
 	// quick-saved again is the same file but for what runs on with the real time: in the Game chunk
 	// the elapsed and play times and the real-time stamps (bytes 16-31, 40-47; the game time 0-15 is
 	// the same), and the Music chunk, the sounds heard at the moment of saving (the ambience plays on,
@@ -314,7 +314,7 @@ public class SaveLoadJobsTests : IDisposable
 
 	static CLevel.m Cell(int Level, int Row, int Col) { return CGame.Get().akp.GetCell(new CLocation(Level, Row, Col, b.v.C, false)); }
 
-	// J6: a note on the map, the door opened by its button, the sword taken from beyond it and the
+	// A note on the map, the door opened by its button, the sword taken from beyond it and the
 	// rat of the second level killed are, after a quick load, as saved, not as the dungeon's files
 	// have them (no note, door shut, sword on the floor, rat alive).
 	[Fact]

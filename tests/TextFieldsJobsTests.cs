@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-// Issue 29: the menu pages' text fields drawn focused behind their repaint-only background; a coloured description
+// The menu pages' text fields drawn focused behind their repaint-only background; a coloured description
 // wrapped by its shown text. Each run from the start (Start.dll in a process of its own), the printed screen out.
 public class TextFieldsJobsTests : IDisposable
 {

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 24: the shipped data's texts and formulas as the player meets them on the dungeon "Guardians".
+// The shipped data's texts and formulas as the player meets them on the dungeon "Guardians".
 public class TextsAndFormulasJobsTests : IDisposable
 {
 	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs24-test-" + Guid.NewGuid().ToString("N"));
