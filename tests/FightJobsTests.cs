@@ -262,7 +262,7 @@ public class FightJobsTests : IDisposable
 	// On the talent panel (key T) Taunt is dragged from the Protection tree onto the first
 	// toon's third bar slot; the closed panel leaves it drawn there and its hotkey (3) casts it.
 	[Fact]
-	public void J11_AnAbilityDraggedFromTheTalentPanelOntoTheBarIsCastByItsHotkey()
+	public void AnAbilityDraggedFromTheTalentPanelOntoTheBarIsCastByItsHotkey()
 	{
 		FightTheRat();
 		CToon Tank = m_Game.ako.bvt[0];

@@ -114,7 +114,7 @@ public class HudJobsTests : IDisposable
 	// colour and typed, dragged by its pin, edited, deleted by a right-click;
 	// once the party has seen level 2, the wheel shows its map.
 	[Fact]
-	public void J12_TheMapShowsTheWalkedCellsAndItsNotesAreAddedMovedEditedAndDeleted()
+	public void TheMapShowsTheWalkedCellsAndItsNotesAreAddedMovedEditedAndDeleted()
 	{
 		CGame Game = StartGame();
 		CGame.ajk = true;
@@ -181,7 +181,7 @@ public class HudJobsTests : IDisposable
 	// shuts them; the menu key shuts a panel, then opens the game menu; toons are selected by key and
 	// by portrait, and a right-click on the select-all icon locks the selection.
 	[Fact]
-	public void J13_PanelsOpenAndCloseByKeyAndIconAndToonsAreSelected()
+	public void PanelsOpenAndCloseByKeyAndIconAndToonsAreSelected()
 	{
 		CGame Game = StartGame();
 		Key(KeyCode.C, 3);
@@ -245,7 +245,7 @@ public class HudJobsTests : IDisposable
 	// its second line, the last click ends it. The same click-through is in the chat log, also
 	// after the game is saved and loaded again in a new start.
 	[Fact]
-	public void J14_J15_TheDialogFieldsDialogAdvancesByClickAndItsLinesAreInTheChatLogAfterALoad()
+	public void TheDialogFieldsDialogAdvancesByClickAndItsLinesAreInTheChatLogAfterALoad()
 	{
 		CGame Game = WalkToTheDialogField();
 		Assert.True(Game.akq.IsDialogRunning());
@@ -272,7 +272,7 @@ public class HudJobsTests : IDisposable
 	// A choice, one of whose options is typed: the user's Dialog folder holds the hall's dialog;
 	// the typed name is read back by the line the choice jumps to.
 	[Fact]
-	public void J14_AChoiceTakesATypedAnswer()
+	public void AChoiceTakesATypedAnswer()
 	{
 		Directory.CreateDirectory(Path.Combine(m_Home, "Dialog"));
 		File.WriteAllText(Path.Combine(m_Home, "Dialog", "Guardians-Hall.txt"),
@@ -291,7 +291,7 @@ public class HudJobsTests : IDisposable
 	// "Credits" on the main menu rolls data/Dialog/Credits.txt; the menu key skips to its end,
 	// which opens the main menu again.
 	[Fact]
-	public void J14_TheCreditsRollAndTheMenuKeySkipsThemBackToTheMainMenu()
+	public void TheCreditsRollAndTheMenuKeySkipsThemBackToTheMainMenu()
 	{
 		ClickText("Credits");
 		Host.RunFrames(400);

@@ -44,7 +44,7 @@ public class MapEditorJobsTests : IDisposable
 	// The editor opens on an empty level 1; "Add level" / "After the level 1" makes a level 2 and shows it (with
 	// level 1 under it), PageDown goes on past the last level back to level 1, and two Right arrows pan two columns.
 	[Fact]
-	public void E1_EnterTheEditorAddAndChangeLevelAndPan()
+	public void EnterTheEditorAddAndChangeLevelAndPan()
 	{
 		string[] printed = Run("screen\n" + DungeonTools + "click 921 220\nscreen\nclick 921 75\nwait 2\nscreen\n" +
 			"key PageDown\nkey RightArrow\nkey RightArrow\nwait 2\nscreen\n");
@@ -57,7 +57,7 @@ public class MapEditorJobsTests : IDisposable
 	// The Floor brush (key 1, its asset "Floor" chosen) paints the cells clicked on the grid; the saved level
 	// (F7 saves the dungeon) holds them: it is larger than the same level saved unpainted.
 	[Fact]
-	public void E2_TheFloorBrushPaintsTheClickedCells()
+	public void TheFloorBrushPaintsTheClickedCells()
 	{
 		string plain = m_Home + "-plain";
 		try {
@@ -76,7 +76,7 @@ public class MapEditorJobsTests : IDisposable
 	// writes Maps/MyDungeon.ini (2 levels, the editor's view) and its level files and says so; the next start lists it
 	// under "Load dungeon" and loading it gives its 2 levels back, on the level it was saved on.
 	[Fact]
-	public void E8_SaveTheDungeonUnderItsNameAndE9_LoadItBack()
+	public void SaveTheDungeonUnderItsNameAndLoadItBack()
 	{
 		string[] printed = Run(DungeonTools + "click 921 220\nclick 921 75\nwait 2\nclick 921 70\n" +
 			string.Concat(Enumerable.Repeat("key Backspace\n", 14)) + "type My Dungeon!\nkey Return\nclick 921 145\nwait 2\nscreen\n");
@@ -97,7 +97,7 @@ public class MapEditorJobsTests : IDisposable
 	// random loot places four level-1 rats; the Item brush in "Item loot" gives a bone to the rat of one corner. The
 	// saved dungeon loads them back.
 	[Fact]
-	public void E3_PlaceAPatrolOnItsPathWithRandomLootAndGiveItLoot()
+	public void PlaceAPatrolOnItsPathWithRandomLootAndGiveItLoot()
 	{
 		Run("key Alpha1\nclick 300 300\nclick 340 300\nwait 2\nkey Alpha7\nwait 2\nclick 900 120\nwait 2\nclick 1009 310\nclick 1009 310\nwait 2\n" +
 			"click 921 330\nwait 2\nclick 921 40\nwait 2\nclick 299 309\nwait 2\nclick 339 309\nwait 2\nclick 921 40\nwait 2\nclick 835 405\nwait 2\n" +
@@ -110,7 +110,7 @@ public class MapEditorJobsTests : IDisposable
 	// The Item brush puts a bone on a floor slot, then (item type Targeted random) a random item for toon 1's head
 	// on the next cell; the saved dungeon loads both back.
 	[Fact]
-	public void E4_PlaceAnItemAndATargetedRandomItem()
+	public void PlaceAnItemAndATargetedRandomItem()
 	{
 		Run("key Alpha1\nclick 300 300\nclick 340 300\nwait 2\nkey Alpha8\nwait 2\nclick 900 172\nwait 2\nclick 302 302\nwait 2\n" +
 			string.Concat(Enumerable.Repeat("click 1004 40\n", 6)) + "wait 2\nclick 342 302\nwait 2\nkey F7\nwait 2\n");
@@ -122,7 +122,7 @@ public class MapEditorJobsTests : IDisposable
 	// The Edit cells brush selects a painted cell, cuts it and pastes it two cells on (a paste over no cell, whose
 	// undo entry is no cell); Undo takes the pasted cell away, Redo brings it back; saved, the cell is only there.
 	[Fact]
-	public void E6_CutAndPasteACellThenUndoAndRedo()
+	public void CutAndPasteACellThenUndoAndRedo()
 	{
 		const string Tip = "Label 426,306,66,23 \"Floor - \"";
 		string[] printed = Run("key Alpha1\nclick 300 300\nwait 2\nkey Alpha9\nwait 2\nclick 300 300\nwait 2\nclick 921 100\nwait 2\nclick 1004 40\nwait 2\n" +
@@ -155,7 +155,7 @@ public class MapEditorJobsTests : IDisposable
 	// by two, the level moved one row and its base height one lower (the arrows step it now), the pits applied. Saved,
 	// the dungeon has 2 levels and loads them back as they were.
 	[Fact]
-	public void E7_AddDeleteResizeAndMoveLevelsAndSetThePartyStart()
+	public void AddDeleteResizeAndMoveLevelsAndSetThePartyStart()
 	{
 		Run("key Alpha1\nclick 300 300\nwait 2\n" + DungeonTools + "wait 2\nclick 299 292\nwait 2\n" +
 			"click 921 220\nclick 921 75\nwait 2\nclick 921 220\nclick 921 75\nwait 2\nclick 921 195\nclick 921 97\nwait 2\n" +
@@ -173,7 +173,7 @@ public class MapEditorJobsTests : IDisposable
 	// "Test dungeon" runs the dungeon in the game once its start cell has a floor (a start on no cell is the game's
 	// own "Group isn't in a valid cell" assert); the test game's BackToEditor key (F8) reopens the editor on it.
 	[Fact]
-	public void E8_TestTheDungeonAndGoBackToTheEditor()
+	public void TestTheDungeonAndGoBackToTheEditor()
 	{
 		string[] printed = Run("key Alpha1\nclick 60 708\nwait 2\n" + DungeonTools + "wait 2\nclick 921 270\nwait 30\nscreen\n" +
 			"key F8\nwait 30\nkey Alpha9\nwait 2\n" + Hover(61, 709));
@@ -189,7 +189,7 @@ public class MapEditorJobsTests : IDisposable
 	// trigger onto the teleporter and is back on the first cell (the cell south of it, where the move comes from, has a
 	// floor). The saved dungeon loads the wiring back (the tooltips).
 	[Fact]
-	public void E5_WireALeverToADoorAndATriggerToATeleporter()
+	public void WireALeverToADoorAndATriggerToATeleporter()
 	{
 		const string Map = "key M\nwait 2\nscreen\nkey M\n";
 		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
@@ -215,7 +215,7 @@ public class MapEditorJobsTests : IDisposable
 	// A teleporter painted triggered (the Field brush's toggle on) is open in the test game: three steps right take
 	// the party onto it and it is sent back to its start cell.
 	[Fact]
-	public void E5_ATeleporterPaintedTriggeredSendsThePartyInTheTestGame()
+	public void ATeleporterPaintedTriggeredSendsThePartyInTheTestGame()
 	{
 		const string Map = "key M\nwait 2\nscreen\nkey M\n";
 		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAutoMapping = 1\n");
@@ -231,7 +231,7 @@ public class MapEditorJobsTests : IDisposable
 	// Items in an alcove: a bone placed by the Item brush on the side slot of a holder painted on a wall rests on the
 	// holder's base in the test game (the party a step on, the mouse on the alcove finds it).
 	[Fact]
-	public void E4_AnItemPlacedInAnAlcoveRestsThereInTheTestGame()
+	public void AnItemPlacedInAnAlcoveRestsThereInTheTestGame()
 	{
 		string[] printed = Run("key Alpha1\nclick 300 300\nclick 300 260\nwait 2\nkey Alpha5\nwait 2\nclick 900 199\nwait 2\nclick 299 255\nwait 2\n" +
 			"key Alpha8\nwait 2\nclick 900 172\nwait 2\nmove 290 250\nwait 2\nclick 290 250\nwait 2\n" + DungeonTools + "wait 2\nclick 299 292\nwait 2\n" +

@@ -153,7 +153,7 @@ public class MouseJobsTests : IDisposable
 	// The hall's button given, as a level file carries it, a timed switch on itself (TimedSwitch, delay 2 s, once):
 	// the click opens the door, 2 s on the timer runs the button's list again and the door shuts, and it stays shut.
 	[Fact]
-	public void J7_ATimedSwitchShutsTheDoorAgainAfterItsDelayOnce()
+	public void ATimedSwitchShutsTheDoorAgainAfterItsDelayOnce()
 	{
 		StartGame();
 		FaceTheButton();
@@ -276,7 +276,7 @@ public class MouseJobsTests : IDisposable
 	// and the teleporter (2,5) sends the party to level 2 (3,3). Back west to the lift (3,1), its button takes the
 	// party up, a step back (south) is the hall's cell (2,1) of level 1.
 	[Fact]
-	public void J7_ThePlateHeldByTheSwordLetsThePartyToTheTeleporterAndTheLiftTakesItBack()
+	public void ThePlateHeldByTheSwordLetsThePartyToTheTeleporterAndTheLiftTakesItBack()
 	{
 		string Screen = Play(OpenTheHall + "click 512 591 1\nwait 5\n"
 			+ "key W\nwait 60\nclick 37 655\nwait 5\nclick 37 655\nwait 5\n"
@@ -293,7 +293,7 @@ public class MouseJobsTests : IDisposable
 	// The HUD's arrows clicked in their middles move and turn the party as the keys do: forward, turn left, forward
 	// is the pit north of (2,1), down to the lift's cell (3,1) of level 2.
 	[Fact]
-	public void J7_TheHudArrowsWalkThePartyIntoThePit()
+	public void TheHudArrowsWalkThePartyIntoThePit()
 	{
 		AssertOnTheMap(Play("click 512 704\nwait 40\nclick 469 704\nwait 40\nclick 512 704\nwait 130\nkey M\nwait 2\nscreen\n"), 2, "484,338");
 	}
@@ -305,7 +305,7 @@ public class MouseJobsTests : IDisposable
 	// key right-clicked from the plate goes onto the key ring (the map shows it); from the sheet's inventory, the sword
 	// let go on the "drop in the world" icon leaves it, its weight with it.
 	[Fact]
-	public void J8_TheSwordDraggedOntoTheDropZoneTheKeyOntoTheKeyRingAndTheSwordBackToTheFloor()
+	public void TheSwordDraggedOntoTheDropZoneTheKeyOntoTheKeyRingAndTheSwordBackToTheFloor()
 	{
 		string[] Screens = Play(OpenTheHall + "move 512 591\ndown Mouse0\nwait 3\nmove 968 712\nwait 3\nup Mouse0\nwait 5\n"
 			+ "key W\nwait 60\nclick 37 655\nwait 5\nclick 37 655\nwait 5\nkey W\nwait 60\nclick 512 591 1\nwait 5\n"
@@ -326,7 +326,7 @@ public class MouseJobsTests : IDisposable
 	// the sheet out to the world and let go on the holder, dragged off it and back: it rests there (the mouse finds it on
 	// the holder's base) and the inventory is empty; a right-click takes it back.
 	[Fact]
-	public void J8_ABoneDraggedOntoAnAlcoveRestsThereAndARightClickTakesItBack()
+	public void ABoneDraggedOntoAnAlcoveRestsThereAndARightClickTakesItBack()
 	{
 		string[] Screens = string.Join("\n", StartProcess.Run(m_Home, "click 916 730\nclick 512 564\nwait 10\nkey Return\n"
 			+ "key Alpha1\nclick 300 300\nclick 300 260\nwait 2\nkey Alpha5\nwait 2\nclick 900 199\nwait 2\nclick 299 255\nwait 2\n"
@@ -345,7 +345,7 @@ public class MouseJobsTests : IDisposable
 	// With the rat of level 2 at the party (fallen down the pit, a step toward it), the sword dragged from the
 	// sheet's inventory onto the main hand is refused: weapons are not changed in combat.
 	[Fact]
-	public void J9_InCombatTheSwordIsNotWielded()
+	public void InCombatTheSwordIsNotWielded()
 	{
 		string Screen = Play(OpenTheHall + "click 512 591 1\nwait 5\nkey Q\nwait 40\nkey W\nwait 150\nkey E\nwait 40\nkey W\nwait 600\n"
 			+ "key C\nwait 5\nmove 533 237\ndown Mouse0\nwait 3\nmove 313 467\nwait 3\nup Mouse0\nwait 3\nscreen\n");
@@ -356,7 +356,7 @@ public class MouseJobsTests : IDisposable
 	// A bow, a kind the warrior's "Melee" (Classes.ini, BaseSys.ini's WeaponRequirement) leaves out, loaded by the game
 	// from the home's Weapons.ini; dragged on the sheet from the inventory onto the main hand it is refused, "GearRestricted".
 	[Fact]
-	public void J9_AWarriorIsRefusedABow()
+	public void AWarriorIsRefusedABow()
 	{
 		Directory.CreateDirectory(Path.Combine(m_Home, "Ini"));
 		File.WriteAllText(Path.Combine(m_Home, "Ini", "Weapons.ini"), File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Ini", "Weapons.ini"))
@@ -407,7 +407,7 @@ public class MouseJobsTests : IDisposable
 	// A potion in the inventory, right-clicked on the character sheet, is drunk by the toon whose portrait is
 	// clicked next (the third).
 	[Fact]
-	public void J9_APotionRightClickedInTheInventoryHealsTheToonClicked()
+	public void APotionRightClickedInTheInventoryHealsTheToonClicked()
 	{
 		StartGame(true);
 		CItem Potion = new CItem(CGame.ajd.GetItem(CItemDesc.Z.C, "HealthPotion"), 1, CItemDesc.cb.a, 0, -1, 0, 0, null, CItemDesc.AffixTable.e);
@@ -426,7 +426,7 @@ public class MouseJobsTests : IDisposable
 	// Cancel returns them; rerolled again, a point in Arms confirmed makes Arms the toon's specialization (Strike for
 	// Taunt).
 	[Fact]
-	public void J11_APointTakenBackARerollCancelledThenConfirmedChangesTheSpecialization()
+	public void APointTakenBackARerollCancelledThenConfirmedChangesTheSpecialization()
 	{
 		StartGame(true);
 		CToon Toon = m_Game.ako.bvt[0];

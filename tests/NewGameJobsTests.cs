@@ -52,7 +52,7 @@ public class NewGameJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void J1_ANewGameOpensThePartyCreationAtTheEntranceAndKeepsTheDifficulty()
+	public void ANewGameOpensThePartyCreationAtTheEntranceAndKeepsTheDifficulty()
 	{
 		// "Hard" is the fifth difficulty.
 		string[] printed = Run(MainMenu + "click 512 339\nscreen\nclick 512 463\nwait 30\nscreen\nquit\n");
@@ -70,7 +70,7 @@ public class NewGameJobsTests : IDisposable
 	// A custom party: a new member for the healer's place, through every step of the creation; an empty
 	// name is refused; the party with a warrior as healer is taken after the warning.
 	[Fact]
-	public void J2_ACharacterMadeForTheCustomPartyIsInItAndInCharactersIni()
+	public void ACharacterMadeForTheCustomPartyIsInItAndInCharactersIni()
 	{
 		string[] printed = Run(NewGame
 			+ "click 512 484\n"			// Custom party
@@ -98,7 +98,7 @@ public class NewGameJobsTests : IDisposable
 	// With AllowDev the main menu offers the dungeons and a start level; the game starts there and the
 	// level the party starts on is not autosaved (it is visited from the start).
 	[Fact]
-	public void J3_TheChosenDungeonAndStartLevelAreWhereTheGameStartsAndAreKept()
+	public void TheChosenDungeonAndStartLevelAreWhereTheGameStartsAndAreKept()
 	{
 		WriteIni("[Game]\nAllowDev\t=\t1\n");
 		string[] printed = Run(MainMenu + "click 512 504\nclick 512 272\nclick 604 414\nclick 604 414\nscreen\n"
@@ -114,7 +114,7 @@ public class NewGameJobsTests : IDisposable
 	// Keys and the on-screen arrows move the party; a wall stops it; the pit north of the hall drops it
 	// to level 2, whose first visit saves the game.
 	[Fact]
-	public void J4_ThePartyMovesByKeysAndArrowsStopsAtWallsAndALevelsFirstVisitIsSaved()
+	public void ThePartyMovesByKeysAndArrowsStopsAtWallsAndALevelsFirstVisitIsSaved()
 	{
 		WriteIni("[Game]\nDevMode\t=\t1\n");
 		string[] printed = Run(NewGameDev + DefaultParty
@@ -135,7 +135,7 @@ public class NewGameJobsTests : IDisposable
 	// Exit on the game menu and on the main menu ends the program (nothing is shown after it) and writes
 	// the settings; quitting writes Characters.ini when a character was deleted.
 	[Fact]
-	public void J22_ExitOnTheGameMenuAndOnTheMainMenuWritesTheSettingsAndTheCharacters()
+	public void ExitOnTheGameMenuAndOnTheMainMenuWritesTheSettingsAndTheCharacters()
 	{
 		string[] printed = Run(MainMenu + "click 512 339\nclick 512 463\nwait 30\n" + DefaultParty + "key Escape\nwait 2\nscreen\nclick 108 730\nscreen\n");
 		Assert.Equal(2, printed.Count(l => l.EndsWith("\"<b>Game Menu</b>\"")));

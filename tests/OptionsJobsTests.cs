@@ -34,7 +34,7 @@ public class OptionsJobsTests : IDisposable
 	// Video, Controls, GameOptions, Interface and Audio change their values, Dungeon.ini holds them after the
 	// game is left, the next start shows them, and a page's "Default" resets its own.
 	[Fact]
-	public void J16_OptionsAreSavedInTheIniReadAtTheNextStartAndDefaultResetsThem()
+	public void OptionsAreSavedInTheIniReadAtTheNextStartAndDefaultResetsThem()
 	{
 		Run("click 512 654\n" +
 			"click 512 309\nclick 512 431\nclick 512 571\nclick 916 730\n" +	// Video: V-Sync off, anti-aliasing on
@@ -64,7 +64,7 @@ public class OptionsJobsTests : IDisposable
 	// A key given to an action that another action of its page had swaps the two; a right click clears a key
 	// (the button is not pressed by it); "Default" after its confirmation gives the defaults back; saved and read back.
 	[Fact]
-	public void J17_RebindSwapsClearsAndDefaultsAndTheIniKeepsThem()
+	public void RebindSwapsClearsAndDefaultsAndTheIniKeepsThem()
 	{
 		string[] printed = Run("click 512 654\nclick 512 394\nclick 512 507\n" +
 			"click 538 327\nscreen\nkey Q\n" +				// Quick consumable 1: R -> Q, Turn left had Q
@@ -95,7 +95,7 @@ public class OptionsJobsTests : IDisposable
 	// The list holds the shipped languages; a choice changes the texts at once, [Menu] Lang keeps it and the next
 	// start opens in it.
 	[Fact]
-	public void J18_ChoosingALanguageChangesTheTextsAndTheNextStartKeepsIt()
+	public void ChoosingALanguageChangesTheTextsAndTheNextStartKeepsIt()
 	{
 		string[] printed = Run("click 512 654\nclick 512 564\nclick 512 256\nscreen\nclick 512 356\nclick 916 730\nscreen\n" +
 			"click 916 730\nclick 916 730\nclick 916 730\n");
@@ -112,7 +112,7 @@ public class OptionsJobsTests : IDisposable
 	// The screenshot key writes the next numbered picture in the user's folder, a blank one of the screen's size,
 	// and the game tells where.
 	[Fact]
-	public void J19_TheScreenshotKeyWritesNumberedPicturesOfTheScreensSize()
+	public void TheScreenshotKeyWritesNumberedPicturesOfTheScreensSize()
 	{
 		string[] printed = Run("click 512 339\nclick 512 405\nwait 5\nclick 512 354\nwait 5\nkey F12\nwait 1\nscreen\nkey Print\nwait 1\n");
 		string first = Path.Combine(m_Home, "Screenshot0001.png");
@@ -125,7 +125,7 @@ public class OptionsJobsTests : IDisposable
 	// With no key the game is a trial (Register page first, "Register" in GameOptions); an empty id can't be sent;
 	// a request that no server answers ends on the warning; a locked save opens the Locked page and stays locked; no key file.
 	[Fact]
-	public void J20_TrialRegisterErrorPathAndALockedSaveOpensTheLockedPage()
+	public void TrialRegisterErrorPathAndALockedSaveOpensTheLockedPage()
 	{
 		string[] printed = Run("click 512 654\nclick 512 479\nscreen\nclick 512 616\nclick 624 538\nwait 1\nscreen\ntype 12345\nclick 624 538\nwait 3\nscreen\n" +
 			"click 916 730\nclick 916 730\nclick 916 730\nclick 916 730\nclick 512 339\nclick 512 405\nwait 5\nclick 512 354\nwait 5\nkey F5\nwait 2\n");
@@ -155,7 +155,7 @@ public class OptionsJobsTests : IDisposable
 	// "Show the data folder" opens the user's folder through the system's opener; with none, the folder is logged
 	// and the page goes on.
 	[Fact]
-	public void J23_ShowTheDataFolderOpensOrLogsTheUsersFolder()
+	public void ShowTheDataFolderOpensOrLogsTheUsersFolder()
 	{
 		string[] printed = Run("click 512 466\nclick 110 730\nwait 1\nscreen\n");
 		Assert.Contains(printed, l => l.EndsWith("\"<b>Load Game</b>\""));
@@ -167,7 +167,7 @@ public class OptionsJobsTests : IDisposable
 	// With [Game] AllowDev the GameOptions page offers developer and ghost mode; on, they are saved and the game
 	// shows the developer overlay (level, cell, facing, time, FPS).
 	[Fact]
-	public void J24_DeveloperModeFromGameOptionsIsSavedAndShowsTheOverlay()
+	public void DeveloperModeFromGameOptionsIsSavedAndShowsTheOverlay()
 	{
 		File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Game]\nAllowDev = 1\n");
 		string[] printed = Run("click 512 654\nclick 512 479\nclick 512 516\nclick 512 541\nscreen\nclick 916 730\nclick 916 730\nclick 916 730\n");
