@@ -8,7 +8,7 @@ using Xunit;
 // falls to its cell's floor (and onto the plate there); two map notes edited one after the other keep their text.
 public class DropAndNotesJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs23-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "dropandnotes-test-" + Guid.NewGuid().ToString("N"));
 	CGame m_Game;
 	CItem m_Sword;
 

@@ -7,7 +7,7 @@ using Xunit;
 // (Start.dll in a process of its own), typed commands in, the printed screen out.
 public class EditorPanelJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs22-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "editorpanel-test-" + Guid.NewGuid().ToString("N"));
 
 	// Register page "Back", main menu "Map Editor", Return lets the key field's focus go.
 	const string Enter = "click 916 730\nclick 512 564\nwait 10\nkey Return\n";

@@ -7,7 +7,7 @@ using Xunit;
 // start (Start.dll in a process of its own), typed commands in, the printed screen, the log and the files out.
 public class EditorSavesJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs25-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "editorsaves-test-" + Guid.NewGuid().ToString("N"));
 
 	// Register page "Back", main menu "Map Editor", then Return (the editor takes its keys once the focus is let go).
 	const string Enter = "click 916 730\nclick 512 564\nwait 10\nkey Return\n";

@@ -8,7 +8,7 @@ using Xunit;
 // "Guardians", in the game scene the start builds: level 2 holds a rat at row 3, column 4.
 public class FightJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs15-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "fight-test-" + Guid.NewGuid().ToString("N"));
 	CGame m_Game;
 	CMap m_Map;
 

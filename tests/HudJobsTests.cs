@@ -9,7 +9,7 @@ using Xunit;
 // the HUD panels and the toon selection, the dialogs and the credits, the chat log.
 public class HudJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs16-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "hud-test-" + Guid.NewGuid().ToString("N"));
 
 	public HudJobsTests()
 	{

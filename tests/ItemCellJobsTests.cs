@@ -7,7 +7,7 @@ using Xunit;
 // On the shipped dungeon "Guardians": an item let go is listed in the cell it falls or is sent into.
 public class ItemCellJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs28-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "itemcell-test-" + Guid.NewGuid().ToString("N"));
 	readonly StringWriter m_Log = new StringWriter();
 	readonly TextWriter m_Err = Console.Error;
 

@@ -8,7 +8,7 @@ using Xunit;
 // (Start.dll in a process of its own), typed commands in, the printed screen, the log and the files out.
 public class MapEditorJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs18-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "mapeditor-test-" + Guid.NewGuid().ToString("N"));
 
 	// Register page "Back", main menu "Map Editor", then Return: the Register page's key field kept the keyboard and
 	// the editor takes its keys only once the focus is let go (Return does it, CMapEditor.OnGUI).

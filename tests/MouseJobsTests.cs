@@ -9,7 +9,7 @@ using Xunit;
 // The player's jobs on the shipped dungeon "Guardians", driven with the mouse as the player does it.
 public class MouseJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs14-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "mouse-test-" + Guid.NewGuid().ToString("N"));
 	CGame m_Game;
 	CMap m_Map;
 

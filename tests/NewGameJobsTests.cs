@@ -9,7 +9,7 @@ using Xunit;
 // the party, choose the dungeon and its start level, move, quit.
 public class NewGameJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs12-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "newgame-test-" + Guid.NewGuid().ToString("N"));
 
 	// Back on the Register page shows the main menu.
 	const string MainMenu = "click 916 730\n";

@@ -9,7 +9,7 @@ using Xunit;
 // licence state are read once a process), typed commands in, the printed screen, the log and the files out.
 public class OptionsJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs17-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "options-test-" + Guid.NewGuid().ToString("N"));
 
 	public OptionsJobsTests() { Directory.CreateDirectory(m_Home); }
 

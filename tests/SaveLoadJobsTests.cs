@@ -11,7 +11,7 @@ using Xunit;
 // on a new game of the default dungeon with the default party.
 public class SaveLoadJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs13-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "saveload-test-" + Guid.NewGuid().ToString("N"));
 	readonly StringWriter m_Log = new StringWriter();
 	readonly TextWriter m_Out = Console.Out, m_Err = Console.Error;
 

@@ -6,7 +6,7 @@ using Xunit;
 // wrapped by its shown text. Each run from the start (Start.dll in a process of its own), the printed screen out.
 public class TextFieldsJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs29-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "textfields-test-" + Guid.NewGuid().ToString("N"));
 
 	public TextFieldsJobsTests() { Directory.CreateDirectory(m_Home); }
 

@@ -9,7 +9,7 @@ using Xunit;
 // The shipped data's texts and formulas as the player meets them on the dungeon "Guardians".
 public class TextsAndFormulasJobsTests : IDisposable
 {
-	readonly string m_Home = Path.Combine(Path.GetTempPath(), "jobs24-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Home = Path.Combine(Path.GetTempPath(), "textsandformulas-test-" + Guid.NewGuid().ToString("N"));
 
 	public TextsAndFormulasJobsTests()
 	{
