@@ -390,7 +390,7 @@ internal partial class CGame : MonoBehaviour
 				index -= 100;
 			}
 			CCombatEvent combatEvent = this.alu[index];
-			if (combatEvent.adw == null || !combatEvent.adw.Is(CAbilityDesc.r.k) || CGame.aje)
+			if (combatEvent.adw == null || !combatEvent.adw.Is(CAbilityDesc.r.k) || CGame.m_DevMode)
 			{
 				double eventTime = combatEvent.aed;
 				// Events older than 1.5 seconds are dropped; age runs 0 to 1 over that span, and
@@ -517,7 +517,7 @@ internal partial class CGame : MonoBehaviour
 					}
 					else if (combatEvent.adv.afr == CEntity.T.c)
 					{
-						if ((combatEvent.ady != global::B.K.K || CGame.aje) && combatEvent.ady != global::B.K.H && combatEvent.ady != global::B.K.a)
+						if ((combatEvent.ady != global::B.K.K || CGame.m_DevMode) && combatEvent.ady != global::B.K.H && combatEvent.ady != global::B.K.a)
 						{
 							CToon target = combatEvent.adv as CToon;
 							Vector2 anchor = new Vector2(target.civ.x + target.civ.width * 0.5f, target.civ.yMax);

@@ -15,9 +15,9 @@ internal partial class CGame : MonoBehaviour {
         if (Item.axj != CItemDesc.cb.a) {
             tooltip = tooltip + "\n" + CMenuSys.GetText(c.b.Be, 0) + ": " + CItemDesc.GetName(Item.axj);
         }
-        // The item level is shown only for items with a nonzero B, and only when ayf or aje is
+        // The item level is shown only for items with a nonzero B, and only when ayf or m_DevMode is
         // set.
-        bool debug = Item.B != 0 && (itemDescription.ayf || aje);
+        bool debug = Item.B != 0 && (itemDescription.ayf || m_DevMode);
         switch (itemDescription.axt) {
             case CItemDesc.Z.b:
                 CGearDesc gear = itemDescription as CGearDesc;

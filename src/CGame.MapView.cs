@@ -402,7 +402,7 @@ partial class CGame : MonoBehaviour
                                     {
                                         location.bek = (global::b.v)wallIndex;
                                         CLevel.m neighbor;
-                                        if (aje)
+                                        if (m_DevMode)
                                         {
                                             Vector3 nextPos;
                                             neighbor = level.GetNextCell(location.a - (int)level.ayz, location.B - (int)level.d, location.bek, out nextPos);

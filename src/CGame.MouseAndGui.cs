@@ -325,9 +325,9 @@ internal partial class CGame : MonoBehaviour {
     }
 
     internal bool CanSave() {
-        // Saving needs no running dialog, a state other than B, and NbAlive above zero unless aje is
+        // Saving needs no running dialog, a state other than B, and NbAlive above zero unless m_DevMode is
         // set.
-        return !this.akq.IsDialogRunning() && this.alm != global::a.z.B && (this.ako.NbAlive > 0 || CGame.aje);
+        return !this.akq.IsDialogRunning() && this.alm != global::a.z.B && (this.ako.NbAlive > 0 || CGame.m_DevMode);
     }
 
     internal void ClickedOnNothing() {
@@ -413,7 +413,7 @@ internal partial class CGame : MonoBehaviour {
             int num = (int)this.alg;
             CGui.ResetMatrix();
             CGui.SetFontSize(0.0f, global::b.p.b);
-            if (CGame.aje) {
+            if (CGame.m_DevMode) {
                 CGui.Text("[" + (this.ako.aso.bej + 1) + "] (" + (this.ako.aso.a + 1) + " ; " + (this.ako.aso.B + 1) + ") - " + CMenuSys.GetText(CLevel.bag[(int)this.ako.aso.bek], 0) + " - " + (num / 3600) + ":" + (num / 60 % 60).ToString("00") + ":" + (num % 60).ToString("00") + "\n" + CGame.akd.Get().ToString("f1") + " Fps", 5f, 5f, CGui.S.a, CGui.S.a, true, false, 99999f, (GUIStyle)null, 5f);
             }
             else if (CGame.ajg) {
@@ -684,8 +684,8 @@ internal partial class CGame : MonoBehaviour {
             str2 = str2 + "\n" + CMenuSys.GetText("Casting") + ": " + cabilityDesc.GetName();
         }
         bool flag = true;
-        // Attributes at 5 or below are hidden unless aje is set, which shows all attributes.
-        float Limit = !CGame.aje ? 5f : 0.0f;
+        // Attributes at 5 or below are hidden unless m_DevMode is set, which shows all attributes.
+        float Limit = !CGame.m_DevMode ? 5f : 0.0f;
         for (global::B.i index = global::B.i.h; index < global::B.i.i; ++index) {
             float num = CDictionary.Eval(Mob.brb.bud[(int)index], ((CEntity)Mob).B);
             if ((double)num > (double)Limit) {

@@ -30,7 +30,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Video", "MotionBlur", ans);
 			CInput.Save(ajn);
 
-			ajn.SetValue("Game", "DevMode", aje);
+			ajn.SetValue("Game", "DevMode", m_DevMode);
 			// GhostMode is not saved while a dialog runs with ghostModeSaved set.
 			if(!akq.IsDialogRunning() || !akq.dialog.ghostModeSaved) {
 				ajn.SetValue("Game", "GhostMode", ajf);
@@ -151,7 +151,7 @@ internal partial class CGame: MonoBehaviour {
 //=============================================================================================
 	internal void GameOver() {
 		CSoundEngine.PlayTrack("GameOver");
-		if(aje) return;
+		if(m_DevMode) return;
 
 		all = ale;
 		// Starts the fall from the current eye offset with zero velocity. UpdateCamera integrates
@@ -475,7 +475,7 @@ internal partial class CGame: MonoBehaviour {
 		}
 		else transform.rotation = ako.asu*Quaternion.Euler(als);
 
-		if(aje) {
+		if(m_DevMode) {
 			aoa += CInput.GetAxis(t.aT, t.at)*Time.deltaTime;
 			transform.position += CLevel.GetDir(ako.aso.bek)*aoa;
 		}

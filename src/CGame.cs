@@ -63,7 +63,7 @@ partial class CGame : MonoBehaviour
 	static internal Boolean		ajl	= false;	// the party selection is locked (select-all icon, right click); saved
 	static internal Boolean		Verbose	= false;
 
-	static internal Boolean		aje		= false;
+	static internal Boolean		m_DevMode		= false;
 	static internal Boolean		ajf		= false;
 	static internal Boolean		m_CheatMode		= false;
 	static internal Boolean		ajg		= false;
@@ -691,16 +691,16 @@ partial class CGame : MonoBehaviour
 		CInput.Init( ajn );
 		Debug.Log( "Speaker: " + AudioSettings.speakerMode + "; Support : " + AudioSettings.driverCapabilities );
 
-		aje		= ajn.GetBool( "Game", "DevMode", false );
+		m_DevMode		= ajn.GetBool( "Game", "DevMode", false );
 		ajf		= ajn.GetBool( "Game", "GhostMode", false );
 		ajg		= ajn.GetBool( "Game", "ShowFps", false );
 		aji		= ajn.GetBool( "Game", "Analytics", true );
-		ajh		= ajn.GetBool( "Game", "AllowDev", aje );
+		ajh		= ajn.GetBool( "Game", "AllowDev", m_DevMode );
 		ajj	= ajn.GetBool( "Game", "CheckNewVersion", true );
 		ajk		= ajn.GetBool( "Game", "AutoMapping", false );
 		// Ghost mode is allowed only when dev mode is on or dev access is allowed, whatever the
 		// ini says.
-		if ( !ajh && !aje )
+		if ( !ajh && !m_DevMode )
 			ajf = false;
 
 		aoi	= ajn.GetFloat( "Gui", "UpperScale", 1.0f );

@@ -518,7 +518,7 @@ internal class CMenuManager {
 
 		if (CGame.ajh) {
 
-			CGame.aje = CGui.Toggle(MainButton, CGame.aje, c.b.h);
+			CGame.m_DevMode = CGui.Toggle(MainButton, CGame.m_DevMode, c.b.h);
 			MainButton.y += MainButton.height;
 
 			// Ghost Mode
@@ -558,7 +558,7 @@ internal class CMenuManager {
 		if (DefaultButton(c.b.D)) {
 			NewDiffInfo.aqi = true;
 			NewDiffInfo.A = 1;
-			CGame.aje = false;
+			CGame.m_DevMode = false;
 			CGame.ajf = false;
 			CGame.ajj = true;
 		}
@@ -1392,7 +1392,7 @@ internal class CMenuManager {
 		GuiSet.height = GapV * NbSave - 5;
 
 		Rect BgRectWithBorder = GuiScroolView;
-		if (!Saving && CGame.aje) {
+		if (!Saving && CGame.m_DevMode) {
 			BgRectWithBorder.height += GapV * 0.5f - 5;
 		}
 		AddBg(GuiScroolView);
@@ -1479,7 +1479,7 @@ internal class CMenuManager {
 								EnterMenu(c.c.k);
 							} else {
 								MenuExit();
-								if (CGame.aje && ImportParty && !CGui.atg.ate && !CGame.Get().aks) {
+								if (CGame.m_DevMode && ImportParty && !CGui.atg.ate && !CGame.Get().aks) {
 									// Exchange party
 									if (Game.Load(SaveNames[i], true, (string)null)) {
 										Game.akq.AddNotification("GameSaved", new string[] { "PartyImported" });
@@ -1496,7 +1496,7 @@ internal class CMenuManager {
 			}
 			CGui.EndScrollView();
 		}
-		if (!Saving && CGame.aje && !CGui.atg.ate && !CGame.Get().aks) {
+		if (!Saving && CGame.m_DevMode && !CGui.atg.ate && !CGame.Get().aks) {
 			Line1.y = BgRectWithBorder.yMax - Line1.height * 0.25f;
 			ImportParty = CGui.Toggle(Line1, ImportParty, CGui.Bold(CMenuSys.GetText("ImportParty", true)), (string)null);
 		}

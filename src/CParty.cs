@@ -1832,9 +1832,9 @@ internal class CParty : CGroup
 		{
 			bvt[j].Process();
 		}
-		// NbAlive is recounted only while flag M is set and someone is alive (or aje is set), so
+		// NbAlive is recounted only while flag M is set and someone is alive (or m_DevMode is set), so
 		// an all-dead party stays at 0.
-		if (CGroup.asl.M && (NbAlive > 0 || CGame.aje))
+		if (CGroup.asl.M && (NbAlive > 0 || CGame.m_DevMode))
 		{
 			NbAlive = 0;
 			for (int k = 0; k < bvt.Length; k++)
