@@ -33,7 +33,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Game", "DevMode", m_DevMode);
 			// GhostMode is not saved while a dialog runs with ghostModeSaved set.
 			if(!akq.IsDialogRunning() || !akq.dialog.ghostModeSaved) {
-				ajn.SetValue("Game", "GhostMode", ajf);
+				ajn.SetValue("Game", "GhostMode", m_GhostMode);
 			}
 			ajn.SetValue("Game", "CheckNewVersion", ajj);
 			ajn.SetValue("Game", "ShowFps", ajg);

@@ -64,7 +64,7 @@ partial class CGame : MonoBehaviour
 	static internal Boolean		Verbose	= false;
 
 	static internal Boolean		m_DevMode		= false;
-	static internal Boolean		ajf		= false;
+	static internal Boolean		m_GhostMode		= false;
 	static internal Boolean		m_CheatMode		= false;
 	static internal Boolean		ajg		= false;
 	static internal Boolean		m_Initialized	= false;
@@ -692,7 +692,7 @@ partial class CGame : MonoBehaviour
 		Debug.Log( "Speaker: " + AudioSettings.speakerMode + "; Support : " + AudioSettings.driverCapabilities );
 
 		m_DevMode		= ajn.GetBool( "Game", "DevMode", false );
-		ajf		= ajn.GetBool( "Game", "GhostMode", false );
+		m_GhostMode		= ajn.GetBool( "Game", "GhostMode", false );
 		ajg		= ajn.GetBool( "Game", "ShowFps", false );
 		aji		= ajn.GetBool( "Game", "Analytics", true );
 		ajh		= ajn.GetBool( "Game", "AllowDev", m_DevMode );
@@ -701,7 +701,7 @@ partial class CGame : MonoBehaviour
 		// Ghost mode is allowed only when dev mode is on or dev access is allowed, whatever the
 		// ini says.
 		if ( !ajh && !m_DevMode )
-			ajf = false;
+			m_GhostMode = false;
 
 		aoi	= ajn.GetFloat( "Gui", "UpperScale", 1.0f );
 		aoj	= ajn.GetFloat( "Gui", "CenterScale", 1.0f );

@@ -222,7 +222,7 @@ class CGroup : CChainElement
 		CAssert.Check(FromCell != null, "Group isn't in a valid cell ?!");
 
 		float MyHeight;
-		bool FreeToIgnore3DWalls = (CGame.ajf) && Is(L.A) && !ForAttack;
+		bool FreeToIgnore3DWalls = (CGame.m_GhostMode) && Is(L.A) && !ForAttack;
 
 		if (FromCell != null)
 		{
@@ -276,7 +276,7 @@ class CGroup : CChainElement
 			return null;
 		}
 
-		// With ajf set the party walks through 3D walls and height rules. Attacks never get this.
+		// With m_GhostMode set the party walks through 3D walls and height rules. Attacks never get this.
 		if (FreeToIgnore3DWalls)
 			{ Reachable = c.K.e; return ngb; }
 
@@ -453,9 +453,9 @@ class CGroup : CChainElement
 
 		if (Is(L.A))
 		{
-			// The party crushes only a group on the same side of the bridge, and never while ajf
+			// The party crushes only a group on the same side of the bridge, and never while m_GhostMode
 			// is set.
-			if ((Is(L.c) != Cell.bdz.Is(L.c)) || CGame.ajf) return;
+			if ((Is(L.c) != Cell.bdz.Is(L.c)) || CGame.m_GhostMode) return;
 		}
 
 		if (Cell.bdz.RunAway()) return;

@@ -523,7 +523,7 @@ internal class CMenuManager {
 
 			// Ghost Mode
 			if (!Game.akq.IsDialogRunning() || !Game.akq.dialog.ghostModeSaved) {
-				CGame.ajf = CGui.ToggleGT(MainButton, CGame.ajf, "GhostMode");
+				CGame.m_GhostMode = CGui.ToggleGT(MainButton, CGame.m_GhostMode, "GhostMode");
 			} else {
 				Game.akq.dialog.savedGhostMode = CGui.Toggle(MainButton, Game.akq.dialog.savedGhostMode, CMenuSys.GetText("GhostMode", true), (string)null);
 			}
@@ -559,7 +559,7 @@ internal class CMenuManager {
 			NewDiffInfo.aqi = true;
 			NewDiffInfo.A = 1;
 			CGame.m_DevMode = false;
-			CGame.ajf = false;
+			CGame.m_GhostMode = false;
 			CGame.ajj = true;
 		}
 

@@ -2981,7 +2981,7 @@ internal class CMobGroup : CGroup
 
 	private bool FindTarget(bool JustCheckingLineOfSight = false)
 	{
-		if (CGame.ajf && !JustCheckingLineOfSight)
+		if (CGame.m_GhostMode && !JustCheckingLineOfSight)
 		{
 			return false;
 		}

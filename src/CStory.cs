@@ -1245,15 +1245,15 @@ using UnityEngine;
 						case Command.GhostMode:
 							if(code == "Save") {
 								ghostModeSaved = true;
-								savedGhostMode = CGame.ajf;
+								savedGhostMode = CGame.m_GhostMode;
 							} else if(code == "Restore") {
 								if(ghostModeSaved) {
-									CGame.ajf = savedGhostMode;
+									CGame.m_GhostMode = savedGhostMode;
 								} else {
 									Debug.LogWarning(String.Format("GhostMode can't be restored because it still hasn't been saved in {0}", dialogName));
 								}
 							} else {
-								CGame.ajf = (code == "On");
+								CGame.m_GhostMode = (code == "On");
 							}
 							break;
 
