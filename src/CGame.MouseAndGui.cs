@@ -390,7 +390,7 @@ internal partial class CGame : MonoBehaviour {
             else {
                 this.aml = 767.5f;
                 CGame.akf.Render();
-                if (CGame.ajg && Event.current.type == UnityEngine.EventType.Repaint) {
+                if (CGame.m_ShowFps && Event.current.type == UnityEngine.EventType.Repaint) {
                     CGui.SetFontSize(0.0f, global::b.p.b);
                     CGui.Text(CGame.akd.Get().ToString("f1") + " Fps", 5f, 5f, CGui.S.a, CGui.S.a, true, false, 99999f, (GUIStyle)null, 5f);
                 }
@@ -416,7 +416,7 @@ internal partial class CGame : MonoBehaviour {
             if (CGame.m_DevMode) {
                 CGui.Text("[" + (this.ako.aso.bej + 1) + "] (" + (this.ako.aso.a + 1) + " ; " + (this.ako.aso.B + 1) + ") - " + CMenuSys.GetText(CLevel.bag[(int)this.ako.aso.bek], 0) + " - " + (num / 3600) + ":" + (num / 60 % 60).ToString("00") + ":" + (num % 60).ToString("00") + "\n" + CGame.akd.Get().ToString("f1") + " Fps", 5f, 5f, CGui.S.a, CGui.S.a, true, false, 99999f, (GUIStyle)null, 5f);
             }
-            else if (CGame.ajg) {
+            else if (CGame.m_ShowFps) {
                 CGui.Text(CGame.akd.Get().ToString("f1") + " Fps", 5f, 5f, CGui.S.a, CGui.S.a, true, false, 99999f, (GUIStyle)null, 5f);
             }
             if (CGuiItem.A != null) {

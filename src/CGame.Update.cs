@@ -36,7 +36,7 @@ internal partial class CGame: MonoBehaviour {
 				ajn.SetValue("Game", "GhostMode", m_GhostMode);
 			}
 			ajn.SetValue("Game", "CheckNewVersion", ajj);
-			ajn.SetValue("Game", "ShowFps", ajg);
+			ajn.SetValue("Game", "ShowFps", m_ShowFps);
 			ajn.SetValue("Game", "Analytics", aji);
 			ajn.SetValue("Game", "AutoMapping", ajk);
 			ajn.SetValue("Menu", "Lang", m_Language);

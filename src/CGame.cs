@@ -66,7 +66,7 @@ partial class CGame : MonoBehaviour
 	static internal Boolean		m_DevMode		= false;
 	static internal Boolean		m_GhostMode		= false;
 	static internal Boolean		m_CheatMode		= false;
-	static internal Boolean		ajg		= false;
+	static internal Boolean		m_ShowFps		= false;
 	static internal Boolean		m_Initialized	= false;
 
 	static internal CStopwatch	m_GameTimer;
@@ -693,7 +693,7 @@ partial class CGame : MonoBehaviour
 
 		m_DevMode		= ajn.GetBool( "Game", "DevMode", false );
 		m_GhostMode		= ajn.GetBool( "Game", "GhostMode", false );
-		ajg		= ajn.GetBool( "Game", "ShowFps", false );
+		m_ShowFps		= ajn.GetBool( "Game", "ShowFps", false );
 		aji		= ajn.GetBool( "Game", "Analytics", true );
 		ajh		= ajn.GetBool( "Game", "AllowDev", m_DevMode );
 		ajj	= ajn.GetBool( "Game", "CheckNewVersion", true );

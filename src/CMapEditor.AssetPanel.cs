@@ -22,7 +22,7 @@ partial class CMapEditor : MonoBehaviour
 	    if(CGui.atf.acd)
 	    {
 		    if(Event.current.type != EventType.Repaint) return;
-		    if(!CGame.akf.Active() && CGame.ajg)
+		    if(!CGame.akf.Active() && CGame.m_ShowFps)
             {
                 CGui.Text("(" + Mathf.RoundToInt(CGui.mouse_browsing.angle_p % 360f) + " ; " + Mathf.RoundToInt(CGui.mouse_browsing.angle_t % 360f) + ") - " + CGame.ake.Get().ToString("f1") + " Fps", 5, 5, CGui.EAlign.Left, CGui.EAlign.Left, true, false);
             }

@@ -1637,7 +1637,7 @@ internal class CMenuManager {
 
 		// Show FPS
 		Line1.y += Gap * 0.5f;
-		CGame.ajg = CGui.ToggleGT(Line1, CGame.ajg, "ShowFps");
+		CGame.m_ShowFps = CGui.ToggleGT(Line1, CGame.m_ShowFps, "ShowFps");
 		Line1.y += Gap * 0.5f;
 
 		BgBottom = Line1.y;
@@ -1646,7 +1646,7 @@ internal class CMenuManager {
 		if (DefaultButton()) {
 			Game.aoi = Game.aoj = Game.aoh = 1;
 			GuiArrows = true;
-			CGame.ajg = false;
+			CGame.m_ShowFps = false;
 		}
 
 		// Update
