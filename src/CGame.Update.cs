@@ -311,7 +311,7 @@ internal partial class CGame: MonoBehaviour {
 			return;
 		}
 
-		if(ajh) {
+		if(AllowDev) {
 			if(CInput.GetKeyDown(t.ak)) {
 				if(alc.acd) alc.StopOrbiting();
 				else alc.StartOrbiting(transform.position, 0f);

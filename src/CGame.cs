@@ -57,7 +57,7 @@ partial class CGame : MonoBehaviour
 	//
 	
 	static internal Boolean		aji	= false;
-	static internal Boolean		ajh	= false;
+	static internal Boolean		AllowDev	= false;
 	static internal Boolean		ajj = false;
 	static internal Boolean		ajk	= false;
 	static internal Boolean		ajl	= false;	// the party selection is locked (select-all icon, right click); saved
@@ -695,12 +695,12 @@ partial class CGame : MonoBehaviour
 		m_GhostMode		= ajn.GetBool( "Game", "GhostMode", false );
 		m_ShowFps		= ajn.GetBool( "Game", "ShowFps", false );
 		aji		= ajn.GetBool( "Game", "Analytics", true );
-		ajh		= ajn.GetBool( "Game", "AllowDev", m_DevMode );
+		AllowDev		= ajn.GetBool( "Game", "AllowDev", m_DevMode );
 		ajj	= ajn.GetBool( "Game", "CheckNewVersion", true );
 		ajk		= ajn.GetBool( "Game", "AutoMapping", false );
 		// Ghost mode is allowed only when dev mode is on or dev access is allowed, whatever the
 		// ini says.
-		if ( !ajh && !m_DevMode )
+		if ( !AllowDev && !m_DevMode )
 			m_GhostMode = false;
 
 		aoi	= ajn.GetFloat( "Gui", "UpperScale", 1.0f );

@@ -516,7 +516,7 @@ internal class CMenuManager {
 		}
 		MainButton.y += MainButton.height;
 
-		if (CGame.ajh) {
+		if (CGame.AllowDev) {
 
 			CGame.m_DevMode = CGui.Toggle(MainButton, CGame.m_DevMode, c.b.h);
 			MainButton.y += MainButton.height;
@@ -763,7 +763,7 @@ internal class CMenuManager {
 
 		// Mouse Smooth
 		Gui.y += 25;
-		if (CGame.ajh) {
+		if (CGame.AllowDev) {
 			int SmoothMouse = Mathf.RoundToInt(CGame.ajz * 20);
 			CGame.ajz = 0.05f * CGui.ArrowBarButton(ref Gui, CMenuSys.GetText("SmoothMouse", true) + ": " + Mathf.RoundToInt(CGame.ajz * 100).ToString() + "%", SmoothMouse, 0, 19, true, SmoothMouse == 10 ? 0 : 10);
 			if (CGame.ajz > 0) {
@@ -1085,7 +1085,7 @@ internal class CMenuManager {
 
 		CGui.SetFontSize(15f, b.p.b);
 		Rect MainButton = new Rect(OffsetX - MainButtonWidth * 0.5f, OffsetY, MainButtonWidth, MainButtonHeight);
-		bool ShowDungeon = CGame.ajh || CGame.ajq > 1;
+		bool ShowDungeon = CGame.AllowDev || CGame.ajq > 1;
 		if (!ShowDungeon) {
 			MainButton.y += MainButton.height * 0.5f;
 		}
@@ -1558,7 +1558,7 @@ internal class CMenuManager {
 
 		// Advanced options
 		Select.y += GuiScroolView.height + 15;
-		if (Dungeons.Length > 0 && CGame.ajh) {
+		if (Dungeons.Length > 0 && CGame.AllowDev) {
 			if (NbLevel < 0 || CGameState.B != Dungeons[SelectedDungeon]) {
 				CGameState.B = Dungeons[SelectedDungeon];
 				CTooIni ini = new CTooIni("Maps/" + CGameState.B + ".ini", true);
