@@ -37,7 +37,7 @@ internal partial class CGame: MonoBehaviour {
 			}
 			ajn.SetValue("Game", "CheckNewVersion", ajj);
 			ajn.SetValue("Game", "ShowFps", m_ShowFps);
-			ajn.SetValue("Game", "Analytics", aji);
+			ajn.SetValue("Game", "Analytics", m_Analytics);
 			ajn.SetValue("Game", "AutoMapping", ajk);
 			ajn.SetValue("Menu", "Lang", m_Language);
 			ajn.SetValue("Gui", "UpperScale", (double)aoi);
@@ -161,7 +161,7 @@ internal partial class CGame: MonoBehaviour {
 	}
 //=============================================================================================
 	internal void AnalyticEvent(string Event, string Detail) {
-		if(!aji) return;
+		if(!m_Analytics) return;
 
 		if(anz == null) anz = new Dictionary<string, object>(10);
 

@@ -56,7 +56,7 @@ partial class CGame : MonoBehaviour
 	// SECTION: Class Variables and Methods
 	//
 	
-	static internal Boolean		aji	= false;
+	static internal Boolean		m_Analytics	= false;
 	static internal Boolean		AllowDev	= false;
 	static internal Boolean		ajj = false;
 	static internal Boolean		ajk	= false;
@@ -694,7 +694,7 @@ partial class CGame : MonoBehaviour
 		m_DevMode		= ajn.GetBool( "Game", "DevMode", false );
 		m_GhostMode		= ajn.GetBool( "Game", "GhostMode", false );
 		m_ShowFps		= ajn.GetBool( "Game", "ShowFps", false );
-		aji		= ajn.GetBool( "Game", "Analytics", true );
+		m_Analytics		= ajn.GetBool( "Game", "Analytics", true );
 		AllowDev		= ajn.GetBool( "Game", "AllowDev", m_DevMode );
 		ajj	= ajn.GetBool( "Game", "CheckNewVersion", true );
 		ajk		= ajn.GetBool( "Game", "AutoMapping", false );

@@ -502,7 +502,7 @@ internal class CMenuManager {
 
 		// Analytics
 		MainButton.height = 25;
-		CGame.aji = CGui.ToggleGT(MainButton, CGame.aji, "Analytics");
+		CGame.m_Analytics = CGui.ToggleGT(MainButton, CGame.m_Analytics, "Analytics");
 		MainButton.y += MainButton.height;
 
 		// AutoMapping
