@@ -35,7 +35,7 @@ internal partial class CGame: MonoBehaviour {
 			if(!akq.IsDialogRunning() || !akq.dialog.ghostModeSaved) {
 				ajn.SetValue("Game", "GhostMode", m_GhostMode);
 			}
-			ajn.SetValue("Game", "CheckNewVersion", ajj);
+			ajn.SetValue("Game", "CheckNewVersion", CheckNewVersion);
 			ajn.SetValue("Game", "ShowFps", m_ShowFps);
 			ajn.SetValue("Game", "Analytics", m_Analytics);
 			ajn.SetValue("Game", "AutoMapping", ajk);

@@ -58,7 +58,7 @@ partial class CGame : MonoBehaviour
 	
 	static internal Boolean		m_Analytics	= false;
 	static internal Boolean		AllowDev	= false;
-	static internal Boolean		ajj = false;
+	static internal Boolean		CheckNewVersion = false;
 	static internal Boolean		ajk	= false;
 	static internal Boolean		ajl	= false;	// the party selection is locked (select-all icon, right click); saved
 	static internal Boolean		Verbose	= false;
@@ -696,7 +696,7 @@ partial class CGame : MonoBehaviour
 		m_ShowFps		= ajn.GetBool( "Game", "ShowFps", false );
 		m_Analytics		= ajn.GetBool( "Game", "Analytics", true );
 		AllowDev		= ajn.GetBool( "Game", "AllowDev", m_DevMode );
-		ajj	= ajn.GetBool( "Game", "CheckNewVersion", true );
+		CheckNewVersion	= ajn.GetBool( "Game", "CheckNewVersion", true );
 		ajk		= ajn.GetBool( "Game", "AutoMapping", false );
 		// Ghost mode is allowed only when dev mode is on or dev access is allowed, whatever the
 		// ini says.

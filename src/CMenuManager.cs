@@ -156,7 +156,7 @@ internal class CMenuManager {
 		CToo.CheckTrial(false);
 
 		// Check for new build
-		CGame.Get().StartCoroutine(CToo.CheckNewBuild(CGame.ajj ? CToo.a.A : CToo.a.b, null));
+		CGame.Get().StartCoroutine(CToo.CheckNewBuild(CGame.CheckNewVersion ? CToo.a.A : CToo.a.b, null));
 
 		if (CToo.cga) {
 			WarningGT(CToo.Reverse("yeKdilavnI"), null);
@@ -531,7 +531,7 @@ internal class CMenuManager {
 		}
 
 		if (!CToo.cfz) {
-			CGame.ajj = CGui.ToggleGT(MainButton, CGame.ajj, "CheckNewVersion");
+			CGame.CheckNewVersion = CGui.ToggleGT(MainButton, CGame.CheckNewVersion, "CheckNewVersion");
 			MainButton.y += MainButton.height;
 
 			MainButton.y += Gap;
@@ -560,7 +560,7 @@ internal class CMenuManager {
 			NewDiffInfo.A = 1;
 			CGame.m_DevMode = false;
 			CGame.m_GhostMode = false;
-			CGame.ajj = true;
+			CGame.CheckNewVersion = true;
 		}
 
 		// Back button
