@@ -182,7 +182,7 @@ partial class CGame : MonoBehaviour
             }
             // Finalises the level before its cells are read for drawing.
             level.FinalizeAll(true, true, false);
-            if ( level.azn || CGame.ajk )
+            if ( level.azn || CGame.AutoMapping )
             {
                 Matrix4x4 matrix = GUI.matrix;
                 Texture2D texCell = CGui.GetTexture(CGui.q.x, CGui.r.A);

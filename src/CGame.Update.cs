@@ -38,7 +38,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Game", "CheckNewVersion", CheckNewVersion);
 			ajn.SetValue("Game", "ShowFps", m_ShowFps);
 			ajn.SetValue("Game", "Analytics", m_Analytics);
-			ajn.SetValue("Game", "AutoMapping", ajk);
+			ajn.SetValue("Game", "AutoMapping", AutoMapping);
 			ajn.SetValue("Menu", "Lang", m_Language);
 			ajn.SetValue("Gui", "UpperScale", (double)aoi);
 			ajn.SetValue("Gui", "CenterScale", (double)aoj);

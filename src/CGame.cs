@@ -59,7 +59,7 @@ partial class CGame : MonoBehaviour
 	static internal Boolean		m_Analytics	= false;
 	static internal Boolean		AllowDev	= false;
 	static internal Boolean		CheckNewVersion = false;
-	static internal Boolean		ajk	= false;
+	static internal Boolean		AutoMapping	= false;
 	static internal Boolean		ajl	= false;	// the party selection is locked (select-all icon, right click); saved
 	static internal Boolean		Verbose	= false;
 
@@ -697,7 +697,7 @@ partial class CGame : MonoBehaviour
 		m_Analytics		= ajn.GetBool( "Game", "Analytics", true );
 		AllowDev		= ajn.GetBool( "Game", "AllowDev", m_DevMode );
 		CheckNewVersion	= ajn.GetBool( "Game", "CheckNewVersion", true );
-		ajk		= ajn.GetBool( "Game", "AutoMapping", false );
+		AutoMapping		= ajn.GetBool( "Game", "AutoMapping", false );
 		// Ghost mode is allowed only when dev mode is on or dev access is allowed, whatever the
 		// ini says.
 		if ( !AllowDev && !m_DevMode )

@@ -506,12 +506,12 @@ internal class CMenuManager {
 		MainButton.y += MainButton.height;
 
 		// AutoMapping
-		bool AutoMapping = CGui.ToggleGT(MainButton, CGame.ajk, "AutoMapping");
-		if (AutoMapping != CGame.ajk) {
+		bool AutoMapping = CGui.ToggleGT(MainButton, CGame.AutoMapping, "AutoMapping");
+		if (AutoMapping != CGame.AutoMapping) {
 			if (AutoMapping) {
 				NeedConfirm(CMenuSys.GetText("ConfirmAutoMap", true), new MenuAction(SetAutoMapping), "Confirm", false, null);
 			} else {
-				CGame.ajk = AutoMapping;
+				CGame.AutoMapping = AutoMapping;
 			}
 		}
 		MainButton.y += MainButton.height;
@@ -574,7 +574,7 @@ internal class CMenuManager {
 	}
 
 	private void SetAutoMapping() {
-		CGame.ajk = true;
+		CGame.AutoMapping = true;
 	}
 
 	private void AddBg(Rect Butt, bool MainBg = false) {

@@ -35,7 +35,7 @@ public class HudJobsTests : IDisposable
 		Directory.CreateDirectory(m_Home);
 		CTooFile.m_BasePath = m_Home;
 		CTooFile.m_DataPath = StartProcess.DataFolder();
-		CGame.ajk = false;
+		CGame.AutoMapping = false;
 		Scenes.Register();
 		Host.LoadScene(Scenes.Menu);
 		Host.RunFrames(5);
@@ -45,7 +45,7 @@ public class HudJobsTests : IDisposable
 
 	public void Dispose()
 	{
-		CGame.ajk = false;
+		CGame.AutoMapping = false;
 		if (CGame.akf != null && CGame.akf.Active()) CGame.akf.MenuExit();
 		CInput.InitKeys(null);
 		HostInput.Reset();
@@ -117,7 +117,7 @@ public class HudJobsTests : IDisposable
 	public void TheMapShowsTheWalkedCellsAndItsNotesAreAddedMovedEditedAndDeleted()
 	{
 		CGame Game = StartGame();
-		CGame.ajk = true;
+		CGame.AutoMapping = true;
 		Key(KeyCode.W, 40);
 		Key(KeyCode.M, 5);
 		Assert.NotNull(Icon("MapBg"));
