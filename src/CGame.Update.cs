@@ -49,7 +49,7 @@ internal partial class CGame: MonoBehaviour {
 
 			ajn.SetValue("Controls", "BufferMode", (int)ako.CommandBufferingMode);
 			ajn.SetValue("Controls", "Bobbing", ajy);
-			ajn.SetValue("Controls", "AutoCenterMouse", (int)ajs);
+			ajn.SetValue("Controls", "AutoCenterMouse", (int)m_AutoCenterMouse);
 
 			ajn.SetValue("Gui", "CombatLogTotal", ajt);
 			ajn.SetValue("Gui", "CombatLogAverage", aju);
@@ -372,7 +372,7 @@ internal partial class CGame: MonoBehaviour {
 				akv = true;
 				alh = ali;
 				CGui.LockCursor(false);
-				if(ajs == global::B.A.a) i = true;
+				if(m_AutoCenterMouse == global::B.A.a) i = true;
 			}
 		}
 

@@ -81,7 +81,7 @@ partial class CGame : MonoBehaviour
 
 	static internal String				m_Language = "English";
 
-	static internal B.A					ajs;
+	static internal B.A					m_AutoCenterMouse;
 
 	//
 	// SECTION: Static Member Variables and Methods
@@ -718,7 +718,7 @@ partial class CGame : MonoBehaviour
 		ajw		= ajn.GetInt( "Gui", "CombatLogBack", 0 );
 
 		ajy			= ajn.GetFloat( "Controls", "Bobbing", 1.0f );
-		ajs	= (B.A)ajn.GetInt( "Controls", "AutoCenterMouse", 0 );
+		m_AutoCenterMouse	= (B.A)ajn.GetInt( "Controls", "AutoCenterMouse", 0 );
 
 		CItem.m_Layer			= LayerMask.NameToLayer( "Item" );
 		// Each mask is one bit at the layer index. NameToLayer returns -1 for an unknown layer

@@ -774,7 +774,7 @@ internal class CMenuManager {
 		// Mouse Center
 		Gui.y += 5;
 		Gui.height *= 0.5f;
-		CGame.ajs = CGui.ToggleGT(Gui, CGame.ajs == B.A.B, "AutoCenterMouse") ? B.A.B : B.A.A;
+		CGame.m_AutoCenterMouse = CGui.ToggleGT(Gui, CGame.m_AutoCenterMouse == B.A.B, "AutoCenterMouse") ? B.A.B : B.A.A;
 		Gui.y += 25;
 
 		// Invert Mouse

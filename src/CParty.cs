@@ -1659,7 +1659,7 @@ internal class CParty : CGroup
 			case global::c.j.b:
 			case global::c.j.C:
 			{
-				if (CGame.ajs == global::B.A.B && !CGroup.asl.akt)
+				if (CGame.m_AutoCenterMouse == global::B.A.B && !CGroup.asl.akt)
 				{
 					CGroup.asl.i = true;
 				}

@@ -1471,7 +1471,7 @@ using UnityEngine;
 					CStory.Game.P = true;
 					CLevel.baa = true;
 					CloseCredits(false);
-                    if(CGame.ajs == global::B.A.a) {
+                    if(CGame.m_AutoCenterMouse == global::B.A.a) {
                         CStory.Game.i = true;
                     }
                     return false;
