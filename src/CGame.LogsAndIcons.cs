@@ -529,7 +529,7 @@ internal partial class CGame : MonoBehaviour
                 {
                     // Average mode uses a moving window of aju samples going backward and
                     // wrapping. Total mode adds up the samples over the visible span.
-                    if (!ajt)
+                    if (!m_CombatLogTotal)
                     {
                         int sum = 0, cursor = index;
                         for (int j = 0; j < aju; j++)
@@ -570,7 +570,7 @@ internal partial class CGame : MonoBehaviour
                 }
                 GL.End();
 
-                if ((ajt) && (value > maxValue))
+                if ((m_CombatLogTotal) && (value > maxValue))
                     maxValue = value;
                 // Keeps the last value (average or total) for the legend below.
                 toon.ciy = value;
@@ -615,11 +615,11 @@ internal partial class CGame : MonoBehaviour
         rect.x = graphRect.x;
         rect.width = rect.height = 20;
         rect.y = graphRect.y - rect.height;
-        string key = (ajt) ? "DpsTotal" : "DpsAverage";
+        string key = (m_CombatLogTotal) ? "DpsTotal" : "DpsAverage";
         if (CGui.Button(rect, CMenuSys.GetText(key)))
-            ajt = !ajt;
+            m_CombatLogTotal = !m_CombatLogTotal;
         if (CGui.IsMouseIn(rect))
-            CGui.SetToolTip(string.Format(CMenuSys.GetText("Tip" + key), CAbilityDesc.GetFormattedTime((ajt ? (ajv * 60) : aju))));
+            CGui.SetToolTip(string.Format(CMenuSys.GetText("Tip" + key), CAbilityDesc.GetFormattedTime((m_CombatLogTotal ? (ajv * 60) : aju))));
 
         rect.x += rect.width;
         key = "CombatLog" + ((int) ajx).ToString("00");
@@ -652,7 +652,7 @@ internal partial class CGame : MonoBehaviour
                 CGui.SetToolTip(CMenuSys.GetText("TipCombatBack"));
         }
 
-        if (!ajt)
+        if (!m_CombatLogTotal)
         {
             rect.x += rect.width * 1.1f;
             aju = CGui.ArrowButton(aju + CMenuSys.GetText("SecondSymbol"), rect, aju, 1, 60, true, (aju == 12) ? 60 : 12);

@@ -51,7 +51,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Controls", "Bobbing", ajy);
 			ajn.SetValue("Controls", "AutoCenterMouse", (int)m_AutoCenterMouse);
 
-			ajn.SetValue("Gui", "CombatLogTotal", ajt);
+			ajn.SetValue("Gui", "CombatLogTotal", m_CombatLogTotal);
 			ajn.SetValue("Gui", "CombatLogAverage", aju);
 			ajn.SetValue("Gui", "CombatLogHistory", ajv);
 			ajn.SetValue("Gui", "CombatLogMode", (int)ajx);

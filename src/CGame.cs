@@ -332,7 +332,7 @@ partial class CGame : MonoBehaviour
     // SECTION: Class Variables and Methods
 	//
 	
-	static private Boolean	ajt = false;
+	static private Boolean	m_CombatLogTotal = false;
 	static private Int32	aju	= 12; 
 	static private Int32	ajv	= 3;
 	static private Int32	ajw	= 0;
@@ -711,7 +711,7 @@ partial class CGame : MonoBehaviour
 		CGameState.arv	= ajn.GetInt( "Dungeon", "StartLevel", -1 );
 		CSoundEngine.m_AmbienceScale = ajn.GetFloat( "Audio", "AmbienceScale", 1.0f );
 
-		ajt	= ajn.GetBool( "Gui", "CombatLogTotal", false );
+		m_CombatLogTotal	= ajn.GetBool( "Gui", "CombatLogTotal", false );
 		aju		= ajn.GetInt( "Gui", "CombatLogAverage", 12 );
 		ajv		= ajn.GetInt( "Gui", "CombatLogHistory", 3 );
 		ajx		= (CToon.H)ajn.GetInt( "Gui", "CombatLogMode", 0 );
