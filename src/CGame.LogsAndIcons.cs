@@ -482,7 +482,7 @@ internal partial class CGame : MonoBehaviour
             }
 
             // aos is the current y-axis maximum. scaleY maps a value to normalised height.
-            float stepX = rect.width / sampleCount, maxValue = 0, scaleY = rect.height / aos, invAverage = 1.0f / aju, gridValue = aos * 0.5f;
+            float stepX = rect.width / sampleCount, maxValue = 0, scaleY = rect.height / aos, invAverage = 1.0f / m_TimeToDisplay, gridValue = aos * 0.5f;
             Vector3 vertex = Vector3.zero;
 
             int digits = 0;
@@ -527,12 +527,12 @@ internal partial class CGame : MonoBehaviour
                 short[] samples = toon.cjp[(int)ajx];
                 for (int sample = 0; sample < sampleCount; sample++)
                 {
-                    // Average mode uses a moving window of aju samples going backward and
+                    // Average mode uses a moving window of m_TimeToDisplay samples going backward and
                     // wrapping. Total mode adds up the samples over the visible span.
                     if (!m_CombatLogTotal)
                     {
                         int sum = 0, cursor = index;
-                        for (int j = 0; j < aju; j++)
+                        for (int j = 0; j < m_TimeToDisplay; j++)
                         {
                             sum += samples[cursor];
                             cursor--;
@@ -619,7 +619,7 @@ internal partial class CGame : MonoBehaviour
         if (CGui.Button(rect, CMenuSys.GetText(key)))
             m_CombatLogTotal = !m_CombatLogTotal;
         if (CGui.IsMouseIn(rect))
-            CGui.SetToolTip(string.Format(CMenuSys.GetText("Tip" + key), CAbilityDesc.GetFormattedTime((m_CombatLogTotal ? (ajv * 60) : aju))));
+            CGui.SetToolTip(string.Format(CMenuSys.GetText("Tip" + key), CAbilityDesc.GetFormattedTime((m_CombatLogTotal ? (ajv * 60) : m_TimeToDisplay))));
 
         rect.x += rect.width;
         key = "CombatLog" + ((int) ajx).ToString("00");
@@ -655,7 +655,7 @@ internal partial class CGame : MonoBehaviour
         if (!m_CombatLogTotal)
         {
             rect.x += rect.width * 1.1f;
-            aju = CGui.ArrowButton(aju + CMenuSys.GetText("SecondSymbol"), rect, aju, 1, 60, true, (aju == 12) ? 60 : 12);
+            m_TimeToDisplay = CGui.ArrowButton(m_TimeToDisplay + CMenuSys.GetText("SecondSymbol"), rect, m_TimeToDisplay, 1, 60, true, (m_TimeToDisplay == 12) ? 60 : 12);
             if (CGui.IsMouseIn(rect))
                 CGui.SetToolTip(CMenuSys.GetText("TipCombatAvrg"));
         }

@@ -52,7 +52,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Controls", "AutoCenterMouse", (int)m_AutoCenterMouse);
 
 			ajn.SetValue("Gui", "CombatLogTotal", m_CombatLogTotal);
-			ajn.SetValue("Gui", "CombatLogAverage", aju);
+			ajn.SetValue("Gui", "CombatLogAverage", m_TimeToDisplay);
 			ajn.SetValue("Gui", "CombatLogHistory", ajv);
 			ajn.SetValue("Gui", "CombatLogMode", (int)ajx);
 			ajn.SetValue("Gui", "CombatLogBack", ajw);

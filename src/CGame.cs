@@ -333,7 +333,7 @@ partial class CGame : MonoBehaviour
 	//
 	
 	static private Boolean	m_CombatLogTotal = false;
-	static private Int32	aju	= 12; 
+	static private Int32	m_TimeToDisplay	= 12; 
 	static private Int32	ajv	= 3;
 	static private Int32	ajw	= 0;
 
@@ -712,7 +712,7 @@ partial class CGame : MonoBehaviour
 		CSoundEngine.m_AmbienceScale = ajn.GetFloat( "Audio", "AmbienceScale", 1.0f );
 
 		m_CombatLogTotal	= ajn.GetBool( "Gui", "CombatLogTotal", false );
-		aju		= ajn.GetInt( "Gui", "CombatLogAverage", 12 );
+		m_TimeToDisplay		= ajn.GetInt( "Gui", "CombatLogAverage", 12 );
 		ajv		= ajn.GetInt( "Gui", "CombatLogHistory", 3 );
 		ajx		= (CToon.H)ajn.GetInt( "Gui", "CombatLogMode", 0 );
 		ajw		= ajn.GetInt( "Gui", "CombatLogBack", 0 );
