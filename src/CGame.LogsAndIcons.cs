@@ -472,10 +472,10 @@ internal partial class CGame : MonoBehaviour
             GL.PushMatrix();
             GL.LoadOrtho();
 
-            // Samples appear to be per second: ajv minutes wide, shifted back ajw minutes. Start
+            // Samples appear to be per second: m_LogHistory minutes wide, shifted back ajw minutes. Start
             // is taken modulo the ring buffer length, and the loop below brings a negative result
             // back into range.
-            int sampleCount = ajv * 60, start = ((int) ale - sampleCount - ajw * 60) % ako.bvt[0].cjp[0].Length;
+            int sampleCount = m_LogHistory * 60, start = ((int) ale - sampleCount - ajw * 60) % ako.bvt[0].cjp[0].Length;
             while (start < 0)
             {
                 start += ako.bvt[0].cjp[0].Length;
@@ -619,7 +619,7 @@ internal partial class CGame : MonoBehaviour
         if (CGui.Button(rect, CMenuSys.GetText(key)))
             m_CombatLogTotal = !m_CombatLogTotal;
         if (CGui.IsMouseIn(rect))
-            CGui.SetToolTip(string.Format(CMenuSys.GetText("Tip" + key), CAbilityDesc.GetFormattedTime((m_CombatLogTotal ? (ajv * 60) : m_TimeToDisplay))));
+            CGui.SetToolTip(string.Format(CMenuSys.GetText("Tip" + key), CAbilityDesc.GetFormattedTime((m_CombatLogTotal ? (m_LogHistory * 60) : m_TimeToDisplay))));
 
         rect.x += rect.width;
         key = "CombatLog" + ((int) ajx).ToString("00");
@@ -635,11 +635,11 @@ internal partial class CGame : MonoBehaviour
 
         // The span plus the look-back must stay within 10 minutes, so the look-back limit shrinks
         // as the span grows.
-        int maxBack = 10 - ajv;
+        int maxBack = 10 - m_LogHistory;
         rect.x += rect.width;
         rect.width = (graphRect.xMax - rect.x) * 0.30f;
         rect.x += rect.width * 0.1f;
-        ajv = CGui.ArrowButton(ajv + CMenuSys.GetText("MinuteSymbol"), rect, ajv, 1, 10, true, (ajv == 3) ? 10 : 3);
+        m_LogHistory = CGui.ArrowButton(m_LogHistory + CMenuSys.GetText("MinuteSymbol"), rect, m_LogHistory, 1, 10, true, (m_LogHistory == 3) ? 10 : 3);
         if (CGui.IsMouseIn(rect))
             CGui.SetToolTip(CMenuSys.GetText("TipCombatPeriod"));
 

@@ -334,7 +334,7 @@ partial class CGame : MonoBehaviour
 	
 	static private Boolean	m_CombatLogTotal = false;
 	static private Int32	m_TimeToDisplay	= 12; 
-	static private Int32	ajv	= 3;
+	static private Int32	m_LogHistory	= 3;
 	static private Int32	ajw	= 0;
 
 	internal static CStringBuilder	akg	= new CStringBuilder(2048);
@@ -713,7 +713,7 @@ partial class CGame : MonoBehaviour
 
 		m_CombatLogTotal	= ajn.GetBool( "Gui", "CombatLogTotal", false );
 		m_TimeToDisplay		= ajn.GetInt( "Gui", "CombatLogAverage", 12 );
-		ajv		= ajn.GetInt( "Gui", "CombatLogHistory", 3 );
+		m_LogHistory		= ajn.GetInt( "Gui", "CombatLogHistory", 3 );
 		ajx		= (CToon.H)ajn.GetInt( "Gui", "CombatLogMode", 0 );
 		ajw		= ajn.GetInt( "Gui", "CombatLogBack", 0 );
 
