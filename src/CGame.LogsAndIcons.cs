@@ -472,10 +472,10 @@ internal partial class CGame : MonoBehaviour
             GL.PushMatrix();
             GL.LoadOrtho();
 
-            // Samples appear to be per second: m_LogHistory minutes wide, shifted back ajw minutes. Start
+            // Samples appear to be per second: m_LogHistory minutes wide, shifted back m_CombatLogBack minutes. Start
             // is taken modulo the ring buffer length, and the loop below brings a negative result
             // back into range.
-            int sampleCount = m_LogHistory * 60, start = ((int) ale - sampleCount - ajw * 60) % ako.bvt[0].cjp[0].Length;
+            int sampleCount = m_LogHistory * 60, start = ((int) ale - sampleCount - m_CombatLogBack * 60) % ako.bvt[0].cjp[0].Length;
             while (start < 0)
             {
                 start += ako.bvt[0].cjp[0].Length;
@@ -647,7 +647,7 @@ internal partial class CGame : MonoBehaviour
         if (maxBack > 0)
         {
             // The look-back is clamped again here in case the span went up this frame.
-            ajw = Mathf.Min(maxBack, CGui.ArrowButton("-" + ajw + CMenuSys.GetText("MinuteSymbol"), rect, ajw, 0, maxBack, true, (ajw == 0) ? maxBack / 2 : 0));
+            m_CombatLogBack = Mathf.Min(maxBack, CGui.ArrowButton("-" + m_CombatLogBack + CMenuSys.GetText("MinuteSymbol"), rect, m_CombatLogBack, 0, maxBack, true, (m_CombatLogBack == 0) ? maxBack / 2 : 0));
             if (CGui.IsMouseIn(rect))
                 CGui.SetToolTip(CMenuSys.GetText("TipCombatBack"));
         }

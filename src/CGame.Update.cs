@@ -55,7 +55,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Gui", "CombatLogAverage", m_TimeToDisplay);
 			ajn.SetValue("Gui", "CombatLogHistory", m_LogHistory);
 			ajn.SetValue("Gui", "CombatLogMode", (int)ajx);
-			ajn.SetValue("Gui", "CombatLogBack", ajw);
+			ajn.SetValue("Gui", "CombatLogBack", m_CombatLogBack);
 
 			ajn.Save();
 		}

@@ -335,7 +335,7 @@ partial class CGame : MonoBehaviour
 	static private Boolean	m_CombatLogTotal = false;
 	static private Int32	m_TimeToDisplay	= 12; 
 	static private Int32	m_LogHistory	= 3;
-	static private Int32	ajw	= 0;
+	static private Int32	m_CombatLogBack	= 0;
 
 	internal static CStringBuilder	akg	= new CStringBuilder(2048);
 	internal static CStringBuilder	akh	= new CStringBuilder(2048);
@@ -715,7 +715,7 @@ partial class CGame : MonoBehaviour
 		m_TimeToDisplay		= ajn.GetInt( "Gui", "CombatLogAverage", 12 );
 		m_LogHistory		= ajn.GetInt( "Gui", "CombatLogHistory", 3 );
 		ajx		= (CToon.H)ajn.GetInt( "Gui", "CombatLogMode", 0 );
-		ajw		= ajn.GetInt( "Gui", "CombatLogBack", 0 );
+		m_CombatLogBack		= ajn.GetInt( "Gui", "CombatLogBack", 0 );
 
 		ajy			= ajn.GetFloat( "Controls", "Bobbing", 1.0f );
 		m_AutoCenterMouse	= (B.A)ajn.GetInt( "Controls", "AutoCenterMouse", 0 );
