@@ -524,7 +524,7 @@ internal partial class CGame : MonoBehaviour
                 GL.Begin(GL.LINES);
                 float value = 0f;
                 float previousValue = 0f;
-                short[] samples = toon.cjp[(int)ajx];
+                short[] samples = toon.cjp[(int)m_CombatLogMode];
                 for (int sample = 0; sample < sampleCount; sample++)
                 {
                     // Average mode uses a moving window of m_TimeToDisplay samples going backward and
@@ -622,13 +622,13 @@ internal partial class CGame : MonoBehaviour
             CGui.SetToolTip(string.Format(CMenuSys.GetText("Tip" + key), CAbilityDesc.GetFormattedTime((m_CombatLogTotal ? (m_LogHistory * 60) : m_TimeToDisplay))));
 
         rect.x += rect.width;
-        key = "CombatLog" + ((int) ajx).ToString("00");
+        key = "CombatLog" + ((int) m_CombatLogMode).ToString("00");
         if (CGui.Button(rect, CMenuSys.GetText(key)))
         {
             // Cycles through the three combat-log channels and wraps after the last.
-            ajx = (CToon.H) ((int)(ajx + 1));
-            if ((int) ajx == 3)
-                ajx = CToon.H.A;
+            m_CombatLogMode = (CToon.H) ((int)(m_CombatLogMode + 1));
+            if ((int) m_CombatLogMode == 3)
+                m_CombatLogMode = CToon.H.A;
         }
         if (CGui.IsMouseIn(rect))
             CGui.SetToolTip(CMenuSys.GetText("Tip" + key));

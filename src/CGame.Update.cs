@@ -54,7 +54,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Gui", "CombatLogTotal", m_CombatLogTotal);
 			ajn.SetValue("Gui", "CombatLogAverage", m_TimeToDisplay);
 			ajn.SetValue("Gui", "CombatLogHistory", m_LogHistory);
-			ajn.SetValue("Gui", "CombatLogMode", (int)ajx);
+			ajn.SetValue("Gui", "CombatLogMode", (int)m_CombatLogMode);
 			ajn.SetValue("Gui", "CombatLogBack", m_CombatLogBack);
 
 			ajn.Save();

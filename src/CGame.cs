@@ -89,7 +89,7 @@ partial class CGame : MonoBehaviour
 	
 	static internal Single	    ajy;
 	static internal Single		ajz;
-	static private CToon.H		ajx	= CToon.H.A;
+	static private CToon.H		m_CombatLogMode	= CToon.H.A;
 	
 	static private Color		s_Color_RectMask;
 	static private Color		s_Color_RectLive;
@@ -714,7 +714,7 @@ partial class CGame : MonoBehaviour
 		m_CombatLogTotal	= ajn.GetBool( "Gui", "CombatLogTotal", false );
 		m_TimeToDisplay		= ajn.GetInt( "Gui", "CombatLogAverage", 12 );
 		m_LogHistory		= ajn.GetInt( "Gui", "CombatLogHistory", 3 );
-		ajx		= (CToon.H)ajn.GetInt( "Gui", "CombatLogMode", 0 );
+		m_CombatLogMode		= (CToon.H)ajn.GetInt( "Gui", "CombatLogMode", 0 );
 		m_CombatLogBack		= ajn.GetInt( "Gui", "CombatLogBack", 0 );
 
 		ajy			= ajn.GetFloat( "Controls", "Bobbing", 1.0f );
