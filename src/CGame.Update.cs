@@ -48,7 +48,7 @@ internal partial class CGame: MonoBehaviour {
 			ajn.SetValue("Dungeon", "StartLevel", CGameState.arv);
 
 			ajn.SetValue("Controls", "BufferMode", (int)ako.CommandBufferingMode);
-			ajn.SetValue("Controls", "Bobbing", ajy);
+			ajn.SetValue("Controls", "Bobbing", m_Bobbing);
 			ajn.SetValue("Controls", "AutoCenterMouse", (int)m_AutoCenterMouse);
 
 			ajn.SetValue("Gui", "CombatLogTotal", m_CombatLogTotal);

@@ -87,7 +87,7 @@ partial class CGame : MonoBehaviour
 	// SECTION: Static Member Variables and Methods
 	//
 	
-	static internal Single	    ajy;
+	static internal Single	    m_Bobbing;
 	static internal Single		ajz;
 	static private CToon.H		m_CombatLogMode	= CToon.H.A;
 	
@@ -717,7 +717,7 @@ partial class CGame : MonoBehaviour
 		m_CombatLogMode		= (CToon.H)ajn.GetInt( "Gui", "CombatLogMode", 0 );
 		m_CombatLogBack		= ajn.GetInt( "Gui", "CombatLogBack", 0 );
 
-		ajy			= ajn.GetFloat( "Controls", "Bobbing", 1.0f );
+		m_Bobbing			= ajn.GetFloat( "Controls", "Bobbing", 1.0f );
 		m_AutoCenterMouse	= (B.A)ajn.GetInt( "Controls", "AutoCenterMouse", 0 );
 
 		CItem.m_Layer			= LayerMask.NameToLayer( "Item" );

@@ -756,8 +756,8 @@ internal class CMenuManager {
 
 		CInput.awu = 0.1f * CGui.ArrowBarButton(ref Gui, CMenuSys.GetText(c.b.Cm) + ": " + string.Format("{0:0.0}", CInput.awu), Mathf.RoundToInt(CInput.awu * 10), 1, 30, true, 10);
 
-		int ViewBobbing = Mathf.RoundToInt(CGame.ajy * 10);
-		CGame.ajy = 0.1f * CGui.ArrowBarButton(ref Gui, CMenuSys.GetText("ViewBobbing", true) + ": " + Mathf.RoundToInt(CGame.ajy * 100).ToString() + "%", ViewBobbing, 0, 20, true, ViewBobbing == 10 ? 0 : 10);
+		int ViewBobbing = Mathf.RoundToInt(CGame.m_Bobbing * 10);
+		CGame.m_Bobbing = 0.1f * CGui.ArrowBarButton(ref Gui, CMenuSys.GetText("ViewBobbing", true) + ": " + Mathf.RoundToInt(CGame.m_Bobbing * 100).ToString() + "%", ViewBobbing, 0, 20, true, ViewBobbing == 10 ? 0 : 10);
 		CParty Party = CGame.Get().ako;
 		Party.CommandBufferingMode = (CParty.BufferingMode)CGui.ArrowButton(CMenuSys.GetText("CmdBuffering", true) + ": " + CMenuSys.GetText(string.Format("CmdBuffering{0:00}", (int)Party.CommandBufferingMode), true), Gui, (int)Party.CommandBufferingMode, 0, 2, true, 1);
 
@@ -797,7 +797,7 @@ internal class CMenuManager {
 			CInput.awt = CInput.awu = 1;
 			CInput.d = false;
 			Party.CommandBufferingMode = CParty.BufferingMode.Timed;
-			CGame.ajy = 1;
+			CGame.m_Bobbing = 1;
 			CGame.ajz = 0;
 		}
 

@@ -1762,8 +1762,8 @@ internal class CParty : CGroup
 				HeadBobPhase -= y4;
 			}
 			float num2 = Mathf.Sin(HeadBobPhase);
-			HeadMotion.y = num2 * CGroup.asl.aiw * HeadBobAmount * CGame.ajy;
-			HeadMotion.x = Mathf.Sin(HeadBobPhase * 0.5f) * CGroup.asl.aix * HeadBobAmount * CGame.ajy;
+			HeadMotion.y = num2 * CGroup.asl.aiw * HeadBobAmount * CGame.m_Bobbing;
+			HeadMotion.x = Mathf.Sin(HeadBobPhase * 0.5f) * CGroup.asl.aix * HeadBobAmount * CGame.m_Bobbing;
 			HeadBobAmount -= 0.016666668f * CGroup.asl.aiv * HeadBobSpeed / 3.14159274f;
 			if (HeadBobAmount < 0f || (!flag && Mathf.Abs(num2) < 0.1f))
 			{
