@@ -107,7 +107,7 @@ partial class CGame : MonoBehaviour
 
 	internal static CGame m_Game;
 
-	static internal Material	ang;
+	static internal Material	m_DyingMaterial;
 	static internal Material	anh;
 	
 	//
@@ -768,7 +768,7 @@ partial class CGame : MonoBehaviour
 			}
 		}
 
-		ang		= Resources.Load( "Materials/Dying-BumpSpec" ) as Material;
+		m_DyingMaterial		= Resources.Load( "Materials/Dying-BumpSpec" ) as Material;
 		anh	= Resources.Load( "Materials/DpsLog" ) as Material;
 
 		if ( amu != null )

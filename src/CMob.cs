@@ -754,12 +754,12 @@ internal class CMob : CAncestor
 
             for (int m = 0; m < Mat.Length; m++)
             {
-                Mat[m].shader = CGame.ang.shader;
-                Mat[m].SetFloat("_DissolveEmissionThickness", CGame.ang.GetFloat("_DissolveEmissionThickness"));
-                Mat[m].SetTexture("_DissolveTex", CGame.ang.GetTexture("_DissolveTex"));
+                Mat[m].shader = CGame.m_DyingMaterial.shader;
+                Mat[m].SetFloat("_DissolveEmissionThickness", CGame.m_DyingMaterial.GetFloat("_DissolveEmissionThickness"));
+                Mat[m].SetTexture("_DissolveTex", CGame.m_DyingMaterial.GetTexture("_DissolveTex"));
                 Texture2D Env = CMobDesc.bsj[(int)brb.btq];
-                Mat[m].SetTexture("_BorderTex", Env != null ? Env : CGame.ang.GetTexture("_BorderTex"));
-                Mat[m].SetTextureScale("_BorderTex", CGame.ang.GetTextureScale("_BorderTex"));
+                Mat[m].SetTexture("_BorderTex", Env != null ? Env : CGame.m_DyingMaterial.GetTexture("_BorderTex"));
+                Mat[m].SetTextureScale("_BorderTex", CGame.m_DyingMaterial.GetTextureScale("_BorderTex"));
             }
         }
 
@@ -786,7 +786,7 @@ internal class CMob : CAncestor
 
             for (int m = 0; m < Mat.Length; m++)
             {
-                if (Mat[m].shader == CGame.ang.shader)
+                if (Mat[m].shader == CGame.m_DyingMaterial.shader)
                     Mat[m].SetFloat("_DissolvePower", Coeff);
             }
         }
