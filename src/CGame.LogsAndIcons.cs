@@ -502,8 +502,8 @@ internal partial class CGame : MonoBehaviour
             if (gridValue * 3 < aos)
                 gridValue *= 1.5f;
 
-            anh.color = CGui.GetColor(1, 1, 1, 0.5f);
-            anh.SetPass(0);
+            m_DpsLogMaterial.color = CGui.GetColor(1, 1, 1, 0.5f);
+            m_DpsLogMaterial.SetPass(0);
             GL.Begin(GL.LINES);
             vertex.x = rect.x;
             vertex.y = rect.y + gridValue * scaleY;
@@ -519,8 +519,8 @@ internal partial class CGame : MonoBehaviour
 
                 int index = start;
                 float posX = rect.x;
-                anh.color = toon.cjq;
-                anh.SetPass(0);
+                m_DpsLogMaterial.color = toon.cjq;
+                m_DpsLogMaterial.SetPass(0);
                 GL.Begin(GL.LINES);
                 float value = 0f;
                 float previousValue = 0f;

@@ -108,7 +108,7 @@ partial class CGame : MonoBehaviour
 	internal static CGame m_Game;
 
 	static internal Material	m_DyingMaterial;
-	static internal Material	anh;
+	static internal Material	m_DpsLogMaterial;
 	
 	//
 	// SECTION: Public Member Variables
@@ -769,7 +769,7 @@ partial class CGame : MonoBehaviour
 		}
 
 		m_DyingMaterial		= Resources.Load( "Materials/Dying-BumpSpec" ) as Material;
-		anh	= Resources.Load( "Materials/DpsLog" ) as Material;
+		m_DpsLogMaterial	= Resources.Load( "Materials/DpsLog" ) as Material;
 
 		if ( amu != null )
 			amu.m_AutoViewDistance = ajn.GetBool( "Editor", "AutoViewDistance", true );
