@@ -77,7 +77,7 @@ partial class CGame : MonoBehaviour
 	static internal Int32				m_IgnoreRaycastLayer;
 	static internal Int32				m_ObstructLayerMask;
 	static internal Int32				ajp;
-	static internal Int32				ajq;	// number of dungeons found (CMapEditor.FindAllDungeon)
+	static internal Int32				m_NbPlayableDungeons;	// number of dungeons found (CMapEditor.FindAllDungeon)
 
 	static internal String				m_Language = "English";
 

@@ -1127,7 +1127,7 @@ partial class CMapEditor : MonoBehaviour
         Area.y += Area.height + 5;
         if(CGui.Button(Area, global::c.b.aF)) bhu.SaveDungeon(bhu.m_FileName);
         Area.y += Area.height + 5;
-        if(CGui.Button(Area, global::c.b.af)) { FindAllDungeon(out CGame.ajq); bkc = X.e; }
+        if(CGui.Button(Area, global::c.b.af)) { FindAllDungeon(out CGame.m_NbPlayableDungeons); bkc = X.e; }
         Area.y += Area.height + 5;
         if(CGui.Button(Area, global::c.b.ag)) bkc = X.a;
         Area.y += Area.height + 5;

@@ -1085,7 +1085,7 @@ internal class CMenuManager {
 
 		CGui.SetFontSize(15f, b.p.b);
 		Rect MainButton = new Rect(OffsetX - MainButtonWidth * 0.5f, OffsetY, MainButtonWidth, MainButtonHeight);
-		bool ShowDungeon = CGame.AllowDev || CGame.ajq > 1;
+		bool ShowDungeon = CGame.AllowDev || CGame.m_NbPlayableDungeons > 1;
 		if (!ShowDungeon) {
 			MainButton.y += MainButton.height * 0.5f;
 		}
@@ -1114,7 +1114,7 @@ internal class CMenuManager {
 		// Dungeon test
 		if (ShowDungeon) {
 			if (ButtonGT(MainButton, "SelectDungeon")) {
-				CMapEditor.FindAllDungeon(out CGame.ajq);
+				CMapEditor.FindAllDungeon(out CGame.m_NbPlayableDungeons);
 				EnterMenu(c.c.e);
 			}
 			MainButton.y += MainButton.height;
