@@ -305,9 +305,9 @@ internal partial class CMapEditor : MonoBehaviour
 									}
 									if (this.m_CellEditMode == 0 && isMouseCell)
 									{
-										// The first click on a cell decides, through bmi, whether
+										// The first click on a cell decides, through DragSelects, whether
 										// the following drag-paints select or unselect. A click on
-										// a selected cell sets bmi to false so later cells are
+										// a selected cell sets DragSelects to false so later cells are
 										// unselected, and a click on an unselected cell sets it to
 										// true.
 										if (!CInput.B && this.Assign(row, col, 0, true))
@@ -315,24 +315,24 @@ internal partial class CMapEditor : MonoBehaviour
 											int cellIndex = this.GetSelectedCellIndex(level, row, col);
 											if (cellIndex >= 0)
 											{
-												if (CInput.b || !this.bmi)
+												if (CInput.b || !this.DragSelects)
 												{
 													this.UnselectCell(cellIndex);
 												}
 												if (CInput.b)
 												{
-													this.bmi = false;
+													this.DragSelects = false;
 												}
 											}
 											else
 											{
-												if (CInput.b || this.bmi)
+												if (CInput.b || this.DragSelects)
 												{
 													this.SelectCell(level, row, col, cell, false);
 												}
 												if (CInput.b)
 												{
-													this.bmi = true;
+													this.DragSelects = true;
 												}
 											}
 										}
