@@ -1000,7 +1000,7 @@ partial class CMapEditor : MonoBehaviour
             Area.y += Area.height + 5; CGui.Text(CMenuSys.GetText(global::c.b.u) + ": " + (q + Q), Area);
         }
         // Items go on the floor, or as loot on the monsters of the cell.
-        if(m_Type == CEnv.ELayer.Items) { Area.y += Area.height + 10; Area.height = 20; bkp = CGui.Toggle(Area, bkp, global::c.b.Bc); }
+        if(m_Type == CEnv.ELayer.Items) { Area.y += Area.height + 10; Area.height = 20; LootMode = CGui.Toggle(Area, LootMode, global::c.b.Bc); }
         if(m_Type == CEnv.ELayer.Complements)
         {
             // The selected cells are copied or cut, then pasted in the Paste mode.

@@ -1733,13 +1733,13 @@ internal partial class CMapEditor : MonoBehaviour
 								}
 								else if (env == CEnv.p.E)
 								{
-									if (CLevel.Valid(cell) && (!this.bkp || cell.bdz != null))
+									if (CLevel.Valid(cell) && (!this.LootMode || cell.bdz != null))
 									{
 										// Loot mode for monsters uses the nine corners. Floor
 										// items use eight slots: the even slots face a side and
 										// are skipped unless that side can hold items or an item
 										// already lies there.
-										int slotCount = this.bkp ? 9 : 8;
+										int slotCount = this.LootMode ? 9 : 8;
 										int mobsInCorner = 0;
 										int lootMobs = 0;
 										CMob firstCornerMob = null;
@@ -1748,7 +1748,7 @@ internal partial class CMapEditor : MonoBehaviour
 										{
 											global::b.W itemCorner = (global::b.W)slot;
 											Rect itemRect;
-											if (this.bkp)
+											if (this.LootMode)
 											{
 												mobsInCorner = 0;
 												firstCornerMob = null;
@@ -1817,7 +1817,7 @@ internal partial class CMapEditor : MonoBehaviour
 														if (this.j > 0)
 														{
 															this.AddUndo(level, row, col, cell);
-															if (this.bkp)
+															if (this.LootMode)
 															{
 																// Loot can only be added directly when exactly one
 																// monster stands in the corner. With more than one,
@@ -1840,7 +1840,7 @@ internal partial class CMapEditor : MonoBehaviour
 																level.AddItem(row, col, itemCorner, this.m_ItemType, this.j - 1, this.m_ItemLevel, this.bly, this.GetItemSubId());
 															}
 														}
-														else if (this.bkp)
+														else if (this.LootMode)
 														{
 															if (lootMobs == 1)
 															{
@@ -1899,7 +1899,7 @@ internal partial class CMapEditor : MonoBehaviour
 															this.FindAllTargetedRandom(true);
 														}
 													}
-													else if (this.bkp)
+													else if (this.LootMode)
 													{
 														if (firstCornerMob != null && firstCornerMob.HasLoot())
 														{
@@ -1961,7 +1961,7 @@ internal partial class CMapEditor : MonoBehaviour
 													}
 												}
 												GUI.color = Color.yellow;
-												if (this.bkp)
+												if (this.LootMode)
 												{
 													foreach (CMob cornerTipMob in cell.bdz.bun)
 													{
@@ -2005,7 +2005,7 @@ internal partial class CMapEditor : MonoBehaviour
 											else
 											{
 												bool hasLoot = false;
-												if (this.bkp)
+												if (this.LootMode)
 												{
 													foreach (CMob lootMob in cell.bdz.bun)
 													{
