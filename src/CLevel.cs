@@ -3143,7 +3143,7 @@ internal class CLevel
 				m_MobSpeedNum = Editor.N;
 				m_SpeedOverLevel = Editor.n;
 				m_MobGroupType = Editor.bjs;
-				m_CanFall = Editor.bkr;
+				m_CanFall = Editor.MobCanFall;
 				m_PathToMobGroup = Level.F;
 				m_AtLocationFix = Editor.blq;
 			}

@@ -988,7 +988,7 @@ partial class CMapEditor : MonoBehaviour
             if(blf == CMobGroup.e.B) GuiPathSelection(Level, ref Area);
             N = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.bV) + ": " + GetRoamDistValue(N, false), N, -2, Mathf.Max(Level.ayv, Level.ayw));
             n = ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.bv) + ": " + GetRoamDistValue(n, true), n, -2, bhu.m_NbLevel);
-            bkr = CGui.Toggle(Area, bkr, global::c.b.bW);
+            MobCanFall = CGui.Toggle(Area, MobCanFall, global::c.b.bW);
             // The group last painted (row I, column i) gets the targets of its aggro, death or battle: the target mode.
             CLevel.m Cell = Level.GetCell(I, i);
             for(int k = 0; k < 3; k++)

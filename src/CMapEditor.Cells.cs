@@ -576,7 +576,7 @@ internal partial class CMapEditor : MonoBehaviour
 						N = PassageField.m_MobSpeedNum;
 						n = PassageField.m_SpeedOverLevel;
 						blf = PassageField.m_MobGroupType;
-						bkr = PassageField.m_CanFall;
+						MobCanFall = PassageField.m_CanFall;
 						// The route is selected on the current level C only in route mode.
 						if (bjs == CMobGroup.e.B) // mob route
 							bhu.GetLevel(C).SelectPath(PassageField.m_PathToMobGroup);

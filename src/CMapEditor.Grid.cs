@@ -1428,7 +1428,7 @@ internal partial class CMapEditor : MonoBehaviour
 													// side.
 													if (!groupMode || cell.bdz == null)
 													{
-														level.SetMob(row, col, this.biv, this.BrushModes[(int)this.biv], (int)this.bja[(int)this.biv], this.GetSelectedAssetNum(CInput.c), (global::b.v)mobDir, this.bjs, this.N, this.n, level.F, this.bkr);
+														level.SetMob(row, col, this.biv, this.BrushModes[(int)this.biv], (int)this.bja[(int)this.biv], this.GetSelectedAssetNum(CInput.c), (global::b.v)mobDir, this.bjs, this.N, this.n, level.F, this.MobCanFall);
 													}
 													else
 													{
@@ -1716,7 +1716,7 @@ internal partial class CMapEditor : MonoBehaviour
 														this.N = cell.bdz.b;
 														this.n = cell.bdz.C;
 													}
-													this.bkr = cell.bdz.Is(CGroup.L.C);
+													this.MobCanFall = cell.bdz.Is(CGroup.L.C);
 												}
 											}
 											else if (this.CopySetting() && this.Assign(row, col, 4, true))

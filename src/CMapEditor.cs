@@ -153,7 +153,7 @@ internal partial class CMapEditor : MonoBehaviour {
 	internal int U, ad, aE, aF;	// switch target values: ced read by copy, ced of a new target, a, delay B
 	internal bool bke, bkf, bkg, bkh;	// target flags: bits 1, 2, 4 clear; bit 16 (follows the monster)
 	internal string bnk;	// ability name of an ApplyAbility target
-	internal bool DragSelects, LootMode, bkr, bks;	// drag selects or unselects; loot mode; monsters can fall; pasting
+	internal bool DragSelects, LootMode, MobCanFall, bks;	// drag selects or unselects; loot mode; monsters can fall; pasting
 	internal bool bkm, bki, bkj, bkk, bkl;	// item switch settings: item set, triggering, bit 8, any level, any sub id
 	internal int ae;	// switch position index / number of items held
 	internal global::b.v bms = global::b.v.C, bmt = global::b.v.C;	// copied cell sides (bdv, bdw), as an empty cell's
