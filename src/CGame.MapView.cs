@@ -22,8 +22,8 @@ partial class CGame : MonoBehaviour
                 akq.UpdateIni();
             }
             else {
-                if( Mode == CGame.a.b && apt == null ) {
-                    apt = new Color[] {
+                if( Mode == CGame.a.b && m_Palette == null ) {
+                    m_Palette = new Color[] {
                         CGui.GetColor(0.75f, 0.5f, 0.25f, 1f),
                         CGui.GetColor(0.1f, 1f, 0.25f, 1f),
                         CGui.GetColor(1f, 0.1f, 0.05f, 1f),
@@ -474,12 +474,12 @@ partial class CGame : MonoBehaviour
         {
             colorRect.height = (colorRect.width = 20f);
             float step = colorRect.width * 1.5f;
-            // apt must have been built by ShowExtra's note mode before this runs; an apt of null
+            // m_Palette must have been built by ShowExtra's note mode before this runs; an m_Palette of null
             // would fail here.
-            colorRect.x -= step * 0.5f * (float)this.apt.Length;
+            colorRect.x -= step * 0.5f * (float)this.m_Palette.Length;
             colorRect.y -= colorRect.height * 0.5f;
             Rect border = CGui.AddBorder(colorRect, 5f);
-            for (int i = 0; i < this.apt.Length; i++)
+            for (int i = 0; i < this.m_Palette.Length; i++)
             {
                 border.x += step;
                 colorRect.x += step;
@@ -489,7 +489,7 @@ partial class CGame : MonoBehaviour
                     GUI.color = (hovered ? (CInput.B ? Color.gray : Color.white) : Color.black);
                     CGui.DrawTexture(border, CGui.GetTexture(CGui.q.aO, CGui.r.a));
                 }
-                GUI.color = this.apt[i];
+                GUI.color = this.m_Palette[i];
                 CGui.DrawTexture(colorRect, CGui.GetTexture(CGui.q.aO, CGui.r.a));
                 if (hovered)
                 {
@@ -634,7 +634,7 @@ partial class CGame : MonoBehaviour
             // the selected colour; when a note is being edited, the click only closes it.
             if (zone.Contains(CGui.avj) && CInput.UsePressedUp())
             {
-                this.app = new CLevel.z(CGui.avj, this.apt[this.apu]);
+                this.app = new CLevel.z(CGui.avj, this.m_Palette[this.apu]);
                 level.azj.AddEnd(this.app);
                 this.r = true;
             }

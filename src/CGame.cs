@@ -311,7 +311,7 @@ partial class CGame : MonoBehaviour
 	private bool		m_ShowLogDetails;
 	private string		apr;
 	private Vector2		aps;
-	private Color[]		apt;
+	private Color[]		m_Palette;
 	private Int32		apu;
 	private CLocation	apv = new CLocation();
 	private CLocation	apw = new CLocation();
