@@ -484,7 +484,7 @@ partial class CGame : MonoBehaviour
                 border.x += step;
                 colorRect.x += step;
                 bool hovered = CGui.IsMouseIn(border);
-                if (hovered || i == this.apu)
+                if (hovered || i == this.m_PaletteIndex)
                 {
                     GUI.color = (hovered ? (CInput.B ? Color.gray : Color.white) : Color.black);
                     CGui.DrawTexture(border, CGui.GetTexture(CGui.q.aO, CGui.r.a));
@@ -496,7 +496,7 @@ partial class CGame : MonoBehaviour
                     CGui.SetToolTip(CMenuSys.GetText("NoteColor"), global::b.p.a, true, false);
                     if (CInput.UsePressedUp())
                     {
-                        this.apu = i;
+                        this.m_PaletteIndex = i;
                     }
                 }
             }
@@ -634,7 +634,7 @@ partial class CGame : MonoBehaviour
             // the selected colour; when a note is being edited, the click only closes it.
             if (zone.Contains(CGui.avj) && CInput.UsePressedUp())
             {
-                this.app = new CLevel.z(CGui.avj, this.m_Palette[this.apu]);
+                this.app = new CLevel.z(CGui.avj, this.m_Palette[this.m_PaletteIndex]);
                 level.azj.AddEnd(this.app);
                 this.r = true;
             }

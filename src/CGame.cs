@@ -312,7 +312,7 @@ partial class CGame : MonoBehaviour
 	private string		apr;
 	private Vector2		aps;
 	private Color[]		m_Palette;
-	private Int32		apu;
+	private Int32		m_PaletteIndex;
 	private CLocation	apv = new CLocation();
 	private CLocation	apw = new CLocation();
 	private Int32		apx;
