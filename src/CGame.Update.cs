@@ -163,19 +163,19 @@ internal partial class CGame: MonoBehaviour {
 	internal void AnalyticEvent(string Event, string Detail) {
 		if(!m_Analytics) return;
 
-		if(anz == null) anz = new Dictionary<string, object>(10);
+		if(m_EventData == null) m_EventData = new Dictionary<string, object>(10);
 
-		anz["Diff"] = anc;
+		m_EventData["Diff"] = anc;
 		// Scales are sent as whole percentages, so 1.25 becomes 125. Time is in whole minutes of
 		// ali.
-		anz["xHP"] = Mathf.RoundToInt(anb.a * 100f);
-		anz["xDmg"] = Mathf.RoundToInt(anb.B * 100f);
-		anz["Time"] = (int)(ali/60d);
-		anz["AvrLvl"] = ako.AverageLevel;
+		m_EventData["xHP"] = Mathf.RoundToInt(anb.a * 100f);
+		m_EventData["xDmg"] = Mathf.RoundToInt(anb.B * 100f);
+		m_EventData["Time"] = (int)(ali/60d);
+		m_EventData["AvrLvl"] = ako.AverageLevel;
 
 		// Only this dungeon appends the detail to the event name.
 		if(akp.m_FileName == "Guardians") Event += "." + Detail;
-		Analytics.CustomEvent(akp.m_FileName + "." + Event, anz);
+		Analytics.CustomEvent(akp.m_FileName + "." + Event, m_EventData);
 	}
 //=============================================================================================
 	internal CDot FindAbilityCarrier(CAbilityDesc Ab, CEntity Owner) {

@@ -263,7 +263,7 @@ partial class CGame : MonoBehaviour
 
 	internal CToon	anv;
 
-	private Dictionary<string, object>	anz;
+	private Dictionary<string, object>	m_EventData;
 	private float	aoa;
 	private string	aob;
 	private float	aoc;
