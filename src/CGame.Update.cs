@@ -574,14 +574,14 @@ internal partial class CGame: MonoBehaviour {
 				alo = 0f;
 				SetFrost(alo, 0f);
 				O = true;
-				// anr.vx is zeroed while paused and restored from ans, the MotionBlur setting
+				// anr.MotionScale is zeroed while paused and restored from ans, the MotionBlur setting
 				// saved to the ini.
-				anr.vx = 0f;
+				anr.MotionScale = 0f;
 				ako.LastUpdateTime = ale;
 			}
 			else {
 				CSoundEngine.Stop("Action", "Freeze");
-				anr.vx = ans;
+				anr.MotionScale = ans;
 			}
 		}
 	}

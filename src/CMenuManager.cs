@@ -687,7 +687,7 @@ internal class CMenuManager {
 			GUI.enabled = Game.anr.e;
 			int BlurStep = Mathf.RoundToInt(Game.ans * 2);
 			Game.ans = CGui.ArrowBarButton(ref Gui, CMenuSys.GetText("MotionBlur", true) + ": " + string.Format("{0:0.}", Mathf.RoundToInt(Game.ans * 10)) + "%", BlurStep, 0, 20, true, BlurStep != 3 ? 3 : 0) * 0.5f;
-			Game.anr.vx = Game.ans;
+			Game.anr.MotionScale = Game.ans;
 			Game.anr.enabled = Game.ans > 0;
 			Line1.y = Gui.y;
 		}
