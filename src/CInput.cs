@@ -126,7 +126,7 @@ class CInput : MonoBehaviour
 		Bind(7, KeyCode.L);
 		Bind(8, KeyCode.M);
 		Bind(9, KeyCode.Escape);
-		Bind(10, KeyCode.Tab);
+		Bind(NextTargetKey, KeyCode.Tab);
 		for (int i = 0; i < 4; i++) Bind(11 + i, KeyCode.F1 + i);
 		Bind(15, KeyCode.F5);
 		Bind(16, KeyCode.F9);
@@ -137,7 +137,7 @@ class CInput : MonoBehaviour
 		Bind(22, KeyCode.D);
 		Bind(23, KeyCode.Q, KeyCode.LeftArrow);
 		Bind(24, KeyCode.E, KeyCode.RightArrow);
-		Bind(25, KeyCode.Space, KeyCode.Pause);
+		Bind(PauseKey, KeyCode.Space, KeyCode.Pause);
 		Bind(27, KeyCode.LeftAlt);
 		// The action bar: the digit keys, with no modifier for the first member, then Modifier1,
 		// Modifier2 and both for the others.
