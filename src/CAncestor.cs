@@ -792,7 +792,7 @@ class CAncestor : CEntity
 		float Speed;
 		if (Wd != null)
 		{
-			Dps = Wd.GetDps(((CEntity)Weapon).B, Weapon.axj, Bastard);
+			Dps = Wd.GetDps(Weapon.B, Weapon.axj, Bastard);
 			Speed = Wd.clc;
 		}
 		else

@@ -209,7 +209,7 @@ partial class CGame : MonoBehaviour
 			if (IsFlag(Opt, ECombatEventFlag.Entity)) Fp.WriteInt(Ev.A.Num);
 			// The ancestor is written through its entity ID and resolved again with FindEntity on
 			// load.
-			if (IsFlag(Opt, ECombatEventFlag.Ancestor)) Fp.WriteInt(((CEntity)Ev.adv).Num);
+			if (IsFlag(Opt, ECombatEventFlag.Ancestor)) Fp.WriteInt(Ev.adv.Num);
 			if (IsFlag(Opt, ECombatEventFlag.Desc)) Fp.WriteInt(Ev.adw.yt);
 			if (IsFlag(Opt, ECombatEventFlag.Item))
 			{

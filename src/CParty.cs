@@ -289,8 +289,8 @@ internal class CParty : CGroup
 		Fp.WriteShort((short)B);
 		// Quick consumables are stored by entity id, with -1 for none. Load resolves the id back
 		// against the loaded entities and falls back to the best match.
-		Fp.WriteInt((QuickConsumableA != null) ? ((CEntity)QuickConsumableA).Num : -1);
-		Fp.WriteInt((QuickConsumableB != null) ? ((CEntity)QuickConsumableB).Num : -1);
+		Fp.WriteInt((QuickConsumableA != null) ? QuickConsumableA.Num : -1);
+		Fp.WriteInt((QuickConsumableB != null) ? QuickConsumableB.Num : -1);
 		// The stat count is written so that a file with a different number of stats still loads;
 		// Load reads at most Stats.Length of them.
 		Fp.WriteShort((short)Stats.Length);
@@ -2049,7 +2049,7 @@ internal class CParty : CGroup
 		else
 		{
 			cItem = new CItem(cItem);
-			((CEntity)cItem).Num = ++CEntity.afo;
+			cItem.Num = ++CEntity.afo;
 		}
 		return cItem;
 	}

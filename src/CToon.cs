@@ -64,7 +64,7 @@ class CToon : CAncestor
 		{
 			A = CAncestor.t.A;
 			cjz = Item.axi;
-			cka = ((CEntity)Item).B;
+			cka = Item.B;
 			a = Item.axl;
 			ckb = Item.axj;
 		}
@@ -532,7 +532,7 @@ class CToon : CAncestor
 			chz[Var.Key] = Var.Value;
 		b = Mathf.Max(1, CDictionary.EvalInt(CGame.ajd.XpToNextLevel, Level));
 		if (m_EmptyHand != null)
-			((CEntity)m_EmptyHand).B = Level;
+			m_EmptyHand.B = Level;
 		if (Reset)
 			B = 0;
 		CalculateAllAttribute();
@@ -1021,7 +1021,7 @@ class CToon : CAncestor
 		if (Desc.axt == CItemDesc.Z.C)
 		{
 			CAbilityDesc Ab = Desc.ayk;
-			Dictionary<string, double> Variables = (Desc as CConsumableDesc).SetVariable(((CEntity)Item).B, 1);
+			Dictionary<string, double> Variables = (Desc as CConsumableDesc).SetVariable(Item.B, 1);
 			CCombatEvent Ce = CGame.Get().NewCombatEvent(this, this, Ab, Ab.GetDamageType(null), Desc, global::B.K.D);
 			if (Ab.IsDamaging())
 			{
@@ -1031,7 +1031,7 @@ class CToon : CAncestor
 					Ce.DoDamage(Ab.GetDamage(Variables), k_CritDamage, 0f, 0f);
 			}
 			if (Ab.IsDot())
-				CGame.Get().StartDot(null, this, Ab, Variables, Ce, ((CEntity)Item).B);
+				CGame.Get().StartDot(null, this, Ab, Variables, Ce, Item.B);
 			CSoundEngine.Play2D(Desc.axu, "Use", Desc.GetSoundFamilyForUse());
 			if (m_Party != null)
 				m_Party.InventoryWeight -= Desc.ayi;
@@ -1097,11 +1097,11 @@ class CToon : CAncestor
 		CItem Main = GetWeapon(global::b.c.F);
 		CWeaponDesc Wd = Main != null ? Main.axi as CWeaponDesc : null;
 		if (Wd != null)
-			Dps += Wd.GetDps(((CEntity)Main).B, Main.axj, BastardWielding(Wd));
+			Dps += Wd.GetDps(Main.B, Main.axj, BastardWielding(Wd));
 		CItem Off = cih[(int)global::b.c.f];
 		Wd = Off != null ? Off.axi as CWeaponDesc : null;
 		if (Wd != null)
-			Dps += Wd.GetDps(((CEntity)Off).B, Off.axj, false);
+			Dps += Wd.GetDps(Off.B, Off.axj, false);
 		return Dps;
 	}
 
