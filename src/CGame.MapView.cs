@@ -442,11 +442,11 @@ partial class CGame : MonoBehaviour
                     float angle = (float)this.ako.aso.bek * 90f;
                     if (this.ako.asv == global::c.j.c)
                     {
-                        angle += 90f - ((CGroup)this.ako).Progress * 90f;
+                        angle += 90f - this.ako.Progress * 90f;
                     }
                     else if (this.ako.asv == global::c.j.D)
                     {
-                        angle -= 90f - ((CGroup)this.ako).Progress * 90f;
+                        angle -= 90f - this.ako.Progress * 90f;
                     }
                     if (this.ako.IsMoving() && !this.ako.MoveBlocked)
                     {
@@ -455,8 +455,8 @@ partial class CGame : MonoBehaviour
                         // While moving, the marker is pulled back toward the start cell by (1 - C)
                         // of a cell, so it slides instead of jumping; y uses + because map rows
                         // grow upward.
-                        playerRect.x -= cellSize * moveDir.x * (1f - ((CGroup)this.ako).Progress);
-                        playerRect.y += cellSize * moveDir.z * (1f - ((CGroup)this.ako).Progress);
+                        playerRect.x -= cellSize * moveDir.x * (1f - this.ako.Progress);
+                        playerRect.y += cellSize * moveDir.z * (1f - this.ako.Progress);
                     }
                     Vector2 pivot = playerRect.center;
                     GUIUtility.RotateAroundPivot(angle, matrix.MultiplyPoint3x4(pivot));

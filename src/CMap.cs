@@ -1013,7 +1013,7 @@ internal class CMap : MonoBehaviour
 					CLevel.m lowerCell = this.GetCell(lowerLocation);
 					float closedHeight = this.GetExactHeight(lowerLocation, W.E) + lowerCell.bdu;
 					CParty party = this.m_Game.ako;
-					if ((lowerCell.bdz != null && lowerCell.bdz.ast.y > closedHeight - ((CGroup)lowerCell.bdz).GroupHeight * 0.75f) || (party.asr == lowerCell && party.ast.y > closedHeight - ((CGroup)party).GroupHeight * 0.75f))
+					if ((lowerCell.bdz != null && lowerCell.bdz.ast.y > closedHeight - lowerCell.bdz.GroupHeight * 0.75f) || (party.asr == lowerCell && party.ast.y > closedHeight - party.GroupHeight * 0.75f))
 					{
 						return C.o.B;
 					}

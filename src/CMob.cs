@@ -1350,7 +1350,7 @@ internal class CMob : CAncestor
         if (Aggressor != null && abt == CAncestor.t.A && CEntity.A.ale > abq)
         {
             // In mode f the mob casts only while C is non-negative or the combat idle is playing.
-            if (MobGroup.asv != global::c.j.f || ((CGroup)MobGroup).Progress >= 0f || IsAnimPlaying(CMobDesc.AnimType.IdleBattle))
+            if (MobGroup.asv != global::c.j.f || MobGroup.Progress >= 0f || IsAnimPlaying(CMobDesc.AnimType.IdleBattle))
             {
                 bool Visible = false;
                 bool LosVis = false;

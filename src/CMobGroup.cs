@@ -103,8 +103,8 @@ internal class CMobGroup : CGroup
 		asv = Src.asv;
 		asw = Src.asw;
 
-		base.Progress = ((CGroup) Src).Progress;
-		base.GroupHeight = ((CGroup) Src).GroupHeight;
+		base.Progress = Src.Progress;
+		base.GroupHeight = Src.GroupHeight;
 		base.D = ((CGroup) Src).D;
 		base.d = ((CGroup) Src).d;
 		base.E = ((CGroup) Src).E;
@@ -2246,7 +2246,7 @@ internal class CMobGroup : CGroup
 				}
 
 				// Wait for the party to leave the cell.
-				if ((object) asr == (object) asl.ako.ass && ((CGroup) asl.ako).Progress * 3.0f / asl.ako.MoveSpeed < 0.175f)
+				if ((object) asr == (object) asl.ako.ass && asl.ako.Progress * 3.0f / asl.ako.MoveSpeed < 0.175f)
 				{
 					break;
 				}
