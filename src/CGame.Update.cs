@@ -299,7 +299,7 @@ internal partial class CGame: MonoBehaviour {
 					}
 					else M = ((CChainElement)M).A as CMob;
 				}
-				else M = (((CChainElement)M).a != null? ((CChainElement)M).a: M.MobGroup.bun.A) as CMob;
+				else M = (M.a != null? M.a: M.MobGroup.bun.A) as CMob;
 
 				(M.afv as CGuiSelectable).SetSelection();
 			}
@@ -662,7 +662,7 @@ internal partial class CGame: MonoBehaviour {
 			if(E.Delay > ale) break;
 			// Next is read before the entry is handled, so the walk continues even if handling
 			// relinks it.
-			Next = ((CChainElement)E).a as CDelayedSwitch;
+			Next = E.a as CDelayedSwitch;
 
 			akp.Clicked(E.TargetLocation, E.TargetLocation.bek, E.Source, E.FlagA, E.FlagB, null, E.FlagC, false, E.Action);
 			AddDelayedSwitch(E, true);

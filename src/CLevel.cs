@@ -3636,7 +3636,7 @@ internal class CLevel
 		internal void SetRelativeHeight(int Height)
 		{
 			B = Height;
-			((CLevel.L)this).a = Height * 0.01f;
+			a = Height * 0.01f;
 			UpdatePlatform();
 		}
 

@@ -860,7 +860,7 @@ internal class CMap : MonoBehaviour
 				CGame.CDelayedSwitch delayed = this.m_Game.m_SwitchList.A as CGame.CDelayedSwitch;
 				while (delayed != null)
 				{
-					CGame.CDelayedSwitch nextDelayed = ((CChainElement)delayed).a as CGame.CDelayedSwitch;
+					CGame.CDelayedSwitch nextDelayed = delayed.a as CGame.CDelayedSwitch;
 					if (delayed.Target == switchTarget)
 					{
 						bool repeatable = CLevel.IsRepeatableSwitch(delayed.Source.A);

@@ -1353,7 +1353,7 @@ using UnityEngine;
 								if(ReferenceEquals(toonRace, race) && toon.cip == player.a) {
 									toon.cis = !toon.cis;
 									toonRace.LoadAllPortrait(toon.cis);
-									toon.cip = (toonRace.Portraits[toon.cis ? 1 : 0][0] as UnityEngine.Object).name;
+									toon.cip = toonRace.Portraits[toon.cis ? 1 : 0][0].name;
 									toon.LoadPortrait();
 									for(nameIndex = 0; nameIndex < 2; ++nameIndex) {
 										toon.cio = CMenuSys.GetText("CharName" + (nameIndex+1).ToString("00"), true, toon.cis);
@@ -1375,7 +1375,7 @@ using UnityEngine;
 						case Command.AutoSelectPlayerIcon:
 							playerChanged = true;
 							player.acw.LoadAllPortrait(player.acy);
-							player.a = (player.acw.Portraits[player.GetGenderIndex()][0] as UnityEngine.Object).name;
+							player.a = player.acw.Portraits[player.GetGenderIndex()][0].name;
 							break;
 							
 						case Command.TeleportParty:
