@@ -228,7 +228,7 @@ class CDot : CChainElement
 
         if ((m_Owner != null) && (m_Owner.afr >= CEntity.T.b))
         {
-            m_NbTick = (int)CAbilityDesc.GetInt(global::B.P.b);
+            m_NbTick = CAbilityDesc.GetInt(global::B.P.b);
             // Haste is scaled so the per-tick period becomes the fixed value Ab.m_Ceiling*m_Haste
             // = configured period.
             m_Haste *= CAbilityDesc.Get(global::B.P.B) / Ab.m_Ceiling;

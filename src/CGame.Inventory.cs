@@ -494,7 +494,7 @@ internal partial class CGame : MonoBehaviour {
             ako.asr.Add(Item);
             if (useGravity) {
                 Vector3 targetPos = Item.afp.localPosition;
-                targetPos.y = ako.ast.y - (ako.asr.bdt + ako.asq.ayx) + Mathf.Min(ako.GroupHeight * 0.75f, (float)(int)ako.asr.bdu * 0.75f);
+                targetPos.y = ako.ast.y - (ako.asr.bdt + ako.asq.ayx) + Mathf.Min(ako.GroupHeight * 0.75f, (int)ako.asr.bdu * 0.75f);
                 // A stack is spread out along the facing direction, from the full distance down to
                 // 1/nbDrop. A single item's distance follows the mouse x across 1024 units.
                 targetPos = ((!AllStack) ? (targetPos + dir * 3f * 0.25f * (additionalDis + Mathf.Lerp(1f, -1f, Mathf.Clamp01(CGui.aur.x / 1024f)))) : (targetPos + dir * 3f * 0.25f * (additionalDis + (float)(nbDrop - i) / (float)nbDrop)));

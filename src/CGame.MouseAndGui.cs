@@ -621,7 +621,7 @@ internal partial class CGame : MonoBehaviour {
                 // Loading progress is the number of frames since amz divided by the expected frame
                 // count plus 1, or plus 3 when L is set. It is not clamped, so a value above 1
                 // stretches the bar.
-                float num = (float)((double)(Time.frameCount - this.m_StartFrame) / ((double)this.akp.m_NbLevel + (this.m_ResumeSaveGame ? 3.0 : 1.0)));
+                float num = (float)((Time.frameCount - this.m_StartFrame) / (this.akp.m_NbLevel + (this.m_ResumeSaveGame ? 3.0 : 1.0)));
                 rect2.width *= num;
                 Rect sourceRect = new Rect(0.0f, 0.0f, num, 1f);
                 GUI.DrawTextureWithTexCoords(CGui.AutoGetLocal(rect2), CGui.GetTexture(CGui.q.aL, CGui.r.B), sourceRect);

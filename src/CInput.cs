@@ -181,8 +181,8 @@ class CInput : MonoBehaviour
 
 	internal static void Save(CTooIni Ini)
 	{
-		Ini.SetValue("Controls", "MouseSensitivity", (double)awt);
-		Ini.SetValue("Controls", "WheelSensitivity", (double)awu);
+		Ini.SetValue("Controls", "MouseSensitivity", awt);
+		Ini.SetValue("Controls", "WheelSensitivity", awu);
 		Ini.SetValue("Controls", "InvertMouseY", d);
 		for (int i = 0; i < NbKey; i++) {
 			Ini.SetValue("Keys", awm[i], (int)awr[i].A + " " + awr[i].awy + " " + (int)aws[i].A + " " + aws[i].awy);

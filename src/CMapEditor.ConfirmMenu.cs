@@ -160,7 +160,7 @@ internal partial class CMapEditor : MonoBehaviour
         }
         int MaxV3 = CMapEditor.bhu.m_NbLevel * 3 + 50;
         int MinV = -(CMapEditor.bhu.m_NbLevel * 15 + 50);
-        int Value = this.ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aG) + ": " + (object) Level.ayx, Level.ayx, MinV, MaxV3, -Level.aza * 9);
+        int Value = this.ArrowBarButton(ref Area, CMenuSys.GetText(global::c.b.aG) + ": " + Level.ayx, Level.ayx, MinV, MaxV3, -Level.aza * 9);
         if (Value != Level.ayx)
         {
           Level.ayx = Value;
@@ -854,7 +854,7 @@ internal partial class CMapEditor : MonoBehaviour
       {
         CLevel.J bds = (CLevel.J) Cell.bds;
         // A "*" generator's mob (F < 0) is picked only as it makes one: it counts no XP here.
-        if (bds.bca == CLevel.J.j.a && (int) bds.B > 0 && bds.F >= 0)
+        if (bds.bca == CLevel.J.j.a && bds.B > 0 && bds.F >= 0)
         {
           CMobDesc cmobDesc = CGame.ajd.aqz[(int) bds.F];
           // Round the remaining spawn count up to a whole multiple of the group size D. Example:

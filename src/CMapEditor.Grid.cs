@@ -1255,7 +1255,7 @@ internal partial class CMapEditor : MonoBehaviour
 											for (int fieldDir = 0; fieldDir <= 4; fieldDir++)
 											{
 												Rect fieldRect = this.ScaleRectForWall(cellRect, (global::b.v)fieldDir, 0.3f);
-												if (Contains(cellRect.center, fieldRect, (Vector2)CGui.aur, (global::b.v)fieldDir))
+												if (Contains(cellRect.center, fieldRect, CGui.aur, (global::b.v)fieldDir))
 												{
 													if (this.Assign(row, col, fieldDir, true) && this.biv == CEnv.p.c)
 													{
@@ -1417,7 +1417,7 @@ internal partial class CMapEditor : MonoBehaviour
 										for (int mobDir = 0; mobDir < 4; mobDir++)
 										{
 											Rect mobRect = this.ScaleRectForWall(cellRect, (global::b.v)mobDir, wallScale);
-											if (Contains(cellRect.center, mobRect, (Vector2)CGui.aur, (global::b.v)mobDir))
+											if (Contains(cellRect.center, mobRect, CGui.aur, (global::b.v)mobDir))
 											{
 												if (this.Assign(row, col, mobDir, true) && this.biv == CEnv.p.D && !this.CopySetting())
 												{

@@ -94,7 +94,7 @@ internal partial class CMapEditor : global::UnityEngine.MonoBehaviour
             if (section != null)
             {
                 global::CMapEditor.bkx = new string[
-                  (int)section.EntryCount];
+                  section.EntryCount];
                 for (global::CTooIni.Entry entry = section.FirstEntry; entry != null; entry = (global::CTooIni.Entry)
                   ((global::CChainElement)entry).a)
                 {

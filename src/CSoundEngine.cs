@@ -545,7 +545,7 @@ class CSoundEngine
 		
 		if (RestartAmbience)
         {
-            CGame.ajn.SetValue("Audio", "SpeakerMode"    , (double)Mode);
+            CGame.ajn.SetValue("Audio", "SpeakerMode"    , Mode);
             // Force is needed because the clip name is unchanged and PlayTrack would otherwise
             // return early.
             PlayTrack(GetTrack().ClipName, Force:true, Track: TRACK_CHANNEL_INDEX);

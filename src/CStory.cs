@@ -77,7 +77,7 @@ using UnityEngine;
 			}
 			section = ini.FindSection("Party", true, true);
 			section.DoNotSave = true;
-			section.SetValue("Pc", (double)(party.MainToon + 1), ini);
+			section.SetValue("Pc", party.MainToon + 1, ini);
 			CSpecialization tankSpec = party.GetBaseToon(0).cjv.GetMainSpecialization();
 			section.SetValue("TankSpec", tankSpec != null ? tankSpec.Name : "<None>", ini);
 			section = ini.FindSection("Arg", true, true);
