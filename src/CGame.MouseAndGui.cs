@@ -337,7 +337,7 @@ internal partial class CGame : MonoBehaviour {
         if (this.alz == null)
             CGuiSelectable.ClearSelection();
         if (this.DraggingItem())
-            this.DropDraggedItem(false, (CItem)null);
+            this.DropDraggedItem(false, null);
         else {
             if (CGui.atr)
                 return;

@@ -30,7 +30,7 @@ internal partial class CMapEditor : MonoBehaviour
             }
             // Drop the last slot, then copy into an array sized to the new count, so that
             // m_Levels.Length equals m_NbLevel again.
-            CMapEditor.bhu.m_Levels[CMapEditor.bhu.m_NbLevel - 1] = (CLevel) null;
+            CMapEditor.bhu.m_Levels[CMapEditor.bhu.m_NbLevel - 1] = null;
             --CMapEditor.bhu.m_NbLevel;
             CLevel[] clevelArray = new CLevel[CMapEditor.bhu.m_NbLevel];
             for (int index = 0; index < CMapEditor.bhu.m_NbLevel; ++index)

@@ -525,7 +525,7 @@ internal class CMenuManager {
 			if (!Game.akq.IsDialogRunning() || !Game.akq.dialog.ghostModeSaved) {
 				CGame.m_GhostMode = CGui.ToggleGT(MainButton, CGame.m_GhostMode, "GhostMode");
 			} else {
-				Game.akq.dialog.savedGhostMode = CGui.Toggle(MainButton, Game.akq.dialog.savedGhostMode, CMenuSys.GetText("GhostMode", true), (string)null);
+				Game.akq.dialog.savedGhostMode = CGui.Toggle(MainButton, Game.akq.dialog.savedGhostMode, CMenuSys.GetText("GhostMode", true), null);
 			}
 			MainButton.y += MainButton.height;
 		}
@@ -1100,7 +1100,7 @@ internal class CMenuManager {
 		// Resume Game
 		if (CGame.ajn.GetString("Game", "LastSave", (string)null) != null && ButtonGT(MainButton, "ResumeGame")) {
 			MenuExit();
-			CGameState.m_SaveName = CGame.ajn.GetString("Game", "LastSave", (string)null);
+			CGameState.m_SaveName = CGame.ajn.GetString("Game", "LastSave", null);
 			Application.LoadLevel("Game");
 		}
 		MainButton.y += MainButton.height + 5;
@@ -1153,7 +1153,7 @@ internal class CMenuManager {
 
 		// Show build info
 		CGui.SetFontSize(11f, b.p.b);
-		CGui.Text("v" + CGameState.gGameVersion + " - " + CMenuSys.GetText("Build", true) + ": " + CGameState.m_Build + "." + BuildDate, 108.75f, 771f, CGui.S.A, CGui.S.B, true, false, 99999f, (GUIStyle)null, 5f);
+		CGui.Text("v" + CGameState.gGameVersion + " - " + CMenuSys.GetText("Build", true) + ": " + CGameState.m_Build + "." + BuildDate, 108.75f, 771f, CGui.S.A, CGui.S.B, true, false, 99999f, null, 5f);
 		CGui.SetFontSize(0f, b.p.b);
 	}
 
@@ -1276,7 +1276,7 @@ internal class CMenuManager {
 		MainButton.y += m;
 		if (CGame.ajn.GetString("Game", "LastSave", (string)null) != null && ButtonGT(MainButton, "LoadLastGame")) {
 			MenuExit();
-			CGameState.m_SaveName = CGame.ajn.GetString("Game", "LastSave", (string)null);
+			CGameState.m_SaveName = CGame.ajn.GetString("Game", "LastSave", null);
 			CGameState.asb = true;
 			Application.LoadLevel("Game");
 		}

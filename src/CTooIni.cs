@@ -105,7 +105,7 @@ public class CTooIni {
         internal bool GetBool (string EntryName, bool Default) {
             return this.GetInt(EntryName, Default ? 1 : 0) != 0;
         }
-        internal string GetString (string EntryName) { return GetString(EntryName, (string)null); }
+        internal string GetString (string EntryName) { return GetString(EntryName, null); }
         internal bool GetBool (string EntryName) { return GetBool(EntryName, false); }
         internal float GetFloat (string EntryName) { return GetFloat(EntryName, 0f); }
         /// <summary>
@@ -848,7 +848,7 @@ public class CTooIni {
     /// section and an entry alone: CGameDb, CGame.LoadLastSave).
     /// </summary>
     internal string GetString (string SectionName, string EntryName) {
-        return this.GetString(SectionName, EntryName, (string)null);
+        return this.GetString(SectionName, EntryName, null);
     }
     internal bool GetBool (string SectionName, string EntryName, bool Default) {
         return this.GetInt(SectionName, EntryName, Default ? 1 : 0) != 0;
