@@ -1246,8 +1246,7 @@ internal class CLevel
 
 	internal CLevel.m GetNextVisibleCell(CLevel.m Cell, CLocation Loc, global::b.y Mode)
 	{
-		CLevel Level;
-		return GetNextVisibleCell(Cell, Loc, out Level, Mode);
+		return GetNextVisibleCell(Cell, Loc, out _, Mode);
 	}
 
 	/// <summary>

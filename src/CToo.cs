@@ -207,8 +207,7 @@ internal class CToo
 
 	internal static bool IsNumber(string Str)
 	{
-		double Value;
-		return double.TryParse(Str, NumberStyles.Float, CultureInfo.InvariantCulture, out Value);
+		return double.TryParse(Str, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
 	}
 
 	/// <summary>

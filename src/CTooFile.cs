@@ -125,10 +125,9 @@ internal class CTooFile
 	/// </summary>
 	internal static CTooFile Open(string Name, FileAccess Access)
 	{
-		bool InUserFolder;
 		string Found;
 		if (Access == FileAccess.Read)
-			Found = FindToRead(Name, out InUserFolder);
+			Found = FindToRead(Name, out _);
 		else if (Path.IsPathRooted(Name))
 			Found = File.Exists(Name) ? Name : null;
 		else
@@ -196,8 +195,7 @@ internal class CTooFile
 
 	internal static CTooTextFile OpenText(string Name)
 	{
-		bool InUserFolder;
-		string Found = FindToRead(Name, out InUserFolder);
+		string Found = FindToRead(Name, out _);
 		return Found == null ? null : new CTooTextFile(Found);
 	}
 
@@ -303,8 +301,7 @@ internal class CTooFile
 	/// </summary>
 	internal static DateTime GetLastWriteTime(string Name)
 	{
-		bool InUserFolder;
-		string Found = FindToRead(Name, out InUserFolder);
+		string Found = FindToRead(Name, out _);
 		return File.GetLastWriteTime(Found ?? GetBasePath() + Name);
 	}
 
