@@ -2246,7 +2246,7 @@ internal class CMobGroup : CGroup
 				}
 
 				// Wait for the party to leave the cell.
-				if ((object) asr == (object) asl.ako.ass && asl.ako.Progress * 3.0f / asl.ako.MoveSpeed < 0.175f)
+				if (asr == asl.ako.ass && asl.ako.Progress * 3.0f / asl.ako.MoveSpeed < 0.175f)
 				{
 					break;
 				}
