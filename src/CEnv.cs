@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 //////////////////
 // Environment
@@ -131,6 +132,7 @@ internal class CEnv : CChainElement
 				string DefCleanName = mAllEnvCleanNames[i] != null ? mAllEnvCleanNames[i][DefaultNum] : null;
 				int DefRetarget = EnvType == p.b ? mRetargetWhenDestroyed[DefaultNum] : 0;
 				bool DefRandomAllowed = EnvType == p.A ? mRandomAllowed[DefaultNum] : false;
+				CSlope DefSlope = HasSlopes ? mSlopes[i][DefaultNum] : new CSlope();
 				// Shifts entries 0..DefaultNum-1 up by one so every parallel array keeps the same
 				// index as mAllObjs.
 				for (int k = DefaultNum; k > 0; k--)
@@ -144,6 +146,8 @@ internal class CEnv : CChainElement
 						mRandomAllowed[k] = mRandomAllowed[k - 1];
 					else if (EnvType == p.b)
 						mRetargetWhenDestroyed[k] = mRetargetWhenDestroyed[k - 1];
+					if (HasSlopes)
+						mSlopes[i][k] = mSlopes[i][k - 1];
 				}
 				mAllObjs[i][0] = DefObj;
 				if (mAssetsInEnv[i] != null)
@@ -154,6 +158,18 @@ internal class CEnv : CChainElement
 					mRandomAllowed[0] = DefRandomAllowed;
 				else if (EnvType == p.b)
 					mRetargetWhenDestroyed[0] = DefRetarget;
+				if (HasSlopes)
+					mSlopes[i][0] = DefSlope;
+				// The floors linked to a moved ceiling follow it.
+				if (EnvType == p.a)
+				{
+					for (int k = 0; k < mSlopes[(int)p.A].Length; k++)
+					{
+						int Link = mSlopes[(int)p.A][k].mMatchingSlope;
+						if (Link >= 0 && Link <= DefaultNum)
+							mSlopes[(int)p.A][k].mMatchingSlope = Link == DefaultNum ? 0 : Link + 1;
+					}
+				}
 			}
 
 			// Random table from the Env section, or from the default Env one
@@ -286,7 +302,7 @@ internal class CEnv : CChainElement
 					}
 					else
 					{
-						CleanNames[i] = Objects[i].name.Remove(Index, mRetargetName.Length);
+						CleanNames[i] = Objects[i].name.Remove(Index - mRetargetName.Length, mRetargetName.Length);
 					}
 				}
 				else
@@ -690,7 +706,7 @@ internal class CEnv : CChainElement
 							mFreq[i].mFreq = 1.0f;
 							if (Couple.Length > 1)
 							{
-								if (!float.TryParse(Couple[1], out mFreq[i].mFreq))
+								if (!float.TryParse(Couple[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out mFreq[i].mFreq))
 								{
 									Debug.LogWarning(string.Format("Incorrect Weight for entry '{0}' in 'Random' environment list '{1}'", Rnds[i], Section.Name));
 								}
