@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -558,11 +559,11 @@ class CGameDb
 						{
 							Mob.bug[ i].buh = Mathf.Clamp( Mob.bug[ i].buh, 0, 4);
 						}
-						if( szParams.Length > 2 && !float.TryParse( szParams[ 2], out Mob.bug[ i].bui))
+						if( szParams.Length > 2 && !float.TryParse( szParams[ 2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Mob.bug[ i].bui))
 						{
 							Debug.LogWarning( "Incorrect Delay Number '" + szParams[ 2] + "' for Ability '" + ability.yv + "' for Mob '" + Mob.bsl + "'");
 						}
-						if( szParams.Length > 3 && !float.TryParse( szParams[ 3], out Mob.bug[ i].a))
+						if( szParams.Length > 3 && !float.TryParse( szParams[ 3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Mob.bug[ i].a))
 						{
 							Debug.LogWarning( "Incorrect Cooldown Number '" + szParams[ 3] + "' for Ability '" + ability.yv + "' for Mob '" + Mob.bsl + "'");
 						}

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -157,7 +158,7 @@ class CSoundEngine
                 {
                     // On a failed parse TryParse writes 0 into Vol, so the variant then plays
                     // silent while the warning is logged.
-                    if (info[1] != "." && !float.TryParse(info[1], out Clip[i].Vol))
+                    if (info[1] != "." && !float.TryParse(info[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Clip[i].Vol))
                         Debug.LogWarning("'" + info[1] + "' isn't a number in '" + ClipFileName + "'");
 
                     if (3 <= info.Length)
@@ -165,7 +166,7 @@ class CSoundEngine
                         float   Per;
                         // Clamped to at least 1 so every listed variant can still be picked; e.g.
                         // 0.0004 * 1000 becomes 1.
-                        if (float.TryParse(info[2], out Per))	
+                        if (float.TryParse(info[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Per))	
                             Clip[i].Chance                      = (int)Mathf.Max(1, Per * MFV);
 						else
                             Debug.LogWarning("'" + info[2] + "' isn't a number in '" + ClipFileName + "'");

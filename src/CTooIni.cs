@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -94,7 +95,7 @@ public class CTooIni {
                 result = false;
             } else {
                 if (entry.Value == null) {
-                    Value = entry.Number.ToString ();
+                    Value = entry.Number.ToString (CultureInfo.InvariantCulture);
                 } else {
                     Value = entry.Value;
                 }
@@ -141,8 +142,7 @@ public class CTooIni {
                 if (entry.Value == null) {
                     result = entry.Number;
                 } else {
-                    // Parsing uses the current culture's number format.
-                    if (!double.TryParse(entry.Value, out result)) {
+                    if (!double.TryParse(entry.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result)) {
                         Debug.LogWarning(string.Format("Trying to parse as a double the string '{0}' in #{1}#{2}", entry.Value, this.Name, entry.Name));
                         result = 0.0;
                     }
@@ -214,14 +214,14 @@ public class CTooIni {
             if (this.Value == null) {
                 result = this.Number;
             } else {
-                result = System.Convert.ToDouble(this.Value);
+                result = System.Convert.ToDouble(this.Value, CultureInfo.InvariantCulture);
             }
             return result;
         }
         internal string GetString() {
             string result;
             if (this.Value == null) {
-                result = this.Number.ToString();
+                result = this.Number.ToString(CultureInfo.InvariantCulture);
             } else {
                 result = this.Value;
             }
@@ -835,7 +835,7 @@ public class CTooIni {
         }
         else {
             if (entry.Value == null) {
-                result = entry.Number.ToString();
+                result = entry.Number.ToString(CultureInfo.InvariantCulture);
             }
             else {
                 result = entry.Value;
@@ -895,7 +895,7 @@ public class CTooIni {
             else {
                 double number = 0.0;
                 // An unparsable string leaves 0, not Default.
-                double.TryParse(entry.Value, out number);
+                double.TryParse(entry.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number);
                 result = number;
             }
         }
