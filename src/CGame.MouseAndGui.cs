@@ -174,8 +174,10 @@ internal partial class CGame : MonoBehaviour {
         if (amj != global::a.Z.B && ako.asr.bdn[(int)ako.aso.bek].GetType() != CLevel.e.F.D) {
             CLevel.m cell = ako.GetNextReachableCell(ako.aso.bek, false);
             if (cell == null || cell.bdn[(int)CLevel.GetOppositeWall(ako.aso.bek)].GetType() != CLevel.e.F.D) {
+                componentInChildren.enabled = true;
                 Vector3 vector3_1 = componentInChildren.bounds.max - transform.position;
                 Vector3 vector3_2 = componentInChildren.bounds.min - transform.position;
+                componentInChildren.enabled = false;
                 int index = (ako.aso.bek & global::b.v.a) == 0 ? 0 : 2;
                 for (int index1 = 0; index1 < 2; ++index1) {
                     // The first pass clamps to the party's cell and the second to the cell under
@@ -267,9 +269,9 @@ internal partial class CGame : MonoBehaviour {
         // Does nothing unless flag i is set, and it is held back while a dialog runs.
         if (!i || akq.IsDialogRunning())
             return;
-        // Snaps to 0 under 1 and clears i. Above that it lerps toward 5 rather than 0.
-        if ((double)Mathf.Abs(als.x) < 1.0) {
-            als.x = 0.0f;
+        // Lerps toward the resting pitch of 5, snaps to it within 1 and clears i.
+        if ((double)Mathf.Abs(als.x - 5f) < 1.0) {
+            als.x = 5f;
             i = false;
         }
         else
@@ -739,7 +741,7 @@ internal partial class CGame : MonoBehaviour {
     /// grows by the inverse.
     /// </summary>
     private void BindScaleAndGetCenterY(float Height, ref float Scale, ref float y, CGame.G CoverUp = CGame.G.a, CGame.G CoverDown = 0) {
-        float num1 = CoverDown == CGame.G.B ? 0.0f : this.aol;
+        float num1 = CoverDown == CGame.G.B ? 768f : this.aol;
         float num2 = CoverUp == CGame.G.B ? 0.0f : this.aok;
         float num3 = num1 - num2;
         float num4 = Height * Scale;
