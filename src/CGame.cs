@@ -929,7 +929,7 @@ partial class CGame : MonoBehaviour
 		ans = ajn.GetFloat( "Video", "MotionBlur", 1.5f );
 		if ( anr != null )
 			anr.MotionScale = ans;
-		if ( CMath.IsZero( ans ) )
+		if ( anr != null && CMath.IsZero( ans ) )
 			anr.enabled = false;
 
 		// Deferred rendering is requested first so that the camera can report whether the hardware

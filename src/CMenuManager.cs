@@ -659,7 +659,8 @@ internal class CMenuManager {
 		bool NewDeferred = CGui.ToggleGT(Line1, OldDeferred, "Deferred");
 		if (NewDeferred != OldDeferred) {
 			Game.ald.renderingPath = NewDeferred ? RenderingPath.DeferredLighting : RenderingPath.Forward;
-			Game.ann.enabled = Game.ald.actualRenderingPath == RenderingPath.DeferredLighting;
+			if (Game.ann != null)
+				Game.ann.enabled = Game.ald.actualRenderingPath == RenderingPath.DeferredLighting;
 		}
 		// Ambient Occlusion
 		if (Game.ann != null) {
@@ -706,8 +707,12 @@ internal class CMenuManager {
 			Gamma = Brightness = Contrast = Ambient = ff;
 			QualitySettings.vSyncCount = 1;
 			Game.SetMaxDist(MaxDistDef);
-			Game.ann.enabled = Game.anp.enabled = true;
-			Game.ano.enabled = false;
+			if (Game.ann != null)
+				Game.ann.enabled = true;
+			if (Game.anp != null)
+				Game.anp.enabled = true;
+			if (Game.ano != null)
+				Game.ano.enabled = false;
 			Game.ans = 1.5f;
 		}
 
