@@ -52,7 +52,7 @@ internal class CMap : MonoBehaviour
 			this.m_NbLevel,
 			" Levels"
 		}));
-		base.StartCoroutine(this.SequencialLoading(Fp, Mathf.Min(nbSavedLevel, this.m_NbLevel)));
+		base.StartCoroutine(this.SequencialLoading(Fp, nbSavedLevel));
 	}
 
 	/// <summary>
@@ -60,7 +60,7 @@ internal class CMap : MonoBehaviour
 	/// was not already paused. Pass 0 finalizes each level before its chunk. Pass 1 displays it
 	/// after its chunk.
 	/// </summary>
-	internal IEnumerator SequencialLoading(CTooFile Fp, int NbLevelToLoad)
+	internal IEnumerator SequencialLoading(CTooFile Fp, int NbSavedLevel)
 	{
 		this.m_Game.StartSequentialLoading();
 		yield return null;
@@ -77,7 +77,7 @@ internal class CMap : MonoBehaviour
 		for (int Version = 0; Version < 2; Version++)
 		{
 			int i = 0;
-			while (i < NbLevelToLoad)
+			while (i < Mathf.Min(NbSavedLevel, this.m_NbLevel))
 			{
 				if (Version == 0)
 				{
@@ -97,7 +97,7 @@ internal class CMap : MonoBehaviour
 			// Chunks for saved levels beyond the dungeon's count are skipped so the pass 1 read
 			// starts at the right place.
 			int j = this.m_NbLevel;
-			while (j < NbLevelToLoad)
+			while (j < NbSavedLevel)
 			{
 				this.m_Game.SkipChunk(Fp);
 				j++;
@@ -1671,7 +1671,7 @@ internal class CMap : MonoBehaviour
 					if (cell.bds != null && cell.bds.IsBridge())
 					{
 						CLevel.L bridge = cell.bds as CLevel.L;
-						float bridgeHeight = height + bridge.a;
+						float bridgeHeight = level.GetExactHeight(cell, Wall) + level.ayx + bridge.a;
 						if (FromY < bridgeHeight)
 						{
 							return level.GetExactHeight(cell, Wall) + level.ayx + bridge.a;
@@ -1737,6 +1737,7 @@ internal class CMap : MonoBehaviour
 		// A range under half a cell (1.5) returns only the starting cell.
 		if (Range < 1.5f)
 		{
+			cell.Clear(CLevel.m.N.B);
 			return this.m_CellsInSphere;
 		}
 		do
