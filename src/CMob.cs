@@ -222,9 +222,13 @@ internal class CMob : CAncestor
         // Needs Desc, so it must follow the line above.
         ArraysInit();
         int Length = Fp.ReadShort();
-        // Reads only as many cooldowns as both the file and the current descriptor hold.
-        for (int i = 0; i < Mathf.Min(Length, CoolDowns.Length); i++)
-            CoolDowns[i] = Fp.ReadDouble();
+        // Reads every saved cooldown and keeps as many as the current descriptor holds.
+        for (int i = 0; i < Length; i++)
+        {
+            double CoolDown = Fp.ReadDouble();
+            if (i < CoolDowns.Length)
+                CoolDowns[i] = CoolDown;
+        }
 
         Aggressor = CEntity.A.GetToon(Fp.ReadInt());
         TopThreat = CEntity.A.GetToon(Fp.ReadInt());
@@ -839,6 +843,8 @@ internal class CMob : CAncestor
 
         foreach (SkinnedMeshRenderer Render in Skins)
         {
+            if (Render.sharedMesh == null)
+                continue;
             GameObject Obj = Object.Instantiate(CGame.m_DeathParticleSys) as GameObject;
             ParticlePlayground.PlaygroundParticlesC Scr = Obj.GetComponent<ParticlePlayground.PlaygroundParticlesC>();
             // The template's particle count is split by vertex share, multiplying first in

@@ -112,6 +112,7 @@ internal class CMobGroup : CGroup
 		b = Src.b;
 
 		bul = new CLocation(Src.bul);
+		bum = new CLocation(Src.bum);
 		buo = Src.buo;
 		bup = Src.bup;
 		buq = Src.buq;
@@ -1973,13 +1974,14 @@ internal class CMobGroup : CGroup
 			CMob lcMob6 = bun.A as CMob;
 			while (lcMob6 != null)
 			{
+				CMob lcNextMob6 = ((CChainElement) lcMob6).a as CMob;
 				lcMob6.afs = m_MergeSavedCorners[LastIndex++];
 				if (lcMob6.MobGroup != this)
 				{
 					bun.Remove(lcMob6);
 					Cell.bdz.bun.Add(lcMob6);
 				}
-				lcMob6 = ((CChainElement) lcMob6).a as CMob;
+				lcMob6 = lcNextMob6;
 			}
 			return false;
 		}
