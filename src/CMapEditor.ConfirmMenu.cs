@@ -600,7 +600,7 @@ internal partial class CMapEditor : MonoBehaviour
         break;
       case global::b.v.D:
         r.x += r.width * Coeff;
-        r.width *= 1f - Coeff * 2f;
+        r.width *= (1f - Coeff * 2f) * 0.5f;
         r.y += r.height * Coeff;
         r.height *= (1f - Coeff * 2f) * 0.5f;
         r.y += r.height;
