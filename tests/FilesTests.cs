@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine.StandIn;
@@ -66,6 +67,30 @@ public class FilesTests : IDisposable
 		var next = new CTooIni("Dungeon.ini", true);
 		Assert.Equal("Deutsch", next.GetString("Menu", "Lang", null));
 		Assert.True(next.GetBool("Game", "ShowFps", false));
+	}
+
+	// On a system whose numbers take a decimal comma, the ini's dotted numbers are read as written, by the ini and by
+	// its section, and a number set is written back with its dot.
+	[Fact]
+	public void OnACommaDecimalSystemTheIniNumbersKeepTheirDot()
+	{
+		CultureInfo Culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			File.WriteAllText(Path.Combine(m_Home, "Dungeon.ini"), "[Video]\r\nGamma = 1.5\r\n");
+			var ini = new CTooIni("Dungeon.ini", true);
+			ini.SetExtend(32, 2048);
+			Assert.Equal(1.5f, ini.GetFloat("Video", "Gamma", 1f));
+			Assert.Equal(1.5f, ini.FindSection("Video", false, false).GetFloat("Gamma", 1f));
+			ini.SetValue("Video", "Gamma", 0.25);
+			Assert.True(ini.Save());
+			Assert.Equal("[Video]\r\nGamma = 0.25\r\n", File.ReadAllText(Path.Combine(m_Home, "Dungeon.ini")));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = Culture;
+		}
 	}
 
 	// The Language page lists Menu/Lang_*.txt and parses the chosen one.

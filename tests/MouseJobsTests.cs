@@ -234,6 +234,30 @@ public class MouseJobsTests : IDisposable
 		Assert.Equal(2, Sword.axo.B);
 	}
 
+	// The sword picked up with the left button and held, the party turned to the bare wall with the button: pointed at
+	// the floor before that wall, the sword stays within the party's cell.
+	[Fact]
+	public void ASwordHeldBeforeAWallStaysInThePartysCell()
+	{
+		StartGame();
+		FaceTheButton();
+		Click(OnScreen(Button()));
+		Command(c.j.c);
+		Vector3 P = OnScreen((Cell(0, 2, 2).bdp.A as CItem).afp.gameObject);
+		HostInput.MouseMove(P.x, P.y);
+		HostInput.MouseDown(0);
+		Run(3);
+		for (int i = 0; i < 3; i++)
+			Command(c.j.c);
+		HostInput.MouseMove(700f, 500f);
+		Run(3);
+		Vector3 Held = CGuiItem.A.transform.position;
+		Assert.InRange(Held.x, 3.13f, 5.87f);
+		Assert.InRange(Held.z, 6.13f, 8.87f);
+		HostInput.MouseUp(0);
+		Run(30);
+	}
+
 	// On the character sheet (key C) the sword is dragged from the inventory onto the main hand
 	// of the selected toon, then a right-click on that slot takes it back into the inventory.
 	[Fact]
@@ -288,6 +312,28 @@ public class MouseJobsTests : IDisposable
 		Assert.Equal(3, Maps.Length);
 		AssertOnTheMap(Maps[1], 2, "512,338");
 		AssertOnTheMap(Maps[2], 1, "484,345");
+	}
+
+	// With the view centred on a move (Controls AutoCenterMouse 2), a step after looking down with the right button
+	// brings the pitch back to its rest of 5 and the recentring ends.
+	[Fact]
+	public void AStepAfterLookingDownBringsTheViewBackToRest()
+	{
+		StartGame();
+		B.A Centre = CGame.m_AutoCenterMouse;
+		CGame.m_AutoCenterMouse = B.A.B;
+		HostInput.MouseMove(512f, 400f);
+		HostInput.MouseDown(1);
+		Run(2);
+		HostInput.MouseMove(512f, 600f);
+		Run(2);
+		HostInput.MouseUp(1);
+		Run(2);
+		Assert.True(m_Game.als.x > 20f, "pitch " + m_Game.als.x);
+		Command(c.j.a, 120);
+		CGame.m_AutoCenterMouse = Centre;
+		Assert.False(m_Game.i);
+		Assert.Equal(5f, m_Game.als.x);
 	}
 
 	// The HUD's arrows clicked in their middles move and turn the party as the keys do: forward, turn left, forward

@@ -27,8 +27,8 @@ namespace UnityEngine
 			}
 		}
 
-		// World axis-aligned box around the shape.
-		public Bounds bounds { get { return WorldBounds(); } }
+		// World axis-aligned box around the shape; as in the engine, empty when the collider is off or its object inactive.
+		public Bounds bounds { get { return colliderEnabled && gameObject.activeInHierarchy ? WorldBounds() : new Bounds(); } }
 
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
