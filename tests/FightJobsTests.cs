@@ -418,4 +418,78 @@ public class FightJobsTests : IDisposable
 		Assert.True(Drawn("\"Requires Axe\""));
 		Assert.Equal(CAncestor.t.A, Toon.GetQueuedAbility(0));
 	}
+
+	// A quick save made while the rat had two abilities (the home's Mobs.ini) is quick-loaded
+	// with the shipped database (one ability): the rat's fields after its cooldowns (aggressor,
+	// threats, rotation, animation) come back as saved.
+	[Fact]
+	public void ASaveWithMoreCooldownsThanTheRatNowHasLoadsTheRatAsSaved()
+	{
+		string Mobs = Path.Combine(m_Home, "Ini", "Mobs.ini");
+		Directory.CreateDirectory(Path.GetDirectoryName(Mobs));
+		File.WriteAllText(Mobs, File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Ini", "Mobs.ini")).Replace("Ability\t\t=\tBite", "Ability = Bite, Attack"));
+		StartGame();
+		Func<CMob, string> Fields = Mob => (Mob.Aggressor == null) + " " + string.Join(",", Mob.Threats) + " " + Mob.Rotation + " " + Mob.CurAnim;
+		CMob Rat = RatGroup().bun.A as CMob;
+		Assert.Equal(2, Rat.CoolDowns.Length);
+		Key(KeyCode.F5);
+		string Saved = Fields(Rat);
+
+		File.Delete(Mobs);
+		CGame.ajd = null;
+		Key(KeyCode.F9);
+		for (int i = 0; i < 400 && (CGame.Get() == m_Game || CGame.Get().aqb > 0 || CGame.Get().SequentialLoadingInProgress()); i++) Host.Frame();
+		m_Map = CGame.Get().akp;
+		Rat = RatGroup().bun.A as CMob;
+		Assert.Single(Rat.CoolDowns);
+		Assert.Equal(Saved, Fields(Rat));
+	}
+
+	// The rat's model with two skins, the first without a mesh (the death particles as the
+	// engine's prefab holds them): its death spawns the particles on the other skin.
+	[Fact]
+	public void AKilledRatsDeathParticlesSkipASkinWithoutMesh()
+	{
+		Host.RegisterPrefab("Particles/PS-Death", go => {
+			go.AddComponent<ParticlePlayground.PlaygroundParticlesC>().particleCount = 100;
+			go.AddComponent<MeshRenderer>();
+		});
+		Host.RegisterPrefab("Models/Mob/Rat", go => {
+			go.AddComponent<Animation>();
+			go.AddComponent<Rigidbody>().isKinematic = true;
+			go.AddComponent<BoxCollider>().isTrigger = true;
+			foreach (string Skin in new[] { "NoMesh", "Body" })
+			{
+				GameObject Child = new GameObject(Skin);
+				Child.transform.parent = go.transform;
+				Child.AddComponent<SkinnedMeshRenderer>().sharedMesh = Skin == "Body" ? new Mesh() : null;
+			}
+		});
+		CMob Rat = MeetTheRat().bun.A as CMob;
+		Transform Model = Rat.afp;
+		Rat.ApplyDamage(m_Game.ako.bvt[0], null, 100000);
+		Run(60);
+		ParticlePlayground.PlaygroundParticlesC Particles = Model.GetComponentInChildren<ParticlePlayground.PlaygroundParticlesC>();
+		Assert.NotNull(Particles);
+		Assert.Equal("Body", Particles.skinnedWorldObject.transform.name);
+		Assert.Equal(100, Particles.particleCount);
+	}
+
+	// Two rats beside a group of three (placed as the editor places groups): the two have room
+	// for two more, so the merge fails and each group keeps its own rats.
+	[Fact]
+	public void AMergeWithNoRoomForAllGivesTheOtherGroupItsRatsBack()
+	{
+		StartGame();
+		CLevel Level = m_Map.GetLevel(1);
+		int Rat = CGame.ajd.GetMob("Rat").bsp + 1;
+		Level.SetMob(3 - Level.ayz, 3 - Level.d, CEnv.p.D, 1, 2, Rat, b.v.a, CMobGroup.e.a, 4, 1, -1, false);
+		Level.SetMob(3 - Level.ayz, 4 - Level.d, CEnv.p.D, 1, 3, Rat, b.v.a, CMobGroup.e.a, 4, 1, -1, false);
+		CMobGroup Two = m_Map.GetCell(new CLocation(1, 3, 3, b.v.C, false)).bdz, Three = RatGroup();
+		Assert.False(Two.Merge(Three.asr));
+		Assert.Equal(2, Two.bun.Count);
+		Assert.Equal(3, Three.bun.Count);
+		foreach (CMob Mob in Two.bun) Assert.Same(Two, Mob.MobGroup);
+		foreach (CMob Mob in Three.bun) Assert.Same(Three, Mob.MobGroup);
+	}
 }
