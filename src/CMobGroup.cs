@@ -1910,7 +1910,7 @@ internal class CMobGroup : CGroup
 				if (lcMove)
 				{
 					LastIndex++;
-					bun.Add(lcMobExtra);
+					bun.AddEnd(lcMobExtra);
 				}
 				// Have to stay in his own group.
 				else
