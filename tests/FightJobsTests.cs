@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -476,7 +477,7 @@ public class FightJobsTests : IDisposable
 	}
 
 	// Two rats beside a group of three (placed as the editor places groups): the two have room
-	// for two more, so the merge fails and each group keeps its own rats.
+	// for two more, so the merge fails and each group keeps its own rats in their own corners.
 	[Fact]
 	public void AMergeWithNoRoomForAllGivesTheOtherGroupItsRatsBack()
 	{
@@ -486,10 +487,12 @@ public class FightJobsTests : IDisposable
 		Level.SetMob(3 - Level.ayz, 3 - Level.d, CEnv.p.D, 1, 2, Rat, b.v.a, CMobGroup.e.a, 4, 1, -1, false);
 		Level.SetMob(3 - Level.ayz, 4 - Level.d, CEnv.p.D, 1, 3, Rat, b.v.a, CMobGroup.e.a, 4, 1, -1, false);
 		CMobGroup Two = m_Map.GetCell(new CLocation(1, 3, 3, b.v.C, false)).bdz, Three = RatGroup();
+		var Corners = Two.bun.Cast<CMob>().Concat(Three.bun.Cast<CMob>()).ToDictionary(Mob => Mob, Mob => Mob.afs);
 		Assert.False(Two.Merge(Three.asr));
 		Assert.Equal(2, Two.bun.Count);
 		Assert.Equal(3, Three.bun.Count);
 		foreach (CMob Mob in Two.bun) Assert.Same(Two, Mob.MobGroup);
 		foreach (CMob Mob in Three.bun) Assert.Same(Three, Mob.MobGroup);
+		foreach (var Corner in Corners) Assert.Equal(Corner.Value, Corner.Key.afs);
 	}
 }
