@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -249,5 +250,76 @@ public class LevelTests : IDisposable
 			Assert.InRange(CSoundEngine.GetTrack().ASource.volume, 0f, Volume);
 		}
 		Assert.Equal(Volume, CSoundEngine.GetTrack().ASource.volume);
+	}
+
+	// An environment whose floors and ceilings list a ramp before their "Default" asset: Default is
+	// moved first and each asset keeps its own slope (the floor's ramp still linked to the ceiling's
+	// ramp), and a corner named with a bare retarget tag ("Pillar-RR") is cleaned to "Pillar".
+	[Fact]
+	public void AnEnvironmentsDefaultAssetMovesFirstWithItsSlopeAndABareRetargetTagIsCleaned()
+	{
+		foreach (string Asset in new[] { "Floor/Ramp-1.5_2", "Floor/Default", "Ceiling/Ramp-1.5_2", "Ceiling/Default", "Corner/Pillar-RR" })
+			Host.RegisterPrefab("Env/Sloped/" + Asset, go => { });
+
+		CEnv Env = new CEnv("Sloped", 2, null, new CTooIni("Ini/Environment.ini", true));
+		foreach (CEnv.p Type in new[] { CEnv.p.A, CEnv.p.a })
+		{
+			Assert.Equal("Default", Env.GetCleanName(Type, 0));
+			Assert.Equal(0f, Env.GetSlope(Type, 0).mHeight);
+			Assert.Equal(1.5f, Env.GetSlope(Type, 1).mHeight);
+			Assert.Equal(2, Env.GetSlope(Type, 1).mFlags);
+		}
+		Assert.Equal(1, Env.GetSlope(CEnv.p.A, 1).mMatchingSlope);
+		Assert.Equal("Pillar", Env.GetCleanName(CEnv.p.b, 0));
+	}
+
+	// A save of both levels, the rat moved up to level 1, is loaded into the dungeon cut down to
+	// level 1 by the user's Guardians.ini: level 2's chunks are skipped, and the rat, in level 1's
+	// chunk read after them, is back.
+	[Fact]
+	public void ASaveWithMoreLevelsThanTheDungeonBringsBackTheMobsOfItsFirstLevels()
+	{
+		StartGame();
+		Cell(1, 3, 4).bdz.SetLocation(new CLocation(0, 2, 5, b.v.b, false), true);
+		m_Game.Save("Level", CGame.h.B);
+		Directory.CreateDirectory(Path.Combine(m_Home, "Maps"));
+		File.WriteAllText(Path.Combine(m_Home, "Maps", "Guardians.ini"),
+			File.ReadAllText(Path.Combine(StartProcess.DataFolder(), "Maps", "Guardians.ini")).Replace("NbLevel\t\t=\t2", "NbLevel\t\t=\t1"));
+
+		m_Game.Load("Level", false, null);
+		Run(60);
+		m_Map = m_Game.akp;
+		Assert.Equal(1, m_Map.m_NbLevel);
+		Assert.NotNull(Cell(0, 2, 5).bdz);
+		Assert.Equal("Rat", (Cell(0, 2, 5).bdz.bun.A as CMob).brb.bsl);
+	}
+
+	// A query of range 1 in the hall does not leave its cell marked: a wider query (3, one cell
+	// around) from the next cell reaches it.
+	[Fact]
+	public void AShortReachableCellQueryLeavesItsCellToTheNextQuery()
+	{
+		StartGame();
+		CLevel Level = m_Map.m_Levels[0];
+		int NbCell;
+		m_Map.GetReachableCellInSphere(new CLocation(0, 2, 3, b.v.a, false), Level.GetPos(2, 3), 1f, out NbCell, true);
+
+		CMap.ReachableCell[] Cells = m_Map.GetReachableCellInSphere(new CLocation(0, 2, 4, b.v.a, false), Level.GetPos(2, 4), 3f, out NbCell, true);
+		Assert.Contains(Cell(0, 2, 3), new ArraySegment<CMap.ReachableCell>(Cells, 0, NbCell).Select(Reached => Reached.Cell));
+	}
+
+	// A bridge painted in level 2's hall (floor at -3, bridge at -1.5, ceiling at 0): seen from
+	// above the bridge, the ceiling is the cell's ceiling, not the bridge.
+	[Fact]
+	public void TheCeilingAboveABridgeOnTheLowerLevelIsTheCellsCeiling()
+	{
+		StartGame();
+		CLevel Level = m_Map.m_Levels[1];
+		CLevel.m Hall = Cell(1, 3, 3);
+		Level.SetCell(3 - Level.ayz, 3 - Level.d, CEnv.p.c, Hall.bdm.A, Level.GetEnv(Hall.bdm.A).FindAsset(CEnv.p.c, "Bridge") + 1, 0, b.Y.a);
+		Assert.True(Hall.bds.IsBridge());
+
+		Assert.Equal(0f, m_Map.GetGlobalHeight(1, 3, 3, b.v.C, -1f, true));
+		Assert.Equal(-1.5f, m_Map.GetGlobalHeight(1, 3, 3, b.v.C, -2f, true));
 	}
 }
