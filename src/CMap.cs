@@ -1856,18 +1856,22 @@ internal class CMap : MonoBehaviour
 					{
 						continue;
 					}
-					v oppositeWall = CLevel.GetOppositeWall(dir);
-					CLevel.e.F oppositeType = nextCell.bdn[(int)oppositeWall].GetType();
-					if (oppositeType == CLevel.e.F.C)
+					// Only the four sides have walls; an up or down step has none to cross.
+					if ((int)dir < 4)
 					{
-						if (nextCell.bdn[(int)oppositeWall].IsFlag(CLevel.e.F.e) && !BypassSeeThroughDoor && nextCell.bdn[(int)oppositeWall].bay.GetState() == X.a)
+						v oppositeWall = CLevel.GetOppositeWall(dir);
+						CLevel.e.F oppositeType = nextCell.bdn[(int)oppositeWall].GetType();
+						if (oppositeType == CLevel.e.F.C)
+						{
+							if (nextCell.bdn[(int)oppositeWall].IsFlag(CLevel.e.F.e) && !BypassSeeThroughDoor && nextCell.bdn[(int)oppositeWall].bay.GetState() == X.a)
+							{
+								continue;
+							}
+						}
+						else if (nextCell.bdn[(int)oppositeWall].Blocking() && (!CLevel.IsDoor(oppositeType, true) || nextCell.bdn[(int)oppositeWall].bay.GetState() == X.a))
 						{
 							continue;
 						}
-					}
-					else if (nextCell.bdn[(int)oppositeWall].Blocking() && (!CLevel.IsDoor(oppositeType, true) || nextCell.bdn[(int)oppositeWall].bay.GetState() == X.a))
-					{
-						continue;
 					}
 					if ((int)dir < 4)
 					{
