@@ -294,18 +294,20 @@ public class LevelTests : IDisposable
 		Assert.Equal("Rat", (Cell(0, 2, 5).bdz.bun.A as CMob).brb.bsl);
 	}
 
-	// A query of range 1 in the hall does not leave its cell marked: a wider query (3, one cell
-	// around) from the next cell reaches it.
+	// A query of range 1 in the hall does not leave its cell marked: a wider query (7) from the hall's first cell
+	// reaches it, and goes down the pit north of (2,1) to level 2.
 	[Fact]
-	public void AShortReachableCellQueryLeavesItsCellToTheNextQuery()
+	public void AReachableCellQueryGoesDownThePitAndAShortOneLeavesItsCellToTheNext()
 	{
 		StartGame();
 		CLevel Level = m_Map.m_Levels[0];
 		int NbCell;
 		m_Map.GetReachableCellInSphere(new CLocation(0, 2, 3, b.v.a, false), Level.GetPos(2, 3), 1f, out NbCell, true);
 
-		CMap.ReachableCell[] Cells = m_Map.GetReachableCellInSphere(new CLocation(0, 2, 4, b.v.a, false), Level.GetPos(2, 4), 3f, out NbCell, true);
-		Assert.Contains(Cell(0, 2, 3), new ArraySegment<CMap.ReachableCell>(Cells, 0, NbCell).Select(Reached => Reached.Cell));
+		CMap.ReachableCell[] Cells = m_Map.GetReachableCellInSphere(new CLocation(0, 2, 1, b.v.a, false), Level.GetPos(2, 1), 7f, out NbCell, true);
+		var Reached = new ArraySegment<CMap.ReachableCell>(Cells, 0, NbCell).Select(Found => Found.Cell).ToArray();
+		Assert.Contains(Cell(0, 2, 3), Reached);
+		Assert.Contains(Cell(1, 3, 1), Reached);
 	}
 
 	// A bridge painted in level 2's hall (floor at -3, bridge at -1.5, ceiling at 0): seen from
