@@ -1674,7 +1674,7 @@ internal class CMap : MonoBehaviour
 						float bridgeHeight = level.GetExactHeight(cell, Wall) + level.ayx + bridge.a;
 						if (FromY < bridgeHeight)
 						{
-							return level.GetExactHeight(cell, Wall) + level.ayx + bridge.a;
+							return bridgeHeight;
 						}
 					}
 					return level.GetExactCeilingHeight(cell, Wall) + level.ayx;
